@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
-using Calnelia.Common;
-using Calnelia.Common.Gamecore;
-using Calnelia.Common.GveInterface.Data;
-using Calnelia.Common.Json;
-using Calnelia.Common.Util;
-using Calnelia.Common.Gve;
+using Mk.Common;
+using Mk.Common.Gamecore;
+using Mk.Common.GveInterface.Data;
+using Mk.Common.Json;
+using Mk.Common.Util;
+using Mk.Common.Gve;
 using UnityEngine;
 
-using Calnelia.Common.GveInterface;
+using Mk.Common.GveInterface;
 
 public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnitStats
 {
@@ -372,7 +372,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
     #endregion Instantiation
 
     #region Model
-    public Calnelia.Common.Gamecore.MkUnitSnapshot StatSnapshot { get; private set; }
+    public Mk.Common.Gamecore.MkUnitSnapshot StatSnapshot { get; private set; }
 
     public long StatSnapshotVersion { get; private set; }
 

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Calnelia.Common;
-using Calnelia.Common.GveInterface;
-using Calnelia.Common.Json;
+using Mk.Common;
+using Mk.Common.GveInterface;
+using Mk.Common.Json;
 
 public class GveHint
 {

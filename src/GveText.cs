@@ -1,5 +1,5 @@
-using Calnelia.Common;
-using Calnelia.Common.GveInterface;
+using Mk.Common;
+using Mk.Common.GveInterface;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 using UnityEngine.UI;
-using Calnelia.Common;
-using Calnelia.Common.Gamecore;
-using Calnelia.Common.Gve;
+using Mk.Common;
+using Mk.Common.Gamecore;
+using Mk.Common.Gve;
 
 /// <summary>
 /// The right-hand panel of the character info page,

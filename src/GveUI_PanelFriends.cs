@@ -1,12 +1,12 @@
-using Calnelia.Common;
-using Calnelia.Common.Gve;
+using Mk.Common;
+using Mk.Common.Gve;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Calnelia.Common.Json;
-using Calnelia.Common.Server;
+using Mk.Common.Json;
+using Mk.Common.Server;
 
 public class GveUI_PanelFriends : GveUI_StartGame.MainPanel
 {

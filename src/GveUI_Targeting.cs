@@ -1,12 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Calnelia.Common;
-using Calnelia.Common.Gve;
-using Calnelia.Common.Gamecore;
-using Calnelia.Common.GveInterface;
+using Mk.Common;
+using Mk.Common.Gve;
+using Mk.Common.Gamecore;
+using Mk.Common.GveInterface;
 using System;
-using Calnelia.Common.Json;
+using Mk.Common.Json;
 
 /// <summary>
 /// Drives the aiming overlays for one attacker and attack at a time, between UITargetingStart and

@@ -1,9 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Calnelia.Common;
+using Mk.Common;
 using System;
 using Facebook.Unity;
-using Calnelia.Common.Gve;
+using Mk.Common.Gve;
 
 /// <summary>
 /// Image button that uses the Button2 border sprites and shows its text label.

@@ -2,11 +2,11 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System;
-using Calnelia.Common;
-using Calnelia.Common.Gamecore;
+using Mk.Common;
+using Mk.Common.Gamecore;
 using System.Security.AccessControl;
-using Calnelia.Common.Gve;
-using Calnelia.Common.Json;
+using Mk.Common.Gve;
+using Mk.Common.Json;
 
 /// <summary>
 /// Button for one unit slot: icon, health bar, respawn countdown, drop flag, and markers for lock,

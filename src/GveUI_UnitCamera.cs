@@ -1,9 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Calnelia.Common;
-using Calnelia.Common.Util;
-using Calnelia.Common.Gamecore;
-using Calnelia.Common.Gve;
+using Mk.Common;
+using Mk.Common.Util;
+using Mk.Common.Gamecore;
+using Mk.Common.Gve;
 
 
 

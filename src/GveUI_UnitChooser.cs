@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Calnelia.Common;
-using Calnelia.Common.Gamecore;
-using Calnelia.Common.Gve;
-using Calnelia.Common.Json;
+using Mk.Common;
+using Mk.Common.Gamecore;
+using Mk.Common.Gve;
+using Mk.Common.Json;
 using UnityEngine;
 using UnityEngine.UI;
 

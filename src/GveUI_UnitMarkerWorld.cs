@@ -1,6 +1,6 @@
-using Calnelia.Common;
-using Calnelia.Common.Gve;
-using Calnelia.Common.Gamecore;
+using Mk.Common;
+using Mk.Common.Gve;
+using Mk.Common.Gamecore;
 using UnityEngine;
 using UnityEngine.UI;
 

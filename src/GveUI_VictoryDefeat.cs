@@ -4,10 +4,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Calnelia.Common;
-using Calnelia.Common.Json;
-using Calnelia.Common.Gve;
-using Calnelia.Common.Server;
+using Mk.Common;
+using Mk.Common.Json;
+using Mk.Common.Gve;
+using Mk.Common.Server;
 using UnityEngine;
 using UnityEngine.UI;
 

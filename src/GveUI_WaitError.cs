@@ -1,7 +1,7 @@
-using Calnelia.Common;
-using Calnelia.Common.Gve;
-using Calnelia.Common.Server;
-using Calnelia.Common.Util;
+using Mk.Common;
+using Mk.Common.Gve;
+using Mk.Common.Server;
+using Mk.Common.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
