@@ -1,0 +1,14 @@
+// Stands in for the Unity engine: Debug, the engine's log, written to the console.
+using System;
+
+namespace UnityEngine {
+
+public class Debug {
+    public static bool isDebugBuild { get { return true; } }
+
+    public static void Log(object message) { Console.WriteLine(message); }
+    public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+    public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+    public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+}
+}

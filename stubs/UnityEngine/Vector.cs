@@ -1,0 +1,66 @@
+// Stands in for the Unity engine: the vector types Vector2 and Vector3 (real math).
+using System;
+
+namespace UnityEngine {
+
+public struct Vector2 {
+    public float x, y;
+
+    public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+    public static Vector2 zero { get { return new Vector2(0, 0); } }
+    public float sqrMagnitude { get { return x * x + y * y; } }
+    public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
+    public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? new Vector2(x / m, y / m) : zero; } }
+
+    public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y)); }
+    public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y)); }
+
+    public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
+    public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
+    public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
+    public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
+    public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
+
+    public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ")"; }
+}
+
+public struct Vector3 {
+    public float x, y, z;
+
+    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+    public Vector3(float x, float y) : this(x, y, 0) { }
+
+    public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
+    public static Vector3 one { get { return new Vector3(1, 1, 1); } }
+    public static Vector3 up { get { return new Vector3(0, 1, 0); } }
+    public static Vector3 down { get { return new Vector3(0, -1, 0); } }
+    public static Vector3 right { get { return new Vector3(1, 0, 0); } }
+    public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
+
+    public float sqrMagnitude { get { return x * x + y * y + z * z; } }
+    public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
+    public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this * (1 / m) : zero; } }
+    public void Normalize() { this = normalized; }
+
+    public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
+    public static Vector3 Cross(Vector3 a, Vector3 b) {
+        return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+    }
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
+    public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
+    public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
+    public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+
+    public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+    public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+    public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
+    public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+    public static Vector3 operator *(float d, Vector3 a) { return a * d; }
+    public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
+
+    public override bool Equals(object o) { return o is Vector3 v && x == v.x && y == v.y && z == v.z; }
+    public override int GetHashCode() { return HashCode.Combine(x, y, z); }
+    public override string ToString() { return "(" + x.ToString("F1") + ", " + y.ToString("F1") + ", " + z.ToString("F1") + ")"; }
+}
+}
