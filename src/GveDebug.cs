@@ -181,11 +181,11 @@ public class GveDebug : MonoBehaviour
 		{
 			buttonLogLevelDisplayed = candidate;
 
-			if ((candidate & Mk.Common.MkLog.Level.Error) != 0)
+			if ((candidate & Mk.Common.MkLog.Level.ERROR) != 0)
 			{
 				this.logButtonImage.overrideSprite = LogButtonSpriteRed;
 			}
-			else if ((candidate & Mk.Common.MkLog.Level.Warning) != 0)
+			else if ((candidate & Mk.Common.MkLog.Level.WARN) != 0)
 			{
 				this.logButtonImage.overrideSprite = LogButtonSpriteYellow;
 			}
@@ -226,7 +226,7 @@ public class GveDebug : MonoBehaviour
 
 	private void onClickLogLevelToggle()
 	{
-		logFilter = logFilter == (MkLog.Level)31 ? MkLog.Level.Error : (MkLog.Level)31;
+		logFilter = logFilter == (MkLog.Level)31 ? MkLog.Level.ERROR : (MkLog.Level)31;
 		this.logLevelButtonToggle.GetComponent<Image>().overrideSprite =
 			logFilter == (MkLog.Level)31 ? LogButtonSpriteGreen : LogButtonSpriteRed;
 		UpdateLogDisplay();
