@@ -581,7 +581,7 @@ public partial class GveGame : IMkAIGameState
         {
             // Tutorial games that are not tutorial quests count as the second tutorial in the
             // funnel.
-            bool isTutorialQuest = GameInfo.QuestType == MkDbQuestType.Tutorial;
+            bool isTutorialQuest = GameInfo.QuestType == MkDbQuestType.TutorialBasic;
             GveAnalytics.LogFunnel(
                 myVictory ?
                     isTutorialQuest ? GveAnalytics.FunnelEvents.Tutorial1BattleWin : GveAnalytics.FunnelEvents.Tutorial2BattleWin :

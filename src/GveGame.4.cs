@@ -120,7 +120,7 @@ public partial class GveGame : IMkAIGameState
 
         // The assisted tutorial logs no team-select funnel event. It still logs its own combat
         // start below.
-        bool isAssistedTutorial = GameInfo.QuestType == MkDbQuestType.TutorialWithH_Z1_First;
+        bool isAssistedTutorial = GameInfo.QuestType == MkDbQuestType.TutorialAbilities;
 
         if (!isThisClientTeamSelectDone)
         {
@@ -168,10 +168,10 @@ public partial class GveGame : IMkAIGameState
                     long tElapsedInThisStep = tRender - tutorialTStartCombatStep;
                     switch (GameInfo.QuestType)
                     {
-                        case MkDbQuestType.TutorialWithID_B_Bob:
+                        case MkDbQuestType.TutorialBasic:
                             UpdateTutorialBasicCombat(tElapsedInThisStep, firstUpdateForThisStep, tRender);
                             break;
-                        case MkDbQuestType.TutorialWithH_Z1_First:
+                        case MkDbQuestType.TutorialAbilities:
                             UpdateTutorialAbilitiesCombat(tElapsedInThisStep, firstUpdateForThisStep, tRender);
                             break;
                         default:

@@ -220,7 +220,7 @@ public class GveUI_DialogPurchase : MonoBehaviour {
     GveGameController.QueueUnityMainThreadActionStatic(delegate {
       panelWaitCursor.SetActive(false);
     });
-    bool isSuccess = status == MkServerStatus.Success;
+    bool isSuccess = status == MkServerStatus.OK;
     MkUIString message;
     string sound = null;
     switch (product.ItemType) {

@@ -29,7 +29,7 @@ public class GveUI_Login : System.Object {
   private const bool Verbose = true;
 
   // TEST
-  private const MkServerStatus DbgForceError = MkServerStatus.Ok;
+  private const MkServerStatus DbgForceError = MkServerStatus.OK;
 
   private readonly GveGameController gameController;
 
@@ -577,7 +577,7 @@ public class GveUI_Login : System.Object {
       // is shown as a network error.
       MkServerConnectionTest.CheckNetworkConnection(delegate(MkServerConnectionTest test) {
         log.Debug("onAuthorityLoginDone connection test ", test.Result);
-        if (test.Result == MkServerConnectionTest.TestResult.ServerOk) {
+        if (test.Result == MkServerConnectionTest.TestResult.ResultOK) {
           uIModeDisplayed = LoginUIMode.LoginFailed;
         } else {
           currentErrorStatus = MkServerStatus.ErrorNetwork;
@@ -601,7 +601,7 @@ public class GveUI_Login : System.Object {
       return;
     }
     // Server may return error at any time, must be corrected on Unity Main Thread
-    if (status == MkServerStatus.Ok) {
+    if (status == MkServerStatus.OK) {
       gameController.QueueUnityMainThreadAction(delegate {
         log.Debug("onServerLoginDone success, UpdateLoginUIMode");
         UpdateLoginUIMode(false, false);
@@ -625,7 +625,7 @@ public class GveUI_Login : System.Object {
       return;
     }
     // Server may return error at any time, must be corrected on Unity Main Thread
-    if (status == MkServerStatus.Ok) {
+    if (status == MkServerStatus.OK) {
       gameController.QueueUnityMainThreadAction(delegate {
         log.Debug("OnUpdateStoreProducts success, UpdateLoginUIMode");
         UpdateLoginUIMode(false, false);
@@ -647,7 +647,7 @@ public class GveUI_Login : System.Object {
       return;
     }
     // Server may return error at any time, must be corrected on Unity Main Thread
-    if (status == MkServerStatus.Ok) {
+    if (status == MkServerStatus.OK) {
       gameController.QueueUnityMainThreadAction(delegate {
         log.Debug("onServerInventoryDone success, UpdateLoginUIMode");
         UpdateLoginUIMode(false, false);
@@ -693,7 +693,7 @@ public class GveUI_Login : System.Object {
       return;
     }
     // Server may return error at any time, must be corrected on Unity Main Thread
-    if (status == MkServerStatus.Ok) {
+    if (status == MkServerStatus.OK) {
       gameController.QueueUnityMainThreadAction(delegate {
         log.Debug("OnServerScreenNameDone success, UpdateLoginUIMode");
         UpdateLoginUIMode(false, false);
@@ -720,7 +720,7 @@ public class GveUI_Login : System.Object {
 
   private void ShowError(MkServerStatus errorStatus) {
     // Ok is not an error; callers must handle success before calling this.
-    if (errorStatus == MkServerStatus.Ok) {
+    if (errorStatus == MkServerStatus.OK) {
       throw new ArgumentException("ShowError invalid errorStatus " + errorStatus);
     } else if (errorStatus != MkServerStatus.ErrorRetry) {
       currentErrorStatus = errorStatus;

@@ -174,15 +174,15 @@ public class GveUI_Network
                 {
                     isPeerPaused = true;
                 }
-                if (r.ClientState == MkClientState.Quit) // isPeerGone
+                if (r.ClientState == MkClientState.Leaving) // isPeerGone
                 {
                     isPeerGone = true;
                 }
-                if (r.ClientState == MkClientState.Victory)
+                if (r.ClientState == MkClientState.InBattleComplete)
                 {
                     isPeerVictory = true;
                 }
-                if (r.ClientState == MkClientState.Defeat)
+                if (r.ClientState == MkClientState.InBattleFailed)
                 {
                     isPeerDefeat = true;
                 }

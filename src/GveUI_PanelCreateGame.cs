@@ -199,7 +199,7 @@ public class GveUI_PanelCreateGame : GveUI_StartGame.MainPanel {
         MkDbGame queueInfo = MkServerQueue.QueueInfo.GameInfo;
         MkDbQuest queueQuestInfo = MkServerQueue.QueueInfo.QuestInfo;
         bool isModeQuest = playController.UIMode == GveUI_StartGame.PlayUIMode.StartQuest;
-        bool isModeQueuePlaying = queueState == MkQueueState.Playing;
+        bool isModeQueuePlaying = queueState == MkQueueState.Queuing;
         // StartQuestInfo is only dereferenced once isModeQuest is true, so it may be null outside
         // quest mode.
         bool isModeStartQuestAndQueued = isModeQuest && isModeQueuePlaying
@@ -244,7 +244,7 @@ public class GveUI_PanelCreateGame : GveUI_StartGame.MainPanel {
             TextButtonPlayCancel.SetText(Mks.Watch);
             // A hint can't be opened while a game is queued; the player must cancel that game
             // first.
-            if (queueState == MkQueueState.Playing) {
+            if (queueState == MkQueueState.Queuing) {
                 TextButtonPlayCancel.IsEnabled = false;
                 TextPlayCancelInfo.text = Mks.CancelCurrentGameFirst.V;
                 TextPlayCancelInfo.gameObject.SetActive(true);
@@ -596,7 +596,7 @@ public class GveUI_PanelCreateGame : GveUI_StartGame.MainPanel {
     /// </summary>
     bool CancelIfInQueue() {
         MkQueueState qs = MkServerQueue.QueueState;
-        if (qs == MkQueueState.Playing) {
+        if (qs == MkQueueState.Queuing) {
             log.Info("CancelIfInQueue " + qs + " canceling...");
             MkServerQueue.CancelQueue();
             playController.SetUIMode(GveUI_StartGame.PlayUIMode.Home);

@@ -266,7 +266,7 @@ public class GveUI_PanelEvents : MonoBehaviour
         var stateQueue = MkServerQueue.QueueState;
         var questQueue = MkServerQueue.QueueInfo.QuestInfo;
         // if quest to match with mystery guest, on button display 'Searching'
-        bool isQueued = (stateQueue == MkQueueState.InQueue);
+        bool isQueued = (stateQueue == MkQueueState.Queuing);
         // Both enums are cast to int, so the match depends on the numeric value of
         // DynamicMatching_9 lining up with the queue's QuestType.
         bool isQuestMatch = isQueued && questQueue != null && (int)questQueue.QuestType == (int)EGveType.DynamicMatching_9;

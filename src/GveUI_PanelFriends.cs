@@ -194,7 +194,7 @@ public class GveUI_PanelFriends : GveUI_StartGame.MainPanel
 
     private static readonly MkLeague[] dbgValidLeague = new MkLeague[]
         {
-            MkLeague.Apprentice, MkLeague.Adept, MkLeague.Warlord
+            MkLeague.Iron, MkLeague.Bronze, MkLeague.Silver, MkLeague.Gold, MkLeague.Platinum
         };
 
     private static readonly Color TabTextColorEnabled;

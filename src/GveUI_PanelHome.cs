@@ -183,7 +183,7 @@ public class GveUI_PanelHome: GveUI_StartGame.MainPanel {
 
         tmpQuestsForButtons.Clear();
 
-        List<MkDbQuest> tutorials = snapshotByCategory[MkDbQuestCategory.Tutorial1];
+        List<MkDbQuest> tutorials = snapshotByCategory[MkDbQuestCategory.Tutorial];
 
         // Tutorials only take up buttons while at least one is claimable or active. Otherwise the
         // tutorial-end funnel event is logged, and that happens on every update.
@@ -229,7 +229,7 @@ public class GveUI_PanelHome: GveUI_StartGame.MainPanel {
             bool isFlashing = false;
             // At most one button flashes. It is the first incomplete tutorial whose preceding
             // button is empty or claimed.
-            if (questUI != null && !isFlashingAssigned && questUI.QuestCategory == MkDbQuestCategory.Tutorial1 && !questUI.IsCompleted) {
+            if (questUI != null && !isFlashingAssigned && questUI.QuestCategory == MkDbQuestCategory.Tutorial && !questUI.IsCompleted) {
                 if (prevQuest == null || prevQuest.IsClaimed) { // All predecessors were claimed, so this must be next
                     isFlashing = true;
                 }
@@ -244,7 +244,7 @@ public class GveUI_PanelHome: GveUI_StartGame.MainPanel {
             prevQuest = questUI;
         }
 
-        home2PanelEvents.SetEvents(snapshotByCategory[MkDbQuestCategory.Event1]);
+        home2PanelEvents.SetEvents(snapshotByCategory[MkDbQuestCategory.Event]);
         // A random battle offered by any quest button or by an event counts as a quest game.
         IsQuestGameAvailable = isQuestGameAvailable || home2PanelEvents.IsEventGameAvailable;
         IsEventRecentlyStarted = home2PanelEvents.IsEventRecentlyStarted;

@@ -685,15 +685,15 @@ public class GveUI_PanelQueue : MonoBehaviour
 		// A value of -1 units per player is shown as "any".
 		var details = new StringBuilder(Mks.NHeroes_1S.Format(gameInfo.NUnitsPerPlayer == -1 ? 
 			Mks.Any.V : GveUI.IntToUI(gameInfo.NUnitsPerPlayer)));
-		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.NoBots))
+		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.GameFlagNoBots))
 		{
 			details.Append(", " + Mks.NoBots.V);
 		}
-		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.OnlyBots))
+		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.GameFlagOnlyBots))
 		{
 			details.Append(", " + Mks.OnlyBots.V);
 		}
-		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.InviteSlot))
+		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.GameFlagFriend))
 		{
 			var userId = gameInfo.GetInviteSlotUserId();
 			// A user id of 0 or an unknown profile leaves out the invited friend.

@@ -386,7 +386,7 @@ public class GveUI_QuestButton : MonoBehaviour, IPointerClickHandler
 				playController.PanelCreateGame.StartQuestInfo = Quest;
 				// If this quest is the one already in the server queue, the queued screen opens
 				// instead of car selection.
-				bool isQueued = MkServerQueue.QueueState == MkQueueState.Queued && MkServerQueue.QueueInfo.QuestInfo == Quest;
+				bool isQueued = MkServerQueue.QueueState == MkQueueState.Queuing && MkServerQueue.QueueInfo.QuestInfo == Quest;
 				playController.SetUIMode(isQueued ? GveUI_StartGame.PlayUIMode.Queued : GveUI_StartGame.PlayUIMode.SelectCarDancer);
 			}
 		}

@@ -117,7 +117,7 @@ public class GveUI_QuestReward : GveUI_StartGame.MainPanel, IPointerClickHandler
 	private void OnServerClaimDone(MkServerStatus status)
 	{
 		log.Debug("OnClaimDone ", status);
-		if (status == MkServerStatus.Success)
+		if (status == MkServerStatus.OK)
 		{
 			GveAnalytics.LogEventQuestAward(quest);
 		}

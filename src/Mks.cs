@@ -814,7 +814,7 @@ public class Mks {
 
 	public static MkUIString GetLabel(MkDbGame.MkMapId mapId) {
 		switch (mapId) {
-			case MkDbGame.MkMapId.Midnight:
+			case MkDbGame.MkMapId.MidnightOld5x9:
 				return Midnight;
 		}
 		log.Error("GetLabel TODO mapId ", mapId);

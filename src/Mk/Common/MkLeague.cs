@@ -1,0 +1,3 @@
+namespace Mk.Common {
+    public enum MkLeague { Iron, Bronze, Silver, Gold, Platinum }
+}
