@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using UnityEngine;
 
 namespace Mk.Common {
 
@@ -89,9 +90,43 @@ namespace Mk.Common {
             return Math.Clamp((float)(tNow - tStart) / (tEnd - tStart), 0f, 1f);
         }
 
-        public static float RandomFloat() { return Random.Shared.NextSingle(); }
-        public static int RandomInt(int n) { return Random.Shared.Next(n); }
-        public static long RandomLong() { return Random.Shared.NextInt64(); }
+        public static bool isNaN(Vector3 v) { return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z); }
+
+        /** Degrees to turn b about the up axis so that it points along a, in (-180, 180]; positive turns z
+         * toward x (clockwise seen from above), as Quaternion.AngleAxis(angle, Vector3.up) does. */
+        public static float rotationTo(Vector2 a, Vector2 b) {
+            double d = (Math.Atan2(a.x, a.y) - Math.Atan2(b.x, b.y)) * Rad2Deg;
+            return (float)(d > 180 ? d - 360 : d <= -180 ? d + 360 : d);
+        }
+
+        /** rotationTo on the x and z of a and b. */
+        public static float rotationXZTo(Vector3 a, Vector3 b) {
+            return rotationTo(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
+        }
+
+        /** A random direction of length 1. */
+        public static Vector2 RandomDirection() {
+            double angle = 2 * Math.PI * System.Random.Shared.NextDouble();
+            return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
+        }
+
+        /** Whether the rectangles min0..max0 and min1..max1 overlap. */
+        public static bool IsOverlappingRectangle(Vector2 min0, Vector2 max0, Vector2 min1, Vector2 max1) {
+            return min0.x <= max1.x && min1.x <= max0.x && min0.y <= max1.y && min1.y <= max0.y;
+        }
+
+        /** Squared distance from p to the segment a..b; closest is set to the nearest point on it. */
+        public static float MinSqrDistanceToLineSegment(Vector2 a, Vector2 b, Vector2 p, ref Vector2 closest) {
+            Vector2 ab = b - a;
+            float lengthSqr = ab.sqrMagnitude;
+            float t = lengthSqr > 0 ? Math.Clamp(((p.x - a.x) * ab.x + (p.y - a.y) * ab.y) / lengthSqr, 0f, 1f) : 0f;
+            closest = a + ab * t;
+            return (p - closest).sqrMagnitude;
+        }
+
+        public static float RandomFloat() { return System.Random.Shared.NextSingle(); }
+        public static int RandomInt(int n) { return System.Random.Shared.Next(n); }
+        public static long RandomLong() { return System.Random.Shared.NextInt64(); }
 
         public static T PickRandom<T>(this IList<T> items) {
             return items[RandomInt(items.Count)];
