@@ -73,6 +73,7 @@ public static class PlayerLoop {
         toDestroy.Clear();
         pendingLoad = null;
         Time.Reset();
+        Resources.Reset();
         Resetting?.Invoke();
     }
 
