@@ -16,7 +16,8 @@
 //                              handler (its onClick), so "click" works on a Button too.
 //   Dispatch.Type(go, text)    types text into go's InputField one character at a time: each goes
 //                              through onValidateInput (a '\0' answer drops it), and each change
-//                              through onValueChanged; then onEndEdit with the whole text.
+//                              through onValueChanged; then onEndEdit with the whole text. An
+//                              inactive or non-interactable field takes nothing: false.
 //
 // The finger is at go's transform position (x, y): on a screen-space canvas that is the screen
 // point. pointerCurrentRaycast is the object under the finger, pointerPressRaycast the pressed
@@ -80,13 +81,15 @@ namespace UnityEngine.EventSystems {
             MoveOver(null, pointer.position);
         }
 
-        public static void Type(GameObject go, string text) {
+        public static bool Type(GameObject go, string text) {
             InputField field = go.GetComponent<InputField>();
+            if (!field.isActiveAndEnabled || !field.interactable) return false;
             foreach (char typed in text) {
                 char c = field.onValidateInput != null ? field.onValidateInput(field.text, field.text.Length, typed) : typed;
                 if (c != '\0') field.text += c;
             }
             field.onEndEdit.Invoke(field.text);
+            return true;
         }
 
         private static Vector2 Position(GameObject go) {
