@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Mk.Common;
-using Mk.Common.Gve.GveAnalytics;
+using static Mk.Common.Gve.GveAnalytics;
 
 using Mk.Common.Gamecore;
 using Mk.Common.Server;

@@ -457,7 +457,7 @@ public class GveCamera : MonoBehaviour
         private readonly Transform tmpTransform;
         private readonly float smoothingAdjust;
 
-        private float orbitAngle = 90f;     // 0f => views from -z (i.e., front=z camera of default model)
+        private float orbitAngle = 90f * MkUtil.Deg2Rad; // radians; 0f => views from -z (i.e., front=z camera of default model)
                                             // increases counter-clockwise when viewed from top.
 
         #region Constructor

@@ -154,7 +154,7 @@ public class GveDrop : MonoBehaviour {
         component.dropBall.transform.SetParent(clone.transform, false);
         component.dropBall.transform.position = position + new Vector3(0f, -1f, 0f);
         component.dropBeacon = GveEffect.CreateIndicatorInstance("DropBeacon");
-        component.dropBall.transform.SetParent(clone.transform, false);
+        component.dropBeacon.transform.SetParent(clone.transform, false);
         component.dropBeacon.transform.position = new Vector3(position.x, 0f, position.z);
         GveGame.SoundPlayCombatOrCharacterTracking("DropAppear", clone, 0f);
         

@@ -186,12 +186,10 @@ public partial class GveGame : IMkAIGameState
             }
 
             const float WorldToGridMarginX = 15, WorldToGridMarginZ = 10;
-            // Pulls the pan area inside the grid edges by 15 along X and 10 along Z at the minimum
-            // corner.
+            // Pulls the pan area inside the grid edges by 15 along X and 10 along Z at both
+            // corners.
             var worldPanMin = AStar.WorldGridMinXZ + new Vector3(WorldToGridMarginX, 0, WorldToGridMarginZ);
-            // The maximum corner subtracts the X margin from Z as well, so the Z range shrinks by
-            // 10 at the bottom and 15 at the top.
-            var worldPanMax = AStar.WorldGridMaxXZ - new Vector3(WorldToGridMarginX, 0, WorldToGridMarginX);
+            var worldPanMax = AStar.WorldGridMaxXZ - new Vector3(WorldToGridMarginX, 0, WorldToGridMarginZ);
             var unitCam = GveCamera.GveCameraPinchZoom.CreatePinchZoom(lookDirection, battleZone.UnitParent.transform, unit, worldPanMin, worldPanMax);
             unitCams.Add(unitCam);
             unit.UnitCamera = unitCam;
@@ -885,7 +883,7 @@ public partial class GveGame : IMkAIGameState
     /// </summary>
     /// <param name="tag">a unique identifier for the sound</param>
     /// <param name="trackedObject">a GameObject in the scene; the sound follows its movement</param>
-    public static void SoundPlayCombatOrCharacterTracking(String tag, GameObject trackedObject, float delay)
+    public static void SoundPlayCombatOrCharacterTracking(String tag, GameObject trackedObject, float delay = 0f)
     {
         GveGame game = GetGame();
         if (game != null && game.SoundManagerGame != null)

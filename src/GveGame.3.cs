@@ -59,7 +59,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
         gameController.OnBackHandlerAdd(OnBackFromCombat);
         settingsButton = GveUI_ImageButton.InitInstance(
             FindChild(CanvasScreenCombat.gameObject, "ButtonSettings"),
-            false, new GveUI_ImageButton.SimpleButtonHandler(delegate { Settings.Show(this, game); })
+            false, new GveUI_ImageButton.SimpleButtonHandler(delegate () { Settings.Show(this, game); })
         );
         panelOpponentInfo = FindChild(CanvasScreenCombat.gameObject, "PanelOpponentInfo");
         opponentImageLeagueIcon = FindChildComponent<Image>(panelOpponentInfo, "ImageLeagueIcon");
@@ -117,7 +117,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
         selectButtonLockIn = GveUI_TextButton.InitInstance(
             FindGameObject(CanvasScreenCombat.gameObject, "TextButtonLockIn"),
             new GveUI_ImageButton.SimpleButtonHandler(
-                delegate { onClickTeamSelectLockIn(); }
+                delegate () { onClickTeamSelectLockIn(); }
             )
         );
         PanelUnlock = GveUI_PanelUnlock.Init(
@@ -146,7 +146,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
             OnSelectUnitLeft, GameInfo
         );
         RefreshAvailableUnits();
-        GveUI_UnitButton.UnitButtonHandler handler
+        GveUI_ImageButton.ButtonHandler handler
             = new UnitTeamSelectionHandler(this);
         unitButtonsPanel = FindGameObject(CanvasScreenCombat.gameObject, "PanelUnitButtons");
         // Only the first unit button is created with forced selection, so exactly one slot starts
@@ -177,7 +177,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
         }
         StashButtonTop = GveUI_ImageButton.InitInstance(
             FindChild(CanvasScreenCombat.gameObject, "ButtonStashTop"),
-            false, new GveUI_ImageButton.SimpleButtonHandler(delegate { ShowHideStash(); })
+            false, new GveUI_ImageButton.SimpleButtonHandler(delegate () { ShowHideStash(); })
         );
         StashImageTopOpen = FindChild(CanvasScreenCombat.gameObject, "ImageStashTopOpen");
         StashImageBottomOpen = FindChild(CanvasScreenCombat.gameObject, "ImageStashBottomOpen");
@@ -191,7 +191,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
         FindGameObject(CanvasScreenCombat.gameObject, "ButtonSweepSelect");
         buttonSweepSelect = GveUI_ImageButton.InitInstance(
             sweepSelectButtonObject,
-            false, new GveUI_ImageButton.SimpleButtonHandler(delegate { OnClickSweepSelect(); })
+            false, new GveUI_ImageButton.SimpleButtonHandler(delegate () { OnClickSweepSelect(); })
         );
         buttonSweepSelect.gameObject.SetActive(false);
         sweepSelectImage = FindChild(CanvasScreenCombat.gameObject, "ImageSweepSelect");
@@ -231,7 +231,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
         
         ShowStatsPanel(GveUI_PanelCharacter.Mode.UnitSelect);
         GveCamera.GveCameraPinchZoom.InitMasterZoom(
-            orthoMaxEntry : 1.0f // meaningless for mobile app
+            zoom : 1.0f // meaningless for mobile app
         );
         dialogHint = GveUI_DialogHint.Create(dialogContext);
         // Putting the hint dialog at the network dialog's sibling index places it just beneath

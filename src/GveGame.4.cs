@@ -111,7 +111,7 @@ public partial class GveGame : IMkAIGameState
             uiArrow = GveUI_Indicator.CreateUIArrow(IndicatorParent, "TutorialArrow");
             // The arrow is created hidden. The marker helpers decide when it is shown and where it
             // points.
-            uiArrow.Init(false);
+            uiArrow.Init(false, false, 0, null);
             uiArrow.gameObject.SetActive(false);
             uiArrow.Width = 4;
             uiArrow.Length = 10;

@@ -555,7 +555,7 @@ public partial class GveGame : IMkAIGameState
         log.Debug("AdvanceCombatTutorial to " + this.tutorialCombatStep);
     }
 
-    private void TutorialSetMarker(MkVector2 gridPosition, bool showCircle)
+    private void TutorialSetMarker(MkVector2 gridPosition, bool showCircle = true)
     {
         // A NaN grid position would place the marker at an undefined world point, so it is logged
         // and no marker is set.

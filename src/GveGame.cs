@@ -542,7 +542,7 @@ public partial class GveGame : IMkAIGameState
     private static readonly ReadOnlyCollection<MkVector2> tutorialBasicEnemyPositions
         = new ReadOnlyCollection<MkVector2>(new MkVector2[]
     {
-        tutorialGridEnemy0, tutorialGridViewEnemy1, tutorialGridEnemy1, tutorialGridViewEnemy2, tutorialGridEnemy2, tutorialGridEnemy3
+        tutorialGridEnemy0, tutorialGridEnemy1, tutorialGridEnemy2, tutorialGridEnemy3
 	});
 
     private static readonly MkVector2 tutorialGridOutsideBaseTop = new MkVector2(34.5f + GveMotion.S, 5f + GveMotion.S);
@@ -615,7 +615,7 @@ public partial class GveGame : IMkAIGameState
         if (gameInfo.Slots[myClientNumber].UserId != myUserId)
             throw new ArgumentException("GveGame my slot " + gameInfo.Slots[myClientNumber] + " != myUserId " + myUserId);
 
-        AStar = GveAStar.CreateAStar(kDbgRenderMove: true && Application.isEditor, kDbgRenderCollisionHull: false);
+        AStar = GveAStar.CreateAStar(debugVisible: true && Application.isEditor, enableEditorGizmoRouting: false);
 
         dbgAStar = UnityEngine.Object.FindObjectOfType<GveAStar>();
 

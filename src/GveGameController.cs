@@ -310,7 +310,7 @@ public class GveGameController : MonoBehaviour, IMkGameController {
         }
     }
 
-    public static void SoundPlayGeneral(string tag, float delay) {
+    public static void SoundPlayGeneral(string tag, float delay = 0f) {
         QueueUnityMainThreadActionStatic(() => {
             GveGameController gc = GveGameController.GetGameController();
             if (gc != null && gc.SoundManagerGeneral != null) {

@@ -1,4 +1,4 @@
-using GveSkillTree;
+using static GveSkillTree;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -48,6 +48,22 @@ public class GveUI_Dialog : MonoBehaviour
 
         private readonly Vector3[] tmpWorldCorners = new Vector3[4];
         private readonly Vector2[] tmpScreenCorners = new Vector2[4];
+
+        /// <summary>
+        /// The corners of rt in the top canvas's local space, for a screen-space overlay canvas,
+        /// where world and screen points are the same; overlayRect spans them and
+        /// overlayBoundsRect is the canvas's own rect.
+        /// </summary>
+        public void OverlayRectTransformCornersToCanvasLocal(RectTransform rt, Vector2[] localCorners, out Rect overlayRect, out Rect overlayBoundsRect) {
+            rt.GetWorldCorners(tmpWorldCorners);
+            for (int i = 0; i < 4; i++) {
+                tmpScreenCorners[i] = tmpWorldCorners[i];
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(TopCanvasRectTransform, tmpScreenCorners[i], null, out localCorners[i]);
+            }
+            // GetWorldCorners starts at the bottom left and goes clockwise, so corner 2 is the top right.
+            overlayRect = new Rect(localCorners[0].x, localCorners[0].y, localCorners[2].x - localCorners[0].x, localCorners[2].y - localCorners[0].y);
+            overlayBoundsRect = TopCanvasRectTransform.rect;
+        }
     }
 
     public delegate void OnDialogClosed(bool isOk);

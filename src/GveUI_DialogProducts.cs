@@ -198,7 +198,7 @@ public class GveUI_DialogProducts : MonoBehaviour {
       TextName.text = Mks.GetLabel(product.ItemType).V;
       switch (product.ItemType) {
       case MkDbProduct.MkDbItemType.Boost:
-        TextDetail1.text = Mks.TimeSpanToOneUnit(product.GetExpirationDurationMs());
+        TextDetail1.text = Mks.TimeSpanToOneUnit(product.GetExpirationDurationMs(), false);
         break;
       default:
         // Only Boost has a first detail line; other item types hide TextDetail1 instead of showing

@@ -445,11 +445,10 @@ public class GveUI_Network
                 break;
         }
 
-        // The stats text is hidden whenever the icon shows; showStatsText is computed but not used
-        // here.
+        // The stats text shows with the icon, for the states that ask for it.
         if (showStatusIcon)
         {
-            networkTextStats.gameObject.SetActive(false);
+            networkTextStats.gameObject.SetActive(showStatsText);
         }
         panelNetworkStatus.SetActive(showStatusIcon);
 

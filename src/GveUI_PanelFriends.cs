@@ -175,12 +175,12 @@ public class GveUI_PanelFriends : GveUI_StartGame.MainPanel
     }
 
     private static readonly Color PresenceColorAvailable = new Color(0f / 255f, 255f / 255f, 0f / 255f);
-    private static readonly Color PresenceColorUnavailable;
-    private static readonly Color PresenceColorOffline;
-    private static readonly Color PresenceColorInGameVsAI;
-    private static readonly Color PresenceColorInGamePvP;
-    private static readonly Color IsFriendColor;
-    private static readonly Color IsFriendPendingColor;
+    private static readonly Color PresenceColorUnavailable = new Color(255f / 255f, 255f / 255f, 0f / 255f);
+    private static readonly Color PresenceColorOffline = new Color(128f / 255f, 128f / 255f, 128f / 255f);
+    private static readonly Color PresenceColorInGameVsAI = new Color(0f / 255f, 160f / 255f, 255f / 255f);
+    private static readonly Color PresenceColorInGamePvP = new Color(255f / 255f, 128f / 255f, 0f / 255f);
+    private static readonly Color IsFriendColor = Color.white;
+    private static readonly Color IsFriendPendingColor = Color.gray;
 
     /// <summary>
     /// Lists of presence and league values for debug use. NotSet is deliberately not among the
@@ -197,8 +197,8 @@ public class GveUI_PanelFriends : GveUI_StartGame.MainPanel
             MkLeague.Apprentice, MkLeague.Adept, MkLeague.Warlord
         };
 
-    private static readonly Color TabTextColorEnabled;
-    private static readonly Color TabTextColorDisabled;
+    private static readonly Color TabTextColorEnabled = Color.white;
+    private static readonly Color TabTextColorDisabled = Color.gray;
 
     /// <summary>
     /// Each mode owns a user list in modeUsers and a selection in currentModeSelection. Init fills

@@ -224,10 +224,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 		}
 
 		ImageButtonPlayCancel.IsEnabled = isEnabled;
-		// The sticky state follows the UI mode; the isStickyPressed argument is not used.
-		ImageButtonPlayCancel.IsStickyPressed =
-			playController.UIMode == GveUI_StartGame.PlayUIMode.CreateGame ||
-			playController.UIMode == GveUI_StartGame.PlayUIMode.CreateInviteGame;
+		ImageButtonPlayCancel.IsStickyPressed = isStickyPressed;
 	}
 
 	void Update()
@@ -296,7 +293,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 
 		var isQueuing = queueState == MkQueueState.Queuing || queueState == MkQueueState.MatchFound;
 		GveGameController.GetGameController().Music.SetMode(playController.PanelHome.IsEventRecentlyStarted ?
-			GveMusic.ThemeMode.Event : (isQueuing ? GveMusic.ThemeMode.Multiplayer : GveMusic.ThemeMode.Menus));
+			GveMusic.ThemeMode.InQueue : (isQueuing ? GveMusic.ThemeMode.InQueue : GveMusic.ThemeMode.Main));
 
 		// Note this is server countdown, client is animation only
 		var tMatchRemaining = MkServerQueue.QueueInfo.GetTMatchRemaining();

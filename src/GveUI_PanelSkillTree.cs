@@ -102,7 +102,7 @@ public class GveUI_PanelSkillTree : GveUI_StartGame.MainPanel {
                 if (!hasAttached && itemInventory != null && skill.SkillNumber == 63) {
                     hasAttached = true;
                 }
-                skill.SetState(hasAttached ? GveSkillTreeData.GveSkillState.Available : GveSkillTreeData.GveSkillState.Unavailable);
+                skill.SetState(hasAttached ? GveSkillTreeData.GveSkillState.Available : GveSkillTreeData.GveSkillState.Disabled);
             }
         }
         skillTreeController.UpdateGraph();

@@ -384,10 +384,10 @@ public class GveUI_QuestButton : MonoBehaviour, IPointerClickHandler
 			{
 				// incomplete quest - start game
 				playController.PanelCreateGame.StartQuestInfo = Quest;
-				// If this quest is the one already in the server queue, the queued screen opens
-				// instead of car selection.
+				// The quest panel opens, and shows the queue when this quest is the one already in
+				// the server queue.
 				bool isQueued = MkServerQueue.QueueState == MkQueueState.Queued && MkServerQueue.QueueInfo.QuestInfo == Quest;
-				playController.SetUIMode(isQueued ? GveUI_StartGame.PlayUIMode.Queued : GveUI_StartGame.PlayUIMode.SelectCarDancer);
+				playController.SetUIMode(GveUI_StartGame.PlayUIMode.StartQuest);
 			}
 		}
 	}

@@ -72,7 +72,7 @@ public class GveUI_Stash : MonoBehaviour {
         GveGameController.SoundPlayGeneral("AssignDrop");
         RectTransform ignoreFrom = (RectTransform)FindItemButton(selectedItem.GameObject).transform;
         RectTransform ignoreTo = (RectTransform)game.FindUnitButton(dstCharacter).transform;
-        game.FlareEffects[0].Play(ignoreFrom);
+        game.FlareEffects[0].Play(ignoreFrom, 0f);
         game.FlareEffects[1].Play(ignoreTo, 0.25f);
     }
 
@@ -87,7 +87,7 @@ public class GveUI_Stash : MonoBehaviour {
     }
 
     private GveUI_ItemButton CreateButton() {
-        var button = GveUI_ItemButton.CreateInstance(panelScrollContent);
+        var button = GveUI_ItemButton.CreateInstance(panelScrollContent, null);
         float w = panelScrollContent.transform.AsRectTransform().rect.width;
         // Width follows the content panel's current width; height is fixed at 128.
         button.SetButtonWidthHeight(w, 128f);

@@ -39,7 +39,7 @@ public class GveUI_UnitButton : GveUI_ImageButton
 		button.Handler = handler;
 		button.gameInfo = gameInfo;
 		var imageBackground = GveGame.GetIconImage("Characters/" + (showUnitSelectHint ? "UnselectedHint" : "UnselectedBlank"));
-		button.Init(imageBackground, true, handler);
+		button.Init(imageBackground, true, handler, null);
 
 		return button;
 	}

@@ -175,9 +175,10 @@ public class GveUI_UnitCamera : MonoBehaviour
 				Vector3.zero, 
 				Quaternion.AngleAxis(0, Vector3.up), 
 				"PanelCharacterUnit_" + character.UnityName, 
-				transform:PanelEnv.transform, 
+				parent:PanelEnv.transform, 
+				team:null,
 				layer:GveGameController.LayerPanelCharacter,
-				allowLoadFromResources: true
+				isCharacterPreview: true
 			);
 			// Adding a new character may evict the oldest cached one, and the evicted object is
 			// destroyed here.

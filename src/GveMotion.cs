@@ -1,0 +1,10 @@
+/// <summary>
+/// Constants of the motion grid.
+/// </summary>
+public static class GveMotion
+{
+    /// <summary>
+    /// Half a grid cell: a cell's corner plus S is the cell's centre, where a unit stands.
+    /// </summary>
+    public const float S = 0.5f;
+}
