@@ -386,7 +386,6 @@ public class GveUI_QuestButton : MonoBehaviour, IPointerClickHandler
 				playController.PanelCreateGame.StartQuestInfo = Quest;
 				// The quest panel opens, and shows the queue when this quest is the one already in
 				// the server queue.
-				bool isQueued = MkServerQueue.QueueState == MkQueueState.Queued && MkServerQueue.QueueInfo.QuestInfo == Quest;
 				playController.SetUIMode(GveUI_StartGame.PlayUIMode.StartQuest);
 			}
 		}
