@@ -63,8 +63,8 @@ public class GveUI_DialogHint : MonoBehaviour
         {
             return false;
         }
-        MkDbHint dbHint = MkHints.GetHint(hint.Tag);
-        if (dbHint != null && (dbHint.NShown >= hint.MaxNShows || hint.MinTNextShow(dbHint) > MkLogin.GetServerTNow()))
+        MkDbHint dbHint = MkHints.Get(hint.Tag);
+        if (dbHint.NShown >= hint.MaxNShows || hint.MinTNextShow(dbHint) > MkLogin.GetServerTNow())
         {
             return false;
         }
@@ -116,7 +116,7 @@ public class GveUI_DialogHint : MonoBehaviour
         buttonOK.gameObject.SetActive(hint.ShowOK || hint.ShowSkip);
         buttonOK.SetText(hint.ShowOK ? Mks.OK : Mks.Skip);
         tShown = MkUtil.TimeElapsedMs;
-        MkHints.SetHintShown(hint.Tag, MkLogin.GetServerTNow());
+        MkHints.Shown(hint.Tag, MkLogin.GetServerTNow());
         panelHint.SetActive(true);
     }
 

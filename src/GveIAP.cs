@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Mk.Common;
+using Mk.Common.Gve;
+using Mk.Common.Server;
+using UnityEngine;
+using UnityEngine.Purchasing;
+
+/// <summary>
+/// The platform store for real-money gold, a component of the game controller. It opens the store
+/// with the gold products of MkProductIAP and buys them: a paid purchase is credited to the player
+/// through the server and logged; the caller hears whether the gold was credited and, when the
+/// store refused, why.
+/// </summary>
+public class GveIAP : MonoBehaviour
+{
+    private static readonly MkLog log = new MkLog(typeof(GveIAP));
+
+    private StoreController store;
+
+    private void Awake()
+    {
+        store = new StoreController(MkProductIAP.AllGoldProducts.Select(x => x.ProductId));
+        foreach (MkProductIAP product in MkProductIAP.AllGoldProducts)
+        {
+            product.IsAvailableToPurchase = true;
+        }
+    }
+
+    public void Buy(MkProductIAP product, Action<string, bool, PurchaseFailureReason> onBuyGoldDone)
+    {
+        store.InitiatePurchase(product.ProductId, (productId, success, transactionId, failureReason) =>
+        {
+            if (!success)
+            {
+                log.Info("Buy ", productId, " not paid: ", failureReason);
+                onBuyGoldDone(productId, false, failureReason);
+                return;
+            }
+            MkStore.RedeemGold(product, transactionId, status =>
+            {
+                bool isCredited = status == MkServerStatus.OK;
+                if (isCredited)
+                {
+                    GveAnalytics.LogCurrencyPurchase(product, transactionId);
+                }
+                else
+                {
+                    log.Error("Buy ", productId, " paid as ", transactionId, " but not credited: ", status);
+                }
+                onBuyGoldDone(productId, isCredited, failureReason);
+            });
+        });
+    }
+}
