@@ -7,6 +7,7 @@ namespace UnityEngine {
     public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Renderer : Component {
+        public bool enabled { get; set; } = true;
         public Material[] materials { get; set; } = new Material[0];
     }
 
