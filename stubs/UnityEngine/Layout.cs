@@ -7,7 +7,7 @@
 // Name      the object's name (it may hold spaces; it ends at '[' or at the first key).
 // [ … ]     components, by type name (Outer.Inner for a nested type), from any loaded assembly, the
 //           project's own scripts included; RectTransform makes the object a UI object.
-// Keys      tag=Name  layer=N  inactive  position=x,y,z  rotation=x,y,z (Euler degrees)  scale=x,y,z
+// Keys      tag=Name  layer=N (or its name)  inactive  position=x,y,z  rotation=x,y,z (Euler degrees)  scale=x,y,z
 //           (all local to the parent). Any other key sets the field or property of that name on the
 //           first component that has one (Component.key=value names the component, e.g.
 //           BoxCollider.size=4,1,4): numbers, true/false, enum names, x,y[,z] vectors, r,g,b[,a]
@@ -83,7 +83,7 @@ internal static class Layout {
             switch (key) {
                 case "inactive": active = false; break;
                 case "tag": go.tag = value; break;
-                case "layer": go.layer = int.Parse(value, CultureInfo.InvariantCulture); break;
+                case "layer": go.layer = int.TryParse(value, out int n) ? n : LayerMask.NameToLayer(value); break;
                 case "position": go.transform.localPosition = (Vector3)Parse(value, typeof(Vector3)); break;
                 case "rotation":
                     Vector3 e = (Vector3)Parse(value, typeof(Vector3));
