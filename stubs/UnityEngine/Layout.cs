@@ -167,7 +167,7 @@ internal static class Layout {
             }
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
                 if (a != typeof(Component).Assembly && !a.GetReferencedAssemblies().Any(r => r.Name == "Stubs")) continue;
-                found = a.GetTypes().FirstOrDefault(t => typeof(Component).IsAssignableFrom(t) && (t.Name == name || t.FullName.Replace('+', '.').EndsWith("." + name)));
+                found = a.GetTypes().FirstOrDefault(t => typeof(Component).IsAssignableFrom(t) && (t.Name == name || (t.FullName.Replace('+', '.') is string full && (full == name || full.EndsWith("." + name)))));
                 if (found != null) break;
             }
         }
