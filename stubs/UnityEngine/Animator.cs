@@ -67,7 +67,7 @@ namespace UnityEngine {
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0) {
             Advance();
             float duration = normalizedTransitionDuration * Length(current);
-            if (current == null || duration <= 0) {
+            if (current == null || !(duration > 0)) { // NaN too: an infinite fraction of a state with no length
                 Play(stateName);
                 currentTime = normalizedTimeOffset * Length(current);
                 return;
