@@ -107,7 +107,7 @@ namespace UnityEngine {
 
         /** Runs the states' clocks up to now; a fade that is over leaves its state current. */
         private void Advance() {
-            float dt = (Time.time - tLastAdvance) * rate;
+            float dt = Time.time > tLastAdvance ? (Time.time - tLastAdvance) * rate : 0; // no NaN from 0 * an infinite speed
             tLastAdvance = Time.time;
             currentTime += dt;
             if (next == null) return;
