@@ -85,6 +85,15 @@ namespace Mk.Common {
             return sb.ToString();
         }
 
+        /** Sends the log history to the game server as an error report, in the background; returns the report's id. */
+        public static long UploadErrorReport(string reason) {
+            long id = MkUtil.RandomLong();
+            string suppressedText;
+            string history = GetLogHistory(Level.DEBUG | Level.INFO | Level.WARN | Level.ERROR, out suppressedText);
+            Server.MkServerHttp.Post("errorReport", new { Id = id, Reason = reason, Log = suppressedText + history }, null);
+            return id;
+        }
+
         public void Debug(params object[] parts) { Write(Level.DEBUG, false, parts); }
         public void Info(params object[] parts) { Write(Level.INFO, false, parts); }
         public void Warn(params object[] parts) { Write(Level.WARN, false, parts); }

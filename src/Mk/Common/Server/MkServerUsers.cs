@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Mk.Common.Server {
+    /** Other users: profiles, friends and blocks. */
+    public class MkServerUsers {
+        public static class MkRefreshPolicy {
+            public const int Force = 0;
+            public const int GetCachedWhenPendingOrSoon = 1;
+        }
+
+        /** Profiles of the users this user knows, kept up to date from the server */
+        public class UserService {
+            /** Tells one reader when the profiles have changed */
+            public class Monitor {
+                private long versionSeen = -1;
+
+                public UserService Service { get { return UserService.Service; } }
+
+                public bool UpdateIsDirty() {
+                    Service.RefreshIfStale();
+                    long version = Service.version;
+                    bool isDirty = version != versionSeen;
+                    versionSeen = version;
+                    return isDirty;
+                }
+            }
+
+            private const int RefreshIntervalMs = 60000;
+
+            public static UserService Service { get; } = new UserService();
+
+            private readonly Dictionary<long, MkUserProfile> profiles = new Dictionary<long, MkUserProfile>();
+            private readonly MkAtomicBool isRefreshing = new MkAtomicBool(false);
+            private long version;
+            private int tElapsedLastRefresh = int.MinValue;
+
+            public MkUserProfile GetUserProfile(long userId) {
+                lock (profiles) {
+                    MkUserProfile profile;
+                    return profiles.TryGetValue(userId, out profile) ? profile : null;
+                }
+            }
+
+            /** The known profiles of these users, in their order */
+            public List<MkUserProfile> GetUserProfiles(List<long> userIds) {
+                return userIds.Select(GetUserProfile).Where(x => x != null).ToList();
+            }
+
+            public void GetUserProfiles(List<MkUserProfile> profilesOut) {
+                lock (profiles) {
+                    profilesOut.Clear();
+                    profilesOut.AddRange(profiles.Values);
+                }
+            }
+
+            public bool IsFriend(IMkUser user) {
+                MkUserProfile profile = GetUserProfile(user.UserId);
+                return profile != null && profile.IsFriend;
+            }
+
+            /** Fetches these users' profiles; with GetCachedWhenPendingOrSoon only those not known yet. */
+            public void RequestUsers(List<long> userIds, int refreshPolicy) {
+                List<long> ids = refreshPolicy == MkRefreshPolicy.Force ? userIds : userIds.Where(x => GetUserProfile(x) == null).ToList();
+                if (ids.Count > 0) {
+                    Post("users/get", new { UserIds = ids }, null);
+                }
+            }
+
+            /** The friend gets a FriendRequest message. */
+            public void InviteFriend(IMkUser user, Action<MkServerStatus> onDone) {
+                Post("users/inviteFriend", new { user.UserId }, onDone);
+            }
+
+            /** Both become friends; the request is deleted. */
+            public void AcceptFriendRequest(MkDbMessage message, Action<MkServerStatus> onDone) {
+                MkServerMessages.Service.DeleteMessages(new List<MkDbMessage> { message });
+                Post("users/acceptFriend", new { message.MessageId, UserId = message.FromUserId }, onDone);
+            }
+
+            public void BlockUser(IMkUser user) {
+                Post("users/block", new { user.UserId }, null);
+            }
+
+            public void UnBlockUser(IMkUser user) {
+                Post("users/unblock", new { user.UserId }, null);
+            }
+
+            private void RefreshIfStale() {
+                if (MkLogin.ReadClientMe() == null || MkUtil.TimeElapsedMs - tElapsedLastRefresh < RefreshIntervalMs || isRefreshing.GetAndSet()) {
+                    return;
+                }
+                tElapsedLastRefresh = MkUtil.TimeElapsedMs;
+                Post("users/friends", null, status => isRefreshing.Clear());
+            }
+
+            /** Every users call answers with the profiles it changed. */
+            private void Post(string call, object request, Action<MkServerStatus> onDone) {
+                MkServerHttp.Post(call, request, (status, answer) => {
+                    if (status == MkServerStatus.OK) {
+                        lock (profiles) {
+                            foreach (MkUserProfile profile in answer["Profiles"].ToObject<List<MkUserProfile>>()) {
+                                profiles[profile.UserId] = profile;
+                            }
+                            version++;
+                        }
+                    }
+                    if (onDone != null) {
+                        onDone(status);
+                    }
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using GameServer;
+using Mk.Common;
+using Mk.Common.Server;
+using Xunit;
+
+/** The client's server API (MkLogin, MkStore, Mk.Common.Server) against the server stand-in on 127.0.0.1. */
+public class ServerTests {
+    /** Signs in at once as whichever account is set. */
+    private class TestAuthority : MkLoginAuthority {
+        public string Account;
+        public override void Init(bool isActive) { OnInitDone(); }
+        public override string GetAuthority() { return "T:"; }
+        public override string GetAccessToken() { return Account; }
+        public override void StartLogin(MkLogin.MkLoginOnResult onResult) { onResult(true); }
+        public override void Logout(MkLogin.MkLoginOnDone onDone) { onDone(); }
+        public override void RefreshAccessToken(MkLogin.MkLoginOnResult onResult) { onResult(true); }
+    }
+
+    private static readonly GameServerStandIn server = GameServerStandIn.Start();
+    private static readonly TestAuthority authority = new TestAuthority();
+
+    static ServerTests() {
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
+        MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { authority });
+    }
+
+    private static T Wait<T>(Action<Action<T>> call) {
+        var done = new TaskCompletionSource<T>();
+        call(done.SetResult);
+        Assert.True(done.Task.Wait(10000), "no answer");
+        return done.Task.Result;
+    }
+
+    private static void WaitFor(Func<bool> condition) {
+        for (int i = 0; i < 500 && !condition(); i++) {
+            Thread.Sleep(20);
+        }
+        Assert.True(condition());
+    }
+
+    /** Signs in as a new account and gives it a screen name. */
+    private static IMkUser SignIn(string name = null) {
+        authority.Account = Guid.NewGuid().ToString();
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
+        if (name != null) {
+            Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name, done)));
+        }
+        return MkLogin.ReadClientMe();
+    }
+
+    private static string NewName() {
+        return "Tester" + MkUtil.RandomInt(1000000);
+    }
+
+    [Fact]
+    public void SigningInMakesANewUserWhoChoosesAScreenName() {
+        IMkUser alice = SignIn();
+        Assert.True(alice.IsUserIdSet);
+        Assert.Null(alice.Name);
+        Assert.NotEqual(0, MkLogin.GetServerTNow());
+        Assert.Equal(MkServerStatus.ErrorUnavailable, Wait<MkServerStatus>(done => MkLogin.SetScreenName("x!", done)));
+        string name = NewName();
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name, done)));
+        Assert.Equal(name, MkLogin.ReadClientMe().Name);
+        // Another user can't take it.
+        IMkUser bob = SignIn();
+        Assert.NotEqual(alice.UserId, bob.UserId);
+        Assert.Equal(MkServerStatus.ErrorUnavailable, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name.ToUpperInvariant(), done)));
+    }
+
+    [Fact]
+    public void ScreenNamesFollowTheRules() {
+        Assert.True(MkUser.IsValidScreenName("Ann Lee_2"));
+        Assert.False(MkUser.IsValidScreenName("Al"));
+        Assert.False(MkUser.IsValidScreenName("Sixteen chars xx"));
+        Assert.False(MkUser.IsValidScreenName("Ann  Lee"));
+        Assert.False(MkUser.IsValidScreenName("Ann "));
+        Assert.True(MkUser.IsValidIgnoreMinLengthScreenName("Ann "));
+        Assert.False(MkUser.IsValidIgnoreMinLengthScreenName(" Ann"));
+        Assert.True(MkLogin.IsRandomName(MkLogin.GetRandomName()));
+        Assert.True(MkUser.IsValidScreenName(MkLogin.GetRandomName()));
+    }
+
+    [Fact]
+    public void BuyingWithGoldPaysAndOwnsUnlessGoldIsShort() {
+        IMkUser me = SignIn(NewName());
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkStore.UpdateStoreProducts(false, done)));
+        Assert.True(MkStore.IsProductSnapshotValidNow());
+        int gold = me.NGold;
+        MkDbProduct boost = MkStore.FindProduct("Boost.1Day", MkStore.GetProductSnapshot());
+        MkDbProduct.Price price = boost.GetPrice(MkLogin.GetServerTNow());
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkStore.BuyProduct(boost, price, true, (status, id) => done(status))));
+        Assert.Equal(gold - price.Gold, MkLogin.ReadClientMe().NGold);
+        Assert.NotNull(MkStore.FindItemInventory(boost.ProductId, MkStore.GetItemInventorySnapshot()));
+
+        MkDbProduct hero = MkStore.FindProduct("Hero.Alien1", MkStore.GetProductSnapshot());
+        Assert.True(hero.Gold > MkLogin.ReadClientMe().NGold);
+        Assert.Equal(MkServerStatus.ErrorUnavailable,
+            Wait<MkServerStatus>(done => MkStore.BuyProduct(hero, hero.GetPrice(MkLogin.GetServerTNow()), true, (status, id) => done(status))));
+        Assert.Equal(gold - price.Gold, MkLogin.ReadClientMe().NGold);
+        Assert.Null(MkStore.FindItemInventory(hero.ProductId, MkStore.GetItemInventorySnapshot()));
+    }
+
+    [Fact]
+    public void AnAIGameStartsAtOnceAndAnAutoMatchWaitsUntilCancelled() {
+        IMkUser me = SignIn(NewName());
+        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
+        MkDbGame game = MkServerQueue.GetReadyGame();
+        Assert.True(game.IsAI && game.GameId != 0);
+        Assert.Equal(0, game.FindSlotNumber(me));
+        MkServerQueue.CancelQueue();
+        Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
+
+        MkDbGame request = MkDbGame.Create2PAutoMatchQueueRequest(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.GameFlagNoBots,
+            MkDbGame.MkGameFlags.ModeMask, me, -1, MkDbGame.MkGameRegion.Europe);
+        Assert.True(MkServerQueue.JoinQueue(request));
+        Assert.False(MkServerQueue.JoinQueue(request));
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.Queuing);
+        Thread.Sleep(1100);
+        MkServerQueue.UnityHeartbeat();
+        Thread.Sleep(300);
+        Assert.Equal(MkQueueState.Queuing, MkServerQueue.QueueState);
+        Assert.True(MkServerQueue.QueueInfo.TQueueJoined > 0);
+        MkServerQueue.CancelQueue();
+        Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
+        Assert.Null(MkServerQueue.QueueInfo.GameInfo);
+    }
+
+    [Fact]
+    public void AQuestIsCompletedThenClaimedOnce() {
+        SignIn(NewName());
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Sync(false, done)));
+        Assert.True(MkServerQuests.GetQuests().SyncInfo.IsVersionSet);
+        MkDbQuest quest = MkServerQuests.GetQuests().Quests.First(x => x.QuestAction == MkDbQuestAction.GiveHint);
+        Assert.Equal(MkServerStatus.ErrorUnavailable, Wait<MkServerStatus>(done => MkServerQuests.ClaimReward(quest, done)));
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkServerQuests.CompleteQuest(quest, done)));
+        quest = MkServerQuests.GetQuests().Quests.First(x => x.QuestId == quest.QuestId);
+        Assert.True(quest.IsCompleted && !quest.IsClaimed);
+        int bp = MkLogin.ReadClientMe().NSilver;
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkServerQuests.ClaimReward(quest, done)));
+        Assert.Equal(bp + quest.Awards.Sum(x => x.Quantity), MkLogin.ReadClientMe().NSilver);
+        Assert.True(MkServerQuests.GetQuests().Quests.First(x => x.QuestId == quest.QuestId).IsClaimed);
+        Assert.Equal(MkServerStatus.ErrorUnavailable, Wait<MkServerStatus>(done => MkServerQuests.ClaimReward(quest, done)));
+    }
+
+    [Fact]
+    public void AFriendInviteArrivesAsAMessageAndAcceptingMakesBothFriends() {
+        string bobName = NewName();
+        IMkUser bob = SignIn(bobName);
+        string bobAccount = authority.Account;
+        IMkUser alice = SignIn(NewName());
+        string aliceAccount = authority.Account;
+        MkUser found = Wait<List<MkUser>>(done => MkLogin.FindUsers(bobName, done)).Single();
+        Assert.Equal(bob.UserId, found.UserId);
+        var users = MkServerUsers.UserService.Service;
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => users.InviteFriend(found, done)));
+        Assert.True(users.GetUserProfile(bob.UserId).IsFriendPending);
+
+        authority.Account = bobAccount;
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
+        var messages = MkServerMessages.Service;
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => messages.SyncToServer(true, false, done)));
+        MkDbMessage request = messages.GetServerMessagesWhereKnownType().Single(x => x.FromUserId == alice.UserId);
+        Assert.Equal(MkDbMessage.MkMessageType.FriendRequest, request.MessageType);
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => users.AcceptFriendRequest(request, done)));
+        Assert.True(users.IsFriend(alice));
+        Assert.DoesNotContain(request, messages.GetServerMessagesWhereKnownType());
+        // A second accept of the same request is refused.
+        Assert.Equal(MkServerStatus.ErrorUnavailable, Wait<MkServerStatus>(done => users.AcceptFriendRequest(request, done)));
+
+        authority.Account = aliceAccount;
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
+        users.RequestUsers(new List<long> { bob.UserId }, MkServerUsers.MkRefreshPolicy.Force);
+        WaitFor(() => users.GetUserProfile(bob.UserId).IsFriend);
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => messages.SyncToServer(true, false, done)));
+        Assert.Contains(messages.GetServerMessagesWhereKnownType(), x => x.MessageType == MkDbMessage.MkMessageType.FriendAccepted && x.FromUserId == bob.UserId);
+    }
+
+    [Fact]
+    public void EveryUnlockCodeIsRefused() {
+        server.UnlockCodeRequired = true;
+        try {
+            Assert.True(SignIn().IsUnlockCodeRequired());
+            MkLogin.SetBetaUnlockCode("beta");
+            Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
+            Assert.True(MkLogin.ReadClientMe().IsUnlockCodeRequired());
+        } finally {
+            server.UnlockCodeRequired = false;
+        }
+    }
+}
