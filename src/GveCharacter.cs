@@ -1115,7 +1115,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
         #region visibility
         // Only own-team units render translucent when invisible. How enemy invisibility is shown
         // is left to IsRendered and fog-of-war.
-        bool newIsTranslucent = IsThisTeam && StatSnapshot.IsConditionSet(MkSpecialConditionFlags.IsInvisible);
+        bool newIsTranslucent = IsThisTeam && StatSnapshot.IsConditionSet(MkSpecialConditionFlags.Invisible);
         SetTranslucent(newIsTranslucent);
         if(newIsTranslucent) {
             // No weapons while invisible

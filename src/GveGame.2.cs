@@ -450,15 +450,15 @@ public partial class GveGame : IMkAIGameState
         bool isDetector = action.IsDetector && attackerObj != null && attackerObj.IsThisTeam;
         switch (action.MotionType)
         {
-            case MkEffectMotionType.AreaInstant:
-            case MkEffectMotionType.UnitFollow:
+            case MkEffectMotionType.Blast:
+            case MkEffectMotionType.Link:
                 GveEffect.StartTrackedEffectInstance(action.TTrigger, action.EffectTag, isEnemyInvisible, isObserver, isDetector,
                     action.MotionType, action.Radius, action.DurationMs, action.InstanceId,
                     attackerObj, followObj, GveUtil.Vector3NaN, GveUtil.Vector3NaN, GveUtil.Vector3NaN);
                 break;
-            case MkEffectMotionType.Parabola:
-            case MkEffectMotionType.LinearOneWay:
-            case MkEffectMotionType.LinearReverseOnHit:
+            case MkEffectMotionType.Arc:
+            case MkEffectMotionType.Beam:
+            case MkEffectMotionType.Track:
                 // Need terrain Y positions, these do not include height
                 var startPositionWorld = AStar.GridToWorldNoCheck(action.StartPosition);
                 // The end position is not placed on the terrain, only the start.
@@ -478,7 +478,7 @@ public partial class GveGame : IMkAIGameState
                     action.MotionType, action.Radius, action.DurationMs, action.InstanceId,
                     attackerObj, followObj, startPositionWorld, endPositionWorld, velocity);
                 break;
-            case MkEffectMotionType.Polygons:
+            case MkEffectMotionType.ShapeRoute:
                 var startPositionsWorld = new List<Vector3>(action.Positions.Count);
                 foreach (var grid in action.Positions)
                 {
@@ -516,7 +516,7 @@ public partial class GveGame : IMkAIGameState
 
             // Compute its position in world space
             Vector3 position;
-            if (dropState.State == MkDropCarryState.ReturningNotCarried)
+            if (dropState.State == MkDropCarryState.Returned)
             {
                 position = unitCarrying.Team.DropReturnLocation.Position.toVector3;
             }

@@ -153,7 +153,7 @@ public class GveUI_Indicator : MonoBehaviour
         // Hidden when the followed unit is not rendered, or is untargetable or invisible
         var hiddenByFOW = IsHiddenByUntargetableInvisibleFOW &&
                           (!UnitToFollow.IsRendered || UnitToFollow.StatSnapshot.IsConditionSet(
-                              MkSpecialConditionFlags.UNTARGETABLE | MkSpecialConditionFlags.INVISIBILITY));
+                              MkSpecialConditionFlags.UNTARGETABLE | MkSpecialConditionFlags.Invisible));
 
         // Only a change of state toggles children, so per-frame calls cost nothing.
         SetEnableRendering(!hiddenByFOW);

@@ -244,9 +244,9 @@ public class GveUI_Targeting
 		{
 		default: log.Error("TODO Update TargetType ", attack.TargetType); break;
 
-		case MkAttackTargetType.Blast       : 
-		case MkAttackTargetType.BlastPos    : 
-		case MkAttackTargetType.StimStartPos: 
+		case MkAttackTargetType.Area       : 
+		case MkAttackTargetType.AreaInitialize    : 
+		case MkAttackTargetType.DirectionLine: 
 			uiBlast.SetRadius(attackRadiusBlast);
 			// For blast types the circle follows and is centred on the attacker instead of a touch
 			// point.
@@ -254,10 +254,10 @@ public class GveUI_Targeting
 			uiBlast.gameObject.SetActive(true);
 			ShowHint(Mks.TargetingHintTapGroundToTrigger);
 			break;
-		case MkAttackTargetType.TeamBlast     : 
-		case MkAttackTargetType.TeamStimBlast : 
+		case MkAttackTargetType.Flock     : 
+		case MkAttackTargetType.DirectionCone : 
 			ShowAttackerRange(attackRange);
-			targets = attack.TargetType == MkAttackTargetType.TeamBlast ? game.thisTeamUnits : game.enemyTeamUnits;
+			targets = attack.TargetType == MkAttackTargetType.Flock ? game.thisTeamUnits : game.enemyTeamUnits;
 			drawInner = false;
 			ShowHint(Mks.TargetingHintTapGroundToTrigger);
 			break;
@@ -275,13 +275,13 @@ public class GveUI_Targeting
 			break;
 
 		case MkAttackTargetType.SingleEnemy  :
-		case MkAttackTargetType.StimTargeted :
+		case MkAttackTargetType.SingleEnemyNonFlying :
 			ShowAttackerRange(attackRange);
 			targets = game.enemyTeamUnits;
 			ShowHint(Mks.TargetingHintEnemy);
 			break;
 
-		case MkAttackTargetType.SingleTeam :
+		case MkAttackTargetType.Self :
 			ShowAttackerRange(attackRange);
 			targets = game.thisTeamUnits;
 			foreach (var b in unitButtons)
@@ -293,7 +293,7 @@ public class GveUI_Targeting
 			break;
 
 		case MkAttackTargetType.Direction:
-		case MkAttackTargetType.LineOfSight:
+		case MkAttackTargetType.Beam:
 			ShowAttackerRange(attackRange);
 			uiArrow.gameObject.SetActive(true);
 			uiArrow.SetUnitToFollow(attacker);

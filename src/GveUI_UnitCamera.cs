@@ -195,8 +195,8 @@ public class GveUI_UnitCamera : MonoBehaviour
     {
 		if (currentRenderUnit != null)
 		{
-			currentRenderUnit.SetMountedWeapon(MkMountPoint.Right, stats.WeaponMountPointRight);
-			currentRenderUnit.SetMountedWeapon(MkMountPoint.Left, stats.WeaponMountPointLeft);
+			currentRenderUnit.SetMountedWeapon(MkMountPoint.RightHand, stats.WeaponMountPointRight);
+			currentRenderUnit.SetMountedWeapon(MkMountPoint.LeftHand, stats.WeaponMountPointLeft);
 		}
     }
 

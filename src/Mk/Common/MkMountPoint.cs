@@ -1,0 +1,6 @@
+namespace Mk.Common {
+    public enum MkMountPoint {
+        RightHand,
+        LeftHand,
+    }
+}

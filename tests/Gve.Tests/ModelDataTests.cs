@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using Gve;
+using Mk.Common;
+using Mk.Common.Gamecore;
+
+public class ModelDataTests {
+    /** A 10x10 grid (2 world units a node) with a wall at column 5, rows 0-8 (and row 9 too when closed). */
+    private static MkAStar CreateWalledGrid(bool closed) {
+        MkAStar aStar = new MkAStar(new Vector3(0, 0, 0), new Vector3(20, 0, 20), 2);
+        int wall = aStar.CreatePermanentObstructionMask(0);
+        for (int y = 0; y < (closed ? 10 : 9); y++) {
+            aStar.SetObstructions(5, y, wall);
+        }
+        return aStar;
+    }
+
+    private static MkAStarPath FindPath(MkAStar aStar, int x0, int y0, int x1, int y1) {
+        MkAStarPath path = new MkAStarPath(aStar);
+        aStar.PathToGoal(new MkAStarPoint(x0, y0), new MkAStarPoint(x1, y1), MkAStar.ComputeH_Euclidian, 1, 0, false, path, int.MaxValue);
+        return path;
+    }
+
+    [Fact]
+    public void MoveFollowsAStarAroundObstruction() {
+        MkAStar aStar = CreateWalledGrid(false);
+        MkAStarPath path = FindPath(aStar, 1, 2, 8, 2);
+        Assert.True(path.IsGoalReached);
+        Assert.Equal(new MkAStarPoint(1, 2), path.Path[0]);
+        Assert.Equal(new MkAStarPoint(8, 2), path.Path.Last());
+        Assert.Contains(new MkAStarPoint(5, 9), path.Path);
+
+        MkMovePathLinear line = new MkMovePathLinear();
+        line.Create(path.Path.Select(aStar.GetPointCenter).ToArray());
+        MkAnimationQueue queue = new MkAnimationQueue(aStar, new MkAStarUnitPosition(aStar.GetPointCenter(path.Path[0]), new MkVector2(1, 0)));
+        MkAnimationMoveLinear move = new MkAnimationMoveLinear(queue, 1000, queue.ComputePosition(1000), 4, 0, line.EndDistance, line, 60);
+        for (long t = move.TStart; t <= move.TEnd; t += 50) {
+            MkAStarPoint node = aStar.GetGridPoint(queue.ComputePosition(t).Grid);
+            Assert.False(aStar.IsObstructed(node.X, node.Y, true), "moved through " + node);
+        }
+        Assert.Equal(aStar.GetPointCenter(new MkAStarPoint(8, 2)), queue.ComputePosition(move.TEnd + 5000).Grid);
+        Assert.Equal(line.EndDistance / 4, move.Duration, 3);
+    }
+
+    [Fact]
+    public void PathToUnreachableGoalEndsNearestIt() {
+        MkAStar aStar = CreateWalledGrid(true);
+        MkAStarPath path = FindPath(aStar, 1, 2, 8, 2);
+        Assert.False(path.IsGoalReached);
+        Assert.Equal(new MkAStarPoint(4, 2), path.Path.Last());
+        Assert.Equal(10, aStar.FindAllObstructedNodes(MkAStar.PermanentObstructionMasks).Count);
+    }
+
+    [Fact]
+    public void GridCoordinatesAndOffGridPoints() {
+        MkAStar aStar = CreateWalledGrid(false);
+        Assert.Equal(new MkVector2(2.5f, 1), aStar.WorldToGrid(new Vector3(5, 0, 2)));
+        Assert.Throws<ArgumentException>(() => aStar.WorldToGrid(new Vector3(-1, 0, 2)));
+        Assert.Equal(new MkVector2(0, 1), aStar.WorldToGrid(new Vector3(-1, 0, 2), false));
+        Assert.Equal(new Vector3(20, 0, 4), aStar.GridToWorld(new MkVector2(12, 2)));
+    }
+
+    [Fact]
+    public void AttackSnapshotGivesLoadedData() {
+        JObject cataclysm = JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "attacks.json")))
+            .Cast<JObject>().Single(x => (string)x["unityName"] == "Cataclysm_Orc");
+        MkCharacter orc = GveDb.FindCharacter("Orc");
+        MkUnitSnapshot snapshot = MkUnitSnapshot.Create(orc, new MkSkill[0]);
+        MkAbilitySnapshot ability = snapshot.Abilities[snapshot.FindAbilityIndex("Cataclysm_Orc")];
+        Assert.Equal((float)cataclysm["damage"], ability.AttackDamageInstant);
+        Assert.Equal((float)cataclysm["range"], ability.Range);
+        Assert.Equal((float)cataclysm["radius"], ability.Radius);
+        Assert.Equal(MkAttackTargetType.Position, ability.Attack.TargetType);
+        Assert.Equal(orc.GetStat(MkStatKey.HpBase), snapshot.MaxHp);
+        Assert.Equal(3, orc.Abilities.Count);
+        Assert.All(GveDb.BaseCharacters, x => Assert.Equal(4, x.GetAllAttacks().Distinct().Count()));
+    }
+
+    [Fact]
+    public void EquippedItemUpgradesSnapshot() {
+        MkUnitSnapshot warlock = MkUnitSnapshot.Create(GveDb.FindCharacter("Warlock"), new MkSkill[0]);
+        int i = warlock.FindAbilityIndex("FireStrike_Warlock");
+        float damage = warlock.Abilities[i].AttackDamageInstant;
+        warlock.Abilities[i].TCooldownDoneMs = 5000;
+        warlock.Hp -= 100;
+        int maxHp = warlock.MaxHp;
+
+        warlock.Equip(GveDb.FindItem("RingSpellDamage1"));
+        Assert.Equal(damage * 1.1f, warlock.Abilities[i].AttackDamageInstant, 3);
+        Assert.Equal(5000, warlock.Abilities[i].TCooldownDoneMs);
+
+        warlock.Equip(GveDb.FindItem("RingHealth2"));
+        Assert.Equal((int)Math.Round(maxHp * 1.2f), warlock.MaxHp);
+        Assert.Equal(warlock.MaxHp - 100, warlock.Hp);
+
+        MkUnitSnapshot copy = new MkUnitSnapshot();
+        copy.Set(warlock);
+        Assert.Equal(warlock.Abilities[i].AttackDamageInstant, copy.Abilities[i].AttackDamageInstant);
+        Assert.NotSame(warlock.Abilities[i], copy.Abilities[i]);
+    }
+
+    [Fact]
+    public void SkillsAndStatKinds() {
+        MkSkill first = MkSkill.GetBaseSkill(63);
+        Assert.Equal(MkSkill.GetProductId(63), first.UnityName);
+        Assert.True(first.GetStat(MkStatKey.HpBaseBonus) > 0);
+        Assert.Equal(0.02f, MkSkill.GetBaseSkill(1).GetStat(MkStatKey.SpellDamageBonus), 3);
+        Assert.Equal(MkStatCategory.Defense, MkStatKeyInfo.Get(MkStatKey.Armor).Category);
+        Assert.False(MkStatKeyInfo.Get(MkStatKey.Armor).IsPercent);
+        Assert.Equal(MkStatCategory.Speed, MkStatKeyInfo.Get(MkStatKey.MoveSpeedBonus).Category);
+        Assert.True(MkStatKeyInfo.Get(MkStatKey.MoveSpeedBonus).IsPercent);
+        Assert.Equal(MkStatCategory.Cooldown, MkStatKeyInfo.Get(MkStatKey.BuffCooldownBonus).Category);
+    }
+
+    [Fact]
+    public void AnimationQueueAndClipEvents() {
+        MkAStarUnitPosition start = new MkAStarUnitPosition(new MkVector2(2, 2), new MkVector2(1, 0));
+        MkAnimationQueue queue = new MkAnimationQueue(null, start);
+        MkAttack smash = GveDb.FindAttack("DarkSmash_DarkKnight");
+        MkAnimationBatchMotion attack = new MkAnimationBatchMotion(queue, 1000, start, smash.AttackMotion, 0.25f, 2,
+            new MkAStarUnitPosition(new MkVector2(2, 5), MkVector2.zero), 0);
+        Assert.Same(start, queue.ComputePosition(999));
+        Assert.Equal(new MkVector2(0, 1), queue.ComputePosition(1500).Forward);
+        Assert.Equal(smash.AttackMotion.Duration / 2, attack.Duration, 3);
+        new MkAnimationIdle(queue, 1200, queue.ComputePosition(1200), "Idle", 1, 0.25f, 0.25f, 1);
+        Assert.IsType<MkAnimationIdle>(queue.Find(1500));
+
+        MkClipEventFactory.Clip(smash.AttackMotion.Name, MkClipEventFactory.Whip(12), MkClipEventFactory.Hit(18));
+        List<MkClipEvent> events = new List<MkClipEvent>();
+        smash.AttackMotion.FindAllEvents(0, 0.5f / smash.AttackMotion.Duration, events);
+        Assert.Equal(new[] { MkClipEvent.ClipEventType.Whip }, events.Select(x => x.EventType));
+        smash.AttackMotion.FindAllEvents(0.5f / smash.AttackMotion.Duration, 1, events);
+        Assert.Equal(new[] { MkClipEvent.ClipEventType.Hit }, events.Select(x => x.EventType));
+    }
+}
