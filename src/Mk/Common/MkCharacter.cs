@@ -20,7 +20,8 @@ namespace Mk.Common {
         [JsonProperty("Attack")] private string attackName;
         [JsonProperty("Abilities")] private string[] abilityNames = new string[0];
 
-        public MkId Id { get; private set; }
+        /** Set by GveDb when it loads the character. */
+        public MkId Id { get; internal set; }
         public MkWeapon WeaponRight { get; private set; }
         public MkWeapon WeaponLeft { get; private set; }
         public MkAttack Attack { get; private set; }
@@ -28,7 +29,6 @@ namespace Mk.Common {
 
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context) {
-            Id = new MkId();
             WeaponRight = weaponRightName != null ? new MkWeapon(weaponRightName) : null;
             WeaponLeft = weaponLeftName != null ? new MkWeapon(weaponLeftName) : null;
             Attack = GveDb.FindAttackOrThrow(attackName);

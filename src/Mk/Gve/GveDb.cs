@@ -33,6 +33,9 @@ namespace Gve {
             }
             items = Load<MkSkill>("items.json").AsReadOnly();
             baseCharacters = Load<MkCharacter>("characters.json").AsReadOnly();
+            for (int i = 0; i < baseCharacters.Count; i++) {
+                baseCharacters[i].Id = new MkId(i + 1);
+            }
             log.Info("InitBaseItems ", baseCharacters.Count, " characters, ", attacks.Count, " attacks, ", skills.Count, " skills, ", items.Count, " items");
         }
 
