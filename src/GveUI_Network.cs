@@ -174,15 +174,15 @@ public class GveUI_Network
                 {
                     isPeerPaused = true;
                 }
-                if (r.ClientState == MkClientState.Quit) // isPeerGone
+                if (r.ClientState == MkClientState.Leaving) // isPeerGone
                 {
                     isPeerGone = true;
                 }
-                if (r.ClientState == MkClientState.Victory)
+                if (r.ClientState == MkClientState.InBattleComplete)
                 {
                     isPeerVictory = true;
                 }
-                if (r.ClientState == MkClientState.Defeat)
+                if (r.ClientState == MkClientState.InBattleFailed)
                 {
                     isPeerDefeat = true;
                 }
@@ -445,11 +445,10 @@ public class GveUI_Network
                 break;
         }
 
-        // The stats text is hidden whenever the icon shows; showStatsText is computed but not used
-        // here.
+        // The stats text shows with the icon, for the states that ask for it.
         if (showStatusIcon)
         {
-            networkTextStats.gameObject.SetActive(false);
+            networkTextStats.gameObject.SetActive(showStatsText);
         }
         panelNetworkStatus.SetActive(showStatusIcon);
 

@@ -224,10 +224,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 		}
 
 		ImageButtonPlayCancel.IsEnabled = isEnabled;
-		// The sticky state follows the UI mode; the isStickyPressed argument is not used.
-		ImageButtonPlayCancel.IsStickyPressed =
-			playController.UIMode == GveUI_StartGame.PlayUIMode.CreateGame ||
-			playController.UIMode == GveUI_StartGame.PlayUIMode.CreateInviteGame;
+		ImageButtonPlayCancel.IsStickyPressed = isStickyPressed;
 	}
 
 	void Update()
@@ -296,7 +293,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 
 		var isQueuing = queueState == MkQueueState.Queuing || queueState == MkQueueState.MatchFound;
 		GveGameController.GetGameController().Music.SetMode(playController.PanelHome.IsEventRecentlyStarted ?
-			GveMusic.ThemeMode.Event : (isQueuing ? GveMusic.ThemeMode.Multiplayer : GveMusic.ThemeMode.Menus));
+			GveMusic.ThemeMode.InQueue : (isQueuing ? GveMusic.ThemeMode.InQueue : GveMusic.ThemeMode.Main));
 
 		// Note this is server countdown, client is animation only
 		var tMatchRemaining = MkServerQueue.QueueInfo.GetTMatchRemaining();
@@ -685,15 +682,15 @@ public class GveUI_PanelQueue : MonoBehaviour
 		// A value of -1 units per player is shown as "any".
 		var details = new StringBuilder(Mks.NHeroes_1S.Format(gameInfo.NUnitsPerPlayer == -1 ? 
 			Mks.Any.V : GveUI.IntToUI(gameInfo.NUnitsPerPlayer)));
-		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.NoBots))
+		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.GameFlagNoBots))
 		{
 			details.Append(", " + Mks.NoBots.V);
 		}
-		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.OnlyBots))
+		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.GameFlagOnlyBots))
 		{
 			details.Append(", " + Mks.OnlyBots.V);
 		}
-		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.InviteSlot))
+		if (gameInfo.IsFlagSet(MkDbGame.MkGameFlags.GameFlagFriend))
 		{
 			var userId = gameInfo.GetInviteSlotUserId();
 			// A user id of 0 or an unknown profile leaves out the invited friend.
