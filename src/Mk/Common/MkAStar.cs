@@ -36,7 +36,7 @@ namespace Mk.Common {
         public int Height { get; private set; }
         /** Grid units per node. */
         public int GridUnitSize { get { return 1; } }
-        public MkVector2 ScaleGridToUnits { get { return new MkVector2(1, 1); } }
+        public float ScaleGridToUnits { get { return 1; } }
         /** The horizontal plane the grid lies in. */
         public Plane WorldPlane { get; private set; }
 
