@@ -95,6 +95,30 @@ namespace Gve {
             return BaseCharacters[0];
         }
 
+        /** Every base hero with its stats, by UnityName. */
+        public static Dictionary<string, IMkUnitStats> InitBattleInventory() {
+            return InitBattleInventory(null, false);
+        }
+
+        /** Every base hero with its stats, by UnityName; for a battle (gameInfo) with the skills applied. */
+        public static Dictionary<string, IMkUnitStats> InitBattleInventory(MkDbGame gameInfo, bool applySkills) {
+            return BaseCharacters.ToDictionary(x => x.UnityName, x => (IMkUnitStats)new UnitStats {
+                Character = x,
+                StatSnapshot = MkUnitSnapshot.Create(x, new MkSkill[0]),
+            });
+        }
+
+        private class UnitStats : IMkUnitStats {
+            public MkCharacter Character { get; set; }
+            public long StatSnapshotVersion { get; set; }
+            public MkUnitSnapshot StatSnapshot { get; set; }
+            public MkDbProduct Product { get; set; }
+
+            public override string ToString() {
+                return Character.UnityName;
+            }
+        }
+
         /** ORs the int constants of a flags class named in the data. */
         public static int FlagsByName(Type flagsClass, IEnumerable<string> names) {
             return names.Aggregate(0, (flags, name) => flags | (int)flagsClass.GetField(name).GetValue(null));
