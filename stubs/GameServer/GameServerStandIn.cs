@@ -86,7 +86,7 @@ namespace GameServer {
             products = rules["Products"].ToObject<List<MkDbProduct>>();
             JToken skills = rules["Skills"];
             for (int n = (int)skills["First"]; n <= (int)skills["Last"]; n++) {
-                products.Add(new MkDbProduct { ProductId = "Skill" + n, ItemType = MkDbProduct.MkDbItemType.Skill,
+                products.Add(new MkDbProduct { ProductId = MkSkill.GetProductId(n), ItemType = MkDbProduct.MkDbItemType.Skill,
                     Gold = (int)skills["Gold"], Silver = (int)skills["Silver"] });
             }
             quests = JsonConvert.DeserializeObject<List<MkDbQuest>>(File.ReadAllText(Path.Combine(data, "quests.json")));
