@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Mk.Common;
-using Mk.Common.ThreeD;
 
 public class GveCamera : MonoBehaviour
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using Mk.Common;
 using Mk.Common.Gamecore;
-using Mk.Common.GveInterface.Data;
 using Mk.Common.Json;
 using Mk.Common.Util;
 using Mk.Common.Gve;

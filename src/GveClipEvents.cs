@@ -1,3 +1,4 @@
+using Mk.Common;
 using UnityEngine;
 using StateType = GveCombatState.StateType;
 

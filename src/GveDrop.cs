@@ -4,7 +4,6 @@ using Mk.Common;
 using Mk.Common.GveInterface;
 using Mk.Common.Gamecore;
 using Mk.Common.Json;
-using Mk.Common.ThreeD;
 using UnityEngine;
 using ActionDropState = Mk.Common.GveInterface.MkGameAction2Drops.ActionDropState;
 

@@ -10,7 +10,6 @@ using Mk.Common;
 using MUMU = Mk.Common.MkUtil;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
-using Mk.Common.Mp;
 using Mk.Common.Server;
 
 using static Mk.Common.Gve.GveUtil;

@@ -7,21 +7,7 @@ using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.Json;
 using Mk.Common.Server;
-using Mk.Common.AI;
-using Mk.Common.Ai.BFS;
-using Mk.Common.Ai.Chaser;
-using Mk.Common.Ai.MCTS;
-using Mk.Common.Ai.MinMax;
-using Mk.Common.Exceptions;
-using Mk.Common.Replay;
-using Mk.Common.Stats;
-using Mk.Common.ThreeD;
-using Mk.Common.Achievements;
-using Mk.Server.Common;
-using Mk.Common.ShopBasic;
-using Mk.Stores;
 
-using Mkove;
 
 // Other Game Engine classes
 using System.Linq;

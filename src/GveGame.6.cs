@@ -210,7 +210,7 @@ public partial class GveGame : IMkAIGameState
     private void UIDoPan()
     {
         Vector2 mousePosition = MousePosition2D;
-        panCamera.AdjustPan((mousePosition - priorMousePositionPan) / Screen.height);
+        panCamera.AdjustPan((mousePosition - priorMousePositionPan) * (1f / Screen.height));
         priorMousePositionPan = mousePosition;
         UIAddMouseVelocitySample();
     }
@@ -224,8 +224,9 @@ public partial class GveGame : IMkAIGameState
         UIAddMouseVelocitySample();
         Vector2 velocity = mouseVelocitySample.GetVelocity(MkUtil.TimeElapsedMs, VelocitySampleMinDurationMs, VelocitySamplePreferredDurationMs);
         float minVelocity = MinFlingThresholdInches * GetScreenDPI() * 1000f / VelocitySamplePreferredDurationMs;
-        panDeltaVelocity = velocity.magnitude >= minVelocity ? velocity : Vector2.zero;
-        return panDeltaVelocity != Vector2.zero;
+        bool isFling = velocity.magnitude >= minVelocity;
+        panDeltaVelocity = isFling ? velocity : Vector2.zero;
+        return isFling;
     }
 
     private void UIGoToFling()
@@ -248,7 +249,7 @@ public partial class GveGame : IMkAIGameState
         long tNow = MkUtil.TimeElapsedMs;
         float dt = (tNow - tPriorPositionPanFling) * 0.001f;
         tPriorPositionPanFling = tNow;
-        bool clipped = panCamera.AdjustPan(panDeltaVelocity * dt / Screen.height);
+        bool clipped = panCamera.AdjustPan(panDeltaVelocity * (dt / Screen.height));
         float speed = panDeltaVelocity.magnitude;
         float newSpeed = Mathf.Max(speed - FlingDecelerationInches * GetScreenDPI() * dt, 0);
         panDeltaVelocity = newSpeed > 0 ? panDeltaVelocity * (newSpeed / speed) : Vector2.zero;
@@ -273,13 +274,14 @@ public partial class GveGame : IMkAIGameState
     #region Two fingers: select rectangle or pinch zoom
 
     /// <summary>
-    /// Two fingers span a rectangle that selects this team's units in it, or, without
-    /// MultiTouchUnitSweepSelect, pinch the zoom.
+    /// With a second finger down, the pointer spans a rectangle, from where it went down to where
+    /// it is, that selects this team's units in it; or, without MultiTouchUnitSweepSelect, its
+    /// distance from where it went down sets the zoom.
     /// </summary>
     private void UIStartTouchSelectRect()
     {
-        sweepRectTouch0 = Input.GetTouch(0).position;
-        sweepRectTouch1 = Input.GetTouch(1).position;
+        sweepRectTouch0 = startMouseDownPosition;
+        sweepRectTouch1 = MousePosition2D;
         if (MultiTouchUnitSweepSelect)
         {
             sweepSelectImage.SetActive(true);
@@ -295,16 +297,15 @@ public partial class GveGame : IMkAIGameState
 
     private void UIDoSelectRect()
     {
-        sweepRectTouch0 = Input.GetTouch(0).position;
-        sweepRectTouch1 = Input.GetTouch(1).position;
+        sweepRectTouch1 = MousePosition2D;
     }
 
     /// <summary>
-    /// Spreading the fingers by a screen height zooms all the way in.
+    /// Moving away from the press by a screen height zooms all the way in.
     /// </summary>
     private void UIDoPinchZoom()
     {
-        float separation = (Input.GetTouch(1).position - Input.GetTouch(0).position).magnitude;
+        float separation = (MousePosition2D - startMouseDownPosition).magnitude;
         GveCamera.GveCameraPinchZoom.SetMasterZoom(Mathf.Clamp01(startPinchZoomZoom - (separation - startPinchZoomSeparation) / Screen.height));
     }
 

@@ -4,7 +4,6 @@ using Mk.Common.Gamecore;
 using Mk.Common.GveInterface;
 using Mk.Common.Json;
 using Mk.Common.Gve;
-using Mk.Common.Mp;
 using Mk.Common.Server;
 using Mk.Common.Util;
 using System;

@@ -7,7 +7,6 @@ using UnityEngine;
 using Facebook.Unity;
 using Mk.Common;
 using Mk.Common.Json;
-using Mk.Common.Mp;
 using Mk.Common.Util;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using Mk.Common;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
-using Mk.Common.Mp;
 using Mk.Common.Server;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using Mk.Common;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.Json;
-using Mk.Common.MkMath;
 using Mk.Common.Server;
 using System;
 using System.Collections.Generic;

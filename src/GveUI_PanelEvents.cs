@@ -267,9 +267,7 @@ public class GveUI_PanelEvents : MonoBehaviour
         var questQueue = MkServerQueue.QueueInfo.QuestInfo;
         // if quest to match with mystery guest, on button display 'Searching'
         bool isQueued = (stateQueue == MkQueueState.Queuing);
-        // Both enums are cast to int, so the match depends on the numeric value of
-        // DynamicMatching_9 lining up with the queue's QuestType.
-        bool isQuestMatch = isQueued && questQueue != null && (int)questQueue.QuestType == (int)EGveType.DynamicMatching_9;
+        bool isQuestMatch = isQueued && questQueue != null && questQueue.QuestType == MkDbQuestType.EventMeetup;
         if (isQueued) {
           TextButtonPlay.IsEnabled = false;
           TextButtonPlay.SetText(isQuestMatch ? Mks.Searching : Mks.PlayNow);

@@ -1,4 +1,3 @@
-using Gve.Mobile.Tactics;
 using Mk.Common;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
@@ -8,7 +7,6 @@ using System;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
-using Mk.Common.Gamecore.Contracts;    
 
 public class GveUI_Settings : MonoBehaviour
 {

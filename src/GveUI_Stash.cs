@@ -5,7 +5,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Mk.Common;
-using Mk.Common.Api;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.Json;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using Mk.Common;
-using Mk.Common.Csd;
 using Mk.Common.Gve;
 using Mk.Common.Util;
 
