@@ -393,7 +393,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
         // selection cannot change while waiting for the other clients.
         unitChooser.SetDisabledUnits(availableUnits); // no more changes
         selectButtonLockIn.IsEnabled = false;
-        game.SendClientGameState(Mk.Common.Gamecore.MkGame.MkGameState.TeamSelect);
+        game.SendClientGameState(Mk.Common.Gamecore.MkGame.MkGameState.TeamAssignmentDone);
     }
 
     /// <summary>
