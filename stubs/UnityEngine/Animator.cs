@@ -67,7 +67,7 @@ namespace UnityEngine {
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0) {
             Advance();
             float duration = normalizedTransitionDuration * Length(current);
-            if (current == null || duration <= 0) {
+            if (current == null || !(duration > 0)) { // NaN too: an infinite fraction of a state with no length
                 Play(stateName);
                 currentTime = normalizedTimeOffset * Length(current);
                 return;
@@ -107,7 +107,7 @@ namespace UnityEngine {
 
         /** Runs the states' clocks up to now; a fade that is over leaves its state current. */
         private void Advance() {
-            float dt = (Time.time - tLastAdvance) * rate;
+            float dt = Time.time > tLastAdvance ? (Time.time - tLastAdvance) * rate : 0; // no NaN from 0 * an infinite speed
             tLastAdvance = Time.time;
             currentTime += dt;
             if (next == null) return;
