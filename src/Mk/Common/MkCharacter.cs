@@ -8,8 +8,7 @@ using Gve;
 namespace Mk.Common {
     /** A hero as Data/characters.json gives it: its base stats, weapons, basic attack and three abilities. */
     [JsonObject(MemberSerialization.OptIn)]
-    public class MkCharacter {
-        [JsonProperty] public string UnityName { get; private set; }
+    public class MkCharacter : MkGameObject {
         [JsonProperty] public bool IsFemale { get; private set; }
         [JsonProperty] public MkCharacterDifficulty Difficulty { get; private set; }
         /** How far the hero sees, in world units. */
@@ -20,8 +19,6 @@ namespace Mk.Common {
         [JsonProperty("Attack")] private string attackName;
         [JsonProperty("Abilities")] private string[] abilityNames = new string[0];
 
-        /** Set by GveDb when it loads the character. */
-        public MkId Id { get; internal set; }
         public MkWeapon WeaponRight { get; private set; }
         public MkWeapon WeaponLeft { get; private set; }
         public MkAttack Attack { get; private set; }

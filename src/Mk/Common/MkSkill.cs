@@ -9,8 +9,7 @@ namespace Mk.Common {
      * numbers them) or an item made from an orb (Data/items.json, one grade per MkDropType).
      */
     [JsonObject(MemberSerialization.OptIn)]
-    public class MkSkill {
-        [JsonProperty] public string UnityName { get; private set; }
+    public class MkSkill : MkGameObject {
         [JsonProperty] public int SkillNumber { get; private set; }
         [JsonProperty] public MkItemSkillCategory Category { get; private set; }
         /** The orb grade an item comes from. */
