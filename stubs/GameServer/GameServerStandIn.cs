@@ -87,7 +87,8 @@ namespace GameServer {
             JToken skills = rules["Skills"];
             for (int n = (int)skills["First"]; n <= (int)skills["Last"]; n++) {
                 products.Add(new MkDbProduct { ProductId = MkSkill.GetProductId(n), ItemType = MkDbProduct.MkDbItemType.Skill,
-                    Gold = (int)skills["Gold"], Silver = (int)skills["Silver"] });
+                    Gold = (int)skills["Gold"], Silver = (int)skills["Silver"],
+                    Inventory = { new MkDbProduct.InventoryItem { Id = new MkDbProduct.ItemId { SkillNumber = n } } } });
             }
             quests = JsonConvert.DeserializeObject<List<MkDbQuest>>(File.ReadAllText(Path.Combine(data, "quests.json")));
             events = JArray.Parse(File.ReadAllText(Path.Combine(data, "events.json")));
@@ -567,6 +568,11 @@ namespace GameServer {
             int state = (int)req["MatchState"];
             bool isVictory = state == MkMatchState.AwardPending || state == MkMatchState.AwardComplete;
             if (slot.MatchState < MkMatchState.AwardComplete && state >= slot.MatchState) {
+                if (slot.MatchState < MkMatchState.AwardPending && state >= MkMatchState.AwardPending) { // the game is over
+                    me.Record.IsFirstAutoMatchWon |= isVictory && game.IsMatched;
+                    Progress(me, q => q.QuestId == game.QuestId || q.QuestType.ToString().StartsWith("Play")
+                        || (isVictory && (q.QuestType.ToString().StartsWith("Win") || q.QuestType == MkDbQuestType.TutorialWin1Game)));
+                }
                 slot.MatchState = state;
                 me.Record.Presence = state >= MkMatchState.AwardPending ? MkUserPresence.Available : game.IsAI ? MkUserPresence.InGameVsAI : MkUserPresence.InGamePvP;
                 if (state == MkMatchState.AwardPending || state == MkMatchState.AwardNoneCompletePending) {
@@ -574,9 +580,6 @@ namespace GameServer {
                 } else if (state >= MkMatchState.AwardComplete) {
                     Earn(me, slot.AwardTotalEarned);
                     me.TFirstWinReady = slot.AwardFirstWin > 0 ? TNow + FirstWinIntervalMs : me.TFirstWinReady;
-                    me.Record.IsFirstAutoMatchWon |= isVictory && game.IsMatched;
-                    Progress(me, q => q.QuestId == game.QuestId || q.QuestType.ToString().StartsWith("Play")
-                        || (isVictory && (q.QuestType.ToString().StartsWith("Win") || q.QuestType == MkDbQuestType.TutorialWin1Game)));
                 }
             }
             MkDbGame mine = JsonConvert.DeserializeObject<MkDbGame>(JsonConvert.SerializeObject(game));

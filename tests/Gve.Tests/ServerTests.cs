@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
 using Mk.Common;
+using Mk.Common.Json;
 using Mk.Common.Server;
 using Xunit;
 
@@ -130,6 +131,27 @@ public class ServerTests {
         MkServerQueue.CancelQueue();
         Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
         Assert.Null(MkServerQueue.QueueInfo.GameInfo);
+    }
+
+    [Fact]
+    public void AGameWonPaysItsAwardOnceAndCountsForQuests() {
+        IMkUser me = SignIn(NewName());
+        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
+        MkDbGame game = MkServerQueue.GetReadyGame();
+        MkServerQueue.CancelQueue();
+        int bp = me.NSilver;
+        var (status, pending) = Wait<(MkServerStatus, MkDbGame)>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, (s, g) => done((s, g))));
+        Assert.Equal(MkServerStatus.OK, status);
+        Assert.Equal(MkMatchState.AwardPending, pending.SelfMatchState);
+        int earned = pending.Slots[0].AwardTotalEarned;
+        Assert.True(earned > 0);
+        Assert.Equal(bp, MkLogin.ReadClientMe().NSilver);
+        Assert.True(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1Game).IsCompleted);
+        for (int i = 0; i < 2; i++) {
+            Wait<MkServerStatus>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardComplete, (s, g) => done(s)));
+            Assert.Equal(bp + earned, MkLogin.ReadClientMe().NSilver);
+        }
     }
 
     [Fact]

@@ -1,10 +1,7 @@
-using Mk.Common.Server;
-
 namespace Mk.Common {
     /** The client's game controller as the server API calls it back. */
     public interface IMkGameController {
-        void QueueUnityMainThreadAction(MkLogin.MkUnityQueuedAction action);
+        /** All sign-in authorities have initialised. */
         void StartFirstLogin();
-        void ShowServerError(MkServerStatus errorStatus);
     }
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Gve;
 using Newtonsoft.Json;
 
 namespace Mk.Common {
@@ -25,6 +27,22 @@ namespace Mk.Common {
             }
         }
 
+        /** One thing buying the product gives (JSON) */
+        public class InventoryItem {
+            public ItemId Id { get; set; }
+        }
+
+        /** A skill by number or a hero by name, as the game data has them (JSON) */
+        public class ItemId {
+            public int SkillNumber { get; set; }
+            public string UnityName { get; set; }
+
+            [JsonIgnore]
+            public MkGameObject GameObject {
+                get { return SkillNumber != 0 ? (MkGameObject)GveDb.FindSkill(SkillNumber) : GveDb.FindCharacter(UnityName); }
+            }
+        }
+
         public string ProductId { get; set; }
         public MkDbItemType ItemType { get; set; }
         public int Gold { get; set; }
@@ -35,9 +53,15 @@ namespace Mk.Common {
         /** How long an item bought lasts, 0 for ever */
         public long ExpirationDurationMs { get; set; }
         public bool Hidden { get; set; }
+        public List<InventoryItem> Inventory { get; set; } = new List<InventoryItem>();
 
         public bool IsHidden() {
             return Hidden;
+        }
+
+        /** The hero a Character product gives */
+        public MkCharacter GetBaseCharacter() {
+            return Inventory.Select(x => x.Id.GameObject).OfType<MkCharacter>().FirstOrDefault();
         }
 
         public long GetExpirationDurationMs() {

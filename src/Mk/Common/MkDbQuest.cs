@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Gve;
 using Newtonsoft.Json;
 
 namespace Mk.Common {
@@ -90,6 +91,11 @@ namespace Mk.Common {
         public int GetExtrasAsInt(int defaultValue) {
             int value;
             return Extras.Count > 0 && int.TryParse(Extras[0], out value) ? value : defaultValue;
+        }
+
+        /** The extras name heroes */
+        public IEnumerable<string> GetExtrasAsCharacterUINames() {
+            return Extras.Select(x => GveDb.FindCharacter(x)).Where(x => x != null).Select(x => x.UIName);
         }
 
         public string GetExtrasAsURL(string defaultURL) {
