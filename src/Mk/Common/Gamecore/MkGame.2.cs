@@ -210,10 +210,14 @@ namespace Mk.Common.Gamecore {
                 return;
             }
             MkAStarUnitPosition position = unit.Position(t);
+            if (unit.Animation is MkAnimationBatchMotion && t >= unit.Animation.TEnd) {
+                Stop(unit, t);
+            }
             switch (unit.Order) {
                 case Order.Move:
                 case Order.DropMove:
-                    if (t >= unit.Animation.TEnd) {
+                    if (t >= unit.Animation.TEnd && (unit.Order == Order.Move || !drops.Any(x => x.Number == unit.DropNumber && x.Carrier == null
+                            && x.State != MkDropCarryState.Returned && (x.Grid - position.Grid).magnitude <= PickupRange))) {
                         unit.Order = Order.Idle;
                         Stop(unit, t);
                     }
@@ -347,7 +351,7 @@ namespace Mk.Common.Gamecore {
                 IsInvisibleToEnemy = unit.Snapshot.IsConditionSet(MkSpecialConditionFlags.Invisible),
                 Radius = ability.Radius, DurationMs = (int)(tHit - t + ability.AttackDuration * 1000),
                 StartPosition = position.Grid, EndPosition = IsDirection(attack.TargetType) ? position.Grid + ability.Range * GridPerWorld * direction : goal,
-                Velocity = attack.ProjectileSpeed * GridPerWorld * direction, Positions = new List<MkVector2> { position.Grid, goal }
+                Velocity = attack.ProjectileSpeed * direction, Positions = new List<MkVector2> { position.Grid, goal }
             };
             turnActions.Add(effect);
             events.Add(tHit, () => {
@@ -390,6 +394,7 @@ namespace Mk.Common.Gamecore {
                     SetConditions(victim, attack.Condition, true);
                     if ((attack.Condition & MkSpecialConditionFlags.Stunned) != 0) {
                         victim.TBusyUntil = t;
+                        victim.Order = Order.Idle;
                         Stop(victim, t);
                         FumbleDrops(victim, t);
                     }
@@ -415,7 +420,8 @@ namespace Mk.Common.Gamecore {
                 return;
             }
             float resist = victim.Snapshot.GetStat(attack.IsMagic ? MkStatKey.MagicResist : MkStatKey.Armor);
-            int damage = DbgOneHitKill ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist));
+            bool isOneHit = victim.Team == ClientNumber ? DbgOneHitSuicide : DbgOneHitKill;
+            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist));
             string sole;
             int minHp = soleLethalAbility.TryGetValue(victim.Team, out sole) && sole.Length > 0 && sole != attack.UnityName ? 1 : 0;
             victim.Snapshot.Hp = Math.Max(minHp, victim.Snapshot.Hp - damage);
@@ -425,12 +431,15 @@ namespace Mk.Common.Gamecore {
             }
         }
 
-        /** Dead heroes come back home after a time that grows with each death of their team. */
+        /** Dead heroes come back home after a time that grows with each death of their team; the tutorial's enemies stay dead. */
         private void Kill(Unit unit, long t) {
             FumbleDrops(unit, t);
             unit.Snapshot.IsOnMap = false;
             unit.Order = Order.Idle;
             Stop(unit, t);
+            if (GameInfo.IsTutorial && unit.Team != ClientNumber) {
+                return;
+            }
             long tRespawn = t + RespawnBaseMs + RespawnPerKillMs * deaths[unit.Team]++;
             unit.Snapshot.TModeEnd = tRespawn;
             events.Add(tRespawn, () => {

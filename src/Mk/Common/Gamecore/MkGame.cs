@@ -242,6 +242,9 @@ namespace Mk.Common.Gamecore {
 
         public void Destroy() {
             lockStep.Stop();
+            foreach (Unit unit in units) {
+                MkGameObject.Forget(unit.Id);
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Mk.Common.GveInterface {
         public int DurationMs { get; set; }
         public MkVector2 StartPosition { get; set; }
         public MkVector2 EndPosition { get; set; }
-        /** Grid units per second. */
+        /** World units per second. */
         public MkVector2 Velocity { get; set; }
         public List<MkVector2> Positions { get; set; }
     }
