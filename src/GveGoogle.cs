@@ -1,7 +1,6 @@
 using System;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
 using Mk.Common;
 using Mk.Common.Server;
 using Photon;
