@@ -120,7 +120,7 @@ public class RoomInfo {
 public class Room : RoomInfo {
     public string name { get; private set; }
     public int playerCount { get; private set; }
-    public int maxPlayers { get; set; }
+    public int maxPlayers { get; private set; }
     private readonly bool isOpen;
     private readonly bool isVisible;
 
