@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using Mk.Common;
 using Mk.Common.Gamecore;
-using Mk.Common.GveInterface.Data;
 using Mk.Common.Json;
 using Mk.Common.Util;
 using Mk.Common.Gve;
@@ -1115,7 +1114,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
         #region visibility
         // Only own-team units render translucent when invisible. How enemy invisibility is shown
         // is left to IsRendered and fog-of-war.
-        bool newIsTranslucent = IsThisTeam && StatSnapshot.IsConditionSet(MkSpecialConditionFlags.IsInvisible);
+        bool newIsTranslucent = IsThisTeam && StatSnapshot.IsConditionSet(MkSpecialConditionFlags.Invisible);
         SetTranslucent(newIsTranslucent);
         if(newIsTranslucent) {
             // No weapons while invisible

@@ -4,7 +4,6 @@ using Mk.Common;
 using Mk.Common.GveInterface;
 using Mk.Common.Gamecore;
 using Mk.Common.Json;
-using Mk.Common.ThreeD;
 using UnityEngine;
 using ActionDropState = Mk.Common.GveInterface.MkGameAction2Drops.ActionDropState;
 
@@ -154,7 +153,7 @@ public class GveDrop : MonoBehaviour {
         component.dropBall.transform.SetParent(clone.transform, false);
         component.dropBall.transform.position = position + new Vector3(0f, -1f, 0f);
         component.dropBeacon = GveEffect.CreateIndicatorInstance("DropBeacon");
-        component.dropBall.transform.SetParent(clone.transform, false);
+        component.dropBeacon.transform.SetParent(clone.transform, false);
         component.dropBeacon.transform.position = new Vector3(position.x, 0f, position.z);
         GveGame.SoundPlayCombatOrCharacterTracking("DropAppear", clone, 0f);
         

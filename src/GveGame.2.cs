@@ -5,9 +5,7 @@ using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.GveInterface;
 using Mk.Common.Json;
-using Mk.Common.Mp;
 using Mk.Common.Server;
-using Mk.Common.ThreeD;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -186,12 +184,10 @@ public partial class GveGame : IMkAIGameState
             }
 
             const float WorldToGridMarginX = 15, WorldToGridMarginZ = 10;
-            // Pulls the pan area inside the grid edges by 15 along X and 10 along Z at the minimum
-            // corner.
+            // Pulls the pan area inside the grid edges by 15 along X and 10 along Z at both
+            // corners.
             var worldPanMin = AStar.WorldGridMinXZ + new Vector3(WorldToGridMarginX, 0, WorldToGridMarginZ);
-            // The maximum corner subtracts the X margin from Z as well, so the Z range shrinks by
-            // 10 at the bottom and 15 at the top.
-            var worldPanMax = AStar.WorldGridMaxXZ - new Vector3(WorldToGridMarginX, 0, WorldToGridMarginX);
+            var worldPanMax = AStar.WorldGridMaxXZ - new Vector3(WorldToGridMarginX, 0, WorldToGridMarginZ);
             var unitCam = GveCamera.GveCameraPinchZoom.CreatePinchZoom(lookDirection, battleZone.UnitParent.transform, unit, worldPanMin, worldPanMax);
             unitCams.Add(unitCam);
             unit.UnitCamera = unitCam;
@@ -450,15 +446,15 @@ public partial class GveGame : IMkAIGameState
         bool isDetector = action.IsDetector && attackerObj != null && attackerObj.IsThisTeam;
         switch (action.MotionType)
         {
-            case MkEffectMotionType.AreaInstant:
-            case MkEffectMotionType.UnitFollow:
+            case MkEffectMotionType.Blast:
+            case MkEffectMotionType.Link:
                 GveEffect.StartTrackedEffectInstance(action.TTrigger, action.EffectTag, isEnemyInvisible, isObserver, isDetector,
                     action.MotionType, action.Radius, action.DurationMs, action.InstanceId,
                     attackerObj, followObj, GveUtil.Vector3NaN, GveUtil.Vector3NaN, GveUtil.Vector3NaN);
                 break;
-            case MkEffectMotionType.Parabola:
-            case MkEffectMotionType.LinearOneWay:
-            case MkEffectMotionType.LinearReverseOnHit:
+            case MkEffectMotionType.Arc:
+            case MkEffectMotionType.Beam:
+            case MkEffectMotionType.Track:
                 // Need terrain Y positions, these do not include height
                 var startPositionWorld = AStar.GridToWorldNoCheck(action.StartPosition);
                 // The end position is not placed on the terrain, only the start.
@@ -478,7 +474,7 @@ public partial class GveGame : IMkAIGameState
                     action.MotionType, action.Radius, action.DurationMs, action.InstanceId,
                     attackerObj, followObj, startPositionWorld, endPositionWorld, velocity);
                 break;
-            case MkEffectMotionType.Polygons:
+            case MkEffectMotionType.ShapeRoute:
                 var startPositionsWorld = new List<Vector3>(action.Positions.Count);
                 foreach (var grid in action.Positions)
                 {
@@ -516,7 +512,7 @@ public partial class GveGame : IMkAIGameState
 
             // Compute its position in world space
             Vector3 position;
-            if (dropState.State == MkDropCarryState.ReturningNotCarried)
+            if (dropState.State == MkDropCarryState.Returned)
             {
                 position = unitCarrying.Team.DropReturnLocation.Position.toVector3;
             }
@@ -581,7 +577,7 @@ public partial class GveGame : IMkAIGameState
         {
             // Tutorial games that are not tutorial quests count as the second tutorial in the
             // funnel.
-            bool isTutorialQuest = GameInfo.QuestType == MkDbQuestType.Tutorial;
+            bool isTutorialQuest = GameInfo.QuestType == MkDbQuestType.TutorialBasic;
             GveAnalytics.LogFunnel(
                 myVictory ?
                     isTutorialQuest ? GveAnalytics.FunnelEvents.Tutorial1BattleWin : GveAnalytics.FunnelEvents.Tutorial2BattleWin :
@@ -885,7 +881,7 @@ public partial class GveGame : IMkAIGameState
     /// </summary>
     /// <param name="tag">a unique identifier for the sound</param>
     /// <param name="trackedObject">a GameObject in the scene; the sound follows its movement</param>
-    public static void SoundPlayCombatOrCharacterTracking(String tag, GameObject trackedObject, float delay)
+    public static void SoundPlayCombatOrCharacterTracking(String tag, GameObject trackedObject, float delay = 0f)
     {
         GveGame game = GetGame();
         if (game != null && game.SoundManagerGame != null)

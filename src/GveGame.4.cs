@@ -7,21 +7,7 @@ using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.Json;
 using Mk.Common.Server;
-using Mk.Common.AI;
-using Mk.Common.Ai.BFS;
-using Mk.Common.Ai.Chaser;
-using Mk.Common.Ai.MCTS;
-using Mk.Common.Ai.MinMax;
-using Mk.Common.Exceptions;
-using Mk.Common.Replay;
-using Mk.Common.Stats;
-using Mk.Common.ThreeD;
-using Mk.Common.Achievements;
-using Mk.Server.Common;
-using Mk.Common.ShopBasic;
-using Mk.Stores;
 
-using Mkove;
 
 // Other Game Engine classes
 using System.Linq;
@@ -111,7 +97,7 @@ public partial class GveGame : IMkAIGameState
             uiArrow = GveUI_Indicator.CreateUIArrow(IndicatorParent, "TutorialArrow");
             // The arrow is created hidden. The marker helpers decide when it is shown and where it
             // points.
-            uiArrow.Init(false);
+            uiArrow.Init(false, false, 0, null);
             uiArrow.gameObject.SetActive(false);
             uiArrow.Width = 4;
             uiArrow.Length = 10;
@@ -120,7 +106,7 @@ public partial class GveGame : IMkAIGameState
 
         // The assisted tutorial logs no team-select funnel event. It still logs its own combat
         // start below.
-        bool isAssistedTutorial = GameInfo.QuestType == MkDbQuestType.TutorialWithH_Z1_First;
+        bool isAssistedTutorial = GameInfo.QuestType == MkDbQuestType.TutorialAbilities;
 
         if (!isThisClientTeamSelectDone)
         {
@@ -168,10 +154,10 @@ public partial class GveGame : IMkAIGameState
                     long tElapsedInThisStep = tRender - tutorialTStartCombatStep;
                     switch (GameInfo.QuestType)
                     {
-                        case MkDbQuestType.TutorialWithID_B_Bob:
+                        case MkDbQuestType.TutorialBasic:
                             UpdateTutorialBasicCombat(tElapsedInThisStep, firstUpdateForThisStep, tRender);
                             break;
-                        case MkDbQuestType.TutorialWithH_Z1_First:
+                        case MkDbQuestType.TutorialAbilities:
                             UpdateTutorialAbilitiesCombat(tElapsedInThisStep, firstUpdateForThisStep, tRender);
                             break;
                         default:

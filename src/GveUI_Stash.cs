@@ -5,7 +5,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Mk.Common;
-using Mk.Common.Api;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.Json;
@@ -72,7 +71,7 @@ public class GveUI_Stash : MonoBehaviour {
         GveGameController.SoundPlayGeneral("AssignDrop");
         RectTransform ignoreFrom = (RectTransform)FindItemButton(selectedItem.GameObject).transform;
         RectTransform ignoreTo = (RectTransform)game.FindUnitButton(dstCharacter).transform;
-        game.FlareEffects[0].Play(ignoreFrom);
+        game.FlareEffects[0].Play(ignoreFrom, 0f);
         game.FlareEffects[1].Play(ignoreTo, 0.25f);
     }
 
@@ -87,7 +86,7 @@ public class GveUI_Stash : MonoBehaviour {
     }
 
     private GveUI_ItemButton CreateButton() {
-        var button = GveUI_ItemButton.CreateInstance(panelScrollContent);
+        var button = GveUI_ItemButton.CreateInstance(panelScrollContent, null);
         float w = panelScrollContent.transform.AsRectTransform().rect.width;
         // Width follows the content panel's current width; height is fixed at 128.
         button.SetButtonWidthHeight(w, 128f);
