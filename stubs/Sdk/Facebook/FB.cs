@@ -47,6 +47,10 @@ namespace Facebook.Unity {
     }
 
     public sealed class FB {
+        static FB() {
+            UnityEngine.PlayerLoop.Resetting += () => { IsInitialized = false; LogOut(); };
+        }
+
         public static bool IsInitialized { get; private set; }
 
         public static bool IsLoggedIn {

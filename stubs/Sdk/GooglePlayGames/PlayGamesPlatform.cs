@@ -33,6 +33,10 @@ namespace GooglePlayGames {
 
         public ILocalUser localUser { get; private set; }
 
+        static PlayGamesPlatform() {
+            PlayerLoop.Resetting += () => { instance = null; Social.Active = null; };
+        }
+
         private PlayGamesPlatform() {
             localUser = new LocalUser(this);
         }

@@ -22,9 +22,20 @@ public static class PhotonNetwork {
     private static readonly Queue<KeyValuePair<byte, object>> events = new Queue<KeyValuePair<byte, object>>();
 
     static PhotonNetwork() {
-        var handler = new GameObject("PhotonMono");
-        Object.DontDestroyOnLoad(handler);
-        PhotonHandler.SP = handler.AddComponent<PhotonHandler>();
+        PlayerLoop.Resetting += () => {
+            Disconnect();
+            PhotonHandler.BestRegionCodeCurrently = PhotonHandler.BestRegionCodeInPreferences = CloudRegionCode.none;
+        };
+    }
+
+    /** Connecting starts the client's handler, which runs from then on (also after a reset destroyed it). */
+    internal static void Connect(ClientState state) {
+        if (PhotonHandler.SP == null) {
+            var handler = new GameObject("PhotonMono");
+            Object.DontDestroyOnLoad(handler);
+            PhotonHandler.SP = handler.AddComponent<PhotonHandler>();
+        }
+        connectionStateDetailed = state;
     }
 
     public static bool autoJoinLobby { get; set; } = true;
@@ -48,7 +59,7 @@ public static class PhotonNetwork {
     }
 
     public static bool ConnectToRegion(CloudRegionCode region, string gameVersion) {
-        connectionStateDetailed = autoJoinLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster;
+        Connect(autoJoinLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster);
         return true;
     }
 
@@ -98,7 +109,7 @@ public class NetworkingPeer {
     public List<Region> AvailableRegions { get; private set; }
 
     public bool ConnectToNameServer() {
-        PhotonNetwork.connectionStateDetailed = ClientState.ConnectedToNameServer;
+        PhotonNetwork.Connect(ClientState.ConnectedToNameServer);
         return true;
     }
 

@@ -16,8 +16,12 @@ namespace UnityEngine.Purchasing {
     public delegate void PurchaseResult(string productId, bool success, string transactionId, PurchaseFailureReason failureReason);
 
     public class StoreController {
-        /** Set only by a test's own call: purchases of known products are then paid. */
+        /** Set only by a test's own call: purchases of known products are then paid. PlayerLoop.Reset clears it. */
         public static bool TestPurchasesSucceed { get; set; }
+
+        static StoreController() {
+            PlayerLoop.Resetting += () => TestPurchasesSucceed = false;
+        }
 
         private readonly HashSet<string> productIds;
 
