@@ -54,6 +54,12 @@ public class ServerTests {
         return MkLogin.ReadClientMe();
     }
 
+    private static MkDbGame StartAIGame(IMkUser me) {
+        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
+        return MkServerQueue.GetReadyGame();
+    }
+
     private static string NewName() {
         return "Tester" + MkUtil.RandomInt(1000000);
     }
@@ -110,9 +116,7 @@ public class ServerTests {
     [Fact]
     public void AnAIGameStartsAtOnceAndAnAutoMatchWaitsUntilCancelled() {
         IMkUser me = SignIn(NewName());
-        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
-        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
-        MkDbGame game = MkServerQueue.GetReadyGame();
+        MkDbGame game = StartAIGame(me);
         Assert.True(game.IsAI && game.GameId != 0);
         Assert.Equal(0, game.FindSlotNumber(me));
         MkServerQueue.CancelQueue();
@@ -136,9 +140,7 @@ public class ServerTests {
     [Fact]
     public void AGameWonPaysItsAwardOnceAndCountsForQuests() {
         IMkUser me = SignIn(NewName());
-        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
-        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
-        MkDbGame game = MkServerQueue.GetReadyGame();
+        MkDbGame game = StartAIGame(me);
         MkServerQueue.CancelQueue();
         int bp = me.NSilver;
         var (status, pending) = Wait<(MkServerStatus, MkDbGame)>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, (s, g) => done((s, g))));
