@@ -29,7 +29,7 @@ namespace UnityEngine.Purchasing {
             this.productIds = new HashSet<string>(productIds);
         }
 
-        /** Answers at once: an unknown product is unavailable; any other is declined, unpaid. */
+        /** Answers at once: an unknown product is unavailable; a known one is declined, unpaid, unless TestPurchasesSucceed is set. */
         public void InitiatePurchase(string productId, PurchaseResult onResult) {
             if (!productIds.Contains(productId)) {
                 onResult(productId, false, null, PurchaseFailureReason.ProductUnavailable);
