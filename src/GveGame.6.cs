@@ -172,7 +172,8 @@ public partial class GveGame : IMkAIGameState
     }
 
     /// <summary>
-    /// The current view as a manual camera, the one being panned if it is still current.
+    /// A manual camera cloned from the current camera, or from a unit's camera when the current
+    /// one is not a pinch-zoom camera (the all-units camera, a fixed one).
     /// </summary>
     private GveCamera.GveCameraPinchZoom CloneCurrentCamera()
     {
