@@ -232,7 +232,7 @@ namespace Mk.Common.Gamecore {
                     break;
                 case Order.Ability:
                     MkAbilitySnapshot ability = unit.Snapshot.Abilities[unit.AbilityIndex];
-                    if (t < ability.TCooldownDoneMs) {
+                    if (t < ability.TCooldownDoneMs || (unit.Target != null && (!unit.Target.IsAlive || !IsVisibleTo(unit.Target, unit.Team)))) {
                         unit.Order = Order.Idle;
                     } else if (IsSelfCast(ability.Attack) || unit.Target == unit) {
                         Cast(unit, ability, unit, position.Grid, t);
@@ -360,29 +360,50 @@ namespace Mk.Common.Gamecore {
             });
         }
 
-        /** The units the attack hits where it lands. */
+        /** The units the attack hits where it lands, and what it does to them and to the caster. */
         private void Land(Unit unit, MkAbilitySnapshot ability, Unit target, MkVector2 goal, MkVector2 start, MkVector2 direction, long t) {
             MkAttack attack = ability.Attack;
             float radius = ability.Radius * GridPerWorld;
             float range = ability.Range * GridPerWorld;
-            bool isTeam = attack.TargetType == MkAttackTargetType.Self || attack.TargetType == MkAttackTargetType.Flock;
-            IEnumerable<Unit> hit;
-            if (attack.IsStim) {
-                hit = new[] { unit };
-            } else if (IsDirection(attack.TargetType)) {
-                float halfWidth = Math.Max(radius, ability.ProjectileRadius * GridPerWorld);
-                hit = units.Where(x => x.Team != unit.Team && IsNearSegment(x.Position(t).Grid, start, direction, range, halfWidth));
-            } else if (attack.TargetType == MkAttackTargetType.Area || attack.TargetType == MkAttackTargetType.AreaInitialize
-                    || attack.TargetType == MkAttackTargetType.Flock) {
-                MkVector2 center = unit.Position(t).Grid;
-                hit = units.Where(x => (x.Team == unit.Team) == isTeam && (x.Position(t).Grid - center).magnitude <= radius);
-            } else if (radius > 0) {
-                MkVector2 center = target != null ? target.Position(t).Grid : goal;
-                hit = units.Where(x => (x.Team == unit.Team) == isTeam && (x.Position(t).Grid - center).magnitude <= radius);
-            } else {
-                hit = target != null ? new[] { target } : new Unit[0];
+            MkVector2 center = target != null ? target.Position(t).Grid : goal;
+            if (attack.HasFlag(MkAttackFlag.Teleport)) {
+                Place(unit, IsDirection(attack.TargetType) ? start + range * direction : center, t);
             }
-            foreach (Unit victim in hit.Where(x => x.IsAlive).ToList()) {
+            MkVector2 caster = unit.Position(t).Grid;
+            List<Unit> enemies = units.Where(x => x.Team != unit.Team && x.IsAlive).ToList();
+            List<Unit> hit;
+            switch (attack.TargetType) {
+                case MkAttackTargetType.Self:
+                    hit = new List<Unit> { target ?? unit };
+                    break;
+                case MkAttackTargetType.Flock:
+                    hit = units.Where(x => x.Team == unit.Team && x != unit && x.IsAlive && (x.Position(t).Grid - caster).magnitude <= range).ToList();
+                    break;
+                case MkAttackTargetType.DirectionCone:
+                    hit = enemies.Where(x => (x.Position(t).Grid - caster).magnitude <= range).ToList();
+                    break;
+                case MkAttackTargetType.Area:
+                case MkAttackTargetType.AreaInitialize:
+                case MkAttackTargetType.DirectionLine:
+                    hit = enemies.Where(x => (x.Position(t).Grid - caster).magnitude <= radius).ToList();
+                    break;
+                case MkAttackTargetType.Direction:
+                case MkAttackTargetType.Beam:
+                    float halfWidth = Math.Max(radius, ability.ProjectileRadius * GridPerWorld);
+                    hit = enemies.Where(x => IsNearSegment(x.Position(t).Grid, start, direction, range, halfWidth))
+                        .OrderBy(x => (x.Position(t).Grid - start).magnitude).ToList();
+                    break;
+                default:
+                    hit = radius > 0 ? enemies.Where(x => (x.Position(t).Grid - center).magnitude <= radius).ToList()
+                        : target != null && target.IsAlive ? new List<Unit> { target } : new List<Unit>();
+                    break;
+            }
+            if (attack.IsStim) {
+                hit = new List<Unit> { unit };
+            } else if (attack.HasFlag(MkAttackFlag.FirstHit)) {
+                hit = hit.Take(1).ToList();
+            }
+            foreach (Unit victim in hit) {
                 if (victim.Team != unit.Team) {
                     Damage(victim, ability.AttackDamageInstant, attack, t);
                     for (int i = 1; i * 100 <= ability.AttackDuration * 1000 && ability.AttackDamageContinuous > 0; i++) {
@@ -390,18 +411,37 @@ namespace Mk.Common.Gamecore {
                         events.Add(tTick, () => Damage(victim, ability.AttackDamageContinuous, attack, tTick));
                     }
                 }
-                if (attack.Condition != 0 && victim.IsAlive) {
+                if (!victim.IsAlive) {
+                    continue;
+                }
+                bool isStun = (attack.Condition & MkSpecialConditionFlags.Stunned) != 0;
+                if (isStun || attack.HasFlag(MkAttackFlag.Fumble)) {
+                    FumbleDrops(victim, t);
+                }
+                if (attack.HasFlag(MkAttackFlag.Pull)) {
+                    MkVector2 away = victim.Position(t).Grid - caster;
+                    Place(victim, caster + (away.magnitude > 0 ? away.normalized : new MkVector2(1, 0)) * PickupRange, t);
+                } else if (isStun) {
+                    victim.TBusyUntil = t;
+                    victim.Order = Order.Idle;
+                    Stop(victim, t);
+                }
+                if (attack.Condition != 0) {
                     SetConditions(victim, attack.Condition, true);
-                    if ((attack.Condition & MkSpecialConditionFlags.Stunned) != 0) {
-                        victim.TBusyUntil = t;
-                        victim.Order = Order.Idle;
-                        Stop(victim, t);
-                        FumbleDrops(victim, t);
-                    }
                     int condition = attack.Condition;
                     events.Add(t + (long)(ability.AttackDuration * 1000), () => SetConditions(victim, condition, false));
                 }
             }
+        }
+
+        /** Moves a unit at once as far toward grid as the floor lets it, where it stands. */
+        private void Place(Unit unit, MkVector2 grid, long t) {
+            MkAStarUnitPosition from = unit.Position(t);
+            MkAStarPath path = new MkAStarPath(AStar);
+            MkVector2 to = AStar.PathToGoal(AStar.GetGridPoint(from.Grid), AStar.GetGridPoint(grid), MkAStar.ComputeH_Euclidian, 1f, 0f, false, path, int.MaxValue)
+                ? AStar.ClipGridPoint(grid) : AStar.GetPointCenter(path.Path.Last());
+            unit.Order = Order.Idle;
+            Animate(unit, new MkAnimationIdle(unit.Queue, t, new MkAStarUnitPosition(to, from.Forward), IdleClipName, 1f, 0.2f, 0.2f, Forever), new MkGameAction2AnimateIdle(), t);
         }
 
         private static bool IsNearSegment(MkVector2 p, MkVector2 start, MkVector2 direction, float length, float halfWidth) {
