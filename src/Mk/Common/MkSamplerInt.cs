@@ -15,7 +15,7 @@ namespace Mk.Common {
         public int Last { get; private set; }
         public int Min { get { return samples.Count == 0 ? 0 : samples.Min(); } }
         public int Max { get { return samples.Count == 0 ? 0 : samples.Max(); } }
-        public double Average { get { return samples.Count == 0 ? 0 : samples.Average(); } }
+        public float Average { get { return samples.Count == 0 ? 0 : (float)samples.Average(); } }
 
         public void Add(int v) {
             samples.Enqueue(v);

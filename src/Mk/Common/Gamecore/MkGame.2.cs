@@ -186,16 +186,18 @@ namespace Mk.Common.Gamecore {
             }
         }
 
+        /** The unit is a copy of the hero, with an id of its own, at full health with its skills. */
         private void AddUnit(MkAction action, long t) {
+            string[] names = action.Name.Split('|');
             MkGameObject prototype;
-            if (!gameObjects.TryGetValue(action.Name, out prototype)) {
-                prototype = GveDb.FindCharacter(action.Name);
+            if (!gameObjects.TryGetValue(names[0], out prototype)) {
+                prototype = GveDb.FindCharacter(names[0]);
             }
             MkCharacter character = (MkCharacter)prototype.CloneWithNewId();
             MkAStarUnitPosition home = new MkAStarUnitPosition(action.Position, action.Forward);
             Unit unit = new Unit {
                 Number = units.Count, Team = action.Value, Character = character, Home = home,
-                Snapshot = MkUnitSnapshot.Create(character, new MkSkill[0]), Queue = new MkAnimationQueue(AStar, home)
+                Snapshot = MkUnitSnapshot.Create(character, names.Skip(1).Select(x => GveDb.FindSkill(int.Parse(x)))), Queue = new MkAnimationQueue(AStar, home)
             };
             unit.Snapshot.IsOnMap = true;
             units.Add(unit);

@@ -125,8 +125,11 @@ namespace Mk.Common.Gamecore {
             }
         }
 
+        /** The hero takes the skills this client's player has into the battle (by number, the same on every client). */
         public void SendAddUnit(int teamNumber, MkCharacter fighter, MkAStarUnitPosition position) {
-            Send(new MkAction { Kind = MkAction.ActionKind.AddUnit, ClientNumber = teamNumber, Value = teamNumber, Name = fighter.UnityName,
+            IEnumerable<MkSkill> skills = teamNumber == ClientNumber ? GveDb.InitBattleInventory(GameInfo, true)[fighter.UnityName].StatSnapshot.Bonuses : new List<MkSkill>();
+            Send(new MkAction { Kind = MkAction.ActionKind.AddUnit, ClientNumber = teamNumber, Value = teamNumber,
+                Name = string.Join("|", new[] { fighter.UnityName }.Concat(skills.Select(x => x.SkillNumber.ToString()))),
                 Position = position.Grid, Forward = position.Forward });
         }
 
