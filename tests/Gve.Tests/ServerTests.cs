@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
 using Mk.Common;
+using Mk.Common.Json;
 using Mk.Common.Server;
 using Xunit;
 
@@ -51,6 +52,12 @@ public class ServerTests {
             Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name, done)));
         }
         return MkLogin.ReadClientMe();
+    }
+
+    private static MkDbGame StartAIGame(IMkUser me) {
+        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
+        return MkServerQueue.GetReadyGame();
     }
 
     private static string NewName() {
@@ -109,9 +116,7 @@ public class ServerTests {
     [Fact]
     public void AnAIGameStartsAtOnceAndAnAutoMatchWaitsUntilCancelled() {
         IMkUser me = SignIn(NewName());
-        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
-        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
-        MkDbGame game = MkServerQueue.GetReadyGame();
+        MkDbGame game = StartAIGame(me);
         Assert.True(game.IsAI && game.GameId != 0);
         Assert.Equal(0, game.FindSlotNumber(me));
         MkServerQueue.CancelQueue();
@@ -130,6 +135,25 @@ public class ServerTests {
         MkServerQueue.CancelQueue();
         Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
         Assert.Null(MkServerQueue.QueueInfo.GameInfo);
+    }
+
+    [Fact]
+    public void AGameWonPaysItsAwardOnceAndCountsForQuests() {
+        IMkUser me = SignIn(NewName());
+        MkDbGame game = StartAIGame(me);
+        MkServerQueue.CancelQueue();
+        int bp = me.NSilver;
+        var (status, pending) = Wait<(MkServerStatus, MkDbGame)>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, (s, g) => done((s, g))));
+        Assert.Equal(MkServerStatus.OK, status);
+        Assert.Equal(MkMatchState.AwardPending, pending.SelfMatchState);
+        int earned = pending.Slots[0].AwardTotalEarned;
+        Assert.True(earned > 0);
+        Assert.Equal(bp, MkLogin.ReadClientMe().NSilver);
+        Assert.True(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1Game).IsCompleted);
+        for (int i = 0; i < 2; i++) {
+            Wait<MkServerStatus>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardComplete, (s, g) => done(s)));
+            Assert.Equal(bp + earned, MkLogin.ReadClientMe().NSilver);
+        }
     }
 
     [Fact]
