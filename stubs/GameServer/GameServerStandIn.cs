@@ -63,6 +63,7 @@ namespace GameServer {
         private readonly Dictionary<long, MkDbGame> games = new Dictionary<long, MkDbGame>();
         private readonly List<QueueEntry> queue = new List<QueueEntry>();
         private readonly List<JObject> errorReports = new List<JObject>();
+        private readonly HashSet<string> goldTransactions = new HashSet<string>();
         private readonly List<MkDbProduct> products;
         private readonly List<MkDbQuest> quests;
         private readonly JArray events;
@@ -104,6 +105,7 @@ namespace GameServer {
                 { "welcomeBonus", WelcomeBonus },
                 { "products", (me, req) => Answer("Products", new MkCloudSync<MkDbProduct>(me.Id, 1, TNow + SnapshotValidMs, products)) },
                 { "buyProduct", BuyProduct },
+                { "redeemGold", RedeemGold },
                 { "quests/complete", CompleteQuest },
                 { "quests/claim", ClaimQuest },
                 { "queue/startAI", StartAIGame },
@@ -341,6 +343,16 @@ namespace GameServer {
             Progress(me, product.ItemType == MkDbProduct.MkDbItemType.Character ? (Func<MkDbQuest, bool>)(q => q.QuestType == MkDbQuestType.UnlockHero)
                 : q => q.QuestAction == MkDbQuestAction.GotoChangeSkills && product.ItemType == MkDbProduct.MkDbItemType.Skill);
             return Answer("User", me.Record, "Items", ItemsOf(me), "Quests", QuestsOf(me));
+        }
+
+        /** A gold pack the platform store was paid for is credited, once per transaction. */
+        private JObject RedeemGold(User me, JObject req) {
+            JToken pack = rules["GoldProducts"].FirstOrDefault(x => (string)x["ProductId"] == (string)req["ProductId"]);
+            if (pack == null || !goldTransactions.Add((string)req["TransactionId"])) {
+                return Refuse();
+            }
+            me.Record.NGold += (int)pack["Gold"] + (int)pack["Bonus"];
+            return Answer("User", me.Record);
         }
 
         // ---- quests and events

@@ -56,6 +56,11 @@ namespace Mk.Common {
         public bool IsAI { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.AI); } }
         public bool IsBot { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.Bot); } }
         public bool IsPvP { get { return !IsAI; } }
+        public bool IsPvPNotBot { get { return IsPvP && !IsBot; } }
+        /** Time scale of the speed flags */
+        public float PlaySpeed {
+            get { return IsFlagSet(MkGameFlags.GameFlagSpeedFastest) ? 2f : IsFlagSet(MkGameFlags.GameFlagSpeedFast) ? 1.5f : IsFlagSet(MkGameFlags.GameFlagSpeedSlowest) ? 0.5f : 1f; }
+        }
         public bool IsInvitedGame { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.Invite); } }
         public bool IsMatched { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.AutoMatch); } }
         public bool IsTutorial { get { return (Flags & MkGameFlags.TutorialMask) != 0 || MkDbQuest.GetCategory(QuestType) == MkDbQuestCategory.Tutorial; } }

@@ -52,6 +52,11 @@ namespace Mk.Common {
             return items != null ? items.Data.FirstOrDefault(x => x.ProductId == productId) : null;
         }
 
+        /** Credits the gold of a pack the platform store has been paid for; the user comes back with the answer. */
+        public static void RedeemGold(MkProductIAP product, string transactionId, Action<MkServerStatus> onDone) {
+            MkServerHttp.Post("redeemGold", new { product.ProductId, TransactionId = transactionId }, MkServerHttp.StatusOnly(onDone));
+        }
+
         /** Pays the price in gold or else in BP; the user and the items come back with the answer. */
         public static void BuyProduct(MkDbProduct product, MkDbProduct.Price price, bool withGold, Action<MkServerStatus, string> onDone) {
             MkServerHttp.Post("buyProduct", new { product.ProductId, price.Gold, price.Silver, WithGold = withGold },
