@@ -118,6 +118,19 @@ public class ModelDataTests {
     }
 
     [Fact]
+    public void BattleInventoryAppliesSkills() {
+        MkGame.DbgApplyAllSkills = true;
+        try {
+            IMkUnitStats orc = GveDb.InitBattleInventory(null, true)["Orc"];
+            Assert.Equal(20, GveDb.InitBattleInventory().Count);
+            Assert.True(orc.StatSnapshot.MaxHp > GveDb.InitBattleInventory(null, false)["Orc"].StatSnapshot.MaxHp);
+            Assert.True(orc.StatSnapshot.GetStat(MkStatKey.Armor) > GveDb.FindCharacter("Orc").GetStat(MkStatKey.Armor));
+        } finally {
+            MkGame.DbgApplyAllSkills = false;
+        }
+    }
+
+    [Fact]
     public void AnimationQueueAndClipEvents() {
         MkAStarUnitPosition start = new MkAStarUnitPosition(new MkVector2(2, 2), new MkVector2(1, 0));
         MkAnimationQueue queue = new MkAnimationQueue(null, start);

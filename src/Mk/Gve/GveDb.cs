@@ -95,16 +95,27 @@ namespace Gve {
             return BaseCharacters[0];
         }
 
-        /** Every base hero with its stats, by UnityName. */
+        /** Every base hero with its stats and store product, by UnityName. */
         public static Dictionary<string, IMkUnitStats> InitBattleInventory() {
-            return InitBattleInventory(null, false);
+            return InitBattleInventory(null, true);
         }
 
-        /** Every base hero with its stats, by UnityName; for a battle (gameInfo) with the skills applied. */
+        /**
+         * Every base hero with its store product, by UnityName; with applySkills its stats include the
+         * skills the user owns (all of them with MkGame.DbgApplyAllSkills). The stats' version is the
+         * product snapshot's, so a new snapshot tells the stats are out of date.
+         */
         public static Dictionary<string, IMkUnitStats> InitBattleInventory(MkDbGame gameInfo, bool applySkills) {
+            MkCloudSync<MkDbProduct> products = MkStore.GetProductSnapshot();
+            MkCloudSync<MkDbItem> owned = MkStore.GetItemInventorySnapshot();
+            InitBaseItems();
+            List<MkSkill> ownedSkills = !applySkills ? new List<MkSkill>()
+                : skills.Values.Where(x => MkGame.DbgApplyAllSkills || MkStore.FindItemInventory(x.UnityName, owned) != null).ToList();
             return BaseCharacters.ToDictionary(x => x.UnityName, x => (IMkUnitStats)new UnitStats {
                 Character = x,
-                StatSnapshot = MkUnitSnapshot.Create(x, new MkSkill[0]),
+                Product = products == null ? null : products.Data.FirstOrDefault(p => p.ItemType == MkDbProduct.MkDbItemType.Character && p.GetBaseCharacter() == x),
+                StatSnapshotVersion = products == null ? 0 : products.Version,
+                StatSnapshot = MkUnitSnapshot.Create(x, ownedSkills),
             });
         }
 
