@@ -120,7 +120,8 @@ public partial class GveGame : IMkAIGameState
 
     /// <summary>
     /// Sends the ability of the button to the game: at a target unit, or at a grid position or
-    /// direction. The ability stays locked for cast until the model reports it.
+    /// direction. The ability stays locked for cast until the model casts it and reports the
+    /// count sent here as the ability's UIStateCount (see GveCharacter.IsAbilityLockedForCast).
     /// </summary>
     public void TriggerAbility(GveUI_AttackButton attackButton, MkCharacter target, MkVector2 gridPositionOrDirection)
     {

@@ -37,6 +37,8 @@ public class GveIAP : MonoBehaviour
                 onBuyGoldDone(productId, false, failureReason);
                 return;
             }
+            // The server credits the product's gold and bonus to the signed-in player and answers
+            // with the player's new balance.
             MkStore.RedeemGold(product, transactionId, status =>
             {
                 bool isCredited = status == MkServerStatus.OK;
