@@ -90,7 +90,7 @@ namespace Mk.Common {
             return Math.Clamp((float)(tNow - tStart) / (tEnd - tStart), 0f, 1f);
         }
 
-        public static bool isNaN(Vector3 v) { return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z); }
+        public static bool isNaN(this Vector3 v) { return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z); }
 
         /** Degrees to turn b about the up axis so that it points along a, in (-180, 180]; positive turns z
          * toward x (clockwise seen from above), as Quaternion.AngleAxis(angle, Vector3.up) does. */
