@@ -130,6 +130,28 @@ public class ModelDataTests {
         }
     }
 
+    private class Hero : IMkUnitStats {
+        public MkCharacter Character { get { return GveDb.FindCharacter("Orc"); } }
+        public long StatSnapshotVersion { get { return 0; } }
+        public MkUnitSnapshot StatSnapshot { get { return null; } }
+        public MkDbProduct Product { get; set; }
+    }
+
+    [Fact]
+    public void HeroIsLockedUnlessOwnedOrFree() {
+        Hero hero = new Hero { Product = new MkDbProduct { ProductId = "Hero.Orc", Gold = 30, TFreeStart = 1000, TFreeEnd = 2000 } };
+        Assert.True(MkUtil.IsLocked(hero, 500));
+        Assert.True(hero.IsFree(1500));
+        Assert.False(MkUtil.IsLocked(hero, 1500));
+        Assert.True(new Hero().IsOwned());
+        MkGame.DbgUnlockAll = true;
+        try {
+            Assert.False(MkUtil.IsLocked(hero, 500));
+        } finally {
+            MkGame.DbgUnlockAll = false;
+        }
+    }
+
     [Fact]
     public void AnimationQueueAndClipEvents() {
         MkAStarUnitPosition start = new MkAStarUnitPosition(new MkVector2(2, 2), new MkVector2(1, 0));

@@ -46,6 +46,10 @@ namespace Mk.Common {
             return Stats.TryGetValue(key, out v) ? v : 0;
         }
 
+        public MkWeapon GetBaseWeapon() {
+            return WeaponRight;
+        }
+
         /** The left hand's weapon when it is a shield, else null. */
         public MkWeapon GetBaseShield() {
             return WeaponLeft != null && WeaponLeft.IsShield ? WeaponLeft : null;

@@ -192,5 +192,24 @@ namespace Mk.Common {
             int dot = s.LastIndexOf('.');
             return at > 0 && dot > at + 1 && dot < s.Length - 1 && s.IndexOf('@', at + 1) < 0;
         }
+
+        public static Gamecore.MkStatKeyInfo Info(this Gamecore.MkStatKey key) {
+            return Gamecore.MkStatKeyInfo.Get(key);
+        }
+
+        /** A hero that isn't sold, or whose product the user has (or every hero with MkGame.DbgUnlockAll). */
+        public static bool IsOwned(this IMkUnitStats u) {
+            return u.Product == null || Gamecore.MkGame.DbgUnlockAll
+                || MkStore.FindItemInventory(u.Product.ProductId, MkStore.GetItemInventorySnapshot()) != null;
+        }
+
+        /** The hero's product costs nothing at tPrice. */
+        public static bool IsFree(this IMkUnitStats u, long tPrice) {
+            return u.Product != null && u.Product.GetPrice(tPrice).IsFree;
+        }
+
+        public static bool IsLocked(IMkUnitStats u, long tPrice) {
+            return !u.IsOwned() && !u.IsFree(tPrice);
+        }
     }
 }
