@@ -387,7 +387,7 @@ namespace GameServer {
 
         private JObject CompleteQuest(User me, JObject req) {
             MkDbQuest quest = FindQuest(me, (long)req["QuestId"]);
-            if (quest == null || quest.IsCompleted || !quest.IsActive(TNow)) {
+            if (quest == null || quest.QuestAction != MkDbQuestAction.GiveHint || quest.IsCompleted || !quest.IsActive(TNow)) {
                 return Refuse();
             }
             Progress(me, x => x.QuestId == quest.QuestId);
@@ -455,8 +455,16 @@ namespace GameServer {
             return QueueAnswer(entry);
         }
 
-        /** Pairs invited players with each other, auto-matches with each other, and with bots where the game allows and none came. */
+        /** Ends matches not accepted in time, pairs invited players with each other, auto-matches with each other, and with bots where the game allows and none came. */
         private void MatchQueue() {
+            foreach (QueueEntry entry in queue) {
+                if (entry.Match != null && entry.State != MkQueueState.GameStart && TNow > entry.TMatchExpires) {
+                    foreach (QueueEntry e in entry.Match) {
+                        e.State = e.IsAccepted ? MkQueueState.MatchDeclined : MkQueueState.Abandoned;
+                        e.Match = null;
+                    }
+                }
+            }
             List<QueueEntry> waiting = queue.Where(x => x.State == MkQueueState.Queuing).ToList();
             foreach (QueueEntry entry in waiting.Where(x => x.Match == null)) {
                 QueueEntry other = waiting.FirstOrDefault(x => x != entry && x.Match == null && IsMatch(entry, x));

@@ -18,6 +18,7 @@ namespace Mk.Common {
 
         private static readonly MkLog log = new MkLog(typeof(MkLogin));
         private static readonly List<MkLoginAuthority> authorities = new List<MkLoginAuthority>();
+        private static readonly MkAtomicBool isFirstLoginStarted = new MkAtomicBool(false);
         private static IMkGameController gameController;
         private static MkUser clientMe;
         private static string betaUnlockCode;
@@ -42,7 +43,7 @@ namespace Mk.Common {
         }
 
         internal static void OnAuthorityInitDone() {
-            if (IsAllLoginAuthoritiesInitialized() && gameController != null) {
+            if (IsAllLoginAuthoritiesInitialized() && gameController != null && !isFirstLoginStarted.GetAndSet()) {
                 gameController.StartFirstLogin();
             }
         }
