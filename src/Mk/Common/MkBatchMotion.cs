@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Mk.Common {
     /** A recorded animation clip, by animator state name, with its length and clip events. */
@@ -15,10 +16,10 @@ namespace Mk.Common {
         public float Duration { get; private set; }
 
         /**
-         * Registers the recorded clips: names[i] was sampled at fps, positions[i] holds an (x,z) pair
-         * per frame and rotations[i] a yaw per frame, forward[i] is the clip's travel.
+         * Registers the recorded clips (GveBatchMotion): names[i] was sampled at fps from the start
+         * orientation forward; positions[i] holds an (x,z) pair per frame and rotations[i] a yaw per frame.
          */
-        public static void Init(float fps, float[] forward, string[] names, float[][] positions, float[][] rotations) {
+        public static void Init(float fps, Vector2 forward, string[] names, float[][] positions, float[][] rotations) {
             for (int i = 0; i < names.Length; i++) {
                 motions[names[i]] = new MkBatchMotion(names[i], rotations[i].Length / fps);
             }
