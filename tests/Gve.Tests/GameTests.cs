@@ -141,14 +141,16 @@ public class GameTests {
         battle.Add(1, "Alien1", 40, 38);
         battle.Run(200);
         MkAttack cataclysm = battle.Unit(0, 0).Abilities.Single(x => x.UnityName == "Cataclysm_Orc");
-        battle.Game.SendAbility(battle.Unit(0, 0), cataclysm, null, new MkVector2(41, 30));
+        battle.Game.SendAbility(battle.Unit(0, 0), cataclysm, null, new MkVector2(41, 30), 1);
         battle.Run(5000);
 
         Assert.True(battle.Info(1, 0).Snapshot.Hp < battle.Info(1, 0).Snapshot.MaxHp);
         Assert.True(battle.Info(1, 1).Snapshot.Hp < battle.Info(1, 1).Snapshot.MaxHp);
         Assert.Equal(battle.Info(1, 2).Snapshot.MaxHp, battle.Info(1, 2).Snapshot.Hp);
         Assert.Equal(battle.Info(0, 0).Snapshot.MaxHp, battle.Info(0, 0).Snapshot.Hp);
-        Assert.True(battle.Info(0, 0).Snapshot.Abilities.Single(x => x.Attack == cataclysm).TCooldownDoneMs > battle.T);
+        MkAbilitySnapshot cast = battle.Info(0, 0).Snapshot.Abilities.Single(x => x.Attack == cataclysm);
+        Assert.True(cast.TCooldownDoneMs > battle.T);
+        Assert.Equal(1, cast.UIStateCount);
     }
 
     [Fact]

@@ -36,7 +36,7 @@ namespace Mk.AI {
                         MkAbilitySnapshot ability = Settings.UseAbilities ? unit.Snapshot.Abilities.FirstOrDefault(x => x.TCooldownDoneMs <= tGameNow
                             && x.AttackDamageInstant > 0 && (enemy.Position - unit.Position).magnitude <= x.Range * gridPerWorld) : null;
                         if (ability != null) {
-                            Game.SendAbility(unit.Character, ability.Attack, enemy.Character, enemy.Position);
+                            Game.SendAbility(unit.Character, ability.Attack, enemy.Character, enemy.Position, 0);
                         } else {
                             Game.SendAttackUnit(unit.Character, enemy.Character);
                         }

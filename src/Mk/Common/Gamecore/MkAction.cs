@@ -22,8 +22,10 @@ namespace Mk.Common.Gamecore {
         public int ClientNumber;
         public int Unit = -1;
         public int Target = -1;
-        /** The team, drop number, ability index, item count or state the command gives. */
+        /** The team, drop number, ability index or state the command gives. */
         public int Value;
+        /** The item count, or the client's count of ability casts (MkAbilitySnapshot.UIStateCount). */
+        public int Count;
         public MkVector2 Position = MkVector2.zero;
         public MkVector2 Forward = MkVector2.zero;
         /** The names of game objects, separated by '|'. */
@@ -35,6 +37,7 @@ namespace Mk.Common.Gamecore {
             w.Write((short)Unit);
             w.Write((short)Target);
             w.Write(Value);
+            w.Write(Count);
             w.Write(Position.x);
             w.Write(Position.y);
             w.Write(Forward.x);
@@ -45,7 +48,7 @@ namespace Mk.Common.Gamecore {
         public static MkAction Read(BinaryReader r) {
             return new MkAction {
                 Kind = (ActionKind)r.ReadByte(), ClientNumber = r.ReadByte(), Unit = r.ReadInt16(), Target = r.ReadInt16(),
-                Value = r.ReadInt32(), Position = new MkVector2(r.ReadSingle(), r.ReadSingle()),
+                Value = r.ReadInt32(), Count = r.ReadInt32(), Position = new MkVector2(r.ReadSingle(), r.ReadSingle()),
                 Forward = new MkVector2(r.ReadSingle(), r.ReadSingle()), Name = r.ReadString()
             };
         }

@@ -151,7 +151,7 @@ namespace Mk.Common.Gamecore {
             }
             switch (action.Kind) {
                 case MkAction.ActionKind.Inventory:
-                    Equip(unit, action.ClientNumber, GveDb.FindItem(action.Name), action.Value, t);
+                    Equip(unit, action.ClientNumber, GveDb.FindItem(action.Name), action.Count, t);
                     return;
                 case MkAction.ActionKind.UnitVisible:
                     SetConditions(unit, MkSpecialConditionFlags.Invisible, action.Value == 0);
@@ -178,6 +178,8 @@ namespace Mk.Common.Gamecore {
                 case MkAction.ActionKind.Ability:
                     unit.Order = Order.Ability;
                     unit.AbilityIndex = action.Value;
+                    MkAbilitySnapshot ability = unit.Snapshot.Abilities[action.Value];
+                    ability.UIStateCount = Math.Max(ability.UIStateCount, action.Count);
                     break;
                 case MkAction.ActionKind.Idle:
                     unit.Order = Order.Idle;
@@ -338,7 +340,6 @@ namespace Mk.Common.Gamecore {
             }
             unit.TBusyUntil = t + (long)(unit.Animation is MkAnimationBatchMotion ? unit.Animation.Duration * 1000 : MkLockStep.TurnMs);
             ability.TCooldownDoneMs = t + Math.Max(ability.CooldownMs, MkLockStep.TurnMs);
-            ability.UIStateCount++;
             unit.Snapshot.TargetId = target != null ? target.Id : MkId.NotSet;
             if (unit.Order == Order.Ability) {
                 unit.Order = Order.Idle;

@@ -152,10 +152,14 @@ namespace Mk.Common.Gamecore {
             Send(action);
         }
 
-        /** Casts one of the unit's abilities at a unit, or at a grid position (or direction) when target is null. */
-        public void SendAbility(MkCharacter character, MkAttack ability, MkCharacter target, MkVector2 position) {
+        /**
+         * Casts one of the unit's abilities at a unit, or at a grid position (or direction) when target
+         * is null. The ability's UIStateCount becomes uiStateCount when the command executes.
+         */
+        public void SendAbility(MkCharacter character, MkAttack ability, MkCharacter target, MkVector2 position, int uiStateCount) {
             MkAction action = UnitAction(MkAction.ActionKind.Ability, character);
             action.Value = character.Abilities.IndexOf(ability);
+            action.Count = uiStateCount;
             action.Target = target != null ? FindUnit(target).Number : -1;
             action.Position = position;
             Send(action);
@@ -169,7 +173,7 @@ namespace Mk.Common.Gamecore {
         public void SendInventory(int myClientNumber, int count, MkGameObject item, MkCharacter toCharacter) {
             MkAction action = UnitAction(MkAction.ActionKind.Inventory, toCharacter);
             action.ClientNumber = myClientNumber;
-            action.Value = count;
+            action.Count = count;
             action.Name = item.UnityName;
             Send(action);
         }
