@@ -1,5 +1,6 @@
 // Stands in for the Unity engine's Camera: a perspective camera whose projection between the
 // world, the viewport (0..1) and the screen (pixels, Screen 1920x1080) is real; it renders nothing.
+// Also RectTransformUtility, screen points onto UI rects.
 using System;
 
 namespace UnityEngine {
@@ -60,6 +61,18 @@ namespace UnityEngine {
         public Ray ScreenPointToRay(Vector3 pos) {
             Rect r = pixelRect;
             return ViewportPointToRay(new Vector3((pos.x - r.xMin) / r.width, (pos.y - r.yMin) / r.height, 0));
+        }
+    }
+
+    public sealed class RectTransformUtility {
+        /** Where the screen point meets rect's plane, in rect's local space; false if it misses. A null cam
+         * is an overlay canvas, whose world units are screen pixels (as in Unity, looking along +z). */
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint) {
+            Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100), Vector3.forward);
+            localPoint = Vector2.zero;
+            if (!new Plane(rect.forward, rect.position).Raycast(ray, out float enter)) return false;
+            localPoint = rect.InverseTransformPoint(ray.GetPoint(enter));
+            return true;
         }
     }
 }

@@ -23,6 +23,8 @@ namespace UnityEngine.UI {
         public Sprite sprite { get; set; }
         /** Shown instead of sprite while set; reads back as sprite when not set. */
         public Sprite overrideSprite { get { return shownInstead != null ? shownInstead : sprite; } set { shownInstead = value; } }
+        /** The part of a filled image shown, 0..1. */
+        public float fillAmount { get; set; } = 1;
     }
 
     public abstract class BaseMeshEffect : UIBehaviour { }
