@@ -115,10 +115,10 @@ namespace Mk.Common {
                 new MkPlayerSlot(user.UserId, MkPlayerSlot.MkMatchType.Invite), new MkPlayerSlot(invitedFriend.UserId, MkPlayerSlot.MkMatchType.Friend));
         }
 
-        /** Tutorial quests are played against the AI, the others are auto-matched. */
+        /** Tutorial and practice quests are played against the AI, the others are auto-matched. */
         public static MkDbGame CreateQuest(MkDbQuest quest, IMkUser user, MkGameRegion region) {
-            bool isTutorial = quest.QuestCategory == MkDbQuestCategory.Tutorial;
-            MkDbGame game = isTutorial ?
+            bool isVsAI = quest.QuestCategory == MkDbQuestCategory.Tutorial || quest.QuestCategory == MkDbQuestCategory.Learn;
+            MkDbGame game = isVsAI ?
                 Create2PvsAI(MkMapId.MidnightOld5x9, MkGameFlags.DefaultFlags, MkGameFlags.None, user, 3) :
                 Create2PAutoMatchQueueRequest(MkMapId.MidnightOld5x9, MkGameFlags.AutoMatchVersus2PvP, MkGameFlags.ModeMask | MkGameFlags.AutoMatchVersus2PvP, user, -1, region);
             game.QuestType = quest.QuestType;
