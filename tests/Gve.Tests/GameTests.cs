@@ -16,8 +16,8 @@ public class GameTests {
         public readonly List<MkGameAction2> Actions = new List<MkGameAction2>();
         public long T;
 
-        public Battle(int nUnitsPerTeam, MkAStar aStar = null, bool vsAi = true, int clientNumber = 0, MkGame.SendMessageToOthers send = null) {
-            MkDbGame gameInfo = new MkDbGame { GameId = 7, NTeams = 2, NPlayersPerTeam = 1, NUnitsPerTeam = nUnitsPerTeam, Slots = new List<MkPlayerSlot> {
+        public Battle(int nUnitsPerTeam, MkAStar aStar = null, bool vsAi = true, int clientNumber = 0, MkGame.SendMessageToOthers send = null, bool isTutorial = false) {
+            MkDbGame gameInfo = new MkDbGame { GameId = 7, NTeams = 2, Flags = isTutorial ? MkDbGame.MkGameFlags.TutorialOnBlue : MkDbGame.MkGameFlags.None, NPlayersPerTeam = 1, NUnitsPerTeam = nUnitsPerTeam, Slots = new List<MkPlayerSlot> {
                 new MkPlayerSlot(1, MkPlayerSlot.MkMatchType.Human), new MkPlayerSlot(vsAi ? 0 : 2, vsAi ? MkPlayerSlot.MkMatchType.AI : MkPlayerSlot.MkMatchType.Human) } };
             List<MkDropLocation> drops = new List<MkDropLocation> {
                 MkDropLocation.CreateReturn(new MkVector3(-40, 0, 0), 0), MkDropLocation.CreateReturn(new MkVector3(40, 0, 0), 1),
@@ -151,6 +151,30 @@ public class GameTests {
         MkAbilitySnapshot cast = battle.Info(0, 0).Snapshot.Abilities.Single(x => x.Attack == cataclysm);
         Assert.True(cast.TCooldownDoneMs > battle.T);
         Assert.Equal(1, cast.UIStateCount);
+    }
+
+    [Fact]
+    public void TutorialEnemyGoesWhereToldAndDiesOnlyToTheTaughtAbility() {
+        Battle battle = new Battle(2, isTutorial: true);
+        MkAITutorial ai = new MkAITutorial();
+        battle.Game.InitAI(ai, 1);
+        battle.Add(0, "Orc", 20, 30);
+        battle.Add(0, "Warlock", 10, 5);
+        battle.Add(1, "Warlock", 40, 30);
+        battle.Add(1, "Skeleton", 90, 55);
+        battle.Run(200);
+        ai.SetUnitMoveTargets(new[] { new MkVector2(30, 30), MkVector2.NaN });
+        ai.SetSoleLethalAbility("Cataclysm_Orc");
+        battle.Run(4000);
+        Assert.True((battle.Info(1, 0).Position - new MkVector2(30, 30)).magnitude < 0.01f);
+        Assert.True((battle.Info(1, 1).Position - new MkVector2(90, 55)).magnitude < 0.01f);
+
+        battle.Game.SendAttackUnit(battle.Unit(0, 0), battle.Unit(1, 0));
+        battle.Run(30000);
+        Assert.InRange(battle.Info(1, 0).Snapshot.Hp, 1, 100);
+        battle.Game.SendAbility(battle.Unit(0, 0), battle.Unit(0, 0).Abilities.Single(x => x.UnityName == "Cataclysm_Orc"), null, new MkVector2(30, 30), 1);
+        battle.Run(60000);
+        Assert.Equal(0, battle.Info(1, 0).Snapshot.Hp);
     }
 
     [Fact]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Mk.Common.Gamecore {
-    /** The tutorial's enemy: it stands where the tutorial steps send it, shows itself when told, and dies only as the step teaches. */
+    /** The tutorial's enemy: it stands where the tutorial steps send it, shows itself when told, and dies to the ability the step teaches. */
     public class MkAITutorial : MkAI {
         private List<MkVector2> pendingMoveTargets;
         private bool[] pendingVisible;

@@ -122,7 +122,7 @@ namespace Mk.Common.Gamecore {
             tLastTurnEnd = tEnd;
             ActionReader.EnqueueTurn(turnActions, tEnd);
             if (debugUpdateUnitMovement != null) {
-                debugUpdateUnitMovement(units.Where(x => x.Order == Order.Move || x.Order == Order.DropMove)
+                debugUpdateUnitMovement(units.Where(x => x.Path != null && x.Animation is MkAnimationMoveLinear)
                     .Select(x => new DbgUnitMovement(x.Path, x.Animation)).ToList());
             }
             TLastExecuteTurn = MkUtil.TimeElapsedMs;
@@ -463,11 +463,11 @@ namespace Mk.Common.Gamecore {
                 return;
             }
             float resist = victim.Snapshot.GetStat(attack.IsMagic ? MkStatKey.MagicResist : MkStatKey.Armor);
-            bool isOneHit = victim.Team == ClientNumber ? DbgOneHitSuicide : DbgOneHitKill;
-            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist));
             string sole;
-            int minHp = soleLethalAbility.TryGetValue(victim.Team, out sole) && sole.Length > 0 && sole != attack.UnityName ? 1 : 0;
-            victim.Snapshot.Hp = Math.Max(minHp, victim.Snapshot.Hp - damage);
+            bool isSoleLethal = soleLethalAbility.TryGetValue(victim.Team, out sole) && sole.Length > 0;
+            bool isOneHit = isSoleLethal ? sole == attack.UnityName : victim.Team == ClientNumber ? DbgOneHitSuicide : DbgOneHitKill;
+            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist));
+            victim.Snapshot.Hp = Math.Max(isSoleLethal && !isOneHit ? 1 : 0, victim.Snapshot.Hp - damage);
             victim.TUnderAttackUntil = t + UnderAttackMs;
             if (victim.Snapshot.Hp == 0) {
                 Kill(victim, t);

@@ -189,7 +189,7 @@ namespace Mk.Common.Gamecore {
             Send(action);
         }
 
-        /** Tutorial: the client's heroes die only from the named ability; null lifts it. */
+        /** Tutorial: the named ability kills the client's heroes it hits, and nothing else kills them; null lifts it. */
         public void SendSoleLethalAbility(int clientNumber, string attackUnityName) {
             Send(new MkAction { Kind = MkAction.ActionKind.SoleLethalAbility, ClientNumber = clientNumber, Name = attackUnityName ?? "" });
         }
