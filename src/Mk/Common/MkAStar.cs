@@ -96,10 +96,6 @@ namespace Mk.Common {
             obstructions[gridY * Width + gridX] |= mask;
         }
 
-        public void ClearObstructions(int gridX, int gridY, int mask) {
-            obstructions[gridY * Width + gridX] &= ~mask;
-        }
-
         public bool IsObstructed(int gridX, int gridY, bool dynamicObstructions) {
             if (gridX < 0 || gridY < 0 || gridX >= Width || gridY >= Height) {
                 return true;

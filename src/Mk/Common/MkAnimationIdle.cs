@@ -5,15 +5,11 @@ namespace Mk.Common {
                 float clipDuration, float poseBlendInDuration, float poseBlendOutDuration, float duration)
                 : base(animationQueue, tNow, position, MkClipType.Idle, duration) {
             ClipName = clipName;
-            ClipDuration = clipDuration;
             PoseBlendInDuration = poseBlendInDuration;
-            PoseBlendOutDuration = poseBlendOutDuration;
         }
 
         public string ClipName { get; private set; }
-        public float ClipDuration { get; private set; }
         public float PoseBlendInDuration { get; private set; }
-        public float PoseBlendOutDuration { get; private set; }
 
         public override MkAStarUnitPosition ComputePosition(long tNow) {
             return PStart;

@@ -39,10 +39,9 @@ namespace Mk.Common {
         /** Primary locations get the higher grade orbs. */
         public bool IsPrimary { get; private set; }
         public bool IsHome { get; private set; }
-        public bool IsNeutral { get { return TeamIndex == NeutralTeam; } }
 
         public override string ToString() {
-            return "MkDropLocation " + (IsHome ? "home " : IsNeutral ? "neutral " : "team ") + TeamIndex + "#" + Index + (IsPrimary ? "P" : "");
+            return "MkDropLocation " + (IsHome ? "home " : "") + TeamIndex + "#" + Index + (IsPrimary ? "P" : "");
         }
     }
 }
