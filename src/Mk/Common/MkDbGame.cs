@@ -63,7 +63,7 @@ namespace Mk.Common {
         }
         public bool IsInvitedGame { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.Invite); } }
         public bool IsMatched { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.AutoMatch); } }
-        public bool IsTutorial { get { return (Flags & MkGameFlags.TutorialMask) != 0 || MkDbQuest.GetCategory(QuestType) == MkDbQuestCategory.Tutorial; } }
+        public bool IsTutorial { get { return (Flags & MkGameFlags.TutorialMask) != 0 || QuestType == MkDbQuestType.TutorialBasic || QuestType == MkDbQuestType.TutorialAbilities; } }
 
         public static readonly IComparer<MkDbGame> CompareByTGameStartDesc = Comparer<MkDbGame>.Create((l, r) => r.TGameStart.CompareTo(l.TGameStart));
 
@@ -115,9 +115,9 @@ namespace Mk.Common {
                 new MkPlayerSlot(user.UserId, MkPlayerSlot.MkMatchType.Invite), new MkPlayerSlot(invitedFriend.UserId, MkPlayerSlot.MkMatchType.Friend));
         }
 
-        /** Tutorial and practice quests are played against the AI, the others are auto-matched. */
+        /** Tutorial quests (the practice game too) are played against the AI, the others are auto-matched. */
         public static MkDbGame CreateQuest(MkDbQuest quest, IMkUser user, MkGameRegion region) {
-            bool isVsAI = quest.QuestCategory == MkDbQuestCategory.Tutorial || quest.QuestCategory == MkDbQuestCategory.Learn;
+            bool isVsAI = quest.QuestCategory == MkDbQuestCategory.Tutorial;
             MkDbGame game = isVsAI ?
                 Create2PvsAI(MkMapId.MidnightOld5x9, MkGameFlags.DefaultFlags, MkGameFlags.None, user, 3) :
                 Create2PAutoMatchQueueRequest(MkMapId.MidnightOld5x9, MkGameFlags.AutoMatchVersus2PvP, MkGameFlags.ModeMask | MkGameFlags.AutoMatchVersus2PvP, user, -1, region);

@@ -4,7 +4,7 @@ namespace Mk.Common {
         NA = 0,
         TutorialBasic = 100,
         TutorialAbilities,
-        TutorialWin1Game = 200,
+        TutorialWin1Game,
         Unlock1Skills,
         UnlockHero,
         Play1Game = 300,
