@@ -31,7 +31,7 @@ namespace Mk.AI {
                 foreach (MkAIUnitInfo unit in own) {
                     MkAIUnitInfo enemy = enemies.OrderBy(x => (x.Position - unit.Position).magnitude).FirstOrDefault();
                     if (unit.Snapshot.IsCarryingDrop) {
-                        Order(unit.Character, "home", () => Game.SendMoveUnit(unit.Character, new MkAStarUnitPosition(HomeGrid(ClientNumber), MkVector2.zero)));
+                        Order(unit.Character, "home", () => Game.SendMoveUnit(unit.Character, new MkAStarUnitPosition(Game.HomeGrid(ClientNumber), MkVector2.zero)));
                     } else if (enemy != null && (enemy.Position - unit.Position).magnitude <= Settings.AggroRange * gridPerWorld) {
                         MkAbilitySnapshot ability = Settings.UseAbilities ? unit.Snapshot.Abilities.FirstOrDefault(x => x.TCooldownDoneMs <= tGameNow
                             && x.AttackDamageInstant > 0 && (enemy.Position - unit.Position).magnitude <= x.Range * gridPerWorld) : null;
@@ -54,7 +54,7 @@ namespace Mk.AI {
                 }
                 int enemyTeam = ClientNumber == 0 ? 1 : 0;
                 foreach (MkAIUnitInfo unit in free) {
-                    Order(unit.Character, "march", () => Game.SendMoveUnit(unit.Character, new MkAStarUnitPosition(HomeGrid(enemyTeam), MkVector2.zero)));
+                    Order(unit.Character, "march", () => Game.SendMoveUnit(unit.Character, new MkAStarUnitPosition(Game.HomeGrid(enemyTeam), MkVector2.zero)));
                 }
                 foreach (MkCharacter dead in lastOrders.Keys.Where(x => !own.Any(u => u.Character == x)).ToList()) {
                     lastOrders.Remove(dead);

@@ -55,9 +55,5 @@ namespace Mk.Common.Gamecore {
         protected static bool IsAlive(MkAIUnitInfo info) {
             return info.Snapshot.Hp > 0 && info.Snapshot.IsOnMap;
         }
-
-        protected MkVector2 HomeGrid(int teamNumber) {
-            return Game.AStar.WorldToGrid(Game.Battle.Teams[teamNumber].DropReturnLocation.Position.toVector3, false);
-        }
     }
 }

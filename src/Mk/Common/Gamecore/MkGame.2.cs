@@ -13,6 +13,8 @@ namespace Mk.Common.Gamecore {
         private const int MaxDropsOnGround = 3;
         private const float PickupRange = 1.5f;
         private const float ReturnRange = 4f;
+        /** Heroes this close to their home (world units) take half damage. */
+        private const float HomeDefenseRange = 12f;
         private const float CarrySpeedFactor = 0.5f;
         private const long RespawnBaseMs = 10000;
         private const long RespawnPerKillMs = 5000;
@@ -77,6 +79,11 @@ namespace Mk.Common.Gamecore {
         private long tLastTurnEnd;
 
         private float GridPerWorld { get { return 1f / AStar.GridSize; } }
+
+        /** Where a team's carriers return orbs. */
+        public MkVector2 HomeGrid(int teamNumber) {
+            return AStar.WorldToGrid(Battle.Teams[teamNumber].DropReturnLocation.Position.toVector3, false);
+        }
 
         private Unit FindUnit(MkCharacter character) {
             Unit unit = units.FirstOrDefault(x => x.Character == character);
@@ -156,6 +163,14 @@ namespace Mk.Common.Gamecore {
                 case MkAction.ActionKind.UnitVisible:
                     SetConditions(unit, MkSpecialConditionFlags.Invisible, action.Value == 0);
                     return;
+                case MkAction.ActionKind.Ability:
+                    if (action.Value < 0 || action.Value >= unit.Snapshot.Abilities.Count) {
+                        log.Error("Execute no such ability ", action);
+                        return;
+                    }
+                    MkAbilitySnapshot ability = unit.Snapshot.Abilities[action.Value];
+                    ability.UIStateCount = Math.Max(ability.UIStateCount, action.Count);
+                    break;
             }
             if (!unit.IsAlive) {
                 return;
@@ -178,8 +193,6 @@ namespace Mk.Common.Gamecore {
                 case MkAction.ActionKind.Ability:
                     unit.Order = Order.Ability;
                     unit.AbilityIndex = action.Value;
-                    MkAbilitySnapshot ability = unit.Snapshot.Abilities[action.Value];
-                    ability.UIStateCount = Math.Max(ability.UIStateCount, action.Count);
                     break;
                 case MkAction.ActionKind.Idle:
                     unit.Order = Order.Idle;
@@ -466,7 +479,8 @@ namespace Mk.Common.Gamecore {
             string sole;
             bool isSoleLethal = soleLethalAbility.TryGetValue(victim.Team, out sole) && sole.Length > 0;
             bool isOneHit = isSoleLethal ? sole == attack.UnityName : victim.Team == ClientNumber ? DbgOneHitSuicide : DbgOneHitKill;
-            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist));
+            bool isHome = (victim.Position(t).Grid - HomeGrid(victim.Team)).magnitude <= HomeDefenseRange * GridPerWorld;
+            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist) * (isHome ? 0.5f : 1f));
             victim.Snapshot.Hp = Math.Max(isSoleLethal && !isOneHit ? 1 : 0, victim.Snapshot.Hp - damage);
             victim.TUnderAttackUntil = t + UnderAttackMs;
             if (victim.Snapshot.Hp == 0) {
@@ -542,8 +556,7 @@ namespace Mk.Common.Gamecore {
                     }
                 } else if (drop.State == MkDropCarryState.Carried) {
                     drop.Grid = drop.Carrier.Position(t).Grid;
-                    MkDropLocation home = Battle.Teams[drop.Carrier.Team].DropReturnLocation;
-                    if (home != null && (drop.Grid - AStar.WorldToGrid(home.Position.toVector3, false)).magnitude <= ReturnRange) {
+                    if ((drop.Grid - HomeGrid(drop.Carrier.Team)).magnitude <= ReturnRange) {
                         ReturnDrop(drop, t);
                     }
                 }
