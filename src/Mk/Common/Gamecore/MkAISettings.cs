@@ -11,15 +11,13 @@ namespace Mk.Common.Gamecore {
             Disabled,
         }
 
-        private MkAISettings(AIDifficulty difficulty, long thinkIntervalMs, float aggroRange, bool useAbilities, bool useItems) {
-            Difficulty = difficulty;
+        private MkAISettings(long thinkIntervalMs, float aggroRange, bool useAbilities, bool useItems) {
             ThinkIntervalMs = thinkIntervalMs;
             AggroRange = aggroRange;
             UseAbilities = useAbilities;
             UseItems = useItems;
         }
 
-        public AIDifficulty Difficulty { get; private set; }
         public long ThinkIntervalMs { get; private set; }
         /** World units. */
         public float AggroRange { get; private set; }
@@ -28,12 +26,9 @@ namespace Mk.Common.Gamecore {
 
         public static MkAISettings Get(AIDifficulty difficulty) {
             switch (difficulty) {
-                case AIDifficulty.Tutorial: return new MkAISettings(difficulty, 1000, 0, false, false);
-                case AIDifficulty.Easy: return new MkAISettings(difficulty, 1500, 15, false, false);
-                case AIDifficulty.Hard: return new MkAISettings(difficulty, 500, 40, true, true);
-                case AIDifficulty.Insane: return new MkAISettings(difficulty, 250, 60, true, true);
-                case AIDifficulty.Disabled: return new MkAISettings(difficulty, long.MaxValue, 0, false, false);
-                default: return new MkAISettings(difficulty, 1000, 25, true, true);
+                case AIDifficulty.Tutorial: return new MkAISettings(1000, 0, false, false);
+                case AIDifficulty.Disabled: return new MkAISettings(int.MaxValue, 0, false, false);
+                default: return new MkAISettings(1000, 25, true, true);
             }
         }
 

@@ -4,7 +4,6 @@ namespace Mk.Common.Gamecore {
     /** A client's command to the game; it executes in a turn on every client. Units are named by their number in the game. */
     public class MkAction {
         public enum ActionKind : byte {
-            GameObjects,
             AddUnit,
             MoveUnit,
             DropMoveUnit,

@@ -44,9 +44,6 @@ namespace Mk.Common.Gamecore {
 
         public MkRealTimeClients RealTimeClients { get; private set; }
 
-        /** The next turn not yet executed. */
-        public int NextExecuteTurn { get { return nextExecuteTurn; } }
-
         /** Queues a command of a local client for its next turn. */
         public void Send(MkAction action) {
             if (!isLocal[action.ClientNumber]) {
