@@ -63,6 +63,7 @@ namespace GameServer {
         private readonly Dictionary<long, MkDbGame> games = new Dictionary<long, MkDbGame>();
         private readonly List<QueueEntry> queue = new List<QueueEntry>();
         private readonly List<JObject> errorReports = new List<JObject>();
+        private readonly HashSet<string> goldTransactions = new HashSet<string>();
         private readonly List<MkDbProduct> products;
         private readonly List<MkDbQuest> quests;
         private readonly JArray events;
@@ -104,6 +105,7 @@ namespace GameServer {
                 { "welcomeBonus", WelcomeBonus },
                 { "products", (me, req) => Answer("Products", new MkCloudSync<MkDbProduct>(me.Id, 1, TNow + SnapshotValidMs, products)) },
                 { "buyProduct", BuyProduct },
+                { "redeemGold", RedeemGold },
                 { "quests/complete", CompleteQuest },
                 { "quests/claim", ClaimQuest },
                 { "queue/startAI", StartAIGame },
@@ -343,6 +345,16 @@ namespace GameServer {
             return Answer("User", me.Record, "Items", ItemsOf(me), "Quests", QuestsOf(me));
         }
 
+        /** A gold pack the platform store was paid for is credited, once per transaction. */
+        private JObject RedeemGold(User me, JObject req) {
+            JToken pack = rules["GoldProducts"].FirstOrDefault(x => (string)x["ProductId"] == (string)req["ProductId"]);
+            if (pack == null || !goldTransactions.Add((string)req["TransactionId"])) {
+                return Refuse();
+            }
+            me.Record.NGold += (int)pack["Gold"] + (int)pack["Bonus"];
+            return Answer("User", me.Record);
+        }
+
         // ---- quests and events
 
         /** The user's quests, and the events now running and the next ones, each with the user's progress */
@@ -375,7 +387,7 @@ namespace GameServer {
 
         private JObject CompleteQuest(User me, JObject req) {
             MkDbQuest quest = FindQuest(me, (long)req["QuestId"]);
-            if (quest == null || quest.IsCompleted || !quest.IsActive(TNow)) {
+            if (quest == null || quest.QuestAction != MkDbQuestAction.GiveHint || quest.IsCompleted || !quest.IsActive(TNow)) {
                 return Refuse();
             }
             Progress(me, x => x.QuestId == quest.QuestId);
@@ -443,8 +455,16 @@ namespace GameServer {
             return QueueAnswer(entry);
         }
 
-        /** Pairs invited players with each other, auto-matches with each other, and with bots where the game allows and none came. */
+        /** Ends matches not accepted in time, pairs invited players with each other, auto-matches with each other, and with bots where the game allows and none came. */
         private void MatchQueue() {
+            foreach (QueueEntry entry in queue) {
+                if (entry.Match != null && entry.State != MkQueueState.GameStart && TNow > entry.TMatchExpires) {
+                    foreach (QueueEntry e in entry.Match) {
+                        e.State = e.IsAccepted ? MkQueueState.MatchDeclined : MkQueueState.Abandoned;
+                        e.Match = null;
+                    }
+                }
+            }
             List<QueueEntry> waiting = queue.Where(x => x.State == MkQueueState.Queuing).ToList();
             foreach (QueueEntry entry in waiting.Where(x => x.Match == null)) {
                 QueueEntry other = waiting.FirstOrDefault(x => x != entry && x.Match == null && IsMatch(entry, x));

@@ -118,6 +118,41 @@ public class ModelDataTests {
     }
 
     [Fact]
+    public void BattleInventoryAppliesSkills() {
+        MkGame.DbgApplyAllSkills = true;
+        try {
+            IMkUnitStats orc = GveDb.InitBattleInventory(null, true)["Orc"];
+            Assert.Equal(20, GveDb.InitBattleInventory().Count);
+            Assert.True(orc.StatSnapshot.MaxHp > GveDb.InitBattleInventory(null, false)["Orc"].StatSnapshot.MaxHp);
+            Assert.True(orc.StatSnapshot.GetStat(MkStatKey.Armor) > GveDb.FindCharacter("Orc").GetStat(MkStatKey.Armor));
+        } finally {
+            MkGame.DbgApplyAllSkills = false;
+        }
+    }
+
+    private class Hero : IMkUnitStats {
+        public MkCharacter Character { get { return GveDb.FindCharacter("Orc"); } }
+        public long StatSnapshotVersion { get { return 0; } }
+        public MkUnitSnapshot StatSnapshot { get { return null; } }
+        public MkDbProduct Product { get; set; }
+    }
+
+    [Fact]
+    public void HeroIsLockedUnlessOwnedOrFree() {
+        Hero hero = new Hero { Product = new MkDbProduct { ProductId = "Hero.Orc", Gold = 30, TFreeStart = 1000, TFreeEnd = 2000 } };
+        Assert.True(MkUtil.IsLocked(hero, 500));
+        Assert.True(hero.IsFree(1500));
+        Assert.False(MkUtil.IsLocked(hero, 1500));
+        Assert.True(new Hero().IsOwned());
+        MkGame.DbgUnlockAll = true;
+        try {
+            Assert.False(MkUtil.IsLocked(hero, 500));
+        } finally {
+            MkGame.DbgUnlockAll = false;
+        }
+    }
+
+    [Fact]
     public void AnimationQueueAndClipEvents() {
         MkAStarUnitPosition start = new MkAStarUnitPosition(new MkVector2(2, 2), new MkVector2(1, 0));
         MkAnimationQueue queue = new MkAnimationQueue(null, start);

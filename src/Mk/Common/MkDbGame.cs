@@ -56,9 +56,14 @@ namespace Mk.Common {
         public bool IsAI { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.AI); } }
         public bool IsBot { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.Bot); } }
         public bool IsPvP { get { return !IsAI; } }
+        public bool IsPvPNotBot { get { return IsPvP && !IsBot; } }
+        /** Time scale of the speed flags */
+        public float PlaySpeed {
+            get { return IsFlagSet(MkGameFlags.GameFlagSpeedFastest) ? 2f : IsFlagSet(MkGameFlags.GameFlagSpeedFast) ? 1.5f : IsFlagSet(MkGameFlags.GameFlagSpeedSlowest) ? 0.5f : 1f; }
+        }
         public bool IsInvitedGame { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.Invite); } }
         public bool IsMatched { get { return Slots.Any(x => x.MatchType == MkPlayerSlot.MkMatchType.AutoMatch); } }
-        public bool IsTutorial { get { return (Flags & MkGameFlags.TutorialMask) != 0 || MkDbQuest.GetCategory(QuestType) == MkDbQuestCategory.Tutorial; } }
+        public bool IsTutorial { get { return (Flags & MkGameFlags.TutorialMask) != 0 || QuestType == MkDbQuestType.TutorialBasic || QuestType == MkDbQuestType.TutorialAbilities; } }
 
         public static readonly IComparer<MkDbGame> CompareByTGameStartDesc = Comparer<MkDbGame>.Create((l, r) => r.TGameStart.CompareTo(l.TGameStart));
 
@@ -110,10 +115,10 @@ namespace Mk.Common {
                 new MkPlayerSlot(user.UserId, MkPlayerSlot.MkMatchType.Invite), new MkPlayerSlot(invitedFriend.UserId, MkPlayerSlot.MkMatchType.Friend));
         }
 
-        /** Tutorial quests are played against the AI, the others are auto-matched. */
+        /** Tutorial quests (the practice game too) are played against the AI, the others are auto-matched. */
         public static MkDbGame CreateQuest(MkDbQuest quest, IMkUser user, MkGameRegion region) {
-            bool isTutorial = quest.QuestCategory == MkDbQuestCategory.Tutorial;
-            MkDbGame game = isTutorial ?
+            bool isVsAI = quest.QuestCategory == MkDbQuestCategory.Tutorial;
+            MkDbGame game = isVsAI ?
                 Create2PvsAI(MkMapId.MidnightOld5x9, MkGameFlags.DefaultFlags, MkGameFlags.None, user, 3) :
                 Create2PAutoMatchQueueRequest(MkMapId.MidnightOld5x9, MkGameFlags.AutoMatchVersus2PvP, MkGameFlags.ModeMask | MkGameFlags.AutoMatchVersus2PvP, user, -1, region);
             game.QuestType = quest.QuestType;

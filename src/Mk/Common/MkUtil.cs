@@ -90,7 +90,7 @@ namespace Mk.Common {
             return Math.Clamp((float)(tNow - tStart) / (tEnd - tStart), 0f, 1f);
         }
 
-        public static bool isNaN(Vector3 v) { return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z); }
+        public static bool isNaN(this Vector3 v) { return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z); }
 
         /** Degrees to turn b about the up axis so that it points along a, in (-180, 180]; positive turns z
          * toward x (clockwise seen from above), as Quaternion.AngleAxis(angle, Vector3.up) does. */
@@ -191,6 +191,25 @@ namespace Mk.Common {
             int at = s.IndexOf('@');
             int dot = s.LastIndexOf('.');
             return at > 0 && dot > at + 1 && dot < s.Length - 1 && s.IndexOf('@', at + 1) < 0;
+        }
+
+        public static Gamecore.MkStatKeyInfo Info(this Gamecore.MkStatKey key) {
+            return Gamecore.MkStatKeyInfo.Get(key);
+        }
+
+        /** A hero that isn't sold, or whose product the user has (or every hero with MkGame.DbgUnlockAll). */
+        public static bool IsOwned(this IMkUnitStats u) {
+            return u.Product == null || Gamecore.MkGame.DbgUnlockAll
+                || MkStore.FindItemInventory(u.Product.ProductId, MkStore.GetItemInventorySnapshot()) != null;
+        }
+
+        /** The hero's product costs nothing at tPrice. */
+        public static bool IsFree(this IMkUnitStats u, long tPrice) {
+            return u.Product != null && u.Product.GetPrice(tPrice).IsFree;
+        }
+
+        public static bool IsLocked(IMkUnitStats u, long tPrice) {
+            return !u.IsOwned() && !u.IsFree(tPrice);
         }
     }
 }
