@@ -15,7 +15,7 @@ using UnityEngine.UI;
 /// HierarchyRoot/Panel
 /// </summary>
 public class GveUI_DialogProducts : MonoBehaviour {
-  private static readonly MkLog log = new MkLog(typeof(GveUI_DialogPurchase));
+  private static readonly MkLog log = new MkLog(typeof(GveUI_DialogProducts));
   private const int MaxNProducts = 4;
 
   private GveUI_Dialog.Context context;

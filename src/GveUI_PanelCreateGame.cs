@@ -680,7 +680,7 @@ public class GveUI_PanelCreateGame : GveUI_StartGame.MainPanel {
     void OnClickAI(bool isTutorial) {
         IMkUser user = playController.PanelLogin.CheckIfUserReady();
         if (user == null) { // can't happen; button should be disabled
-            log.Warn("OnClickPvP CheckIfUserReady not ready");
+            log.Warn("OnClickAI CheckIfUserReady not ready");
             playController.SetUIMode(GveUI_StartGame.PlayUIMode.Home);
         } else {
             // create game info: this is the info we request based on current settings;
