@@ -13,6 +13,8 @@ namespace Mk.Common.Gamecore {
         private const int MaxDropsOnGround = 3;
         private const float PickupRange = 1.5f;
         private const float ReturnRange = 4f;
+        /** Heroes this close to their home (world units) take half damage. */
+        private const float HomeDefenseRange = 12f;
         private const float CarrySpeedFactor = 0.5f;
         private const long RespawnBaseMs = 10000;
         private const long RespawnPerKillMs = 5000;
@@ -78,6 +80,11 @@ namespace Mk.Common.Gamecore {
 
         private float GridPerWorld { get { return 1f / AStar.GridSize; } }
 
+        /** Where a team's carriers return orbs. */
+        public MkVector2 HomeGrid(int teamNumber) {
+            return AStar.WorldToGrid(Battle.Teams[teamNumber].DropReturnLocation.Position.toVector3, false);
+        }
+
         private Unit FindUnit(MkCharacter character) {
             Unit unit = units.FirstOrDefault(x => x.Character == character);
             if (unit == null) {
@@ -122,7 +129,7 @@ namespace Mk.Common.Gamecore {
             tLastTurnEnd = tEnd;
             ActionReader.EnqueueTurn(turnActions, tEnd);
             if (debugUpdateUnitMovement != null) {
-                debugUpdateUnitMovement(units.Where(x => x.Order == Order.Move || x.Order == Order.DropMove)
+                debugUpdateUnitMovement(units.Where(x => x.Path != null && x.Animation is MkAnimationMoveLinear)
                     .Select(x => new DbgUnitMovement(x.Path, x.Animation)).ToList());
             }
             TLastExecuteTurn = MkUtil.TimeElapsedMs;
@@ -151,11 +158,19 @@ namespace Mk.Common.Gamecore {
             }
             switch (action.Kind) {
                 case MkAction.ActionKind.Inventory:
-                    Equip(unit, action.ClientNumber, GveDb.FindItem(action.Name), action.Value, t);
+                    Equip(unit, action.ClientNumber, GveDb.FindItem(action.Name), action.Count, t);
                     return;
                 case MkAction.ActionKind.UnitVisible:
                     SetConditions(unit, MkSpecialConditionFlags.Invisible, action.Value == 0);
                     return;
+                case MkAction.ActionKind.Ability:
+                    if (action.Value < 0 || action.Value >= unit.Snapshot.Abilities.Count) {
+                        log.Error("Execute no such ability ", action);
+                        return;
+                    }
+                    MkAbilitySnapshot ability = unit.Snapshot.Abilities[action.Value];
+                    ability.UIStateCount = Math.Max(ability.UIStateCount, action.Count);
+                    break;
             }
             if (!unit.IsAlive) {
                 return;
@@ -338,7 +353,6 @@ namespace Mk.Common.Gamecore {
             }
             unit.TBusyUntil = t + (long)(unit.Animation is MkAnimationBatchMotion ? unit.Animation.Duration * 1000 : MkLockStep.TurnMs);
             ability.TCooldownDoneMs = t + Math.Max(ability.CooldownMs, MkLockStep.TurnMs);
-            ability.UIStateCount++;
             unit.Snapshot.TargetId = target != null ? target.Id : MkId.NotSet;
             if (unit.Order == Order.Ability) {
                 unit.Order = Order.Idle;
@@ -462,11 +476,12 @@ namespace Mk.Common.Gamecore {
                 return;
             }
             float resist = victim.Snapshot.GetStat(attack.IsMagic ? MkStatKey.MagicResist : MkStatKey.Armor);
-            bool isOneHit = victim.Team == ClientNumber ? DbgOneHitSuicide : DbgOneHitKill;
-            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist));
             string sole;
-            int minHp = soleLethalAbility.TryGetValue(victim.Team, out sole) && sole.Length > 0 && sole != attack.UnityName ? 1 : 0;
-            victim.Snapshot.Hp = Math.Max(minHp, victim.Snapshot.Hp - damage);
+            bool isSoleLethal = soleLethalAbility.TryGetValue(victim.Team, out sole) && sole.Length > 0;
+            bool isOneHit = isSoleLethal ? sole == attack.UnityName : victim.Team == ClientNumber ? DbgOneHitSuicide : DbgOneHitKill;
+            bool isHome = (victim.Position(t).Grid - HomeGrid(victim.Team)).magnitude <= HomeDefenseRange * GridPerWorld;
+            int damage = isOneHit ? victim.Snapshot.Hp : (int)Math.Round(amount * 100 / (100 + resist) * (isHome ? 0.5f : 1f));
+            victim.Snapshot.Hp = Math.Max(isSoleLethal && !isOneHit ? 1 : 0, victim.Snapshot.Hp - damage);
             victim.TUnderAttackUntil = t + UnderAttackMs;
             if (victim.Snapshot.Hp == 0) {
                 Kill(victim, t);
@@ -541,8 +556,7 @@ namespace Mk.Common.Gamecore {
                     }
                 } else if (drop.State == MkDropCarryState.Carried) {
                     drop.Grid = drop.Carrier.Position(t).Grid;
-                    MkDropLocation home = Battle.Teams[drop.Carrier.Team].DropReturnLocation;
-                    if (home != null && (drop.Grid - AStar.WorldToGrid(home.Position.toVector3, false)).magnitude <= ReturnRange) {
+                    if ((drop.Grid - HomeGrid(drop.Carrier.Team)).magnitude <= ReturnRange) {
                         ReturnDrop(drop, t);
                     }
                 }
