@@ -10,6 +10,7 @@ namespace Mk.Common.Gve {
     public static class GveAnalytics {
         private static readonly List<Service> services = new List<Service>();
         private static string currentScreenTitle;
+        private static readonly HashSet<FunnelEvents> loggedFunnelSteps = new HashSet<FunnelEvents>();
 
         /**
          * Steps of the funnels: Login (Log…), Tutorial (Tut…), Assisted (Assisted…) and Battle
@@ -126,7 +127,13 @@ namespace Mk.Common.Gve {
             foreach (var service in StartedServices()) service.LogEventCharacter(characters, eventAction, value);
         }
 
+        /** Logs each step once a run; callers may report a step every frame while it holds. */
         public static void LogFunnel(FunnelEvents step) {
+            lock (loggedFunnelSteps) {
+                if (!loggedFunnelSteps.Add(step)) {
+                    return;
+                }
+            }
             string stepName = step.ToString();
             string funnelName = stepName.StartsWith("Log") ? "Login"
                 : stepName.StartsWith("Assisted") || stepName.StartsWith("Tutorial2") ? "Assisted"
