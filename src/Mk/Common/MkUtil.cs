@@ -171,7 +171,7 @@ namespace Mk.Common {
 
         public static string Join<T>(this IEnumerable<T> items, string separator = ", ", bool redact = false) {
             return string.Join(separator, items.Select(x => {
-                string s = Convert.ToString(x, CultureInfo.InvariantCulture) ?? "null";
+                string s = x == null ? "null" : Convert.ToString(x, CultureInfo.InvariantCulture);
                 return redact && s.Length > RedactMaxItemLength ? s.Substring(0, RedactMaxItemLength) + "..." : s;
             }));
         }
