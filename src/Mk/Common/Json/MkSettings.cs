@@ -1,45 +1,61 @@
+using System;
 using System.IO;
-using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Mk.Common.Json {
 
-    /** The user's settings on this device, kept as JSON in settings.json under the persistent data path:
-     * read on first use, written on every change. */
+    /** The user's settings on this device, an MkDbSettings kept as JSON in settings.json under the persistent
+     * data path: read on first use, written on every change. */
     public static class MkSettings {
         private const string FileName = "settings.json";
         private static readonly object sync = new object();
-        private static JObject values;
+        private static MkDbSettings current;
 
-        public static bool Sound { get { return Get(nameof(Sound), true); } set { Set(nameof(Sound), value); } }
-        public static float SoundVolume { get { return Get(nameof(SoundVolume), 1f); } set { Set(nameof(SoundVolume), value); } }
-        public static bool Music { get { return Get(nameof(Music), true); } set { Set(nameof(Music), value); } }
-        public static float MusicVolume { get { return Get(nameof(MusicVolume), 1f); } set { Set(nameof(MusicVolume), value); } }
-        public static bool Notifications { get { return Get(nameof(Notifications), true); } set { Set(nameof(Notifications), value); } }
-        public static bool Invites { get { return Get(nameof(Invites), true); } set { Set(nameof(Invites), value); } }
+        public static bool Sound { get { return Current.Sound; } set { Change(s => s.Sound = value); } }
+        public static float SoundVolume { get { return Current.SoundVolume; } set { Change(s => s.SoundVolume = value); } }
+        public static bool Music { get { return Current.Music; } set { Change(s => s.Music = value); } }
+        public static float MusicVolume { get { return Current.MusicVolume; } set { Change(s => s.MusicVolume = value); } }
+        public static bool Notifications { get { return Current.Notifications; } set { Change(s => s.Notifications = value); } }
+        public static bool Invites { get { return Current.Invites; } set { Change(s => s.Invites = value); } }
+
+        /** A copy, which later changes leave as it is. */
+        public static MkDbSettings GetCopy() {
+            lock (sync) {
+                return JsonConvert.DeserializeObject<MkDbSettings>(JsonConvert.SerializeObject(Current));
+            }
+        }
+
+        /** Keeps the options of the game just created as the defaults of the next one. */
+        public static void SetGameCreateDefaults(MkDbGame.MkMapId mapId, int nTeams, int nPlayersPerTeam, int nUnitsPerTeam,
+                MkDbGame.MkGameFlags flags, MkDbGame.MkGameFlags flagsRequired) {
+            Change(s => {
+                s.DefaultMapId = mapId;
+                s.DefaultNTeams = nTeams;
+                s.DefaultNPlayersPerTeam = nPlayersPerTeam;
+                s.DefaultNUnitsPerTeam = nUnitsPerTeam;
+                s.DefaultFlags = flags;
+                s.DefaultFlagsRequired = flagsRequired;
+            });
+        }
 
         private static string FilePath { get { return Path.Combine(Application.persistentDataPath, FileName); } }
 
-        private static JObject Values {
+        private static MkDbSettings Current {
             get {
-                if (values == null) {
-                    values = File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+                lock (sync) {
+                    if (current == null) {
+                        current = File.Exists(FilePath) ? JsonConvert.DeserializeObject<MkDbSettings>(File.ReadAllText(FilePath)) : new MkDbSettings();
+                    }
+                    return current;
                 }
-                return values;
             }
         }
 
-        private static T Get<T>(string name, T defaultValue) {
+        private static void Change(Action<MkDbSettings> change) {
             lock (sync) {
-                JToken v = Values[name];
-                return v == null ? defaultValue : v.ToObject<T>();
-            }
-        }
-
-        private static void Set<T>(string name, T value) {
-            lock (sync) {
-                Values[name] = JToken.FromObject(value);
-                File.WriteAllText(FilePath, values.ToString());
+                change(Current);
+                File.WriteAllText(FilePath, JsonConvert.SerializeObject(current, Formatting.Indented));
             }
         }
     }
