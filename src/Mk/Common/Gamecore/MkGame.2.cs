@@ -595,7 +595,7 @@ namespace Mk.Common.Gamecore {
         private void Equip(Unit unit, int clientNumber, MkSkill item, int count, long t) {
             MkGameObjectCounter stash = stashes[clientNumber];
             if (item == null || unit.Team != clientNumber || count <= 0 || stash.GetCount(item) < count) {
-                log.Error("Equip invalid ", item, " x", count, " for ", unit.Character, " from client ", clientNumber);
+                log.Warn("Equip invalid ", item, " x", count, " for ", unit.Character, " from client ", clientNumber);
                 return;
             }
             stash.Add(item, -count);
