@@ -5,10 +5,7 @@ namespace UnityEngine {
     public sealed class AudioSource : Behaviour {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1;
-        public bool loop { get; set; }
         public void Play() { }
         public void Stop() { }
     }
-
-    public sealed class AudioListener : Behaviour { }
 }
