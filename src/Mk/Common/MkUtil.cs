@@ -92,6 +92,11 @@ namespace Mk.Common {
 
         public static bool isNaN(this Vector3 v) { return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z); }
 
+        /** Whether each coordinate of a is within epsilon of b's. */
+        public static bool AlmostEquals(this Vector3 a, Vector3 b, float epsilon) {
+            return Math.Abs(a.x - b.x) <= epsilon && Math.Abs(a.y - b.y) <= epsilon && Math.Abs(a.z - b.z) <= epsilon;
+        }
+
         /** Degrees to turn b about the up axis so that it points along a, in (-180, 180]; positive turns z
          * toward x (clockwise seen from above), as Quaternion.AngleAxis(angle, Vector3.up) does. */
         public static float rotationTo(Vector2 a, Vector2 b) {
