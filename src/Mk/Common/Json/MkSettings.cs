@@ -39,24 +39,6 @@ namespace Mk.Common.Json {
             });
         }
 
-        /** The settings as a record: what is not set keeps MkDbSettings' defaults. */
-        public static MkDbSettings GetCopy() {
-            lock (sync) {
-                return Values.ToObject<MkDbSettings>();
-            }
-        }
-
-        /** Keeps the options of the game just created, for the next one. */
-        public static void SetGameCreateDefaults(MkDbGame.MkMapId mapId, int nTeams, int nPlayersPerTeam, int nUnitsPerTeam,
-                MkDbGame.MkGameFlags flags, MkDbGame.MkGameFlags flagsRequired) {
-            Set(nameof(MkDbSettings.DefaultMapId), mapId);
-            Set(nameof(MkDbSettings.DefaultNTeams), nTeams);
-            Set(nameof(MkDbSettings.DefaultNPlayersPerTeam), nPlayersPerTeam);
-            Set(nameof(MkDbSettings.DefaultNUnitsPerTeam), nUnitsPerTeam);
-            Set(nameof(MkDbSettings.DefaultFlags), flags);
-            Set(nameof(MkDbSettings.DefaultFlagsRequired), flagsRequired);
-        }
-
         private static string FilePath { get { return Path.Combine(Application.persistentDataPath, FileName); } }
 
         private static MkDbSettings Current {
