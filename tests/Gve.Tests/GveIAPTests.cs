@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Facebook.Unity;
+using GameServer;
+using Mk.Common;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+/** The store component of the game controller: real-money gold, over the billing stand-in and the server stand-in. */
+public class GveIAPTests : IDisposable {
+    private static readonly GameServerStandIn server = GameServerStandIn.Start();
+    private readonly string priorServerUrl = Environment.GetEnvironmentVariable("MK_SERVER_URL");
+    private readonly string priorUser = Environment.GetEnvironmentVariable("USER");
+
+    static GveIAPTests() {
+        MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { GveFacebook.MkFacebook.Singleton });
+    }
+
+    public GveIAPTests() {
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
+        Environment.SetEnvironmentVariable("USER", "buyer");
+    }
+
+    public void Dispose() {
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", priorServerUrl);
+        Environment.SetEnvironmentVariable("USER", priorUser);
+        PlayerLoop.Reset();
+    }
+
+    private static (bool, PurchaseFailureReason) Buy(GveIAP store, MkProductIAP product) {
+        var done = new TaskCompletionSource<(bool, PurchaseFailureReason)>();
+        store.Buy(product, (productId, success, reason) => {
+            Assert.Equal(product.ProductId, productId);
+            done.SetResult((success, reason));
+        });
+        Assert.True(done.Task.Wait(10000), "no answer");
+        return done.Task.Result;
+    }
+
+    [Fact]
+    public void GoldIsCreditedForAPaidPurchaseOnly() {
+        FB.Init();
+        FB.LogInWithReadPermissions();
+        var signedIn = new TaskCompletionSource<Mk.Common.Server.MkServerStatus>();
+        MkLogin.Login(false, signedIn.SetResult);
+        Assert.True(signedIn.Task.Wait(10000));
+        int gold = MkLogin.ReadClientMe().NGold;
+        var store = new GameObject("Controller").AddComponent<GveIAP>();
+        MkProductIAP product = MkProductIAP.AllGoldProducts[1];
+        Assert.True(product.IsAvailableToPurchase);
+
+        Assert.Equal((false, PurchaseFailureReason.PaymentDeclined), Buy(store, product));
+        Assert.Equal(gold, MkLogin.ReadClientMe().NGold);
+
+        StoreController.TestPurchasesSucceed = true;
+        Assert.True(Buy(store, product).Item1);
+        Assert.Equal(gold + product.Gold + product.Bonus, MkLogin.ReadClientMe().NGold);
+    }
+}
