@@ -23,9 +23,7 @@ using UnityEngine.UI;
 
 public static class Player {
     public static void Main() {
-        if (Environment.GetEnvironmentVariable("MK_SERVER_URL") == null) {
-            Environment.SetEnvironmentVariable("MK_SERVER_URL", GameServerStandIn.Start().Url);
-        }
+        StartServer();
         var commands = new BlockingCollection<string>();
         new Thread(() => {
             string read;
@@ -44,8 +42,15 @@ public static class Player {
         Environment.Exit(0);
     }
 
+    /** Starts the server stand-in on this machine, unless MK_SERVER_URL names a server. */
+    public static void StartServer() {
+        if (Environment.GetEnvironmentVariable("MK_SERVER_URL") == null) {
+            Environment.SetEnvironmentVariable("MK_SERVER_URL", GameServerStandIn.Start().Url);
+        }
+    }
+
     /** Plays one command; false for quit. */
-    private static bool Play(string line) {
+    public static bool Play(string line) {
         string[] words = line.Split(' ', 2);
         string rest = words.Length > 1 ? words[1].Trim() : "";
         switch (words[0]) {

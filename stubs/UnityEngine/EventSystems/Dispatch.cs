@@ -14,7 +14,8 @@
 //                              OnEndDrag when dragging, then OnPointerExit.
 //   Dispatch.Click(go)         Press then Release on go, as a tap. A Button is itself a click
 //                              handler (its onClick), so "click" works on a Button too.
-//   Dispatch.Type(go, text)    types text into go's InputField one character at a time: each goes
+//   Dispatch.Type(go, text)    selects all of go's InputField (as focusing it does), then types text
+//                              over it one character at a time: each goes
 //                              through onValidateInput (a '\0' answer drops it), and each change
 //                              through onValueChanged; then onEndEdit with the whole text. An
 //                              inactive or non-interactable field takes nothing: false.
@@ -84,6 +85,7 @@ namespace UnityEngine.EventSystems {
         public static bool Type(GameObject go, string text) {
             InputField field = go.GetComponent<InputField>();
             if (!field.isActiveAndEnabled || !field.interactable) return false;
+            field.text = "";
             foreach (char typed in text) {
                 char c = field.onValidateInput != null ? field.onValidateInput(field.text, field.text.Length, typed) : typed;
                 if (c != '\0') field.text += c;
