@@ -23,7 +23,7 @@ namespace Mk.Common.Gamecore {
         private const int RegenTurns = 1000 / MkLockStep.TurnMs;
         /** How far the castle sees, world units. */
         private const float CastleObservationRange = 31f;
-        private const string IdleClipName = "Idle";
+        private const string IdleClipName = "BattleIdle_X_X_X_1";
         private const float Forever = 3600f;
 
         private enum Order { Idle, Move, DropMove, Attack, Ability }
@@ -201,14 +201,15 @@ namespace Mk.Common.Gamecore {
             }
         }
 
-        /** The unit is a copy of the hero, with an id of its own, at full health with its skills. */
+        /** The unit is the client's hero (a copy with an id of its own when the hero is already in the game), at full health with its skills. */
         private void AddUnit(MkAction action, long t) {
             string[] names = action.Name.Split('|');
             MkGameObject prototype;
             if (!gameObjects.TryGetValue(names[0], out prototype)) {
                 prototype = GveDb.FindCharacter(names[0]);
             }
-            MkCharacter character = (MkCharacter)prototype.CloneWithNewId();
+            MkCharacter character = (MkCharacter)(units.Any(x => x.Character == prototype) ? prototype.CloneWithNewId() : prototype);
+            character.Register();
             MkAStarUnitPosition home = new MkAStarUnitPosition(action.Position, action.Forward);
             Unit unit = new Unit {
                 Number = units.Count, Team = action.Value, Character = character, Home = home,
