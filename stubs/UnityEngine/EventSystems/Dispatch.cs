@@ -4,7 +4,10 @@
 //   Dispatch.Press(go)         finger down over go: OnPointerEnter on go and each parent, then
 //                              OnPointerDown on the first object from go upwards that has an
 //                              IPointerDownHandler (else the first IPointerClickHandler takes the
-//                              press); the first IDragHandler from go upwards is readied.
+//                              press); the first IDragHandler from go upwards is readied. When the
+//                              first IPointerClickHandler above is another object that handles
+//                              presses too (a list that picks the item pressed), it takes part in
+//                              the press as well: it gets OnPointerDown, OnPointerUp and the click.
 //   Dispatch.Drag(go, delta)   finger moves by delta (pixels) and is now over go (enter/exit as the
 //                              object under it changes); once it is EventSystem.pixelDragThreshold
 //                              from the press point the drag begins (OnBeginDrag, and the pressed
@@ -33,6 +36,8 @@ namespace UnityEngine.EventSystems {
     public static class Dispatch {
         private static PointerEventData pointer;
         private static GameObject entered;
+        /** The click handler above the pressed object that takes part in the press, or null. */
+        private static GameObject pressedToo;
 
         public static void Click(GameObject go) {
             Press(go);
@@ -49,6 +54,8 @@ namespace UnityEngine.EventSystems {
             pointer.pointerPress = ExecuteHierarchy<IPointerDownHandler>(go, h => h.OnPointerDown(pointer))
                 ?? GetEventHandler<IPointerClickHandler>(go);
             pointer.pointerDrag = GetEventHandler<IDragHandler>(go);
+            pressedToo = GetEventHandler<IPointerClickHandler>(go);
+            if (pressedToo == pointer.pointerPress || !Execute<IPointerDownHandler>(pressedToo, h => h.OnPointerDown(pointer))) pressedToo = null;
         }
 
         public static void Drag(GameObject go, Vector2 delta) {
@@ -71,9 +78,12 @@ namespace UnityEngine.EventSystems {
         public static void Release(GameObject go) {
             MoveOver(go, pointer.position);
             Execute<IPointerUpHandler>(pointer.pointerPress, h => h.OnPointerUp(pointer));
-            if (pointer.pointerPress != null && pointer.pointerPress == GetEventHandler<IPointerClickHandler>(go) && pointer.eligibleForClick) {
-                Execute<IPointerClickHandler>(pointer.pointerPress, h => h.OnPointerClick(pointer));
+            Execute<IPointerUpHandler>(pressedToo, h => h.OnPointerUp(pointer));
+            GameObject clicked = GetEventHandler<IPointerClickHandler>(go);
+            if (clicked != null && (clicked == pointer.pointerPress || clicked == pressedToo) && pointer.eligibleForClick) {
+                Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(pointer));
             }
+            pressedToo = null;
             pointer.eligibleForClick = false;
             pointer.pointerPress = null;
             if (pointer.pointerDrag != null && pointer.dragging) Execute<IEndDragHandler>(pointer.pointerDrag, h => h.OnEndDrag(pointer));
