@@ -366,7 +366,7 @@ namespace Mk.Common.Gamecore {
                 TTrigger = t, InstanceId = instance, EffectTag = attack.UnityName, MotionType = attack.EffectMotion,
                 AttackerUnitId = unit.Id, FollowUnitId = target != null ? target.Id : MkId.NotSet,
                 IsInvisibleToEnemy = unit.Snapshot.IsConditionSet(MkSpecialConditionFlags.Invisible),
-                Radius = ability.Radius, DurationMs = (int)(tHit - t + ability.AttackDuration * 1000),
+                Radius = ability.Radius > 0 ? ability.Radius : -1f, DurationMs = (int)(tHit - t + ability.AttackDuration * 1000),
                 StartPosition = position.Grid, EndPosition = IsDirection(attack.TargetType) ? position.Grid + ability.Range * GridPerWorld * direction : goal,
                 Velocity = attack.ProjectileSpeed * direction, Positions = new List<MkVector2> { position.Grid, goal }
             };

@@ -14,7 +14,7 @@ namespace Mk.Common.GveInterface {
         public bool IsInvisibleToEnemy { get; set; }
         public bool IsObserver { get; set; }
         public bool IsDetector { get; set; }
-        /** World units. */
+        /** World units; -1 leaves the effect at its own size. */
         public float Radius { get; set; }
         public int DurationMs { get; set; }
         public MkVector2 StartPosition { get; set; }
