@@ -3,7 +3,7 @@ using Xunit;
 using static PlayerSession;
 
 /** Battle jobs, run from the Player: a new user starts Tutorial 1 from Home and plays it. */
-public class JobsBattleTests {
+public class JobsBattleTests : PlayerSession.Test {
     private const string Home = "GameController/CanvasStartGame/";
     private const string Chooser = "CanvasScreenCombat/PanelUnitChooser/PanelScrollRect/PanelScrollContent/Unit ";
 

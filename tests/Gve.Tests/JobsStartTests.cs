@@ -2,7 +2,7 @@ using Xunit;
 using static PlayerSession;
 
 /** Start-up and account jobs, run from the Player. */
-public class JobsStartTests {
+public class JobsStartTests : PlayerSession.Test {
     private const string Login = "GameController/CanvasStartGame/PanelLogin/";
 
     [Fact]

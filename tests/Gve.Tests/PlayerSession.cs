@@ -12,6 +12,7 @@ public static class PlayerSession {
         Environment.SetEnvironmentVariable("USER", user);
         Player.StartServer();
         PlayerLoop.Reset();
+        Facebook.Unity.FB.Init(); // the client initialises its sign-ins once a process, and Reset forgot it
         SceneManager.LoadScene("SceneBoot");
         PlayerLoop.Run(1f);
     }
@@ -34,5 +35,12 @@ public static class PlayerSession {
     public static string Text(string path) {
         GameObject go = GameObject.Find(path);
         return go == null ? null : go.GetComponent<InputField>()?.text ?? go.GetComponent<Text>()?.text;
+    }
+
+    /** A Player test's class: the game ends after each test, signed out, so no other test finds it running. */
+    public abstract class Test : IDisposable {
+        public void Dispose() {
+            PlayerLoop.Reset();
+        }
     }
 }
