@@ -213,23 +213,32 @@ public class GameTests {
     [Fact]
     public void CommandSentByOneClientExecutesOnBothClientsInTheSameTurn() {
         Battle[] clients = new Battle[2];
+        bool isListening1 = false;
         for (int c = 0; c < 2; c++) {
             int other = 1 - c;
-            clients[c] = new Battle(1, null, false, c, (reliable, bytes, length) => clients[other].Game.RealTimeMessaging.HandleMessage(bytes.Take(length).ToArray()));
+            clients[c] = new Battle(1, null, false, c, (reliable, bytes, length) => {
+                if (other == 0 || isListening1) {
+                    clients[other].Game.RealTimeMessaging.HandleMessage(bytes.Take(length).ToArray());
+                }
+            });
         }
         clients[0].Add(0, "Orc", 20, 30);
-        clients[1].Add(1, "Warlock", 80, 30);
+        clients[0].Run(500);
+        isListening1 = true;
         clients[1].T = 30;
-        clients[0].Run(200);
-        Assert.Empty(clients[0].Actions.OfType<MkGameAction2AddUnit>());
+        clients[1].Add(1, "Warlock", 80, 30);
         clients[1].Run(300);
         clients[0].Run(300);
-        Assert.Equal(2, clients[0].Actions.OfType<MkGameAction2AddUnit>().Count());
+        Assert.Empty(clients[1].Actions.OfType<MkGameAction2AddUnit>());
+        for (int i = 0; i < 20; i++) {
+            clients[i % 2].Run(100);
+        }
+        Assert.All(clients, x => Assert.Equal(2, x.Actions.OfType<MkGameAction2AddUnit>().Count()));
 
         clients[0].Game.SendMoveUnit(clients[0].Unit(0, 0), new MkAStarUnitPosition(new MkVector2(30, 30), MkVector2.zero));
         clients[0].Run(500);
         Assert.Empty(clients[0].Actions.OfType<MkGameAction2AnimateMovePath>());
-        clients[1].Run(500);
+        clients[1].Run(1000);
         clients[0].Run(100);
         MkGameAction2AnimateMovePath[] moves = clients.Select(x => x.Actions.OfType<MkGameAction2AnimateMovePath>().Single()).ToArray();
         Assert.Equal(moves[0].TTrigger, moves[1].TTrigger);

@@ -99,8 +99,7 @@ namespace Mk.Common.Gamecore {
             get { return tutorialCreateDrop; }
             set {
                 if (value != null && value != tutorialCreateDrop) {
-                    Send(new MkAction { Kind = MkAction.ActionKind.CreateDrop, ClientNumber = ClientNumber, Value = value.TeamIndex,
-                        Position = AStar.WorldToGrid(value.Position.toVector3, false) });
+                    Send(new MkAction { Kind = MkAction.ActionKind.CreateDrop, ClientNumber = ClientNumber, Position = AStar.WorldToGrid(value.Position.toVector3, false) });
                 }
                 tutorialCreateDrop = value;
             }

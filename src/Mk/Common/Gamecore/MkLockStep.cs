@@ -8,13 +8,17 @@ namespace Mk.Common.Gamecore {
      * Deterministic lockstep between the clients of a game. Each client bundles its commands into
      * turns of TurnMs game time, DelayTurns ahead of its own clock, and sends every turn (empty or
      * not) to the others; a turn executes, on every client alike, once the bundles of all clients
-     * are in. AI clients are local: their bundles come from this client.
+     * are in. AI clients are local: their bundles come from this client. Each turn message also
+     * tells the turn its sender executes next; a peer that stays behind has lost bundles (it was
+     * not listening yet) and gets them again.
      */
     public class MkLockStep : IMkRealTimeMessaging {
         private static readonly MkLog log = new MkLog(typeof(MkLockStep));
         public const int TurnMs = 100;
         public const int DelayTurns = 2;
         private const long UnresponsiveMs = 2000;
+        /** Turns a peer may lag before this client sends it its bundles again. */
+        private const int ResendAfterTurns = 10;
         private const byte MessageTurn = 1, MessageBeacon = 2, MessagePing = 3;
 
         private readonly bool[] isLocal;
@@ -26,6 +30,9 @@ namespace Mk.Common.Gamecore {
         private readonly Dictionary<int, List<MkAction>[]> received = new Dictionary<int, List<MkAction>[]>();
         private readonly object lockReceived = new object();
         private int nextSendTurn;
+        private readonly SortedDictionary<int, List<MkAction>> sent = new SortedDictionary<int, List<MkAction>>();
+        private readonly int[] peerNextExecuteTurn;
+        private int nextResendTurn;
         private int nextExecuteTurn;
         private long tStart = -1;
         private long tResume = -1;
@@ -36,6 +43,7 @@ namespace Mk.Common.Gamecore {
             RealTimeClients = new MkRealTimeClients(nClients, thisClientNumber);
             isLocal = Enumerable.Range(0, nClients).Select(x => allClientsLocal || x == thisClientNumber).ToArray();
             pending = Enumerable.Range(0, nClients).Select(x => new List<MkAction>()).ToArray();
+            peerNextExecuteTurn = new int[nClients];
             this.getGameTime = getGameTime;
             this.sendFlush = sendFlush;
             this.sendMessageToOthers = sendMessageToOthers;
@@ -72,24 +80,54 @@ namespace Mk.Common.Gamecore {
                             pending[c] = new List<MkAction>();
                         }
                         Receive(nextSendTurn, c, bundle);
-                        Send(MessageTurn, w => {
-                            w.Write(nextSendTurn);
-                            w.Write(bundle.Count);
-                            foreach (MkAction action in bundle) {
-                                action.Write(w);
-                            }
-                        });
+                        if (c == RealTimeClients.ThisClient.ClientNumber) {
+                            sent[nextSendTurn] = bundle;
+                            SendTurn(nextSendTurn, bundle);
+                        }
                     }
                 }
             }
+            ResendToLaggingPeers();
             if (sendFlush != null) {
                 sendFlush();
             }
             ExecuteReadyTurns();
         }
 
+        private void SendTurn(int turn, List<MkAction> bundle) {
+            Send(MessageTurn, w => {
+                w.Write(turn);
+                w.Write(nextExecuteTurn);
+                w.Write(bundle.Count);
+                foreach (MkAction action in bundle) {
+                    action.Write(w);
+                }
+            });
+        }
+
+        /** Sends the bundles a peer that fell behind is missing, once in a while; forgets those all peers have. */
+        private void ResendToLaggingPeers() {
+            List<MkRealTimeClient> peers = RemoteClients().ToList();
+            if (peers.Count == 0) {
+                return;
+            }
+            int behind = peers.Min(x => peerNextExecuteTurn[x.ClientNumber]);
+            foreach (int turn in sent.Keys.Where(x => x < behind).ToList()) {
+                sent.Remove(turn);
+            }
+            if (behind < nextSendTurn - ResendAfterTurns && nextSendTurn >= nextResendTurn) {
+                nextResendTurn = nextSendTurn + ResendAfterTurns;
+                foreach (KeyValuePair<int, List<MkAction>> bundle in sent) {
+                    SendTurn(bundle.Key, bundle.Value);
+                }
+            }
+        }
+
         private void Receive(int turn, int clientNumber, List<MkAction> bundle) {
             lock (lockReceived) {
+                if (turn < nextExecuteTurn) {
+                    return;
+                }
                 List<MkAction>[] bundles;
                 if (!received.TryGetValue(turn, out bundles)) {
                     received[turn] = bundles = new List<MkAction>[isLocal.Length];
@@ -121,6 +159,7 @@ namespace Mk.Common.Gamecore {
             switch (kind) {
                 case MessageTurn:
                     int turn = r.ReadInt32();
+                    peerNextExecuteTurn[client.ClientNumber] = Math.Max(peerNextExecuteTurn[client.ClientNumber], r.ReadInt32());
                     int n = r.ReadInt32();
                     List<MkAction> bundle = new List<MkAction>(n);
                     for (int i = 0; i < n; i++) {
