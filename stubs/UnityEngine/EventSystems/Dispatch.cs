@@ -1,29 +1,34 @@
 // Stands in for the Unity engine's input module: sends one finger's pointer events to the UI,
 // and types into input fields. The Player and the tests call it; the game's code does not.
 //
-//   Dispatch.Press(go)         finger down over go: OnPointerEnter on go and each parent, then
-//                              OnPointerDown on the first object from go upwards that has an
-//                              IPointerDownHandler (else the first IPointerClickHandler takes the
-//                              press); the first IDragHandler from go upwards is readied.
+//   Dispatch.Press(go[, at])   finger down over go, at the screen point at (else at go's position):
+//                              OnPointerEnter on go and each parent, then OnPointerDown on the
+//                              first object from go upwards that has an IPointerDownHandler (else
+//                              the first IPointerClickHandler takes the press); the first
+//                              IDragHandler from go upwards is readied.
 //   Dispatch.Drag(go, delta)   finger moves by delta (pixels) and is now over go (enter/exit as the
 //                              object under it changes); once it is EventSystem.pixelDragThreshold
-//                              from the press point the drag begins (OnBeginDrag, and the pressed
-//                              object gets OnPointerUp and loses the click), then OnDrag.
+//                              from the press point the drag begins (OnBeginDrag; a pressed object
+//                              other than the dragged one gets OnPointerUp and loses the click),
+//                              then OnDrag.
 //   Dispatch.Release(go)       finger up over go: OnPointerUp on the pressed object, OnPointerClick
-//                              on it when it is also go's click handler and no drag began,
-//                              OnEndDrag when dragging, then OnPointerExit.
-//   Dispatch.Click(go)         Press then Release on go, as a tap. A Button is itself a click
+//                              on it when it is also go's click handler and has not lost the click
+//                              (eventData.dragging tells a click that ends a drag), OnEndDrag when
+//                              dragging, then OnPointerExit.
+//   Dispatch.Click(go[, at])   Press then Release on go, as a tap. A Button is itself a click
 //                              handler (its onClick), so "click" works on a Button too.
 //   Dispatch.Type(go, text)    selects all of go's InputField (as focusing it does), then types text
-//                              over it one character at a time: each goes
-//                              through onValidateInput (a '\0' answer drops it), and each change
-//                              through onValueChanged; then onEndEdit with the whole text. An
-//                              inactive or non-interactable field takes nothing: false.
+//                              over it one character at a time: each goes through onValidateInput
+//                              (a '\0' answer drops it), and each change through onValueChanged;
+//                              then onEndEdit with the whole text. An inactive or non-interactable
+//                              field takes nothing: false.
 //
-// The finger is at go's transform position (x, y): on a screen-space canvas that is the screen
-// point. pointerCurrentRaycast is the object under the finger, pointerPressRaycast the pressed
-// one, and EventSystem.RaycastAll answers the object under the finger. As in Unity, only enabled
-// components on active objects receive events. One finger (pointer id 0) at a time.
+// Unless a point is given, the finger is at go's transform position (x, y): on a screen-space
+// canvas that is the screen point. pointerCurrentRaycast is the object under the finger,
+// pointerPressRaycast the pressed one, and EventSystem.RaycastAll answers the object under the
+// finger. As in Unity, only enabled components on active objects receive events, and an object
+// takes the press if it handles it, even inside another that handles clicks (a GveUI_ScrollList's
+// buttons). One finger (pointer id 0) at a time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,14 +39,14 @@ namespace UnityEngine.EventSystems {
         private static PointerEventData pointer;
         private static GameObject entered;
 
-        public static void Click(GameObject go) {
-            Press(go);
+        public static void Click(GameObject go, Vector2? at = null) {
+            Press(go, at);
             Release(go);
         }
 
-        public static void Press(GameObject go) {
+        public static void Press(GameObject go, Vector2? at = null) {
             pointer = new PointerEventData(EventSystem.current);
-            MoveOver(go, Position(go));
+            MoveOver(go, at ?? Position(go));
             pointer.pressPosition = pointer.position;
             pointer.pointerPressRaycast = pointer.pointerCurrentRaycast;
             pointer.eligibleForClick = true;
