@@ -21,9 +21,14 @@ public class GveIAP : MonoBehaviour
     private void Awake()
     {
         store = new StoreController(MkProductIAP.AllGoldProducts.Select(x => x.ProductId));
+        // The store fills in what it sells and at what price.
         foreach (MkProductIAP product in MkProductIAP.AllGoldProducts)
         {
-            product.IsAvailableToPurchase = true;
+            ProductMetadata metadata = store.Metadata(product.ProductId);
+            product.IsAvailableToPurchase = product.IsLocalized = metadata != null;
+            product.LocalizedPrice = metadata?.localizedPriceString;
+            product.ISOCurrencyCode = metadata?.isoCurrencyCode;
+            product.NominalPrice = metadata?.localizedPrice ?? 0;
         }
     }
 

@@ -48,7 +48,8 @@ namespace Facebook.Unity {
 
     public sealed class FB {
         static FB() {
-            UnityEngine.PlayerLoop.Resetting += () => { IsInitialized = false; LogOut(); };
+            // The game initialises the SDK once a process (GveGameController), so a new run only signs out.
+            UnityEngine.PlayerLoop.Resetting += LogOut;
         }
 
         public static bool IsInitialized { get; private set; }

@@ -1,7 +1,10 @@
-// Stands in for Unity IAP (UnityEngine.Purchasing): a store initialised with product ids whose
-// purchases answer unpaid, unless a test's own call has set TestPurchasesSucceed.
+// Stands in for Unity IAP (UnityEngine.Purchasing): a store initialised with product ids, listing
+// the ones its catalogue (store.json beside the assembly, the prices set in the store's console)
+// sells, whose purchases answer unpaid, unless a test's own call has set TestPurchasesSucceed.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine.Purchasing {
     public enum PurchaseFailureReason {
@@ -15,6 +18,13 @@ namespace UnityEngine.Purchasing {
     /** Answers a purchase: the product, whether it was paid, its transaction id when paid, else why it failed. */
     public delegate void PurchaseResult(string productId, bool success, string transactionId, PurchaseFailureReason failureReason);
 
+    /** The store's listing of a product, in the player's currency. */
+    public class ProductMetadata {
+        public string localizedPriceString { get; set; }
+        public string isoCurrencyCode { get; set; }
+        public decimal localizedPrice { get; set; }
+    }
+
     public class StoreController {
         /** Set only by a test's own call: purchases of known products are then paid. PlayerLoop.Reset clears it. */
         public static bool TestPurchasesSucceed { get; set; }
@@ -27,6 +37,12 @@ namespace UnityEngine.Purchasing {
 
         public StoreController(IEnumerable<string> productIds) {
             this.productIds = new HashSet<string>(productIds);
+        }
+
+        /** The listing of a product the store was initialised with, or null when the catalogue does not sell it. */
+        public ProductMetadata Metadata(string productId) {
+            var catalogue = JsonSerializer.Deserialize<Dictionary<string, ProductMetadata>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "store.json")));
+            return productIds.Contains(productId) ? catalogue.GetValueOrDefault(productId) : null;
         }
 
         /** Answers at once: an unknown product is unavailable; a known one is declined, unpaid, unless TestPurchasesSucceed is set. */
