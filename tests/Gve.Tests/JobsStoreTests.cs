@@ -6,13 +6,18 @@ using static PlayerSession;
 using SkillState = GveSkillTreeData.GveSkillState;
 
 /** Progression, store, settings, support and system jobs, run from the Player. */
-public class JobsStoreTests {
+public class JobsStoreTests : System.IDisposable {
     private const string Canvas = "GameController/CanvasStartGame/";
     private const string Nav = Canvas + "PanelPlay/PanelNav/PanelButtonScale/";
     private const string Heroes = Canvas + "PanelPlay/PanelNavLeft/PanelHeroes/";
     private const string SkillInfo = Canvas + "PanelPlay/PanelNavLeft/PanelSkillTree/PanelSkillInfo/";
     private const string Purchase = Canvas + "PanelDialogPurchase(Clone)/";
     private const string Message = Canvas + "PanelDialog(Clone)/TextLabelMessage";
+
+    /** Signs out (the game's sign-in would otherwise serve the next test class). */
+    public void Dispose() {
+        PlayerLoop.Reset();
+    }
 
     /** A new user signed in and at Home: 20 gold, 1000 BP. */
     private static void SignIn(string job) {
