@@ -1,29 +1,50 @@
 using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static PlayerSession;
 
 /** Battle jobs, run from the Player: a new user starts Tutorial 1 from Home and plays it. */
 public class JobsBattleTests : PlayerSession.Test {
     private const string Home = "GameController/CanvasStartGame/";
+    private const string Units = "CanvasScreenCombat/PanelUnitButtons/Unit ";
     private const string Chooser = "CanvasScreenCombat/PanelUnitChooser/PanelScrollRect/PanelScrollContent/Unit ";
 
-    /** Signs a new user in and opens team select of the quest at Home's first quest button. */
-    private static GveGame StartQuest(string user) {
+    /** Signs a new user in, keeping the offered name, and waits for Home. */
+    private static void SignIn(string user) {
         Boot(user + "-" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
         Play("click " + Home + "PanelLogin/PanelSelectLogin/PanelSignInWithFacebook");
         WaitFor(() => Text(Home + "PanelLogin/InputFieldScreenName") != null);
         Play("click " + Home + "PanelLogin/TextButtonOK");
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1/TextTitle") != null);
+    }
+
+    /** Signs a new user in and opens team select of the quest at Home's first quest button. */
+    private static GveGame StartQuest(string user) {
+        SignIn(user);
         Play("click " + Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1");
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartQuest/TextTitle") != null);
         Play("click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
-        WaitFor(() => UnityEngine.GameObject.Find(Chooser + "Orc") != null);
+        WaitFor(() => GameObject.Find(Chooser + "Orc") != null);
+        return GveGame.GetGame();
+    }
+
+    /** Signs a new user in and opens team select of a 3-hero game against the AI (Play, Only Bots). */
+    private static GveGame StartAIGame(string user) {
+        const string Options = Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelCreateGameOptions/";
+        SignIn(user);
+        Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay");
+        WaitFor(() => Text(Options + "PanelOpponent/PanelSpinner/ItemMenu/Text") != null);
+        Play("click " + Options + "PanelOpponent/PanelSpinner/ItemMenu", "click " + Options + "PanelOpponent/PanelSpinner/ItemMenu/PanelDropDown/Item 2 Only Bots",
+            "click " + Options + "PanelNUnits/PanelSpinner/ItemMenu", "click " + Options + "PanelNUnits/PanelSpinner/ItemMenu/PanelDropDown/Item 1 3",
+            "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+        WaitFor(() => GameObject.Find(Chooser + "Orc") != null);
         return GveGame.GetGame();
     }
 
     /** Picks three free heroes from the chooser (a tap selects, a second tap places) and locks in. */
-    private static GveGame StartBattle(string user) {
-        GveGame game = StartQuest(user);
+    private static GveGame StartBattle(string user, bool vsAI = false) {
+        GveGame game = vsAI ? StartAIGame(user) : StartQuest(user);
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
             Play("click " + Chooser + hero, "click " + Chooser + hero);
         }
@@ -36,12 +57,43 @@ public class JobsBattleTests : PlayerSession.Test {
     public void PickTheTeam() {
         GveGame game = StartQuest("job-team");
         Play("click " + Chooser + "Skeleton", "click " + Chooser + "Skeleton");
-        Assert.Null(UnityEngine.GameObject.Find("CanvasScreenCombat/PanelUnitButtons/Unit Skeleton")); // locked: stays out
+        Assert.Null(GameObject.Find(Units + "Skeleton")); // locked: stays out
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
             Play("click " + Chooser + hero, "click " + Chooser + hero);
         }
         Play("click CanvasScreenCombat/TextButtonLockIn");
         WaitFor(() => game.thisTeamUnits.Count == 3);
         Assert.Equal(new[] { "Orc", "DarkKnight", "Warlock" }, game.thisTeamUnits.Select(x => x.Character.UnityName));
+    }
+
+    [Fact]
+    public void CommandAUnitToMove() {
+        GveGame game = StartBattle("job-move");
+        GveCharacter unit = game.thisTeamUnits[0];
+        Vector3 goal = unit.transform.position + new Vector3(0, 0, 8);
+        Vector3 at = Camera.main.WorldToScreenPoint(goal);
+        Play("click " + Units + "Team0_0", "tap " + at.x + " " + at.y);
+        WaitFor(() => (unit.transform.position - goal).magnitude < 1f, 5);
+    }
+
+    [Fact]
+    public void LongPressAUnitShowsItsStats() {
+        GveGame game = StartBattle("job-stats", true);
+        GameObject button = GameObject.Find(Units + "Team0_1");
+        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
+        Dispatch.Press(button);
+        PlayerLoop.Run(0.5f);
+        Dispatch.Release(button);
+        Assert.Equal(game.thisTeamUnits[1].Character.UIName, Text("CanvasScreenCombat/PanelCharacter/PanelStats/TextTitle"));
+        Play("click CanvasScreenCombat/PanelCharacter/TextButtonClose");
+        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
+    }
+
+    [Fact]
+    public void QuitTheBattleFromSettings() {
+        StartBattle("job-quit", true);
+        Play("click CanvasScreenCombat/ButtonSettings", "wait 0.1", "click CanvasSettings/PanelBattle/TextButtonExitBattle", "wait 0.1",
+            "click CanvasSettings/PanelDialog(Clone)/TextButtonOK");
+        WaitFor(() => GveGame.GetGame() == null && Text(Home + "PanelPlay/PanelQueue/PanelAvailableCurrency/TextSilver") != null);
     }
 }

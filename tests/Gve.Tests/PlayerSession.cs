@@ -37,9 +37,10 @@ public static class PlayerSession {
         return go == null ? null : go.GetComponent<InputField>()?.text ?? go.GetComponent<Text>()?.text;
     }
 
-    /** A Player test's class: the game ends after each test, signed out, so no other test finds it running. */
+    /** A Player test's class: the game ends after each test (a battle is quit), signed out, so no other test finds it running. */
     public abstract class Test : IDisposable {
         public void Dispose() {
+            GveGame.GetGame()?.ExitGame();
             PlayerLoop.Reset();
         }
     }
