@@ -10,7 +10,7 @@ using Mk.Common.Server;
 using Xunit;
 
 /** The client's server API (MkLogin, MkStore, Mk.Common.Server) against the server stand-in on 127.0.0.1. */
-public class ServerTests {
+public class ServerTests : IDisposable {
     /** Signs in at once as whichever account is set. */
     private class TestAuthority : MkLoginAuthority {
         public string Account;
@@ -28,6 +28,16 @@ public class ServerTests {
     static ServerTests() {
         Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
         MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { authority });
+    }
+
+    /** The game's own sign-ins (the job tests') are signed out, so this authority's is the one used. */
+    public ServerTests() {
+        UnityEngine.PlayerLoop.Reset();
+    }
+
+    /** Signs out, so the next test class's sign-in is the one used. */
+    public void Dispose() {
+        authority.Account = null;
     }
 
     private static T Wait<T>(Action<Action<T>> call) {
