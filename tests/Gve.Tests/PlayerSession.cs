@@ -35,4 +35,11 @@ public static class PlayerSession {
         GameObject go = GameObject.Find(path);
         return go == null ? null : go.GetComponent<InputField>()?.text ?? go.GetComponent<Text>()?.text;
     }
+
+    /** A Player test's class: the game ends after each test, signed out, so no other test finds it running. */
+    public abstract class Test : IDisposable {
+        public void Dispose() {
+            PlayerLoop.Reset();
+        }
+    }
 }

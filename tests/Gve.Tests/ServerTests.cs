@@ -30,12 +30,7 @@ public class ServerTests : IDisposable {
         MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { authority });
     }
 
-    /** The game's own sign-ins (the job tests') are signed out, so this authority's is the one used. */
-    public ServerTests() {
-        UnityEngine.PlayerLoop.Reset();
-    }
-
-    /** Signs out, so the next test class's sign-in is the one used. */
+    /** Signed out after each test, so the game run by another test starts signed out. */
     public void Dispose() {
         authority.Account = null;
     }

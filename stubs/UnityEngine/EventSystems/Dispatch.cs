@@ -27,8 +27,9 @@
 // canvas that is the screen point. pointerCurrentRaycast is the object under the finger,
 // pointerPressRaycast the pressed one, and EventSystem.RaycastAll answers the object under the
 // finger. As in Unity, only enabled components on active objects receive events, and an object
-// takes the press if it handles it, even inside another that handles clicks (a GveUI_ScrollList's
-// buttons). One finger (pointer id 0) at a time.
+// takes the press if it handles it, even inside another that handles clicks; when that click
+// handler handles presses too (a GveUI_ScrollList, which picks the button pressed), it takes part
+// in the press as well: OnPointerDown, OnPointerUp and the click. One finger (pointer id 0) at a time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +39,8 @@ namespace UnityEngine.EventSystems {
     public static class Dispatch {
         private static PointerEventData pointer;
         private static GameObject entered;
+        /** The click handler above the pressed object that takes part in the press, or null. */
+        private static GameObject pressedToo;
 
         public static void Click(GameObject go, Vector2? at = null) {
             Press(go, at);
@@ -54,6 +57,8 @@ namespace UnityEngine.EventSystems {
             pointer.pointerPress = ExecuteHierarchy<IPointerDownHandler>(go, h => h.OnPointerDown(pointer))
                 ?? GetEventHandler<IPointerClickHandler>(go);
             pointer.pointerDrag = GetEventHandler<IDragHandler>(go);
+            pressedToo = GetEventHandler<IPointerClickHandler>(go);
+            if (pressedToo == pointer.pointerPress || !Execute<IPointerDownHandler>(pressedToo, h => h.OnPointerDown(pointer))) pressedToo = null;
         }
 
         public static void Drag(GameObject go, Vector2 delta) {
@@ -76,9 +81,12 @@ namespace UnityEngine.EventSystems {
         public static void Release(GameObject go) {
             MoveOver(go, pointer.position);
             Execute<IPointerUpHandler>(pointer.pointerPress, h => h.OnPointerUp(pointer));
-            if (pointer.pointerPress != null && pointer.pointerPress == GetEventHandler<IPointerClickHandler>(go) && pointer.eligibleForClick) {
-                Execute<IPointerClickHandler>(pointer.pointerPress, h => h.OnPointerClick(pointer));
+            Execute<IPointerUpHandler>(pressedToo, h => h.OnPointerUp(pointer));
+            GameObject clicked = GetEventHandler<IPointerClickHandler>(go);
+            if (clicked != null && (clicked == pointer.pointerPress || clicked == pressedToo) && pointer.eligibleForClick) {
+                Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(pointer));
             }
+            pressedToo = null;
             pointer.eligibleForClick = false;
             pointer.pointerPress = null;
             if (pointer.pointerDrag != null && pointer.dragging) Execute<IEndDragHandler>(pointer.pointerDrag, h => h.OnEndDrag(pointer));
