@@ -24,14 +24,12 @@ public class JobsStoreTests : Test {
         WaitFor(() => MkLogin.ReadClientMe()?.Name == "M" + id);
     }
 
-    /** Heroes, then the unlock panel's button: the purchase dialog of the hero shown. */
-    private static string OpenHeroPurchase() {
-        Play("click " + Nav + "ImageButtonHeroes");
-        WaitFor(() => Text(Heroes + "PanelStats/TextTitle") != null);
-        string hero = Text(Heroes + "PanelStats/TextTitle");
+    /** Heroes, Viking1 (Gargos, 30 gold or 3000 BP) in the chooser, then the unlock panel's button: its purchase dialog. */
+    private static void OpenHeroPurchase() {
+        Play("click " + Nav + "ImageButtonHeroes", "wait 0.5", "click " + Heroes + "PanelUnitChooser/PanelScrollRect/PanelScrollContent/Unit Viking1");
+        WaitFor(() => Text(Heroes + "PanelStats/TextTitle") == "Gargos");
         Play("click " + Heroes + "PanelUnlock/TextButtonUnlock");
-        WaitFor(() => Text(Purchase + "PanelPurchaseSummary/TextPurchaseSummary") == hero);
-        return hero;
+        WaitFor(() => Text(Purchase + "PanelPurchaseSummary/TextPurchaseSummary") == "Gargos");
     }
 
     /** Skills, then the unlock of the skill shown, the first one (63), once the tree has its prices. */
@@ -45,9 +43,9 @@ public class JobsStoreTests : Test {
     public void BrowseHeroesAndOpenTheUnlockOfOne() {
         SignIn("heroes");
         OpenHeroPurchase();
-        Assert.NotNull(Object.FindObjectOfType<GveUI_UnitCamera>());
-        Assert.Equal(Text(Heroes + "PanelUnlock/PanelPrice/PanelGold/TextGold"), Text(Purchase + "PanelBuyWithGold/TextCost"));
-        Assert.Equal("20", Text(Purchase + "PanelBuyWithGold/TextAvailable"));
+        Assert.Contains(Object.FindObjectsOfType<GveCharacter>(), x => x.name == "PanelCharacterUnit_Viking1" && x.gameObject.activeInHierarchy);
+        Assert.Equal("30", Text(Heroes + "PanelUnlock/PanelPrice/PanelGold/TextGold"));
+        Assert.Equal("-10", Text(Purchase + "PanelBuyWithGold/TextBalance"));
     }
 
     [Fact]
