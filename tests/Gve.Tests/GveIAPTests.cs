@@ -29,18 +29,16 @@ public class GveIAPTests : IDisposable {
         PlayerLoop.Reset();
     }
 
-    private static (bool, PurchaseFailureReason) Buy(GveIAP store, MkProductIAP product) {
-        var done = new TaskCompletionSource<(bool, PurchaseFailureReason)>();
-        store.Buy(product, (productId, success, reason) => {
-            Assert.Equal(product.ProductId, productId);
-            done.SetResult((success, reason));
-        });
+    private static bool Buy(GveIAP store, MkProductIAP product) {
+        var done = new TaskCompletionSource<bool>();
+        store.Buy(product, (productId, success, reason) => done.SetResult(productId == product.ProductId && success));
         Assert.True(done.Task.Wait(10000), "no answer");
         return done.Task.Result;
     }
 
+    /** The unpaid purchase is the buy-gold job's (JobsStoreTests); here the paid one. */
     [Fact]
-    public void GoldIsCreditedForAPaidPurchaseOnly() {
+    public void APaidPurchaseCreditsTheGoldAndBonus() {
         FB.Init();
         FB.LogInWithReadPermissions();
         var signedIn = new TaskCompletionSource<Mk.Common.Server.MkServerStatus>();
@@ -51,11 +49,8 @@ public class GveIAPTests : IDisposable {
         MkProductIAP product = MkProductIAP.AllGoldProducts[1];
         Assert.True(product.IsAvailableToPurchase);
 
-        Assert.Equal((false, PurchaseFailureReason.PaymentDeclined), Buy(store, product));
-        Assert.Equal(gold, MkLogin.ReadClientMe().NGold);
-
         StoreController.TestPurchasesSucceed = true;
-        Assert.True(Buy(store, product).Item1);
+        Assert.True(Buy(store, product));
         Assert.Equal(gold + product.Gold + product.Bonus, MkLogin.ReadClientMe().NGold);
     }
 }
