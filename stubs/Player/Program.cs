@@ -3,6 +3,7 @@
 // loop in real time, and plays the commands read from standard input, one a line, through the
 // engine stand-in's input (Dispatch, Input):
 //   click PATH        press, release and click on the active object at PATH, as a finger would
+//   click PATH at X Y the same at screen point X Y (a 3D view that picks by position: the skill tree)
 //   type PATH TEXT    type TEXT into the InputField at PATH, a character at a time
 //   tap X Y           mouse button 0 down at screen point X Y for one frame, up the next
 //   key NAME          a key down for one frame (Escape is the back button)
@@ -67,8 +68,10 @@ public static class Player {
                 Console.WriteLine("== end");
                 return true;
             case "click":
-                GameObject clicked = Find(rest);
-                if (clicked != null) Dispatch.Click(clicked);
+                string[] pathAt = rest.Split(" at ");
+                float[] at = pathAt.Length > 1 ? pathAt[1].Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray() : null;
+                GameObject clicked = Find(pathAt[0]);
+                if (clicked != null) Dispatch.Click(clicked, at != null ? new Vector2(at[0], at[1]) : null);
                 break;
             case "type":
                 string[] pathText = rest.Split(' ', 2);

@@ -60,6 +60,12 @@ public class JobsStoreTests : Test {
         Assert.Equal(SkillState.Acquired, first.ModeState);
         Assert.All(first.ConnectedSkills, x => Assert.Equal(SkillState.Available, x.ModeState));
         Assert.Contains(skills, x => x.ModeState == SkillState.Disabled);
+        GveSkillTree.GveSkill next = first.ConnectedSkills[0];
+        Camera camera = Object.FindObjectsOfType<Camera>().Single(x => x.enabled && x.cullingMask == 1 << LayerMask.NameToLayer("SkillTree"));
+        Vector3 at = camera.WorldToScreenPoint(next.SkillTransform.position);
+        Play(System.FormattableString.Invariant($"click {Canvas}PanelPlay/PanelNavLeft/PanelSkillTree at {at.x} {at.y}"));
+        WaitFor(() => Text(SkillInfo + "PanelPrice/TextUnlocked") == null);
+        Assert.Same(next, Object.FindObjectOfType<GveSkillTreeController>().CurrentSelection);
     }
 
     [Fact]
