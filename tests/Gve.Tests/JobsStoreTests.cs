@@ -6,18 +6,13 @@ using static PlayerSession;
 using SkillState = GveSkillTreeData.GveSkillState;
 
 /** Progression, store, settings, support and system jobs, run from the Player. */
-public class JobsStoreTests : System.IDisposable {
+public class JobsStoreTests : Test {
     private const string Canvas = "GameController/CanvasStartGame/";
     private const string Nav = Canvas + "PanelPlay/PanelNav/PanelButtonScale/";
     private const string Heroes = Canvas + "PanelPlay/PanelNavLeft/PanelHeroes/";
     private const string SkillInfo = Canvas + "PanelPlay/PanelNavLeft/PanelSkillTree/PanelSkillInfo/";
     private const string Purchase = Canvas + "PanelDialogPurchase(Clone)/";
     private const string Message = Canvas + "PanelDialog(Clone)/TextLabelMessage";
-
-    /** Signs out (the game's sign-in would otherwise serve the next test class). */
-    public void Dispose() {
-        PlayerLoop.Reset();
-    }
 
     /** A new user signed in and at Home: 20 gold, 1000 BP. */
     private static void SignIn(string job) {
@@ -29,14 +24,12 @@ public class JobsStoreTests : System.IDisposable {
         WaitFor(() => MkLogin.ReadClientMe()?.Name == "M" + id);
     }
 
-    /** Heroes, then the unlock panel's button: the purchase dialog of the hero shown. */
-    private static string OpenHeroPurchase() {
-        Play("click " + Nav + "ImageButtonHeroes");
-        WaitFor(() => Text(Heroes + "PanelStats/TextTitle") != null);
-        string hero = Text(Heroes + "PanelStats/TextTitle");
+    /** Heroes, Viking1 (Gargos, 30 gold or 3000 BP) in the chooser, then the unlock panel's button: its purchase dialog. */
+    private static void OpenHeroPurchase() {
+        Play("click " + Nav + "ImageButtonHeroes", "wait 0.5", "click " + Heroes + "PanelUnitChooser/PanelScrollRect/PanelScrollContent/Unit Viking1");
+        WaitFor(() => Text(Heroes + "PanelStats/TextTitle") == "Gargos");
         Play("click " + Heroes + "PanelUnlock/TextButtonUnlock");
-        WaitFor(() => Text(Purchase + "PanelPurchaseSummary/TextPurchaseSummary") == hero);
-        return hero;
+        WaitFor(() => Text(Purchase + "PanelPurchaseSummary/TextPurchaseSummary") == "Gargos");
     }
 
     /** Skills, then the unlock of the skill shown, the first one (63), once the tree has its prices. */
@@ -50,9 +43,9 @@ public class JobsStoreTests : System.IDisposable {
     public void BrowseHeroesAndOpenTheUnlockOfOne() {
         SignIn("heroes");
         OpenHeroPurchase();
-        Assert.NotNull(Object.FindObjectOfType<GveUI_UnitCamera>());
-        Assert.Equal(Text(Heroes + "PanelUnlock/PanelPrice/PanelGold/TextGold"), Text(Purchase + "PanelBuyWithGold/TextCost"));
-        Assert.Equal("20", Text(Purchase + "PanelBuyWithGold/TextAvailable"));
+        Assert.Contains(Object.FindObjectsOfType<GveCharacter>(), x => x.name == "PanelCharacterUnit_Viking1" && x.gameObject.activeInHierarchy);
+        Assert.Equal("30", Text(Heroes + "PanelUnlock/PanelPrice/PanelGold/TextGold"));
+        Assert.Equal("-10", Text(Purchase + "PanelBuyWithGold/TextBalance"));
     }
 
     [Fact]
@@ -67,6 +60,12 @@ public class JobsStoreTests : System.IDisposable {
         Assert.Equal(SkillState.Acquired, first.ModeState);
         Assert.All(first.ConnectedSkills, x => Assert.Equal(SkillState.Available, x.ModeState));
         Assert.Contains(skills, x => x.ModeState == SkillState.Disabled);
+        GveSkillTree.GveSkill next = first.ConnectedSkills[0];
+        Camera camera = Object.FindObjectsOfType<Camera>().Single(x => x.enabled && x.cullingMask == 1 << LayerMask.NameToLayer("SkillTree"));
+        Vector3 at = camera.WorldToScreenPoint(next.SkillTransform.position);
+        Play(System.FormattableString.Invariant($"click {Canvas}PanelPlay/PanelNavLeft/PanelSkillTree at {at.x} {at.y}"));
+        WaitFor(() => Text(SkillInfo + "PanelPrice/TextUnlocked") == null);
+        Assert.Same(next, Object.FindObjectOfType<GveSkillTreeController>().CurrentSelection);
     }
 
     [Fact]
