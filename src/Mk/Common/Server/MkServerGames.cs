@@ -29,7 +29,7 @@ namespace Mk.Common.Server {
             private readonly List<MkDbGame> games = new List<MkDbGame>();
             private readonly MkAtomicBool isRefreshing = new MkAtomicBool(false);
             private long version;
-            private int tElapsedLastRefresh = int.MinValue;
+            private int tElapsedLastRefresh = -RefreshIntervalMs;
 
             public List<MkDbGame> Games {
                 get {

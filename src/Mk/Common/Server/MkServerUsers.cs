@@ -35,7 +35,7 @@ namespace Mk.Common.Server {
             private readonly Dictionary<long, MkUserProfile> profiles = new Dictionary<long, MkUserProfile>();
             private readonly MkAtomicBool isRefreshing = new MkAtomicBool(false);
             private long version;
-            private int tElapsedLastRefresh = int.MinValue;
+            private int tElapsedLastRefresh = -RefreshIntervalMs;
 
             public MkUserProfile GetUserProfile(long userId) {
                 lock (profiles) {
