@@ -1,0 +1,266 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Mk.Common;
+using Mk.Common.Json;
+using Mk.Common.Server;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using static PlayerSession;
+
+/** Matchmaking and social jobs, run from the Player. The other player of a two-user job calls the server's
+ * HTTP API straight, as another device would: the client holds one signed-in user. */
+public class JobsSocialTests {
+    private const string Login = "GameController/CanvasStartGame/PanelLogin/";
+    private const string Queue = "GameController/CanvasStartGame/PanelPlay/PanelQueue/";
+    private const string Match = "GameController/CanvasStartGame/PanelPlay/PanelMatchFound/";
+    private const string Create = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelCreateGame/";
+    private const string PlayCancel = Create + "PanelStartGame/TextButtonPlayCancel";
+    private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
+    private const string Row = Friends + "PanelFriendChooser/PanelScrollRect/PanelScrollContent/FriendRow(Clone)/";
+    private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
+    private static readonly HttpClient http = new HttpClient();
+
+    /** The other user */
+    private class Other {
+        public readonly string Name = NewName();
+        public readonly long Id;
+
+        public Other() {
+            Id = (long)Post(0, "login", new { Authority = "Other:", Token = Name, Invites = true })["User"]["UserId"];
+            Call("screenName", new { Name });
+        }
+
+        public JObject Call(string call, object request = null) {
+            return Post(Id, call, request);
+        }
+
+        public MkQueueState QueueState { get { return (MkQueueState)(int)Call("queue/heartbeat")["QueueState"]; } }
+
+        public bool HasMessage(MkDbMessage.MkMessageType type) {
+            return Call("messages/sync")["Messages"].Any(x => (MkDbMessage.MkMessageType)(int)x["MessageType"] == type);
+        }
+    }
+
+    private static JObject Post(long userId, string call, object request) {
+        JObject body = JObject.FromObject(request ?? new object());
+        body["SessionUserId"] = userId;
+        string url = Environment.GetEnvironmentVariable("MK_SERVER_URL").TrimEnd('/') + "/" + call;
+        return JObject.Parse(http.PostAsync(url, new StringContent(body.ToString())).Result.Content.ReadAsStringAsync().Result);
+    }
+
+    private static string NewName() {
+        return "Js" + MkUtil.RandomInt(100000000);
+    }
+
+    private static IMkUser SignIn() {
+        string name = NewName();
+        Boot(name);
+        Play("click " + Login + "PanelSelectLogin/PanelSignInWithFacebook");
+        WaitFor(() => Text(Login + "InputFieldScreenName") != null);
+        Play("type " + Login + "InputFieldScreenName " + name, "click " + Login + "TextButtonOK");
+        WaitFor(() => MkLogin.ReadClientMe()?.Name == name);
+        Play("wait 0.5");
+        return MkLogin.ReadClientMe();
+    }
+
+    /** Opens create-game and picks the opponent (an item of the spinner: "Item 1 No Bots") */
+    private static void CreateGame(string opponent) {
+        string spinner = Create + "PanelCreateGameOptions/PanelOpponent/PanelSpinner/ItemMenu";
+        Play("click " + Queue + "ImageButtonPlay", "wait 0.2", "click " + spinner, "click " + spinner + "/PanelDropDown/" + opponent);
+    }
+
+    private static MkDbGame NoBotsGame(long userId) {
+        MkDbGame.MkGameFlags flags = MkDbGame.MkGameFlags.AIVersus2PvP;
+        return MkDbGame.Create2PAutoMatchQueueRequest(MkDbGame.MkMapId.MidnightOld5x9, flags, MkDbGame.MkGameFlags.ModeMask | flags,
+            new MkUser { UserId = userId }, -1, MkDbGame.MkGameRegion.UsEast);
+    }
+
+    /** This user and bob queue for a no-bots auto-match, and the match is found. */
+    private static void FindMatch(Other bob) {
+        CreateGame("Item 1 No Bots");
+        Play("click " + PlayCancel);
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.Queuing);
+        bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
+        WaitFor(() => Text(Match + "TextLabelMatchFound") == "Match found!");
+        Play("wait 0.5"); // clicks in the first 400 ms are ignored
+    }
+
+    private static void ShowDialogAndClick(string message, string button = "TextButtonOK") {
+        WaitFor(() => Text(Dialog + "TextLabelMessage")?.Contains(message) == true);
+        Play("click " + Dialog + button);
+    }
+
+    /** Friends, then Add Friends, then looks for name */
+    private static void AddFriend(string name) {
+        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+            "click " + Friends + "PanelBottom/TextButtonLeft", "type " + Friends + "PanelAddFriends/InputFieldFindPlayer " + name,
+            "click " + Friends + "PanelAddFriends/TextButtonAddFriend");
+    }
+
+    [Fact]
+    public void PlayWithOnlyBotsLoadsTheBattleAtTeamSelect() {
+        SignIn();
+        CreateGame("Item 2 Only Bots");
+        Assert.EndsWith("Heroes, Only Bots", Text(Queue + "TextLabelDetail"));
+        Play("click " + PlayCancel);
+        WaitFor(() => GameObject.Find("CanvasScreenCombat/TextButtonLockIn") != null);
+    }
+
+    [Fact]
+    public void AnAutoMatchWaitsInTheQueueUntilCancelled() {
+        IMkUser me = SignIn();
+        CreateGame("Item 1 No Bots");
+        Play("click " + PlayCancel);
+        WaitFor(() => Text(Queue + "TextLabelStatus") == "Searching for matched game...");
+        Assert.StartsWith("wait: ", Text(Queue + "TextLabelYourWait"));
+        Play("click " + Queue + "ImageButtonPlay", "wait 0.2");
+        Assert.Equal("You are searching for this game", Text(Create + "PanelStartGame/TextPlayCancelInfo"));
+        Play("click " + PlayCancel);
+        WaitFor(() => Text(Queue + "TextLabelStatus") == null);
+        Assert.Equal(MkQueueState.Idle, (MkQueueState)(int)Post(me.UserId, "queue/heartbeat", null)["QueueState"]);
+    }
+
+    [Fact]
+    public void DecliningAFoundMatchTellsTheOtherAndLeavesTheQueue() {
+        SignIn();
+        Other bob = new Other();
+        FindMatch(bob);
+        Play("click " + Match + "TextButtonMatchLeft");
+        WaitFor(() => Text(Match + "TextLabelMatchStatus") == "You declined the match");
+        Assert.Equal(MkQueueState.MatchDeclined, bob.QueueState);
+        Play("click " + Match + "TextButtonMatchRight");
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.Idle);
+        bob.Call("queue/cancel");
+    }
+
+    [Fact]
+    public void AMatchAcceptedByBothLaunchesThePvPGameInItsPhotonRoom() {
+        SignIn();
+        Other bob = new Other();
+        FindMatch(bob);
+        Play("click " + Match + "TextButtonMatchRight");
+        WaitFor(() => Text(Match + "TextLabelMatchStatus") == "Waiting for other players...");
+        bob.Call("queue/accept");
+        WaitFor(() => Text(Match + "TextLabelMatchStatus") == "All players accepted");
+        string room = (string)bob.Call("queue/heartbeat")["Game"]["RoomName"];
+        WaitFor(() => PhotonNetwork.room?.name == room);
+        bob.Call("queue/cancel");
+    }
+
+    [Fact]
+    public void ChallengingAFriendSendsTheInviteAndWaitsForThem() {
+        IMkUser me = SignIn();
+        Other bob = new Other();
+        bob.Call("users/inviteFriend", new { me.UserId });
+        Play("click " + Queue + "ButtonNotifications");
+        ShowDialogAndClick("\"" + bob.Name + "\" sent you an Add Friend request");
+        ShowDialogAndClick("New friend added");
+        AddFriend(bob.Name);
+        ShowDialogAndClick("is already a friend");
+        WaitFor(() => Text(Row + "TextName") == bob.Name);
+        Play("click " + Row.TrimEnd('/'), "click " + Friends + "PanelBottom/ImageButtonBattle", "wait 0.2");
+        Assert.Equal("Play Friend", Text(PlayCancel + "/TextOverlay"));
+        Play("click " + PlayCancel);
+        WaitFor(() => Text(Queue + "TextLabelStatus") == "Waiting for invited players...");
+        Assert.True(bob.HasMessage(MkDbMessage.MkMessageType.GameInvite));
+        MkServerQueue.CancelQueue();
+    }
+
+    [Fact]
+    public void AGameInviteFromTheNotificationsJoinsTheInvitedGame() {
+        IMkUser me = SignIn();
+        Play("click " + Queue + "ButtonNotifications");
+        ShowDialogAndClick("No messages");
+        Other bob = new Other();
+        MkDbGame invite = MkDbGame.Create2PInviteQueueRequest(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.FriendVersus2PvP,
+            MkDbGame.MkGameFlags.ModeMask | MkDbGame.MkGameFlags.FriendVersus2PvP, new MkUser { UserId = bob.Id }, me, 3, MkDbGame.MkGameRegion.UsEast);
+        bob.Call("queue/join", new { Game = bob.Call("games/invite", new { Game = invite })["Game"], QuestId = 0 });
+        Play("click " + Queue + "ButtonNotifications");
+        ShowDialogAndClick("\"" + bob.Name + "\" challenged you!");
+        WaitFor(() => Text(Match + "TextLabelMatchFound") == "Match found!");
+        Assert.Equal(MkQueueState.MatchFound, bob.QueueState);
+        MkServerQueue.CancelQueue();
+        bob.Call("queue/cancel");
+    }
+
+    [Fact]
+    public void AddingAFriendByNameRefusesSelfAndBotsThenSendsTheRequest() {
+        IMkUser me = SignIn();
+        Other bob = new Other();
+        AddFriend(me.Name);
+        ShowDialogAndClick("That user is you!");
+        AddFriend("Bot1000");
+        ShowDialogAndClick("That user is a bot");
+        AddFriend(bob.Name);
+        ShowDialogAndClick("Invitation sent!");
+        Assert.True(bob.HasMessage(MkDbMessage.MkMessageType.FriendRequest));
+        WaitFor(() => Text(Row + "TextName") == bob.Name);
+    }
+
+    [Fact]
+    public void BlockingAPlayerListsThemAsBlockedUntilUnblocked() {
+        IMkUser me = SignIn();
+        Other bob = new Other();
+        Func<bool> isBlocked = () => Post(me.UserId, "users/get", new { UserIds = new[] { bob.Id } })["Profiles"].Any(x => (bool)x["IsBlocked"]);
+        AddFriend(bob.Name);
+        ShowDialogAndClick("Invitation sent!");
+        WaitFor(() => Text(Row + "TextName") == bob.Name);
+        Play("click " + Row.TrimEnd('/'), "click " + Friends + "PanelBottom/ImageButtonBlock");
+        ShowDialogAndClick("Block \"" + bob.Name + "\"?");
+        WaitFor(isBlocked);
+        Play("click " + Friends + "PanelTop/PanelTabButtons/TextBlocked");
+        WaitFor(() => Text(Row + "TextName") == bob.Name);
+        Play("click " + Row.TrimEnd('/'), "click " + Friends + "PanelBottom/TextButtonRight");
+        ShowDialogAndClick("Un-block \"" + bob.Name + "\"?");
+        WaitFor(() => !isBlocked());
+        WaitFor(() => Text(Row + "TextName") == null);
+    }
+
+    [Fact]
+    public void TheWelcomeBonusUnlocksWithTheFirstMatchWonAndPaysBoth() {
+        IMkUser me = SignIn();
+        Other bob = new Other();
+        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+            "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
+        Assert.Equal("Your 500 BP Welcome Bonus unlocks when you win a matched game!", Text(Friends + "PanelAwards/WelcomeBonusSubHeading"));
+        // a matched game against bob, won
+        Post(me.UserId, "queue/join", new { Game = NoBotsGame(me.UserId), QuestId = 0 });
+        bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
+        Post(me.UserId, "queue/accept", null);
+        MkDbGame game = bob.Call("queue/accept")["Game"].ToObject<MkDbGame>();
+        MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, null);
+        WaitFor(() => MkLogin.ReadClientMe().IsFirstAutoMatchWon);
+        Post(me.UserId, "queue/cancel", null);
+        bob.Call("queue/cancel");
+        int silver = MkLogin.ReadClientMe().NSilver;
+        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonHome", "wait 0.2",
+            "click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+            "type " + Friends + "PanelAwards/InputFieldReferrer " + bob.Name, "click " + Friends + "PanelAwards/TextButtonWelcomeBonus");
+        WaitFor(() => MkLogin.ReadClientMe().ReferrerUserId == bob.Id);
+        Assert.True(MkLogin.ReadClientMe().NSilver > silver);
+        Assert.Equal(1, (int)bob.Call("sync")["User"]["ReferralCount"]);
+    }
+
+    [Fact]
+    public void TellingFriendsOpensMailSmsAndTwitter() {
+        SignIn();
+        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+            "click " + Friends + "PanelBottom/TextButtonLeft");
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try {
+            foreach (string share in new[] { "Email", "Message", "Twitter" }) {
+                Play("click " + Friends + "PanelAddFriends/PanelTellFriends/Image_" + share);
+            }
+        } finally {
+            Console.SetOut(console);
+        }
+        Assert.Contains("OpenURL: mailto:?subject=", log.ToString());
+        Assert.Contains("OpenURL: sms:?body=", log.ToString());
+        Assert.Contains("OpenURL: https://twitter.com/intent/tweet?text=", log.ToString());
+    }
+}
