@@ -7,19 +7,20 @@ using Mk.Common.Json;
 using Mk.Common.Server;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using static PlayerSession;
 
 /** Matchmaking and social jobs, run from the Player. The other player of a two-user job calls the server's
  * HTTP API straight, as another device would: the client holds one signed-in user. */
-public class JobsSocialTests {
+public class JobsSocialTests : PlayerSession.Test {
     private const string Login = "GameController/CanvasStartGame/PanelLogin/";
     private const string Queue = "GameController/CanvasStartGame/PanelPlay/PanelQueue/";
     private const string Match = "GameController/CanvasStartGame/PanelPlay/PanelMatchFound/";
     private const string Create = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelCreateGame/";
     private const string PlayCancel = Create + "PanelStartGame/TextButtonPlayCancel";
     private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
-    private const string Row = Friends + "PanelFriendChooser/PanelScrollRect/PanelScrollContent/FriendRow(Clone)/";
     private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
     private static readonly HttpClient http = new HttpClient();
 
@@ -100,6 +101,12 @@ public class JobsSocialTests {
             "click " + Friends + "PanelAddFriends/TextButtonAddFriend");
     }
 
+    /** The friend list's row that shows name (the client keeps profiles it has seen), or null */
+    private static GameObject Row(string name) {
+        Text text = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(x => x.name == "TextName" && x.text == name && x.gameObject.activeInHierarchy);
+        return text?.transform.parent.gameObject;
+    }
+
     [Fact]
     public void PlayWithOnlyBotsLoadsTheBattleAtTeamSelect() {
         SignIn();
@@ -160,8 +167,9 @@ public class JobsSocialTests {
         ShowDialogAndClick("New friend added");
         AddFriend(bob.Name);
         ShowDialogAndClick("is already a friend");
-        WaitFor(() => Text(Row + "TextName") == bob.Name);
-        Play("click " + Row.TrimEnd('/'), "click " + Friends + "PanelBottom/ImageButtonBattle", "wait 0.2");
+        WaitFor(() => Row(bob.Name) != null);
+        Dispatch.Click(Row(bob.Name));
+        Play("wait 0.1", "click " + Friends + "PanelBottom/ImageButtonBattle", "wait 0.2");
         Assert.Equal("Play Friend", Text(PlayCancel + "/TextOverlay"));
         Play("click " + PlayCancel);
         WaitFor(() => Text(Queue + "TextLabelStatus") == "Waiting for invited players...");
@@ -197,7 +205,7 @@ public class JobsSocialTests {
         AddFriend(bob.Name);
         ShowDialogAndClick("Invitation sent!");
         Assert.True(bob.HasMessage(MkDbMessage.MkMessageType.FriendRequest));
-        WaitFor(() => Text(Row + "TextName") == bob.Name);
+        WaitFor(() => Row(bob.Name) != null);
     }
 
     [Fact]
@@ -207,16 +215,18 @@ public class JobsSocialTests {
         Func<bool> isBlocked = () => Post(me.UserId, "users/get", new { UserIds = new[] { bob.Id } })["Profiles"].Any(x => (bool)x["IsBlocked"]);
         AddFriend(bob.Name);
         ShowDialogAndClick("Invitation sent!");
-        WaitFor(() => Text(Row + "TextName") == bob.Name);
-        Play("click " + Row.TrimEnd('/'), "click " + Friends + "PanelBottom/ImageButtonBlock");
+        WaitFor(() => Row(bob.Name) != null);
+        Dispatch.Click(Row(bob.Name));
+        Play("wait 0.1", "click " + Friends + "PanelBottom/ImageButtonBlock");
         ShowDialogAndClick("Block \"" + bob.Name + "\"?");
         WaitFor(isBlocked);
         Play("click " + Friends + "PanelTop/PanelTabButtons/TextBlocked");
-        WaitFor(() => Text(Row + "TextName") == bob.Name);
-        Play("click " + Row.TrimEnd('/'), "click " + Friends + "PanelBottom/TextButtonRight");
+        WaitFor(() => Row(bob.Name) != null);
+        Dispatch.Click(Row(bob.Name));
+        Play("wait 0.1", "click " + Friends + "PanelBottom/TextButtonRight");
         ShowDialogAndClick("Un-block \"" + bob.Name + "\"?");
         WaitFor(() => !isBlocked());
-        WaitFor(() => Text(Row + "TextName") == null);
+        WaitFor(() => Row(bob.Name) == null);
     }
 
     [Fact]
