@@ -40,6 +40,7 @@ public static class PlayerSession {
     /** A Player test's class: the game ends after each test, signed out, so no other test finds it running. */
     public abstract class Test : IDisposable {
         public void Dispose() {
+            GveGame.EndMultiplayerGame(); // the client runs one battle at a time
             PlayerLoop.Reset();
         }
     }
