@@ -12,7 +12,6 @@ public static class PlayerSession {
         Environment.SetEnvironmentVariable("USER", user);
         Player.StartServer();
         PlayerLoop.Reset();
-        Facebook.Unity.FB.Init(); // the client initialises its sign-ins once a process, and Reset forgot it
         SceneManager.LoadScene("SceneBoot");
         PlayerLoop.Run(1f);
     }
