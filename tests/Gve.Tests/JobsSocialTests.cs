@@ -38,7 +38,7 @@ public class JobsSocialTests : PlayerSession.Test {
             return Post(Id, call, request);
         }
 
-        public MkQueueState QueueState { get { return (MkQueueState)(int)Call("queue/heartbeat")["QueueState"]; } }
+        public MkQueueState QueueState { get { return QueueStateOf(Id); } }
 
         public bool HasMessage(MkDbMessage.MkMessageType type) {
             return Call("messages/sync")["Messages"].Any(x => (MkDbMessage.MkMessageType)(int)x["MessageType"] == type);
@@ -50,6 +50,17 @@ public class JobsSocialTests : PlayerSession.Test {
         body["SessionUserId"] = userId;
         string url = Environment.GetEnvironmentVariable("MK_SERVER_URL").TrimEnd('/') + "/" + call;
         return JObject.Parse(http.PostAsync(url, new StringContent(body.ToString())).Result.Content.ReadAsStringAsync().Result);
+    }
+
+    private static MkQueueState QueueStateOf(long userId) {
+        return (MkQueueState)(int)Post(userId, "queue/heartbeat", null)["QueueState"];
+    }
+
+    /** Both leave the queue, and the server has let them go before the next test. */
+    private static void LeaveQueue(IMkUser me, Other bob) {
+        MkServerQueue.CancelQueue();
+        bob.Call("queue/cancel");
+        WaitFor(() => QueueStateOf(me.UserId) == MkQueueState.Idle);
     }
 
     private static string NewName() {
@@ -127,12 +138,12 @@ public class JobsSocialTests : PlayerSession.Test {
         Assert.Equal("You are searching for this game", Text(Create + "PanelStartGame/TextPlayCancelInfo"));
         Play("click " + PlayCancel);
         WaitFor(() => Text(Queue + "TextLabelStatus") == null);
-        Assert.Equal(MkQueueState.Idle, (MkQueueState)(int)Post(me.UserId, "queue/heartbeat", null)["QueueState"]);
+        Assert.Equal(MkQueueState.Idle, QueueStateOf(me.UserId));
     }
 
     [Fact]
     public void DecliningAFoundMatchTellsTheOtherAndLeavesTheQueue() {
-        SignIn();
+        IMkUser me = SignIn();
         Other bob = new Other();
         FindMatch(bob);
         Play("click " + Match + "TextButtonMatchLeft");
@@ -140,12 +151,12 @@ public class JobsSocialTests : PlayerSession.Test {
         Assert.Equal(MkQueueState.MatchDeclined, bob.QueueState);
         Play("click " + Match + "TextButtonMatchRight");
         WaitFor(() => MkServerQueue.QueueState == MkQueueState.Idle);
-        bob.Call("queue/cancel");
+        LeaveQueue(me, bob);
     }
 
     [Fact]
     public void AMatchAcceptedByBothLaunchesThePvPGameInItsPhotonRoom() {
-        SignIn();
+        IMkUser me = SignIn();
         Other bob = new Other();
         FindMatch(bob);
         Play("click " + Match + "TextButtonMatchRight");
@@ -154,7 +165,7 @@ public class JobsSocialTests : PlayerSession.Test {
         WaitFor(() => Text(Match + "TextLabelMatchStatus") == "All players accepted");
         string room = (string)bob.Call("queue/heartbeat")["Game"]["RoomName"];
         WaitFor(() => PhotonNetwork.room?.name == room);
-        bob.Call("queue/cancel");
+        LeaveQueue(me, bob);
     }
 
     [Fact]
@@ -174,7 +185,7 @@ public class JobsSocialTests : PlayerSession.Test {
         Play("click " + PlayCancel);
         WaitFor(() => Text(Queue + "TextLabelStatus") == "Waiting for invited players...");
         Assert.True(bob.HasMessage(MkDbMessage.MkMessageType.GameInvite));
-        MkServerQueue.CancelQueue();
+        LeaveQueue(me, bob);
     }
 
     [Fact]
@@ -190,8 +201,7 @@ public class JobsSocialTests : PlayerSession.Test {
         ShowDialogAndClick("\"" + bob.Name + "\" challenged you!");
         WaitFor(() => Text(Match + "TextLabelMatchFound") == "Match found!");
         Assert.Equal(MkQueueState.MatchFound, bob.QueueState);
-        MkServerQueue.CancelQueue();
-        bob.Call("queue/cancel");
+        LeaveQueue(me, bob);
     }
 
     [Fact]
