@@ -1,29 +1,35 @@
 // Stands in for the Unity engine's input module: sends one finger's pointer events to the UI,
 // and types into input fields. The Player and the tests call it; the game's code does not.
 //
-//   Dispatch.Press(go)         finger down over go: OnPointerEnter on go and each parent, then
-//                              OnPointerDown on the first object from go upwards that has an
-//                              IPointerDownHandler (else the first IPointerClickHandler takes the
-//                              press); the first IDragHandler from go upwards is readied.
+//   Dispatch.Press(go[, at])   finger down over go, at the screen point at (else at go's position):
+//                              OnPointerEnter on go and each parent, then OnPointerDown on the
+//                              first object from go upwards that has an IPointerDownHandler (else
+//                              the first IPointerClickHandler takes the press); the first
+//                              IDragHandler from go upwards is readied.
 //   Dispatch.Drag(go, delta)   finger moves by delta (pixels) and is now over go (enter/exit as the
 //                              object under it changes); once it is EventSystem.pixelDragThreshold
-//                              from the press point the drag begins (OnBeginDrag, and the pressed
-//                              object gets OnPointerUp and loses the click), then OnDrag.
+//                              from the press point the drag begins (OnBeginDrag; a pressed object
+//                              other than the dragged one gets OnPointerUp and loses the click),
+//                              then OnDrag.
 //   Dispatch.Release(go)       finger up over go: OnPointerUp on the pressed object, OnPointerClick
-//                              on it when it is also go's click handler and no drag began,
-//                              OnEndDrag when dragging, then OnPointerExit.
-//   Dispatch.Click(go)         Press then Release on go, as a tap. A Button is itself a click
+//                              on it when it is also go's click handler and has not lost the click
+//                              (eventData.dragging tells a click that ends a drag), OnEndDrag when
+//                              dragging, then OnPointerExit.
+//   Dispatch.Click(go[, at])   Press then Release on go, as a tap. A Button is itself a click
 //                              handler (its onClick), so "click" works on a Button too.
 //   Dispatch.Type(go, text)    selects all of go's InputField (as focusing it does), then types text
-//                              over it one character at a time: each goes
-//                              through onValidateInput (a '\0' answer drops it), and each change
-//                              through onValueChanged; then onEndEdit with the whole text. An
-//                              inactive or non-interactable field takes nothing: false.
+//                              over it one character at a time: each goes through onValidateInput
+//                              (a '\0' answer drops it), and each change through onValueChanged;
+//                              then onEndEdit with the whole text. An inactive or non-interactable
+//                              field takes nothing: false.
 //
-// The finger is at go's transform position (x, y): on a screen-space canvas that is the screen
-// point. pointerCurrentRaycast is the object under the finger, pointerPressRaycast the pressed
-// one, and EventSystem.RaycastAll answers the object under the finger. As in Unity, only enabled
-// components on active objects receive events. One finger (pointer id 0) at a time.
+// Unless a point is given, the finger is at go's transform position (x, y): on a screen-space
+// canvas that is the screen point. pointerCurrentRaycast is the object under the finger,
+// pointerPressRaycast the pressed one, and EventSystem.RaycastAll answers the object under the
+// finger. As in Unity, only enabled components on active objects receive events, and an object
+// takes the press if it handles it, even inside another that handles clicks; when that click
+// handler handles presses too (a GveUI_ScrollList, which picks the button pressed), it takes part
+// in the press as well: OnPointerDown, OnPointerUp and the click. One finger (pointer id 0) at a time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,15 +39,17 @@ namespace UnityEngine.EventSystems {
     public static class Dispatch {
         private static PointerEventData pointer;
         private static GameObject entered;
+        /** The click handler above the pressed object that takes part in the press, or null. */
+        private static GameObject pressedToo;
 
-        public static void Click(GameObject go) {
-            Press(go);
+        public static void Click(GameObject go, Vector2? at = null) {
+            Press(go, at);
             Release(go);
         }
 
-        public static void Press(GameObject go) {
+        public static void Press(GameObject go, Vector2? at = null) {
             pointer = new PointerEventData(EventSystem.current);
-            MoveOver(go, Position(go));
+            MoveOver(go, at ?? Position(go));
             pointer.pressPosition = pointer.position;
             pointer.pointerPressRaycast = pointer.pointerCurrentRaycast;
             pointer.eligibleForClick = true;
@@ -49,6 +57,8 @@ namespace UnityEngine.EventSystems {
             pointer.pointerPress = ExecuteHierarchy<IPointerDownHandler>(go, h => h.OnPointerDown(pointer))
                 ?? GetEventHandler<IPointerClickHandler>(go);
             pointer.pointerDrag = GetEventHandler<IDragHandler>(go);
+            pressedToo = GetEventHandler<IPointerClickHandler>(go);
+            if (pressedToo == pointer.pointerPress || !Execute<IPointerDownHandler>(pressedToo, h => h.OnPointerDown(pointer))) pressedToo = null;
         }
 
         public static void Drag(GameObject go, Vector2 delta) {
@@ -71,9 +81,12 @@ namespace UnityEngine.EventSystems {
         public static void Release(GameObject go) {
             MoveOver(go, pointer.position);
             Execute<IPointerUpHandler>(pointer.pointerPress, h => h.OnPointerUp(pointer));
-            if (pointer.pointerPress != null && pointer.pointerPress == GetEventHandler<IPointerClickHandler>(go) && pointer.eligibleForClick) {
-                Execute<IPointerClickHandler>(pointer.pointerPress, h => h.OnPointerClick(pointer));
+            Execute<IPointerUpHandler>(pressedToo, h => h.OnPointerUp(pointer));
+            GameObject clicked = GetEventHandler<IPointerClickHandler>(go);
+            if (clicked != null && (clicked == pointer.pointerPress || clicked == pressedToo) && pointer.eligibleForClick) {
+                Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(pointer));
             }
+            pressedToo = null;
             pointer.eligibleForClick = false;
             pointer.pointerPress = null;
             if (pointer.pointerDrag != null && pointer.dragging) Execute<IEndDragHandler>(pointer.pointerDrag, h => h.OnEndDrag(pointer));
