@@ -78,6 +78,8 @@ namespace GameServer {
         public bool UnlockCodeRequired { get; set; }
         /** How long an auto-match that allows bots waits for a human before a bot fills it */
         public int BotWaitMs { get; set; } = 10000;
+        /** Where the events' schedule starts, epoch ms (a test may start one now) */
+        public long TEventsStart { get; set; }
         /** How long a match found waits for the players to accept */
         public int MatchAcceptMs { get; set; } = 15000;
 
@@ -363,7 +365,7 @@ namespace GameServer {
             foreach (JToken rule in events) {
                 long every = (long)rule["EveryHours"] * 3600000L;
                 long duration = (long)rule["DurationHours"] * 3600000L;
-                for (long tStart = TNow / every * every; tStart < TNow + 3 * every; tStart += every) {
+                for (long tStart = TEventsStart + (TNow - TEventsStart) / every * every; tStart < TNow + 3 * every; tStart += every) {
                     MkDbQuest progress;
                     user.Quests.TryGetValue(tStart, out progress);
                     list.Add(progress ?? new MkDbQuest(tStart, rule["QuestType"].ToObject<MkDbQuestType>(), (int)rule["NRepeats"], 0, false, tStart,

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -7,19 +9,47 @@ using Xunit;
 /** The game run as the Player runs it, for the job tests: the server stand-in on this machine, the first
  * scene, then the Player's own commands (click, type, tap, key, wait). */
 public static class PlayerSession {
-    /** Starts the game afresh, signed in to nothing yet, as the account named user. */
+    /** The server all sessions use; it keeps its users between boots. */
+    public static readonly GameServerStandIn Server = GameServerStandIn.Start();
+
+    /** Starts the game afresh as the account named user: signed in to nothing yet, unless this account signed in before. */
     public static void Boot(string user) {
         Environment.SetEnvironmentVariable("USER", user);
-        Player.StartServer();
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", Server.Url);
         PlayerLoop.Reset();
         SceneManager.LoadScene("SceneBoot");
         PlayerLoop.Run(1f);
+    }
+
+    /** Boots as a new account, signs in with Facebook and takes a new name; returns the account, with Home shown. */
+    public static string SignIn() {
+        string user = "job-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string login = "GameController/CanvasStartGame/PanelLogin";
+        Boot(user);
+        Play("click " + login + "/PanelSelectLogin/PanelSignInWithFacebook");
+        WaitFor(() => Text(login + "/InputFieldScreenName") != null);
+        Play("type " + login + "/InputFieldScreenName W" + user.Substring(4), "click " + login + "/TextButtonOK");
+        WaitFor(() => GameObject.Find(login) == null);
+        return user;
     }
 
     public static void Play(params string[] lines) {
         foreach (string line in lines) {
             Player.Play(line);
         }
+    }
+
+    /** Plays the lines and returns what the game logged meanwhile. */
+    public static string Logged(params string[] lines) {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try {
+            Play(lines);
+        } finally {
+            Console.SetOut(console);
+        }
+        return log.ToString();
     }
 
     /** Runs frames until condition holds; fails after seconds. */

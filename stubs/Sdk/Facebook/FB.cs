@@ -1,6 +1,7 @@
 // Stands in for the Facebook SDK for Unity (Facebook.Unity): FB.Init calls back at once, logging in
 // signs in at once as the account named by USER with a token made from it, and the Graph API answers
-// "me" for the signed-in account.
+// "me" for the signed-in account. As the SDK keeps its token on the device, a restart (PlayerLoop.Reset)
+// keeps the sign-in of USER's account; a start as another account begins signed out.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -48,7 +49,9 @@ namespace Facebook.Unity {
 
     public sealed class FB {
         static FB() {
-            UnityEngine.PlayerLoop.Resetting += () => { IsInitialized = false; LogOut(); };
+            UnityEngine.PlayerLoop.Resetting += () => {
+                if (AccessToken.CurrentAccessToken?.UserId != Sdk.SignIn.User) LogOut();
+            };
         }
 
         public static bool IsInitialized { get; private set; }
