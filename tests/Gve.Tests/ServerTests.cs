@@ -10,7 +10,7 @@ using Mk.Common.Server;
 using Xunit;
 
 /** The client's server API (MkLogin, MkStore, Mk.Common.Server) against the server stand-in on 127.0.0.1. */
-public class ServerTests {
+public class ServerTests : IDisposable {
     /** Signs in at once as whichever account is set. */
     private class TestAuthority : MkLoginAuthority {
         public string Account;
@@ -26,8 +26,18 @@ public class ServerTests {
     private static readonly TestAuthority authority = new TestAuthority();
 
     static ServerTests() {
-        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
         MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { authority });
+    }
+
+    /** Signed in to nothing else: no account of a game session (Jobs tests) is kept. */
+    public ServerTests() {
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
+        Environment.SetEnvironmentVariable("USER", null);
+        UnityEngine.PlayerLoop.Reset();
+    }
+
+    public void Dispose() {
+        authority.Account = null;
     }
 
     private static T Wait<T>(Action<Action<T>> call) {
