@@ -26,16 +26,11 @@ public class ServerTests : IDisposable {
     private static readonly TestAuthority authority = new TestAuthority();
 
     static ServerTests() {
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
         MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { authority });
     }
 
-    /** Signed in to nothing else: no account of a game session (Jobs tests) is kept. */
-    public ServerTests() {
-        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
-        Environment.SetEnvironmentVariable("USER", null);
-        UnityEngine.PlayerLoop.Reset();
-    }
-
+    /** Signed out after each test, so the game run by another test starts signed out. */
     public void Dispose() {
         authority.Account = null;
     }

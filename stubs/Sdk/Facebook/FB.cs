@@ -49,6 +49,8 @@ namespace Facebook.Unity {
 
     public sealed class FB {
         static FB() {
+            // The game initialises the SDK once a process (GveGameController), so a new run only signs out,
+            // and keeps USER's sign-in as the SDK keeps its token on the device.
             UnityEngine.PlayerLoop.Resetting += () => {
                 if (AccessToken.CurrentAccessToken?.UserId != Sdk.SignIn.User) LogOut();
             };
