@@ -69,6 +69,8 @@ public class JobsSocialTests : PlayerSession.Test {
 
     private static IMkUser SignIn() {
         string name = NewName();
+        // the client keeps the messages of the users signed in before (another test's)
+        MkServerMessages.Service.DeleteMessages(MkServerMessages.Service.GetServerMessagesWhereKnownType());
         Boot(name);
         Play("click " + Login + "PanelSelectLogin/PanelSignInWithFacebook");
         WaitFor(() => Text(Login + "InputFieldScreenName") != null);
