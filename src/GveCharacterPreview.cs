@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
+using Bindings = Mk.Common.Util.MkBindings<GveCharacterPreview>;
 
+using Fields = Mk.Common.Serializer.MkFields;
 using log = Mk.Common.MkLog;
 using Mk.Common;
 using Mk.Common.Util;

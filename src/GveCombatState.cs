@@ -1,4 +1,6 @@
 using UnityEngine;
+using Bindings = Mk.Common.Util.MkBindings<GveCombatState>;
+using Fields = Mk.Common.Serializer.MkFields;
 using log = Mk.Common.MkLog;
 using WeaponSkillCategory = Mk.Common.Gamecore.MkItemSkillCategory;
 using Mk.Common.Gamecore;

@@ -575,7 +575,7 @@ public partial class GveGame : IMkAIGameState
 
         if (GameInfo.IsTutorial)
         {
-            // Tutorial games that are not tutorial quests count as the second tutorial in the
+            // Tutorial games other than the basic tutorial count as the second tutorial in the
             // funnel.
             bool isTutorialQuest = GameInfo.QuestType == MkDbQuestType.TutorialBasic;
             GveAnalytics.LogFunnel(

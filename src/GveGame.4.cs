@@ -8,7 +8,6 @@ using Mk.Common.Gve;
 using Mk.Common.Json;
 using Mk.Common.Server;
 
-
 // Other Game Engine classes
 using System.Linq;
 using System.Xml.Serialization;

@@ -137,7 +137,7 @@ public partial class GveGame : IMkAIGameState
         private void UpdateDragSelect(PointerEventData dragEvent)
         {
             dragSelectButtons.Clear();
-            if (game.unitStatDialog.CurrentMode != GveUnitStatDisplayMode.UnitSwitch)
+            if (game.unitStatDialog.CurrentMode != GveUI_PanelCharacter.Mode.Hidden)
             {
                 // UnitStats does not allow drag select anyway. Don't waste CPU to process.
                 return;
@@ -203,7 +203,7 @@ public partial class GveGame : IMkAIGameState
             {
                 // Extra fingers on the enemy stats panel are tracked, but isMultiTouch stays false
                 // so OnPointerUp takes the single-touch path and OnDrag still runs.
-                if (game.unitStatDialog.CurrentMode != GveUnitStatDisplayMode.UnitSwitch)
+                if (game.unitStatDialog.CurrentMode != GveUI_PanelCharacter.Mode.Hidden)
                 {
                     // We track multi-touch on UnitStats (enemy info) but we can't switch 
                     // Don't do the normal multi-touch

@@ -8,6 +8,9 @@ namespace Mk.Common {
 
         public readonly int V;
 
+        /** The game object behind a unit's id (MkGameAction2AddUnit.UnitId). */
+        public MkGameObject GameObject { get { return MkGameObject.Find(this); } }
+
         public MkId(int v) {
             V = v;
         }
