@@ -12,7 +12,6 @@ public static class PlayerSession {
         Environment.SetEnvironmentVariable("USER", user);
         Player.StartServer();
         PlayerLoop.Reset();
-        Facebook.Unity.FB.Init(); // the client initialises its sign-ins once a process, and Reset forgot it
         SceneManager.LoadScene("SceneBoot");
         PlayerLoop.Run(1f);
     }
@@ -40,6 +39,7 @@ public static class PlayerSession {
     /** A Player test's class: the game ends after each test, signed out, so no other test finds it running. */
     public abstract class Test : IDisposable {
         public void Dispose() {
+            GveGame.EndMultiplayerGame(); // the client runs one battle at a time
             PlayerLoop.Reset();
         }
     }
