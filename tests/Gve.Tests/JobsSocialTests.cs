@@ -92,6 +92,17 @@ public class JobsSocialTests : PlayerSession.Test {
             new MkUser { UserId = userId }, -1, MkDbGame.MkGameRegion.UsEast);
     }
 
+    /** A game that me and bob were matched to and accepted, as their other devices did */
+    private static MkDbGame MatchedGame(IMkUser me, Other bob) {
+        Post(me.UserId, "queue/join", new { Game = NoBotsGame(me.UserId), QuestId = 0 });
+        bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
+        Post(me.UserId, "queue/accept", null);
+        MkDbGame game = bob.Call("queue/accept")["Game"].ToObject<MkDbGame>();
+        Post(me.UserId, "queue/cancel", null);
+        bob.Call("queue/cancel");
+        return game;
+    }
+
     /** This user and bob queue for a no-bots auto-match, and the match is found. */
     private static void FindMatch(Other bob) {
         CreateGame("Item 1 No Bots");
@@ -248,15 +259,8 @@ public class JobsSocialTests : PlayerSession.Test {
         Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
         Assert.Equal("Your 500 BP Welcome Bonus unlocks when you win a matched game!", Text(Friends + "PanelAwards/WelcomeBonusSubHeading"));
-        // a matched game against bob, won
-        Post(me.UserId, "queue/join", new { Game = NoBotsGame(me.UserId), QuestId = 0 });
-        bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
-        Post(me.UserId, "queue/accept", null);
-        MkDbGame game = bob.Call("queue/accept")["Game"].ToObject<MkDbGame>();
-        MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, null);
+        MkServerGames.AdvanceSelfMatchState(MatchedGame(me, bob), MkMatchState.AwardPending, null); // won
         WaitFor(() => MkLogin.ReadClientMe().IsFirstAutoMatchWon);
-        Post(me.UserId, "queue/cancel", null);
-        bob.Call("queue/cancel");
         int silver = MkLogin.ReadClientMe().NSilver;
         Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonHome", "wait 0.2",
             "click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
@@ -264,6 +268,20 @@ public class JobsSocialTests : PlayerSession.Test {
         WaitFor(() => MkLogin.ReadClientMe().ReferrerUserId == bob.Id);
         Assert.True(MkLogin.ReadClientMe().NSilver > silver);
         Assert.Equal(1, (int)bob.Call("sync")["User"]["ReferralCount"]);
+    }
+
+    [Fact]
+    public void AReferralRewardArrivesInTheNotificationsAndCountsInTheAwards() {
+        IMkUser me = SignIn();
+        Other bob = new Other();
+        bob.Call("games/advance", new { MatchedGame(me, bob).GameId, MatchState = MkMatchState.AwardPending }); // bob won
+        Assert.Equal(MkServerStatus.OK, (MkServerStatus)(int)bob.Call("welcomeBonus", new { ReferrerUserId = me.UserId })["Status"]);
+        Play("click " + Queue + "ButtonNotifications");
+        ShowDialogAndClick("\"" + bob.Name + "\" named you as their referrer!");
+        WaitFor(() => MkLogin.ReadClientMe().ReferralCount == 1);
+        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+            "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
+        Assert.Equal("1", Text(Friends + "PanelAwards/TotalReferrals"));
     }
 
     [Fact]
