@@ -21,6 +21,7 @@ public class JobsSocialTests : PlayerSession.Test {
     private const string Create = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelCreateGame/";
     private const string PlayCancel = Create + "PanelStartGame/TextButtonPlayCancel";
     private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
+    private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
     private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
     private static readonly HttpClient http = new HttpClient();
 
@@ -113,14 +114,15 @@ public class JobsSocialTests : PlayerSession.Test {
         Play("wait 0.5"); // clicks in the first 400 ms are ignored
     }
 
-    private static void ShowDialogAndClick(string message, string button = "TextButtonOK") {
+    /** Waits for the dialog that tells message, then clicks its OK (or Accept) */
+    private static void ShowDialogAndClick(string message) {
         WaitFor(() => Text(Dialog + "TextLabelMessage")?.Contains(message) == true);
-        Play("click " + Dialog + button);
+        Play("click " + Dialog + "TextButtonOK");
     }
 
     /** Friends, then Add Friends, then looks for name */
     private static void AddFriend(string name) {
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelBottom/TextButtonLeft", "type " + Friends + "PanelAddFriends/InputFieldFindPlayer " + name,
             "click " + Friends + "PanelAddFriends/TextButtonAddFriend");
     }
@@ -256,16 +258,17 @@ public class JobsSocialTests : PlayerSession.Test {
     public void TheWelcomeBonusUnlocksWithTheFirstMatchWonAndPaysBoth() {
         IMkUser me = SignIn();
         Other bob = new Other();
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
         Assert.Equal("Your 500 BP Welcome Bonus unlocks when you win a matched game!", Text(Friends + "PanelAwards/WelcomeBonusSubHeading"));
         MkServerGames.AdvanceSelfMatchState(MatchedGame(me, bob), MkMatchState.AwardPending, null); // won
         WaitFor(() => MkLogin.ReadClientMe().IsFirstAutoMatchWon);
         int silver = MkLogin.ReadClientMe().NSilver;
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonHome", "wait 0.2",
-            "click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonHome", "wait 0.2",
+            "click " + Nav + "ImageButtonFriends", "wait 0.2",
             "type " + Friends + "PanelAwards/InputFieldReferrer " + bob.Name, "click " + Friends + "PanelAwards/TextButtonWelcomeBonus");
-        WaitFor(() => MkLogin.ReadClientMe().ReferrerUserId == bob.Id);
+        ShowDialogAndClick("Congratulations! Your Welcome Bonus has been awarded!");
+        Assert.Equal(bob.Id, MkLogin.ReadClientMe().ReferrerUserId);
         Assert.True(MkLogin.ReadClientMe().NSilver > silver);
         Assert.Equal(1, (int)bob.Call("sync")["User"]["ReferralCount"]);
     }
@@ -279,7 +282,7 @@ public class JobsSocialTests : PlayerSession.Test {
         Play("click " + Queue + "ButtonNotifications");
         ShowDialogAndClick("\"" + bob.Name + "\" named you as their referrer!");
         WaitFor(() => MkLogin.ReadClientMe().ReferralCount == 1);
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
         Assert.Equal("1", Text(Friends + "PanelAwards/TotalReferrals"));
     }
@@ -287,7 +290,7 @@ public class JobsSocialTests : PlayerSession.Test {
     [Fact]
     public void TellingFriendsOpensMailSmsAndTwitter() {
         SignIn();
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelBottom/TextButtonLeft");
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();
