@@ -21,6 +21,7 @@ public class JobsSocialTests : PlayerSession.Test {
     private const string Create = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelCreateGame/";
     private const string PlayCancel = Create + "PanelStartGame/TextButtonPlayCancel";
     private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
+    private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
     private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
     private static readonly HttpClient http = new HttpClient();
 
@@ -69,6 +70,8 @@ public class JobsSocialTests : PlayerSession.Test {
 
     private static IMkUser SignIn() {
         string name = NewName();
+        // the client keeps the messages of the users signed in before (another test's)
+        MkServerMessages.Service.DeleteMessages(MkServerMessages.Service.GetServerMessagesWhereKnownType());
         Boot(name);
         Play("click " + Login + "PanelSelectLogin/PanelSignInWithFacebook");
         WaitFor(() => Text(Login + "InputFieldScreenName") != null);
@@ -90,6 +93,17 @@ public class JobsSocialTests : PlayerSession.Test {
             new MkUser { UserId = userId }, -1, MkDbGame.MkGameRegion.UsEast);
     }
 
+    /** A game that me and bob were matched to and accepted, as their other devices did */
+    private static MkDbGame MatchedGame(IMkUser me, Other bob) {
+        Post(me.UserId, "queue/join", new { Game = NoBotsGame(me.UserId), QuestId = 0 });
+        bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
+        Post(me.UserId, "queue/accept", null);
+        MkDbGame game = bob.Call("queue/accept")["Game"].ToObject<MkDbGame>();
+        Post(me.UserId, "queue/cancel", null);
+        bob.Call("queue/cancel");
+        return game;
+    }
+
     /** This user and bob queue for a no-bots auto-match, and the match is found. */
     private static void FindMatch(Other bob) {
         CreateGame("Item 1 No Bots");
@@ -100,14 +114,15 @@ public class JobsSocialTests : PlayerSession.Test {
         Play("wait 0.5"); // clicks in the first 400 ms are ignored
     }
 
-    private static void ShowDialogAndClick(string message, string button = "TextButtonOK") {
+    /** Waits for the dialog that tells message, then clicks its OK (or Accept) */
+    private static void ShowDialogAndClick(string message) {
         WaitFor(() => Text(Dialog + "TextLabelMessage")?.Contains(message) == true);
-        Play("click " + Dialog + button);
+        Play("click " + Dialog + "TextButtonOK");
     }
 
     /** Friends, then Add Friends, then looks for name */
     private static void AddFriend(string name) {
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelBottom/TextButtonLeft", "type " + Friends + "PanelAddFriends/InputFieldFindPlayer " + name,
             "click " + Friends + "PanelAddFriends/TextButtonAddFriend");
     }
@@ -243,31 +258,39 @@ public class JobsSocialTests : PlayerSession.Test {
     public void TheWelcomeBonusUnlocksWithTheFirstMatchWonAndPaysBoth() {
         IMkUser me = SignIn();
         Other bob = new Other();
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
         Assert.Equal("Your 500 BP Welcome Bonus unlocks when you win a matched game!", Text(Friends + "PanelAwards/WelcomeBonusSubHeading"));
-        // a matched game against bob, won
-        Post(me.UserId, "queue/join", new { Game = NoBotsGame(me.UserId), QuestId = 0 });
-        bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
-        Post(me.UserId, "queue/accept", null);
-        MkDbGame game = bob.Call("queue/accept")["Game"].ToObject<MkDbGame>();
-        MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, null);
+        MkServerGames.AdvanceSelfMatchState(MatchedGame(me, bob), MkMatchState.AwardPending, null); // won
         WaitFor(() => MkLogin.ReadClientMe().IsFirstAutoMatchWon);
-        Post(me.UserId, "queue/cancel", null);
-        bob.Call("queue/cancel");
         int silver = MkLogin.ReadClientMe().NSilver;
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonHome", "wait 0.2",
-            "click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonHome", "wait 0.2",
+            "click " + Nav + "ImageButtonFriends", "wait 0.2",
             "type " + Friends + "PanelAwards/InputFieldReferrer " + bob.Name, "click " + Friends + "PanelAwards/TextButtonWelcomeBonus");
-        WaitFor(() => MkLogin.ReadClientMe().ReferrerUserId == bob.Id);
+        ShowDialogAndClick("Congratulations! Your Welcome Bonus has been awarded!");
+        Assert.Equal(bob.Id, MkLogin.ReadClientMe().ReferrerUserId);
         Assert.True(MkLogin.ReadClientMe().NSilver > silver);
         Assert.Equal(1, (int)bob.Call("sync")["User"]["ReferralCount"]);
     }
 
     [Fact]
+    public void AReferralRewardArrivesInTheNotificationsAndCountsInTheAwards() {
+        IMkUser me = SignIn();
+        Other bob = new Other();
+        bob.Call("games/advance", new { MatchedGame(me, bob).GameId, MatchState = MkMatchState.AwardPending }); // bob won
+        Assert.Equal(MkServerStatus.OK, (MkServerStatus)(int)bob.Call("welcomeBonus", new { ReferrerUserId = me.UserId })["Status"]);
+        Play("click " + Queue + "ButtonNotifications");
+        ShowDialogAndClick("\"" + bob.Name + "\" named you as their referrer!");
+        WaitFor(() => MkLogin.ReadClientMe().ReferralCount == 1);
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
+            "click " + Friends + "PanelTop/PanelTabButtons/TextAwards");
+        Assert.Equal("1", Text(Friends + "PanelAwards/TotalReferrals"));
+    }
+
+    [Fact]
     public void TellingFriendsOpensMailSmsAndTwitter() {
         SignIn();
-        Play("click GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/ImageButtonFriends", "wait 0.2",
+        Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelBottom/TextButtonLeft");
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();
