@@ -10,7 +10,6 @@ namespace Mk.Common {
     [JsonObject(MemberSerialization.OptIn)]
     public class MkCharacter : MkGameObject {
         [JsonProperty] public bool IsFemale { get; private set; }
-        [JsonProperty] public MkCharacterDifficulty Difficulty { get; private set; }
         /** How far the hero sees, in world units. */
         [JsonProperty] public float ObservationRange { get; private set; }
         [JsonProperty] private Dictionary<MkStatKey, float> Stats { get; set; } = new Dictionary<MkStatKey, float>();

@@ -11,7 +11,6 @@ namespace Mk.Common {
     [JsonObject(MemberSerialization.OptIn)]
     public class MkSkill : MkGameObject {
         [JsonProperty] public int SkillNumber { get; private set; }
-        [JsonProperty] public MkItemSkillCategory Category { get; private set; }
         /** The orb grade an item comes from. */
         [JsonProperty] public MkDropType DropType { get; private set; }
         [JsonProperty] private Dictionary<MkStatKey, float> Stats { get; set; } = new Dictionary<MkStatKey, float>();
