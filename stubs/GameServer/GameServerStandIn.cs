@@ -377,10 +377,14 @@ namespace GameServer {
             return QuestsOf(user).Data.FirstOrDefault(x => x.QuestId == questId);
         }
 
+        private static MkDbQuest WithProgress(MkDbQuest q, int nCompleted, bool isClaimed) {
+            return new MkDbQuest(q.QuestId, q.QuestType, q.NRepeats, nCompleted, isClaimed, q.TStart, q.TExpires, q.Extras, q.Awards);
+        }
+
         /** One more repeat done of each active quest that counts */
         private void Progress(User user, Func<MkDbQuest, bool> counts) {
             foreach (MkDbQuest quest in QuestsOf(user).Data.Where(x => x.IsActive(TNow) && !x.IsCompleted && counts(x))) {
-                user.Quests[quest.QuestId] = quest.Complete();
+                user.Quests[quest.QuestId] = WithProgress(quest, quest.NCompleted + 1, quest.IsClaimed);
                 user.QuestsVersion++;
             }
         }
@@ -406,7 +410,7 @@ namespace GameServer {
                     Earn(me, award.Quantity);
                 }
             }
-            me.Quests[quest.QuestId] = quest.Claim();
+            me.Quests[quest.QuestId] = WithProgress(quest, quest.NCompleted, true);
             me.QuestsVersion++;
             return Answer("User", me.Record, "Quests", QuestsOf(me));
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gve;
@@ -77,15 +76,6 @@ namespace Mk.Common {
 
         public bool IsActive(long tServerNow) {
             return tServerNow >= TStart && !IsExpired(tServerNow);
-        }
-
-        /** The user completed one more repeat; claiming is a separate step. */
-        public MkDbQuest Complete() {
-            return new MkDbQuest(QuestId, QuestType, NRepeats, Math.Min(NCompleted + 1, NRepeats), IsClaimed, TStart, TExpires, Extras, Awards);
-        }
-
-        public MkDbQuest Claim() {
-            return new MkDbQuest(QuestId, QuestType, NRepeats, NCompleted, true, TStart, TExpires, Extras, Awards);
         }
 
         public int GetExtrasAsInt(int defaultValue) {
