@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 
 namespace Mk.Common {
@@ -20,7 +19,6 @@ namespace Mk.Common {
 
         private static readonly Stopwatch elapsed = Stopwatch.StartNew();
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        private static int unityMainThreadId = -1;
 
         /** Milliseconds since the library was loaded, monotonic. */
         public static int TimeElapsedMs { get { return (int)elapsed.ElapsedMilliseconds; } }
@@ -33,14 +31,8 @@ namespace Mk.Common {
         /** A developer's device: the environment sets MK_TEST_DEVICE=1. */
         public static bool IsTestDevice { get; private set; }
 
-        public static bool IsUnityMainThread { get { return Thread.CurrentThread.ManagedThreadId == unityMainThreadId; } }
-
-        /** The push service and this device's registration id with it, for the server. */
-        public static string PushNotificationService { get; private set; }
-        public static string PushNotificationId { get; private set; }
-
+        /** The library keeps no per-thread state. */
         public static void RegisterUnityMainThread() {
-            unityMainThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 
         public static void Init() {
@@ -54,8 +46,6 @@ namespace Mk.Common {
 
         public static void RegisterPushNotification(string service, string registrationId) {
             log.Info("RegisterPushNotification ", service, " ", registrationId);
-            PushNotificationService = service;
-            PushNotificationId = registrationId;
         }
 
         public static long ToEpochMs(DateTime t) {
