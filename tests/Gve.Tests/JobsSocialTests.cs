@@ -184,7 +184,7 @@ public class JobsSocialTests : PlayerSession.Test {
     }
 
     [Fact]
-    public void ChallengingAFriendSendsTheInviteAndWaitsForThem() {
+    public void ChallengingAFriendFailsWhileTheyBlockYouElseInvitesAndWaits() {
         IMkUser me = SignIn();
         Other bob = new Other();
         bob.Call("users/inviteFriend", new { me.UserId });
@@ -197,6 +197,10 @@ public class JobsSocialTests : PlayerSession.Test {
         Dispatch.Click(Row(bob.Name));
         Play("wait 0.1", "click " + Friends + "PanelBottom/ImageButtonBattle", "wait 0.2");
         Assert.Equal("Play Friend", Text(PlayCancel + "/TextOverlay"));
+        bob.Call("users/block", new { me.UserId });
+        Play("click " + PlayCancel);
+        ShowDialogAndClick("Invite failed, this player may no longer be friended to you");
+        bob.Call("users/unblock", new { me.UserId });
         Play("click " + PlayCancel);
         WaitFor(() => Text(Queue + "TextLabelStatus") == "Waiting for invited players...");
         Assert.True(bob.HasMessage(MkDbMessage.MkMessageType.GameInvite));
