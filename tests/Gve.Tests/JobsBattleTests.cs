@@ -96,4 +96,30 @@ public class JobsBattleTests : PlayerSession.Test {
             "click CanvasSettings/PanelDialog(Clone)/TextButtonOK");
         WaitFor(() => GveGame.GetGame() == null && Text(Home + "PanelPlay/PanelQueue/PanelAvailableCurrency/TextSilver") != null);
     }
+
+    [Fact]
+    public void CastAnAbilityAtATarget() {
+        GveGame game = StartBattle("job-ability", true);
+        GveCharacter orc = game.thisTeamUnits[0];
+        Play("click " + Units + "Team0_0", "wait 0.3");
+        GveUI_AttackButton button = Object.FindObjectsOfType<GveUI_AttackButton>().Single(x => x.Attack?.UnityName == "ChaosSmash_Orc");
+        Dispatch.Click(button.gameObject);
+        Vector3 at = Camera.main.WorldToScreenPoint(orc.transform.position + new Vector3(5, 0, 0));
+        Play("tap " + at.x + " " + at.y);
+        WaitFor(() => orc.StatSnapshot.Abilities.Any(x => x.Attack.UnityName == "ChaosSmash_Orc" && x.TCooldownDoneMs > 0), 3); // cast: cooling down
+    }
+
+    [Fact]
+    public void VictoryAwardsBPAndOffersABoost() {
+        GveGame game = StartBattle("job-victory", true);
+        const string Screen = "CanvasScreenCombat/PanelVictoryDefeat/";
+        game.ExecuteVictoryDefeat(true, false, 0); // as the last enemy falls
+        WaitFor(() => Text(Screen + "PanelScreen1/TextVictoryDefeat") == "VICTORY");
+        Play("wait 0.5", "click " + Screen + "PanelScreen1/TextButtonContinue");
+        Assert.Equal("Total BP Earned +300   Boost +0", Text(Screen + "PanelScreen2/TextSummary")); // base and first win
+        Play("click " + Screen + "PanelScreen2/TextButtonAddBoost");
+        Assert.Equal("24 Hours", Text("CanvasScreenCombat/PanelDialogProducts(Clone)/PanelHLayout/PanelProduct1/TextDetail1"));
+        Play("click CanvasScreenCombat/PanelDialogProducts(Clone)/TextButtonClose", "wait 0.5", "click " + Screen + "PanelScreen2/TextButtonContinue");
+        WaitFor(() => GveGame.GetGame() == null && Mk.Common.MkLogin.ReadClientMe().NSilver == 1300); // home, awarded
+    }
 }
