@@ -6,30 +6,8 @@ namespace Mk.Common.Server {
     /** Games on the server: match states and awards, invites, recently played. */
     public class MkServerGames {
         /** The user's recently played games */
-        public class GameService {
-            /** Tells one reader when the games have changed */
-            public class Monitor {
-                private long versionSeen = -1;
-
-                public GameService Service { get { return GameService.Service; } }
-
-                public bool UpdateIsDirty() {
-                    Service.RefreshIfStale();
-                    long version = Service.version;
-                    bool isDirty = version != versionSeen;
-                    versionSeen = version;
-                    return isDirty;
-                }
-            }
-
-            private const int RefreshIntervalMs = 60000;
-
-            public static GameService Service { get; } = new GameService();
-
+        public class GameService : MkServerService<GameService> {
             private readonly List<MkDbGame> games = new List<MkDbGame>();
-            private readonly MkAtomicBool isRefreshing = new MkAtomicBool(false);
-            private long version;
-            private int tElapsedLastRefresh = -RefreshIntervalMs;
 
             public List<MkDbGame> Games {
                 get {
@@ -48,18 +26,14 @@ namespace Mk.Common.Server {
                 }
             }
 
-            private void RefreshIfStale() {
-                if (MkLogin.ReadClientMe() == null || MkUtil.TimeElapsedMs - tElapsedLastRefresh < RefreshIntervalMs || isRefreshing.GetAndSet()) {
-                    return;
-                }
-                tElapsedLastRefresh = MkUtil.TimeElapsedMs;
+            protected override void Refresh(Action onDone) {
                 MkServerHttp.Post("games/recent", null, (status, answer) => {
                     if (status == MkServerStatus.OK) {
                         foreach (MkDbGame game in answer["Games"].ToObject<List<MkDbGame>>()) {
                             AddLocalGameToRecentlyPlayed(game);
                         }
                     }
-                    isRefreshing.Clear();
+                    onDone();
                 });
             }
         }

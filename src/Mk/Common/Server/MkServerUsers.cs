@@ -12,30 +12,8 @@ namespace Mk.Common.Server {
         }
 
         /** Profiles of the users this user knows, kept up to date from the server */
-        public class UserService {
-            /** Tells one reader when the profiles have changed */
-            public class Monitor {
-                private long versionSeen = -1;
-
-                public UserService Service { get { return UserService.Service; } }
-
-                public bool UpdateIsDirty() {
-                    Service.RefreshIfStale();
-                    long version = Service.version;
-                    bool isDirty = version != versionSeen;
-                    versionSeen = version;
-                    return isDirty;
-                }
-            }
-
-            private const int RefreshIntervalMs = 60000;
-
-            public static UserService Service { get; } = new UserService();
-
+        public class UserService : MkServerService<UserService> {
             private readonly Dictionary<long, MkUserProfile> profiles = new Dictionary<long, MkUserProfile>();
-            private readonly MkAtomicBool isRefreshing = new MkAtomicBool(false);
-            private long version;
-            private int tElapsedLastRefresh = -RefreshIntervalMs;
 
             public MkUserProfile GetUserProfile(long userId) {
                 lock (profiles) {
@@ -88,12 +66,8 @@ namespace Mk.Common.Server {
                 Post("users/unblock", new { user.UserId }, null);
             }
 
-            private void RefreshIfStale() {
-                if (MkLogin.ReadClientMe() == null || MkUtil.TimeElapsedMs - tElapsedLastRefresh < RefreshIntervalMs || isRefreshing.GetAndSet()) {
-                    return;
-                }
-                tElapsedLastRefresh = MkUtil.TimeElapsedMs;
-                Post("users/friends", null, status => isRefreshing.Clear());
+            protected override void Refresh(Action onDone) {
+                Post("users/friends", null, status => onDone());
             }
 
             /** Every users call answers with the profiles it changed. */
