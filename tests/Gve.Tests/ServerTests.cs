@@ -30,6 +30,13 @@ public class ServerTests : IDisposable {
         MkLogin.RegisterLoginAuthorities(new List<MkLoginAuthority> { authority });
     }
 
+    /** Signed in to nothing else: a game that another test left signed in is ended. */
+    public ServerTests() {
+        Environment.SetEnvironmentVariable("MK_SERVER_URL", server.Url);
+        Environment.SetEnvironmentVariable("USER", null);
+        UnityEngine.PlayerLoop.Reset();
+    }
+
     /** Signed out after each test, so the game run by another test starts signed out. */
     public void Dispose() {
         authority.Account = null;
