@@ -122,4 +122,14 @@ public class JobsBattleTests : PlayerSession.Test {
         Play("click CanvasScreenCombat/PanelDialogProducts(Clone)/TextButtonClose", "wait 0.5", "click " + Screen + "PanelScreen2/TextButtonContinue");
         WaitFor(() => GveGame.GetGame() == null && Mk.Common.MkLogin.ReadClientMe().NSilver == 1300); // home, awarded
     }
+
+    [Fact]
+    public void TheBasicTutorialGuidesTheFirstMove() {
+        StartBattle("job-tutorial");
+        const string Hint = "CanvasScreenCombat/PanelDialogHint(Clone)/PanelHint/";
+        WaitFor(() => Text(Hint + "TextHint") == "You will control three Heroes for this tutorial. Regular games vary from 2-5.");
+        Play("click " + Hint + "TextButtonOK", "click " + Units + "Team0_0");
+        WaitFor(() => Text(Hint + "TextHint") == "Tap the spinning circle to move your Hero outside your base.", 6);
+        Assert.NotNull(GameObject.Find("TutorialMarker")); // the circle to tap
+    }
 }
