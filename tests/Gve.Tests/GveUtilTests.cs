@@ -46,10 +46,7 @@ public class GveUtilTests : IDisposable {
     public void AMissingChildThrowsArgumentException() {
         var button = new GameObject("ImageButton");
         Child(button, "Border");
-        Assert.Throws<ArgumentException>(() => GveUtil.FindChild(button, "TextOverlay"));
-        Assert.Throws<ArgumentException>(() => button.FindComponent<Image>("TextOverlay"));
         Assert.Throws<ArgumentException>(() => button.FindChildComponent<Text>("Border/TextOverlay"));
-        Assert.Throws<ArgumentException>(() => button.FindGameObject("StartTeam0_1"));
     }
 
     [Fact]

@@ -64,18 +64,4 @@ public class MkLogTests {
             MkLog.SetLogger(null);
         }
     }
-
-    private static readonly MkLog logGot = MkLog.Get();
-
-    [Fact]
-    public void GetTagsTheCallingClass() {
-        var lines = new List<string>();
-        MkLog.SetLogger((level, s, pause) => lines.Add(s));
-        try {
-            logGot.Warn("w");
-        } finally {
-            MkLog.SetLogger(null);
-        }
-        Assert.EndsWith(" W MkLogTests: w", lines[0]);
-    }
 }

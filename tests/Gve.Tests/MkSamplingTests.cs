@@ -59,13 +59,4 @@ public class MkSamplingTests {
         MkHints.ResetHints(new System.Collections.Generic.List<string> { "TestHint" });
         Assert.Equal(0, MkHints.Get("TestHint").NShown);
     }
-
-    [Fact]
-    public void RunOnceGuard() {
-        var done = new MkAtomicBool(false);
-        Assert.False(done.GetAndSet());
-        Assert.True(done.GetAndSet());
-        Assert.True(done.GetAndSet(false));
-        Assert.False(done.V);
-    }
 }

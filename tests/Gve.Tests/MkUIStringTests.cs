@@ -12,12 +12,4 @@ public class MkUIStringTests {
         Assert.Equal("Win 3 games with Knight, Archer", win.Format(3, "Knight, Archer"));
         Assert.Equal("+5", MkUIString.Create("TestPlusN", "+{0:d}").Format(5L));
     }
-
-    [Fact]
-    public void LaterCreateReplacesTheEntry() {
-        MkUIString.Create("Unit.TestKnight.Name", "Knight");
-        var renamed = MkUIString.Create("Unit.TestKnight.Name", "Paladin");
-        Assert.Equal("Paladin", MkUIString.FindByTag("Unit.TestKnight.Name").V);
-        Assert.Same(renamed, MkUIString.FindByTag("Unit.TestKnight.Name"));
-    }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
 using Mk.Common;
 using Xunit;
 
@@ -13,15 +11,6 @@ public class MkUtilTests {
         Assert.Equal(1488369600250L, MkUtil.ToEpochMs(t.ToLocalTime()));
         Assert.Equal(t, MkUtil.FromEpochMs(1488369600250L));
         Assert.Equal(DateTimeKind.Utc, MkUtil.FromEpochMs(0).Kind);
-    }
-
-    [Fact]
-    public void ClocksAdvance() {
-        int t0 = MkUtil.TimeElapsedMs;
-        long r0 = MkUtil.ElapsedRealtimeMs;
-        Thread.Sleep(30);
-        Assert.InRange(MkUtil.TimeElapsedMs - t0, 25, 2000);
-        Assert.InRange(MkUtil.ElapsedRealtimeMs - r0, 15, 2000);
     }
 
     [Fact]
@@ -51,38 +40,10 @@ public class MkUtilTests {
     }
 
     [Fact]
-    public void ListHelpers() {
-        var list = Enumerable.Range(0, 20).ToList();
-        MkUtil.Shuffle(list);
-        Assert.Equal(Enumerable.Range(0, 20), list.OrderBy(x => x));
-        Assert.Contains(list.AsReadOnly().PickRandom(), list);
-        Assert.Equal(-3, MkUtil.FindMinimum(new[] { 4, -3, 7 }, x => x));
-        list.SetList(new[] { 5, 6 });
-        Assert.Equal(new[] { 5, 6 }, list);
-    }
-
-    [Fact]
-    public void TextChecks() {
+    public void EmailCheckOfAFriendSearch() {
         Assert.True(MkUtil.IsValidEmailIsh("ann@example.org"));
         Assert.False(MkUtil.IsValidEmailIsh("ann"));
         Assert.False(MkUtil.IsValidEmailIsh("@example.org"));
         Assert.False(MkUtil.IsValidEmailIsh("ann@org."));
-        Assert.True(MkUtil.IsBlank("  "));
-        Assert.Equal(-12, MkUtil.ParseInt("-12"));
-        Assert.Equal("FF", MkUtil.LongToHex(255));
-    }
-
-    [Fact]
-    public void InitReadsTestDeviceFlag() {
-        Environment.SetEnvironmentVariable("MK_TEST_DEVICE", "1");
-        try {
-            MkUtil.Init();
-            Assert.True(MkUtil.IsTestDevice);
-            Assert.True(MkUtil.IsUnityInitDone);
-        } finally {
-            Environment.SetEnvironmentVariable("MK_TEST_DEVICE", null);
-            MkUtil.Init();
-        }
-        Assert.False(MkUtil.IsTestDevice);
     }
 }

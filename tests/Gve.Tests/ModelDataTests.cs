@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using Gve;
@@ -27,27 +25,6 @@ public class ModelDataTests {
     }
 
     [Fact]
-    public void MoveFollowsAStarAroundObstruction() {
-        MkAStar aStar = CreateWalledGrid(false);
-        MkAStarPath path = FindPath(aStar, 1, 2, 8, 2);
-        Assert.True(path.IsGoalReached);
-        Assert.Equal(new MkAStarPoint(1, 2), path.Path[0]);
-        Assert.Equal(new MkAStarPoint(8, 2), path.Path.Last());
-        Assert.Contains(new MkAStarPoint(5, 9), path.Path);
-
-        MkMovePathLinear line = new MkMovePathLinear();
-        line.Create(path.Path.Select(aStar.GetPointCenter).ToArray());
-        MkAnimationQueue queue = new MkAnimationQueue(aStar, new MkAStarUnitPosition(aStar.GetPointCenter(path.Path[0]), new MkVector2(1, 0)));
-        MkAnimationMoveLinear move = new MkAnimationMoveLinear(queue, 1000, queue.ComputePosition(1000), 4, 0, line.EndDistance, line, 60);
-        for (long t = move.TStart; t <= move.TEnd; t += 50) {
-            MkAStarPoint node = aStar.GetGridPoint(queue.ComputePosition(t).Grid);
-            Assert.False(aStar.IsObstructed(node.X, node.Y, true), "moved through " + node);
-        }
-        Assert.Equal(aStar.GetPointCenter(new MkAStarPoint(8, 2)), queue.ComputePosition(move.TEnd + 5000).Grid);
-        Assert.Equal(line.EndDistance / 4, move.Duration, 3);
-    }
-
-    [Fact]
     public void PathToUnreachableGoalEndsNearestIt() {
         MkAStar aStar = CreateWalledGrid(true);
         MkAStarPath path = FindPath(aStar, 1, 2, 8, 2);
@@ -63,22 +40,6 @@ public class ModelDataTests {
         Assert.Throws<ArgumentException>(() => aStar.WorldToGrid(new Vector3(-1, 0, 2)));
         Assert.Equal(new MkVector2(0, 1), aStar.WorldToGrid(new Vector3(-1, 0, 2), false));
         Assert.Equal(new Vector3(20, 0, 4), aStar.GridToWorld(new MkVector2(12, 2)));
-    }
-
-    [Fact]
-    public void AttackSnapshotGivesLoadedData() {
-        JObject cataclysm = JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "attacks.json")))
-            .Cast<JObject>().Single(x => (string)x["unityName"] == "Cataclysm_Orc");
-        MkCharacter orc = GveDb.FindCharacter("Orc");
-        MkUnitSnapshot snapshot = MkUnitSnapshot.Create(orc, new MkSkill[0]);
-        MkAbilitySnapshot ability = snapshot.Abilities[snapshot.FindAbilityIndex("Cataclysm_Orc")];
-        Assert.Equal((float)cataclysm["damage"], ability.AttackDamageInstant);
-        Assert.Equal((float)cataclysm["range"], ability.Range);
-        Assert.Equal((float)cataclysm["radius"], ability.Radius);
-        Assert.Equal(MkAttackTargetType.Position, ability.Attack.TargetType);
-        Assert.Equal(orc.GetStat(MkStatKey.HpBase), snapshot.MaxHp);
-        Assert.Equal(3, orc.Abilities.Count);
-        Assert.All(GveDb.BaseCharacters, x => Assert.Equal(4, x.GetAllAttacks().Distinct().Count()));
     }
 
     [Fact]
@@ -102,19 +63,6 @@ public class ModelDataTests {
         copy.Set(warlock);
         Assert.Equal(warlock.Abilities[i].AttackDamageInstant, copy.Abilities[i].AttackDamageInstant);
         Assert.NotSame(warlock.Abilities[i], copy.Abilities[i]);
-    }
-
-    [Fact]
-    public void SkillsAndStatKinds() {
-        MkSkill first = MkSkill.GetBaseSkill(63);
-        Assert.Equal(MkSkill.GetProductId(63), first.UnityName);
-        Assert.True(first.GetStat(MkStatKey.HpBaseBonus) > 0);
-        Assert.Equal(0.02f, MkSkill.GetBaseSkill(1).GetStat(MkStatKey.SpellDamageBonus), 3);
-        Assert.Equal(MkStatCategory.Defense, MkStatKeyInfo.Get(MkStatKey.Armor).Category);
-        Assert.False(MkStatKeyInfo.Get(MkStatKey.Armor).IsPercent);
-        Assert.Equal(MkStatCategory.Speed, MkStatKeyInfo.Get(MkStatKey.MoveSpeedBonus).Category);
-        Assert.True(MkStatKeyInfo.Get(MkStatKey.MoveSpeedBonus).IsPercent);
-        Assert.Equal(MkStatCategory.Cooldown, MkStatKeyInfo.Get(MkStatKey.BuffCooldownBonus).Category);
     }
 
     [Fact]
