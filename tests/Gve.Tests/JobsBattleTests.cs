@@ -132,4 +132,22 @@ public class JobsBattleTests : PlayerSession.Test {
         WaitFor(() => Text(Hint + "TextHint") == "Tap the spinning circle to move your Hero outside your base.", 6);
         Assert.NotNull(GameObject.Find("TutorialMarker")); // the circle to tap
     }
+
+    [Fact]
+    public void APvPSearchWaitsForAnOpponentThroughAPause() {
+        const string Options = Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelCreateGameOptions/PanelOpponent/PanelSpinner/ItemMenu";
+        SignIn("job-pvp");
+        Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay", "wait 0.5", "click " + Options,
+            "click " + Options + "/PanelDropDown/Item 1 No Bots", "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+        WaitFor(() => Text(Home + "PanelPlay/PanelQueue/TextLabelStatus") == "Searching for matched game...");
+        PlayerLoop.ApplicationPause(true); // Photon is disconnected while paused
+        PlayerLoop.Run(1f);
+        PlayerLoop.ApplicationPause(false);
+        PlayerLoop.Run(2f);
+        Assert.Null(GveGame.GetGame()); // nobody else joins: no battle starts
+        Assert.Equal("Searching for matched game...", Text(Home + "PanelPlay/PanelQueue/TextLabelStatus"));
+        Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay", "wait 0.5", // cancel: leave the server's queue to the other tests
+            "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+        WaitFor(() => Mk.Common.Server.MkServerQueue.QueueState != Mk.Common.MkQueueState.Queuing);
+    }
 }
