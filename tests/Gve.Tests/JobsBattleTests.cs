@@ -150,4 +150,15 @@ public class JobsBattleTests : PlayerSession.Test {
             "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
         WaitFor(() => Mk.Common.Server.MkServerQueue.QueueState != Mk.Common.MkQueueState.Queuing);
     }
+
+    [Fact]
+    public void TheStashOpensWithNothingToEquipBeforeAnOrbIsReturned() {
+        StartBattle("job-stash", true);
+        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelStash/PanelScrollRect"));
+        Play("click CanvasScreenCombat/ButtonStashTop");
+        Assert.NotNull(GameObject.Find("CanvasScreenCombat/PanelStash/PanelScrollRect"));
+        Assert.False(GameObject.Find("CanvasScreenCombat/TextButtonEquipItem").GetComponent<GveUI_TextButton>().IsEnabled);
+        Play("click CanvasScreenCombat/ButtonStashTop");
+        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelStash/PanelScrollRect"));
+    }
 }
