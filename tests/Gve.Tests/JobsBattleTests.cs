@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Reflection;
+using Mk.Common;
+using Mk.Common.Gamecore;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -105,7 +108,7 @@ public class JobsBattleTests : PlayerSession.Test {
         GveUI_AttackButton button = Object.FindObjectsOfType<GveUI_AttackButton>().Single(x => x.Attack?.UnityName == "ChaosSmash_Orc");
         Dispatch.Click(button.gameObject);
         Vector3 at = Camera.main.WorldToScreenPoint(orc.transform.position + new Vector3(5, 0, 0));
-        Play("tap " + at.x + " " + at.y);
+        Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
         WaitFor(() => orc.StatSnapshot.Abilities.Any(x => x.Attack.UnityName == "ChaosSmash_Orc" && x.TCooldownDoneMs > 0), 3); // cast: cooling down
     }
 
@@ -152,13 +155,20 @@ public class JobsBattleTests : PlayerSession.Test {
     }
 
     [Fact]
-    public void TheStashOpensWithNothingToEquipBeforeAnOrbIsReturned() {
-        StartBattle("job-stash", true);
-        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelStash/PanelScrollRect"));
+    public void AnOrbCarriedHomeFillsTheStashAndEquipGivesItToTheUnit() {
+        GveGame game = StartBattle("job-stash", true);
+        GveCharacter warlock = game.thisTeamUnits[2];
+        int nBonuses = warlock.StatSnapshot.Bonuses.Count;
+        MkGame model = (MkGame)typeof(GveGame).GetField("game", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+        model.TutorialCreateDrop = MkDropLocation.CreateTeam(warlock.Team.DropReturnLocation.Position + new MkVector3(2, 0, 0), 0, 0, true); // beside home, not 10 s away
+        WaitFor(() => Object.FindObjectOfType<GveDrop>() != null, 2);
+        Vector3 at = Camera.main.WorldToScreenPoint(Object.FindObjectOfType<GveDrop>().transform.position);
+        Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
+        WaitFor(() => Text("CanvasScreenCombat/ButtonStashTop/TextOverlay") == "1", 5); // picked up at home: returned
         Play("click CanvasScreenCombat/ButtonStashTop");
-        Assert.NotNull(GameObject.Find("CanvasScreenCombat/PanelStash/PanelScrollRect"));
-        Assert.False(GameObject.Find("CanvasScreenCombat/TextButtonEquipItem").GetComponent<GveUI_TextButton>().IsEnabled);
-        Play("click CanvasScreenCombat/ButtonStashTop");
-        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelStash/PanelScrollRect"));
+        Assert.Equal("1", Text("CanvasScreenCombat/PanelStash/PanelScrollRect/PanelScrollContent/ItemButton/TextOverlay"));
+        Play("click CanvasScreenCombat/TextButtonEquipItem");
+        WaitFor(() => warlock.StatSnapshot.Bonuses.Count == nBonuses + 1, 2);
+        Assert.Equal("", Text("CanvasScreenCombat/ButtonStashTop/TextOverlay")); // the stash is spent
     }
 }
