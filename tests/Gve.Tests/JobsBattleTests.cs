@@ -168,7 +168,6 @@ public class JobsBattleTests : PlayerSession.Test {
         Play("click CanvasScreenCombat/ButtonStashTop");
         Assert.Equal("1", Text("CanvasScreenCombat/PanelStash/PanelScrollRect/PanelScrollContent/ItemButton/TextOverlay"));
         Play("click CanvasScreenCombat/TextButtonEquipItem");
-        WaitFor(() => warlock.StatSnapshot.Bonuses.Count == nBonuses + 1, 2);
-        Assert.Equal("", Text("CanvasScreenCombat/ButtonStashTop/TextOverlay")); // the stash is spent
+        WaitFor(() => warlock.StatSnapshot.Bonuses.Count == nBonuses + 1 && string.IsNullOrEmpty(Text("CanvasScreenCombat/ButtonStashTop/TextOverlay")), 2); // the stash is spent
     }
 }
