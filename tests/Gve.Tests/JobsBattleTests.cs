@@ -22,12 +22,17 @@ public class JobsBattleTests : PlayerSession.Test {
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1/TextTitle") != null);
     }
 
-    /** Signs a new user in and opens team select of the quest at Home's first quest button. */
-    private static GveGame StartQuest(string user) {
+    /** Signs a new user in and plays the quest at one of Home's quest buttons. */
+    private static void LaunchQuest(string user, int questButton) {
         SignIn(user);
-        Play("click " + Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1");
+        Play("click " + Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest" + questButton);
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartQuest/TextTitle") != null);
         Play("click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+    }
+
+    /** Signs a new user in and opens team select of the quest at Home's first quest button. */
+    private static GveGame StartQuest(string user) {
+        LaunchQuest(user, 1);
         WaitFor(() => GameObject.Find(Chooser + "Orc") != null);
         return GveGame.GetGame();
     }
@@ -134,6 +139,13 @@ public class JobsBattleTests : PlayerSession.Test {
         Play("click " + Hint + "TextButtonOK", "click " + Units + "Team0_0");
         WaitFor(() => Text(Hint + "TextHint") == "Tap the spinning circle to move your Hero outside your base.", 6);
         Assert.NotNull(GameObject.Find("TutorialMarker")); // the circle to tap
+    }
+
+    [Fact]
+    public void TheAbilitiesTutorialFieldsTheHeroesItsStepsLead() {
+        LaunchQuest("job-tutorial2", 2);
+        WaitFor(() => GveGame.GetGame()?.thisTeamUnits.Count == 3); // no team select: the team is the tutorial's
+        Assert.Equal(new[] { "Orc", "DarkKnight", "Warlock" }, GveGame.GetGame().thisTeamUnits.Select(x => x.Character.UnityName));
     }
 
     [Fact]

@@ -123,6 +123,10 @@ namespace Mk.Common {
                 Create2PAutoMatchQueueRequest(MkMapId.MidnightOld5x9, MkGameFlags.AutoMatchVersus2PvP, MkGameFlags.ModeMask | MkGameFlags.AutoMatchVersus2PvP, user, -1, region);
             game.QuestType = quest.QuestType;
             game.QuestId = quest.QuestId;
+            if (quest.QuestType == MkDbQuestType.TutorialAbilities) {
+                // The abilities tutorial's steps lead the Orc, the DarkKnight and the Warlock, heroes 0 to 2
+                game.SelectedUnits = new List<string> { "Orc", "DarkKnight", "Warlock" };
+            }
             return game;
         }
 
