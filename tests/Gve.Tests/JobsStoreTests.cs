@@ -1,5 +1,8 @@
+using System.IO;
 using System.Linq;
 using Mk.Common;
+using Mk.Common.Json;
+using psai.net;
 using UnityEngine;
 using Xunit;
 using static PlayerSession;
@@ -13,6 +16,9 @@ public class JobsStoreTests : Test {
     private const string SkillInfo = Canvas + "PanelPlay/PanelNavLeft/PanelSkillTree/PanelSkillInfo/";
     private const string Purchase = Canvas + "PanelDialogPurchase(Clone)/";
     private const string Message = Canvas + "PanelDialog(Clone)/TextLabelMessage";
+    private const string Settings = "CanvasSettings/";
+    /** GveMusic's menu volume, -10 dB. */
+    private const float MusicMainVolume = 0.31622776f;
 
     /** A new user signed in and at Home: 20 gold, 1000 BP. */
     private static void SignIn(string job) {
@@ -92,5 +98,106 @@ public class JobsStoreTests : Test {
         Play("click " + pack + "TextButtonBuy");
         WaitFor(() => Text(Message) == "Sorry, an error occurred. Please try again later");
         Assert.Equal(20, MkLogin.ReadClientMe().NGold);
+    }
+
+    /** Plays job with the console (the game's log, the engine's OpenURL and the analytics lines) written to its output. */
+    private static void WithOutput(System.Action<StringWriter> job) {
+        TextWriter console = System.Console.Out;
+        var output = new StringWriter();
+        System.Console.SetOut(output);
+        try {
+            job(output);
+        } finally {
+            System.Console.SetOut(console);
+        }
+    }
+
+    /** Home's settings button; the settings are kept in a file, so the test puts them back. */
+    private static void OpenSettings(System.Action job) {
+        MkDbSettings before = MkSettings.GetCopy();
+        try {
+            Play("click " + Canvas + "PanelPlay/PanelQueue/ButtonSettings");
+            WaitFor(() => Text(Settings + "TextScreenName") != null);
+            job();
+        } finally {
+            MkSettings.Sound = before.Sound;
+            MkSettings.Music = before.Music;
+            MkSettings.Invites = before.Invites;
+        }
+    }
+
+    [Fact]
+    public void SoundAndInvitesChangeLocallyAndAnInvitesChangeIsSentOnClose() {
+        SignIn("settings");
+        OpenSettings(() => WithOutput(output => {
+            bool sound = MkSettings.Sound, invites = MkSettings.Invites;
+            Play("click " + Settings + "PanelRowSound/CheckboxButton", "click " + Settings + "PanelRowInvites/CheckboxButton");
+            Assert.Equal((!sound, !invites), (MkSettings.Sound, MkSettings.Invites));
+            Play("click " + Settings + "TextButtonClose");
+            Assert.Null(Text(Settings + "TextScreenName"));
+            Assert.Matches("server settings changed, updating: .* invites " + invites + " != .* invites " + !invites, output.ToString());
+        }));
+    }
+
+    [Fact]
+    public void HelpAndPrivacyOpenTheirPagesAndFeedbackMailsTheReportId() {
+        SignIn("support");
+        OpenSettings(() => WithOutput(output => {
+            Play("click " + Settings + "PanelRowHelp/TextButton", "click " + Settings + "PanelRowPrivacy/TextButton", "click " + Settings + "PanelRowFeedback/TextButton");
+            Assert.Contains("OpenURL: http://game-site.example/help/", output.ToString());
+            Assert.Contains("OpenURL: http://game-site.example/privacy/", output.ToString());
+            WaitFor(() => output.ToString().Contains("OpenURL: mailto:support@game-site.example?subject="), 5);
+            Assert.Matches("Feedback%20%28[0-9A-F]+%29", output.ToString());
+        }));
+    }
+
+    [Fact]
+    public void MenuMusicPlaysAtTheMusicVolumeAndMusicOffSilencesIt() {
+        SignIn("music");
+        float volume = MusicMainVolume * MkSettings.MusicVolume;
+        WaitFor(() => PsaiCore.Instance.GetVolume() == volume && PsaiCore.Instance.GetCurrentIntensity() == .75f, 5);
+        OpenSettings(() => {
+            Play("click " + Settings + "PanelRowMusic/CheckboxButton");
+            WaitFor(() => PsaiCore.Instance.GetVolume() == 0);
+            Play("click " + Settings + "PanelRowMusic/CheckboxButton");
+            WaitFor(() => PsaiCore.Instance.GetVolume() == volume);
+        });
+    }
+
+    [Fact]
+    public void TellingAFriendIsLoggedToBothAnalyticsServices() {
+        SignIn("analytics");
+        string friends = Canvas + "PanelPlay/PanelNavLeft/PanelFriends/";
+        Play("click " + Nav + "ImageButtonFriends", "click " + friends + "PanelBottom/TextButtonLeft");
+        WithOutput(output => {
+            Play("click " + friends + "PanelAddFriends/PanelTellFriends/Image_Email");
+            // The services start once a process, so Flurry's session (an engine object) is gone after the first test's game.
+            WaitFor(() => output.ToString().Contains("Social TellFriend.Email=1"));
+            Assert.Matches("Analytics [0-9]+ Social TellFriend.Email=1", output.ToString());
+            Assert.Matches("Flurry [0-9]* Social TellFriend.Email=1", output.ToString());
+        });
+    }
+
+    [Fact]
+    public void BackClosesTheNewestDialogFirst() {
+        SignIn("back");
+        OpenHeroPurchase();
+        Play("click " + Purchase + "PanelBuyWithGold/TextButtonBuyCurrency");
+        WaitFor(() => Text(Canvas + "PanelDialogBuyGold(Clone)/PanelProducts/PanelCurrencyProduct(Clone)/TextPrice") != null);
+        Play("key Escape", "wait 0.1");
+        Assert.Null(GameObject.Find(Canvas + "PanelDialogBuyGold(Clone)"));
+        Assert.NotNull(GameObject.Find(Purchase + "TextButtonClose"));
+        Play("key Escape", "wait 0.1");
+        Assert.Null(GameObject.Find(Purchase + "TextButtonClose"));
+    }
+
+    [Fact]
+    public void DebugToolsStayHiddenForAPlayerWhoIsNoTester() {
+        SignIn("debug");
+        OpenSettings(() => {
+            Assert.NotNull(GameObject.Find(Settings + "PanelRowHelp/TextButton"));
+            Assert.Null(GameObject.Find(Settings + "PanelRowDebug/TextButton"));
+            Assert.Null(GameObject.Find("CanvasDebug"));
+        });
     }
 }
