@@ -1,29 +1,53 @@
 using System.Linq;
+using System.Reflection;
+using Mk.Common;
+using Mk.Common.Gamecore;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static PlayerSession;
 
 /** Battle jobs, run from the Player: a new user starts Tutorial 1 from Home and plays it. */
 public class JobsBattleTests : PlayerSession.Test {
     private const string Home = "GameController/CanvasStartGame/";
+    private const string Units = "CanvasScreenCombat/PanelUnitButtons/Unit ";
     private const string Chooser = "CanvasScreenCombat/PanelUnitChooser/PanelScrollRect/PanelScrollContent/Unit ";
 
-    /** Signs a new user in and opens team select of the quest at Home's first quest button. */
-    private static GveGame StartQuest(string user) {
+    /** Signs a new user in, keeping the offered name, and waits for Home. */
+    private static void SignIn(string user) {
         Boot(user + "-" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
         Play("click " + Home + "PanelLogin/PanelSelectLogin/PanelSignInWithFacebook");
         WaitFor(() => Text(Home + "PanelLogin/InputFieldScreenName") != null);
         Play("click " + Home + "PanelLogin/TextButtonOK");
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1/TextTitle") != null);
+    }
+
+    /** Signs a new user in and opens team select of the quest at Home's first quest button. */
+    private static GveGame StartQuest(string user) {
+        SignIn(user);
         Play("click " + Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1");
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartQuest/TextTitle") != null);
         Play("click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
-        WaitFor(() => UnityEngine.GameObject.Find(Chooser + "Orc") != null);
+        WaitFor(() => GameObject.Find(Chooser + "Orc") != null);
+        return GveGame.GetGame();
+    }
+
+    /** Signs a new user in and opens team select of a 3-hero game against the AI (Play, Only Bots). */
+    private static GveGame StartAIGame(string user) {
+        const string Options = Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelCreateGameOptions/";
+        SignIn(user);
+        Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay");
+        WaitFor(() => Text(Options + "PanelOpponent/PanelSpinner/ItemMenu/Text") != null);
+        Play("click " + Options + "PanelOpponent/PanelSpinner/ItemMenu", "click " + Options + "PanelOpponent/PanelSpinner/ItemMenu/PanelDropDown/Item 2 Only Bots",
+            "click " + Options + "PanelNUnits/PanelSpinner/ItemMenu", "click " + Options + "PanelNUnits/PanelSpinner/ItemMenu/PanelDropDown/Item 1 3",
+            "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+        WaitFor(() => GameObject.Find(Chooser + "Orc") != null);
         return GveGame.GetGame();
     }
 
     /** Picks three free heroes from the chooser (a tap selects, a second tap places) and locks in. */
-    private static GveGame StartBattle(string user) {
-        GveGame game = StartQuest(user);
+    private static GveGame StartBattle(string user, bool vsAI = false) {
+        GveGame game = vsAI ? StartAIGame(user) : StartQuest(user);
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
             Play("click " + Chooser + hero, "click " + Chooser + hero);
         }
@@ -36,12 +60,114 @@ public class JobsBattleTests : PlayerSession.Test {
     public void PickTheTeam() {
         GveGame game = StartQuest("job-team");
         Play("click " + Chooser + "Skeleton", "click " + Chooser + "Skeleton");
-        Assert.Null(UnityEngine.GameObject.Find("CanvasScreenCombat/PanelUnitButtons/Unit Skeleton")); // locked: stays out
+        Assert.Null(GameObject.Find(Units + "Skeleton")); // locked: stays out
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
             Play("click " + Chooser + hero, "click " + Chooser + hero);
         }
         Play("click CanvasScreenCombat/TextButtonLockIn");
         WaitFor(() => game.thisTeamUnits.Count == 3);
         Assert.Equal(new[] { "Orc", "DarkKnight", "Warlock" }, game.thisTeamUnits.Select(x => x.Character.UnityName));
+    }
+
+    [Fact]
+    public void CommandAUnitToMove() {
+        GveGame game = StartBattle("job-move");
+        GveCharacter unit = game.thisTeamUnits[0];
+        Vector3 goal = unit.transform.position + new Vector3(0, 0, 8);
+        Vector3 at = Camera.main.WorldToScreenPoint(goal);
+        Play("click " + Units + "Team0_0", "tap " + at.x + " " + at.y);
+        WaitFor(() => (unit.transform.position - goal).magnitude < 1f, 5);
+    }
+
+    [Fact]
+    public void LongPressAUnitShowsItsStats() {
+        GveGame game = StartBattle("job-stats", true);
+        GameObject button = GameObject.Find(Units + "Team0_1");
+        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
+        Dispatch.Press(button);
+        PlayerLoop.Run(0.5f);
+        Dispatch.Release(button);
+        Assert.Equal(game.thisTeamUnits[1].Character.UIName, Text("CanvasScreenCombat/PanelCharacter/PanelStats/TextTitle"));
+        Play("click CanvasScreenCombat/PanelCharacter/TextButtonClose");
+        Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
+    }
+
+    [Fact]
+    public void QuitTheBattleFromSettings() {
+        StartBattle("job-quit", true);
+        Play("click CanvasScreenCombat/ButtonSettings", "wait 0.1", "click CanvasSettings/PanelBattle/TextButtonExitBattle", "wait 0.1",
+            "click CanvasSettings/PanelDialog(Clone)/TextButtonOK");
+        WaitFor(() => GveGame.GetGame() == null && Text(Home + "PanelPlay/PanelQueue/PanelAvailableCurrency/TextSilver") != null);
+    }
+
+    [Fact]
+    public void CastAnAbilityAtATarget() {
+        GveGame game = StartBattle("job-ability", true);
+        GveCharacter orc = game.thisTeamUnits[0];
+        Play("click " + Units + "Team0_0", "wait 0.3");
+        GveUI_AttackButton button = Object.FindObjectsOfType<GveUI_AttackButton>().Single(x => x.Attack?.UnityName == "ChaosSmash_Orc");
+        Dispatch.Click(button.gameObject);
+        Vector3 at = Camera.main.WorldToScreenPoint(orc.transform.position + new Vector3(5, 0, 0));
+        Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
+        WaitFor(() => orc.StatSnapshot.Abilities.Any(x => x.Attack.UnityName == "ChaosSmash_Orc" && x.TCooldownDoneMs > 0), 3); // cast: cooling down
+    }
+
+    [Fact]
+    public void VictoryAwardsBPAndOffersABoost() {
+        GveGame game = StartBattle("job-victory", true);
+        const string Screen = "CanvasScreenCombat/PanelVictoryDefeat/";
+        game.ExecuteVictoryDefeat(true, false, 0); // as the last enemy falls
+        WaitFor(() => Text(Screen + "PanelScreen1/TextVictoryDefeat") == "VICTORY");
+        Play("wait 0.5", "click " + Screen + "PanelScreen1/TextButtonContinue");
+        Assert.Equal("Total BP Earned +300   Boost +0", Text(Screen + "PanelScreen2/TextSummary")); // base and first win
+        Play("click " + Screen + "PanelScreen2/TextButtonAddBoost");
+        Assert.Equal("24 Hours", Text("CanvasScreenCombat/PanelDialogProducts(Clone)/PanelHLayout/PanelProduct1/TextDetail1"));
+        Play("click CanvasScreenCombat/PanelDialogProducts(Clone)/TextButtonClose", "wait 0.5", "click " + Screen + "PanelScreen2/TextButtonContinue");
+        WaitFor(() => GveGame.GetGame() == null && Mk.Common.MkLogin.ReadClientMe().NSilver == 1300); // home, awarded
+    }
+
+    [Fact]
+    public void TheBasicTutorialGuidesTheFirstMove() {
+        StartBattle("job-tutorial");
+        const string Hint = "CanvasScreenCombat/PanelDialogHint(Clone)/PanelHint/";
+        WaitFor(() => Text(Hint + "TextHint") == "You will control three Heroes for this tutorial. Regular games vary from 2-5.");
+        Play("click " + Hint + "TextButtonOK", "click " + Units + "Team0_0");
+        WaitFor(() => Text(Hint + "TextHint") == "Tap the spinning circle to move your Hero outside your base.", 6);
+        Assert.NotNull(GameObject.Find("TutorialMarker")); // the circle to tap
+    }
+
+    [Fact]
+    public void APvPSearchWaitsForAnOpponentThroughAPause() {
+        const string Options = Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelCreateGameOptions/PanelOpponent/PanelSpinner/ItemMenu";
+        SignIn("job-pvp");
+        Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay", "wait 0.5", "click " + Options,
+            "click " + Options + "/PanelDropDown/Item 1 No Bots", "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+        WaitFor(() => Text(Home + "PanelPlay/PanelQueue/TextLabelStatus") == "Searching for matched game...");
+        PlayerLoop.ApplicationPause(true); // Photon is disconnected while paused
+        PlayerLoop.Run(1f);
+        PlayerLoop.ApplicationPause(false);
+        PlayerLoop.Run(2f);
+        Assert.Null(GveGame.GetGame()); // nobody else joins: no battle starts
+        Assert.Equal("Searching for matched game...", Text(Home + "PanelPlay/PanelQueue/TextLabelStatus"));
+        Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay", "wait 0.5", // cancel: leave the server's queue to the other tests
+            "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
+        WaitFor(() => Mk.Common.Server.MkServerQueue.QueueState != Mk.Common.MkQueueState.Queuing);
+    }
+
+    [Fact]
+    public void AnOrbCarriedHomeFillsTheStashAndEquipGivesItToTheUnit() {
+        GveGame game = StartBattle("job-stash", true);
+        GveCharacter warlock = game.thisTeamUnits[2];
+        int nBonuses = warlock.StatSnapshot.Bonuses.Count;
+        MkGame model = (MkGame)typeof(GveGame).GetField("game", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+        model.TutorialCreateDrop = MkDropLocation.CreateTeam(warlock.Team.DropReturnLocation.Position + new MkVector3(2, 0, 0), 0, 0, true); // beside home, not 10 s away
+        WaitFor(() => Object.FindObjectOfType<GveDrop>() != null, 2);
+        Vector3 at = Camera.main.WorldToScreenPoint(Object.FindObjectOfType<GveDrop>().transform.position);
+        Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
+        WaitFor(() => Text("CanvasScreenCombat/ButtonStashTop/TextOverlay") == "1", 5); // picked up at home: returned
+        Play("click CanvasScreenCombat/ButtonStashTop");
+        Assert.Equal("1", Text("CanvasScreenCombat/PanelStash/PanelScrollRect/PanelScrollContent/ItemButton/TextOverlay"));
+        Play("click CanvasScreenCombat/TextButtonEquipItem");
+        WaitFor(() => warlock.StatSnapshot.Bonuses.Count == nBonuses + 1 && string.IsNullOrEmpty(Text("CanvasScreenCombat/ButtonStashTop/TextOverlay")), 2); // the stash is spent
     }
 }
