@@ -8,18 +8,19 @@ using Newtonsoft.Json.Linq;
 namespace Mk.Common.Server {
     /** Sends a call to the game server at MK_SERVER_URL: an HTTP POST of a JSON body, answered with JSON that
      * holds the call's "Status", the server's time "TNow" and, where they changed, the user's own "User",
-     * "Items" and "Quests", which are taken in before the caller hears. Answers come on a worker thread. */
+     * "Items" and "Quests", which are taken in before the caller hears, unless the session the call was
+     * sent for has ended. Answers come on a worker thread. */
     internal static class MkServerHttp {
         private static readonly MkLog log = new MkLog(typeof(MkServerHttp));
         private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 
         public static void Post(string call, object request, Action<MkServerStatus, JObject> onAnswer) {
+            IMkUser me = MkLogin.ReadClientMe();
             Task.Run(() => {
                 MkServerStatus status;
                 JObject answer = null;
                 try {
                     JObject body = request != null ? JObject.FromObject(request) : new JObject();
-                    IMkUser me = MkLogin.ReadClientMe();
                     if (me != null) {
                         body["SessionUserId"] = me.UserId;
                     }
@@ -29,7 +30,10 @@ namespace Mk.Common.Server {
                         answer = JObject.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
                     }
                     status = answer["Status"].ToObject<MkServerStatus>();
-                    TakeIn(answer);
+                    // An answer sent for a session that has since signed out or in again changes nothing
+                    if (MkLogin.ReadClientMe()?.UserId == me?.UserId) {
+                        TakeIn(answer);
+                    }
                 } catch (TaskCanceledException) {
                     status = MkServerStatus.TIMEOUT;
                 } catch (Exception e) {
