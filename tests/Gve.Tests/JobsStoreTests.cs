@@ -100,7 +100,7 @@ public class JobsStoreTests : Test {
         Assert.Equal(20, MkLogin.ReadClientMe().NGold);
     }
 
-    /** Plays job with the console (the game's log and the analytics lines) written to its output. */
+    /** Plays job with the console (the game's log, the engine's OpenURL and the analytics lines) written to its output. */
     private static void WithOutput(System.Action<StringWriter> job) {
         TextWriter console = System.Console.Out;
         var output = new StringWriter();
@@ -124,6 +124,33 @@ public class JobsStoreTests : Test {
             MkSettings.Music = before.Music;
             MkSettings.Invites = before.Invites;
         }
+    }
+
+    [Fact]
+    public void SoundAndInvitesChangeLocallyAndAnInvitesChangeIsSentOnClose() {
+        SignIn("settings");
+        OpenSettings(() => WithOutput(output => {
+            bool sound = MkSettings.Sound, invites = MkSettings.Invites;
+            Play("click " + Settings + "PanelRowSound/CheckboxButton", "click " + Settings + "PanelRowInvites/CheckboxButton");
+            Assert.Equal((!sound, !invites), (MkSettings.Sound, MkSettings.Invites));
+            IMkUser me = MkLogin.ReadClientMe();
+            Play("click " + Settings + "TextButtonClose");
+            Assert.Null(Text(Settings + "TextScreenName"));
+            Assert.Matches("server settings changed, updating: .* invites " + invites + " != .* invites " + !invites, output.ToString());
+            WaitFor(() => MkLogin.ReadClientMe() != me);
+        }));
+    }
+
+    [Fact]
+    public void HelpAndPrivacyOpenTheirPagesAndFeedbackMailsTheReportId() {
+        SignIn("support");
+        OpenSettings(() => WithOutput(output => {
+            Play("click " + Settings + "PanelRowHelp/TextButton", "click " + Settings + "PanelRowPrivacy/TextButton", "click " + Settings + "PanelRowFeedback/TextButton");
+            Assert.Contains("OpenURL: http://game-site.example/help/", output.ToString());
+            Assert.Contains("OpenURL: http://game-site.example/privacy/", output.ToString());
+            WaitFor(() => output.ToString().Contains("OpenURL: mailto:support@game-site.example?subject="), 5);
+            Assert.Matches("Feedback%20%28[0-9A-F]+%29", output.ToString());
+        }));
     }
 
     [Fact]
