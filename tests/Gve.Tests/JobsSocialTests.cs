@@ -15,7 +15,6 @@ using static PlayerSession;
 /** Matchmaking and social jobs, run from the Player. The other player of a two-user job calls the server's
  * HTTP API straight, as another device would: the client holds one signed-in user. */
 public class JobsSocialTests : PlayerSession.Test {
-    private const string Login = "GameController/CanvasStartGame/PanelLogin/";
     private const string Queue = "GameController/CanvasStartGame/PanelPlay/PanelQueue/";
     private const string Match = "GameController/CanvasStartGame/PanelPlay/PanelMatchFound/";
     private const string Create = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelCreateGame/";
@@ -69,14 +68,9 @@ public class JobsSocialTests : PlayerSession.Test {
     }
 
     private static IMkUser SignIn() {
-        string name = NewName();
         // the client keeps the messages of the users signed in before (another test's)
         MkServerMessages.Service.DeleteMessages(MkServerMessages.Service.GetServerMessagesWhereKnownType());
-        Boot(name);
-        Play("click " + Login + "PanelSelectLogin/PanelSignInWithFacebook");
-        WaitFor(() => Text(Login + "InputFieldScreenName") != null);
-        Play("type " + Login + "InputFieldScreenName " + name, "click " + Login + "TextButtonOK");
-        WaitFor(() => MkLogin.ReadClientMe()?.Name == name);
+        PlayerSession.SignIn();
         Play("wait 0.5");
         return MkLogin.ReadClientMe();
     }

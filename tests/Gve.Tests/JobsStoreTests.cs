@@ -20,15 +20,6 @@ public class JobsStoreTests : Test {
     /** GveMusic's menu volume, -10 dB. */
     private const float MusicMainVolume = 0.31622776f;
 
-    /** A new user signed in and at Home: 20 gold, 1000 BP. */
-    private static void SignIn(string job) {
-        string id = System.Guid.NewGuid().ToString("N").Substring(0, 8);
-        Boot("job-" + job + "-" + id);
-        Play("click " + Canvas + "PanelLogin/PanelSelectLogin/PanelSignInWithFacebook");
-        WaitFor(() => Text(Canvas + "PanelLogin/InputFieldScreenName") != null);
-        Play("type " + Canvas + "PanelLogin/InputFieldScreenName M" + id, "click " + Canvas + "PanelLogin/TextButtonOK");
-        WaitFor(() => MkLogin.ReadClientMe()?.Name == "M" + id);
-    }
 
     /** Heroes, Viking1 (Gargos, 30 gold or 3000 BP) in the chooser, then the unlock panel's button: its purchase dialog. */
     private static void OpenHeroPurchase() {
@@ -47,7 +38,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void BrowseHeroesAndOpenTheUnlockOfOne() {
-        SignIn("heroes");
+        SignIn();
         OpenHeroPurchase();
         Assert.Contains(Object.FindObjectsOfType<GveCharacter>(), x => x.name == "PanelCharacterUnit_Viking1" && x.gameObject.activeInHierarchy);
         Assert.Equal("30", Text(Heroes + "PanelUnlock/PanelPrice/PanelGold/TextGold"));
@@ -56,7 +47,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void UnlockTheFirstSkillWithBPMakesItsNeighboursAvailable() {
-        SignIn("skills");
+        SignIn();
         OpenFirstSkillPurchase();
         WaitFor(() => Text(Purchase + "PanelBuyWithSilver/TextBalance") == "600");
         Play("click " + Purchase + "PanelBuyWithSilver/TextButtonUnlock");
@@ -76,7 +67,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void SpendGoldOnASkillButNotOnAHeroBeyondTheBalance() {
-        SignIn("spend");
+        SignIn();
         OpenHeroPurchase();
         Play("click " + Purchase + "PanelBuyWithGold/TextButtonUnlock", "wait 0.5");
         Assert.Equal(20, MkLogin.ReadClientMe().NGold);
@@ -90,7 +81,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void GoldPacksAreListedAndAnUnpaidPurchaseShowsTheError() {
-        SignIn("iap");
+        SignIn();
         OpenHeroPurchase();
         Play("click " + Purchase + "PanelBuyWithGold/TextButtonBuyCurrency");
         string pack = Canvas + "PanelDialogBuyGold(Clone)/PanelProducts/PanelCurrencyProduct(Clone)/";
@@ -128,7 +119,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void SoundAndInvitesChangeLocallyAndAnInvitesChangeIsSentOnClose() {
-        SignIn("settings");
+        SignIn();
         OpenSettings(() => WithOutput(output => {
             bool sound = MkSettings.Sound, invites = MkSettings.Invites;
             Play("click " + Settings + "PanelRowSound/CheckboxButton", "click " + Settings + "PanelRowInvites/CheckboxButton");
@@ -143,7 +134,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void HelpAndPrivacyOpenTheirPagesAndFeedbackMailsTheReportId() {
-        SignIn("support");
+        SignIn();
         OpenSettings(() => WithOutput(output => {
             Play("click " + Settings + "PanelRowHelp/TextButton", "click " + Settings + "PanelRowPrivacy/TextButton", "click " + Settings + "PanelRowFeedback/TextButton");
             Assert.Contains("OpenURL: http://game-site.example/help/", output.ToString());
@@ -155,7 +146,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void MenuMusicPlaysAtTheMusicVolumeAndMusicOffSilencesIt() {
-        SignIn("music");
+        SignIn();
         float volume = MusicMainVolume * MkSettings.MusicVolume;
         WaitFor(() => PsaiCore.Instance.GetVolume() == volume && PsaiCore.Instance.GetCurrentIntensity() == .75f, 5);
         OpenSettings(() => {
@@ -168,7 +159,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void TellingAFriendIsLoggedToBothAnalyticsServices() {
-        SignIn("analytics");
+        SignIn();
         string friends = Canvas + "PanelPlay/PanelNavLeft/PanelFriends/";
         Play("click " + Nav + "ImageButtonFriends", "click " + friends + "PanelBottom/TextButtonLeft");
         WithOutput(output => {
@@ -182,7 +173,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void BackClosesTheNewestDialogFirst() {
-        SignIn("back");
+        SignIn();
         OpenHeroPurchase();
         Play("click " + Purchase + "PanelBuyWithGold/TextButtonBuyCurrency");
         WaitFor(() => Text(Canvas + "PanelDialogBuyGold(Clone)/PanelProducts/PanelCurrencyProduct(Clone)/TextPrice") != null);
@@ -195,7 +186,7 @@ public class JobsStoreTests : Test {
 
     [Fact]
     public void DebugToolsStayHiddenForAPlayerWhoIsNoTester() {
-        SignIn("debug");
+        SignIn();
         OpenSettings(() => {
             Assert.NotNull(GameObject.Find(Settings + "PanelRowHelp/TextButton"));
             Assert.Null(GameObject.Find(Settings + "PanelRowDebug/TextButton"));
