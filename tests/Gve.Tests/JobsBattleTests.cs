@@ -112,9 +112,11 @@ public class JobsBattleTests : PlayerSession.Test {
         Play("click " + Units + "Team0_0", "wait 0.3");
         GveUI_AttackButton button = Object.FindObjectsOfType<GveUI_AttackButton>().Single(x => x.Attack?.UnityName == "ChaosSmash_Orc");
         Dispatch.Click(button.gameObject);
-        Vector3 at = Camera.main.WorldToScreenPoint(orc.transform.position + new Vector3(5, 0, 0));
+        Vector3 start = orc.transform.position;
+        Vector3 at = Camera.main.WorldToScreenPoint(start + new Vector3(5, 0, 0));
         Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
         WaitFor(() => orc.StatSnapshot.Abilities.Any(x => x.Attack.UnityName == "ChaosSmash_Orc" && x.TCooldownDoneMs > 0), 3); // cast: cooling down
+        WaitFor(() => (orc.transform.position - start - new Vector3(14, 0, 0)).magnitude < 1.5f, 3); // leapt along the aim, its range away
     }
 
     [Fact]

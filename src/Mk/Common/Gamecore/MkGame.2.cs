@@ -257,7 +257,7 @@ namespace Mk.Common.Gamecore {
                     } else {
                         MkVector2 goal = unit.Target != null ? unit.Target.Position(t).Grid : unit.Goal;
                         if (IsDirection(ability.Attack.TargetType) && unit.Target == null) {
-                            Cast(unit, ability, null, unit.Goal, t);
+                            Cast(unit, ability, null, position.Grid + ability.Range * GridPerWorld * unit.Goal, t); // Goal: the client's direction
                         } else {
                             ApproachAndCast(unit, ability, unit.Target, goal, position, t);
                         }
