@@ -310,6 +310,14 @@ public class GveUI_MiniMap : MonoBehaviour,
     public void UpdateRefreshUI(long tRender, bool isMainMapVisible) {
         long tNow = MkUtil.TimeElapsedMs;
         long tUIMode = (tNow - tStartUIMode);
+        if (uiMode == UIMode.AutoZoomIn || uiMode == UIMode.AutoZoomOut) {
+            // Eases from the zoom at the double tap to its target over the duration, then idles.
+            float zoomTarget = (uiMode == UIMode.AutoZoomIn) ? AutoZoomInMin : GveCamera.GveCameraPinchZoom.ZoomOutMax;
+            GveCamera.GveCameraPinchZoom.SetMasterZoom(Mathf.Lerp(zoomStartValue, zoomTarget, (float)tUIMode / TAutoZoomDurationMs));
+            if (tUIMode >= TAutoZoomDurationMs) {
+                SetUIMode(UIMode.Idle, tNow);
+            }
+        }
         RectTransform rt = this.GetComponent<RectTransform>();
         Rect rc = rt.rect;
 

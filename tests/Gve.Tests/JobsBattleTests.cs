@@ -82,6 +82,8 @@ public class JobsBattleTests : PlayerSession.Test {
         Vector3 at = Camera.main.WorldToScreenPoint(goal);
         Play("click " + Units + "Team0_0", "tap " + at.x + " " + at.y);
         WaitFor(() => (unit.transform.position - goal).magnitude < 1f, 5);
+        Play("click CanvasScreenCombat/PanelMiniMap", "click CanvasScreenCombat/PanelMiniMap", "wait 0.6"); // a double tap zooms in
+        Assert.Equal(0.49f, GveCamera.GveCameraPinchZoom.GetCurrentZoom(), 3);
     }
 
     [Fact]
