@@ -181,7 +181,7 @@ public class GameTests {
     public void OrbCarriedHomeLandsInTheStashAndEquippingItChangesTheSnapshot() {
         Battle battle = new Battle(1);
         battle.Add(0, "Orc", 15, 30);
-        battle.Add(1, "Warlock", 90, 5);
+        battle.Add(1, "Warlock", 10, 33); // by the Orc's home: the Orc strikes it once back
         battle.Run(200);
         battle.Game.TutorialCreateDrop = MkDropLocation.CreateTeam(new MkVector3(-30, 0, 0), 0, 0, true);
         battle.Run(200);
@@ -201,10 +201,12 @@ public class GameTests {
         Assert.Equal(MkDropType.DropType1, item.DropType);
         Assert.Contains(battle.Actions, x => x is MkGameAction2TeamInfo && ((MkGameAction2TeamInfo)x).StashInventory.Count == 1);
 
+        battle.RunUntil(() => battle.Info(0, 0).Snapshot.Attack.TCooldownDoneMs > battle.T + 500, 3000);
         MkUnitSnapshot before = battle.Info(0, 0).Snapshot;
         battle.Game.SendInventory(0, 1, item, battle.Unit(0, 0));
         battle.Run(300);
         MkUnitSnapshot after = battle.Info(0, 0).Snapshot;
+        Assert.Equal(before.Attack.TCooldownDoneMs, after.Attack.TCooldownDoneMs); // equipping keeps the attack cooling down
         Assert.Contains(Enum.GetValues(typeof(MkStatKey)).Cast<MkStatKey>(), x => item.GetStat(x) != 0 && after.GetStat(x) == before.GetStat(x) + item.GetStat(x));
         battle.Game.GetAIStash(0, stash);
         Assert.Empty(stash);

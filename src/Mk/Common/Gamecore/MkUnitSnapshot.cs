@@ -65,7 +65,9 @@ namespace Mk.Common.Gamecore {
             ObservationRange = Character.ObservationRange;
             WeaponMountPointRight = Character.WeaponRight;
             WeaponMountPointLeft = Character.WeaponLeft;
+            long tAttackCooldownDoneMs = Attack != null ? Attack.TCooldownDoneMs : 0;
             Attack = MkAbilitySnapshot.Create(Character.Attack, GetStat);
+            Attack.TCooldownDoneMs = tAttackCooldownDoneMs;
             List<MkAbilitySnapshot> abilities = Character.Abilities.Select(x => MkAbilitySnapshot.Create(x, GetStat)).ToList();
             for (int i = 0; i < abilities.Count && i < Abilities.Count; i++) {
                 abilities[i].TCooldownDoneMs = Abilities[i].TCooldownDoneMs;
