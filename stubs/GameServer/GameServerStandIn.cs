@@ -616,7 +616,7 @@ namespace GameServer {
         private void Award(User me, MkDbGame game, MkPlayerSlot slot, bool isVictory) {
             MkDbItem boost = me.Items.Where(x => x.ProductId.StartsWith("Boost") && x.TExpires > TNow).OrderBy(x => x.TExpires).LastOrDefault();
             slot.AwardBase = game.IsTutorial ? 0 : (int)rules[isVictory ? "AwardWinBP" : "AwardLossBP"];
-            slot.AwardFirstWin = isVictory && !game.IsTutorial && TNow >= me.TFirstWinReady ? (int)rules["AwardFirstWinBP"] : 0;
+            slot.AwardFirstWin = isVictory && game.IsMatched && !game.IsTutorial && TNow >= me.TFirstWinReady ? (int)rules["AwardFirstWinBP"] : 0;
             slot.AwardIsBoosted = boost != null;
             slot.AwardTotalBoost = boost != null ? slot.AwardBase : 0;
             slot.AwardTBoostExpires = boost != null ? boost.TExpires : 0;

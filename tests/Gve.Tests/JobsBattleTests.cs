@@ -128,11 +128,11 @@ public class JobsBattleTests : PlayerSession.Test {
         game.ExecuteVictoryDefeat(true, false, 0); // as the last enemy falls
         WaitFor(() => Text(Screen + "PanelScreen1/TextVictoryDefeat") == "VICTORY");
         Play("wait 0.5", "click " + Screen + "PanelScreen1/TextButtonContinue");
-        Assert.Equal("Total BP Earned +300   Boost +0", Text(Screen + "PanelScreen2/TextSummary")); // base and first win
+        Assert.Equal("Total BP Earned +100   Boost +0", Text(Screen + "PanelScreen2/TextSummary")); // base: no first win against the AI
         Play("click " + Screen + "PanelScreen2/TextButtonAddBoost");
         Assert.Equal("24 Hours", Text("CanvasScreenCombat/PanelDialogProducts(Clone)/PanelHLayout/PanelProduct1/TextDetail1"));
         Play("click CanvasScreenCombat/PanelDialogProducts(Clone)/TextButtonClose", "wait 0.5", "click " + Screen + "PanelScreen2/TextButtonContinue");
-        WaitFor(() => GveGame.GetGame() == null && Mk.Common.MkLogin.ReadClientMe().NSilver == 1300); // home, awarded
+        WaitFor(() => GveGame.GetGame() == null && Mk.Common.MkLogin.ReadClientMe().NSilver == 1100); // home, awarded
     }
 
     [Fact]
