@@ -74,7 +74,7 @@ namespace GameServer {
 
         /** http://127.0.0.1:port/ */
         public string Url { get; private set; }
-        /** New users must give a beta unlock code, which is always refused */
+        /** New users must give a beta unlock code, which is always refused (MK_UNLOCK_CODE_REQUIRED=1 where it starts) */
         public bool UnlockCodeRequired { get; set; }
         /** How long an auto-match that allows bots waits for a human before a bot fills it */
         public int BotWaitMs { get; set; } = 10000;
@@ -135,6 +135,7 @@ namespace GameServer {
         /** Starts the server on a free port of 127.0.0.1. */
         public static GameServerStandIn Start() {
             GameServerStandIn server = new GameServerStandIn();
+            server.UnlockCodeRequired = Environment.GetEnvironmentVariable("MK_UNLOCK_CODE_REQUIRED") == "1";
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

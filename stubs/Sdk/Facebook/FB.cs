@@ -1,9 +1,13 @@
 // Stands in for the Facebook SDK for Unity (Facebook.Unity): FB.Init calls back at once, logging in
 // signs in at once as the account named by USER with a token made from it, and the Graph API answers
-// "me" for the signed-in account. As the SDK keeps its token on the device, a restart (PlayerLoop.Reset)
-// keeps the sign-in of USER's account; a start as another account begins signed out.
+// "me" for the signed-in account. As the SDK keeps its token on the device, the token is kept in the file
+// "facebook-token" under Application.persistentDataPath: written at sign-in, read at FB.Init and at a
+// restart (PlayerLoop.Reset) while it is USER's and not expired, removed at LogOut. A start as another
+// account begins signed out.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Text.Json;
 
 namespace Facebook.Unity {
@@ -40,20 +44,40 @@ namespace Facebook.Unity {
         public string UserId { get; private set; }
         public DateTime ExpirationTime { get; private set; }
 
-        internal AccessToken(string userId) {
+        internal static string StoredPath {
+            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-token"); }
+        }
+
+        internal AccessToken(string userId) : this(userId, DateTime.UtcNow + Lifetime) {
+        }
+
+        private AccessToken(string userId, DateTime expirationTime) {
             UserId = userId;
             TokenString = Sdk.SignIn.Token("fb", userId);
-            ExpirationTime = DateTime.UtcNow + Lifetime;
+            ExpirationTime = expirationTime;
+        }
+
+        /** Keeps the token on the device. */
+        internal void Store() {
+            File.WriteAllLines(StoredPath, new[] { UserId, ExpirationTime.ToString("o", CultureInfo.InvariantCulture) });
+        }
+
+        /** The token kept on the device, while it is USER's and not expired; else null. */
+        internal static AccessToken Stored() {
+            if (!File.Exists(StoredPath)) {
+                return null;
+            }
+            string[] lines = File.ReadAllLines(StoredPath);
+            DateTime expirationTime = DateTime.Parse(lines[1], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            return lines[0] == Sdk.SignIn.User && expirationTime > DateTime.UtcNow ? new AccessToken(lines[0], expirationTime) : null;
         }
     }
 
     public sealed class FB {
         static FB() {
-            // The game initialises the SDK once a process (GveGameController), so a new run only signs out,
-            // and keeps USER's sign-in as the SDK keeps its token on the device.
-            UnityEngine.PlayerLoop.Resetting += () => {
-                if (AccessToken.CurrentAccessToken?.UserId != Sdk.SignIn.User) LogOut();
-            };
+            // The game initialises the SDK once a process (GveGameController), so a new run reads the token
+            // kept on the device, as a new process's FB.Init does.
+            UnityEngine.PlayerLoop.Resetting += () => AccessToken.CurrentAccessToken = AccessToken.Stored();
         }
 
         public static bool IsInitialized { get; private set; }
@@ -64,6 +88,7 @@ namespace Facebook.Unity {
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null) {
             IsInitialized = true;
+            AccessToken.CurrentAccessToken = AccessToken.Stored();
             onInitComplete?.Invoke();
         }
 
@@ -77,6 +102,7 @@ namespace Facebook.Unity {
                 result = new Result("no account: USER is not set");
             } else {
                 AccessToken.CurrentAccessToken = new AccessToken(user);
+                AccessToken.CurrentAccessToken.Store();
                 result = new Result(new Dictionary<string, object> {
                     { "user_id", user }, { "access_token", AccessToken.CurrentAccessToken.TokenString }
                 });
@@ -86,6 +112,7 @@ namespace Facebook.Unity {
 
         public static void LogOut() {
             AccessToken.CurrentAccessToken = null;
+            File.Delete(AccessToken.StoredPath);
         }
 
         /** Answers the query "me" (the signed-in account's id and first name) with GET. */
