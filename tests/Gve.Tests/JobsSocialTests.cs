@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Mk.Common;
@@ -286,22 +285,16 @@ public class JobsSocialTests : PlayerSession.Test {
     }
 
     [Fact]
-    public void TellingFriendsOpensMailSmsAndTwitter() {
+    public void TellingFriendsOpensMailSmsAndTwitterWithEscapedTexts() {
         SignIn();
         Play("click " + Nav + "ImageButtonFriends", "wait 0.2",
             "click " + Friends + "PanelBottom/TextButtonLeft");
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try {
-            foreach (string share in new[] { "Email", "Message", "Twitter" }) {
-                Play("click " + Friends + "PanelAddFriends/PanelTellFriends/Image_" + share);
-            }
-        } finally {
-            Console.SetOut(console);
-        }
-        Assert.Contains("OpenURL: mailto:?subject=", log.ToString());
-        Assert.Contains("OpenURL: sms:?body=", log.ToString());
-        Assert.Contains("OpenURL: https://twitter.com/intent/tweet?text=", log.ToString());
+        string[] urls = Logged(new[] { "Email", "Message", "Twitter" }.Select(x => "click " + Friends + "PanelAddFriends/PanelTellFriends/Image_" + x).ToArray())
+            .Split(Environment.NewLine).Where(x => x.StartsWith("OpenURL: ")).ToArray();
+        Assert.StartsWith("OpenURL: mailto:?subject=", urls[0]);
+        Assert.StartsWith("OpenURL: sms:?body=", urls[1]);
+        Assert.StartsWith("OpenURL: https://twitter.com/intent/tweet?text=", urls[2]);
+        Assert.EndsWith("&url=http%3A%2F%2Fgame.example%2Fplay%2F", urls[2]);
+        Assert.All(urls, x => Assert.DoesNotContain(" ", x.Substring("OpenURL: ".Length)));
     }
 }

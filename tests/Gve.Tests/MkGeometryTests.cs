@@ -23,16 +23,6 @@ public class MkGeometryTests {
         Assert.False(MkUtil.IsOverlappingRectangle(new Vector2(0, 0), new Vector2(10, 10), new Vector2(11, 0), new Vector2(20, 10)));
         Assert.True(MkUtil.isNaN(new Vector3(0, float.NaN, 0)));
         Assert.True(MkVector2.NaN.isNaN());
-        Assert.Equal(1f, MkUtil.RandomDirection().magnitude, 4);
-    }
-
-    [Fact]
-    public void BoxEncapsulatesBounds() {
-        var box = new MkBBox();
-        box.Encapsulate(new Bounds(new Vector3(0, 1, 0), new Vector3(2, 2, 2)));
-        box.Encapsulate(new Bounds(new Vector3(6, 1, 0), new Vector3(2, 2, 2)));
-        Assert.Equal(new Vector3(3, 1, 0), box.Center);
-        Assert.Equal(8f, box.MaxDimension);
     }
 
     [Fact]

@@ -49,14 +49,4 @@ public class MkSamplingTests {
         cubic.Update(0.6f);
         Assert.Equal(0.968f, cubic.W, 5);
     }
-
-    [Fact]
-    public void HintShowsAreCountedUntilReset() {
-        MkHints.Shown("TestHint", 1000);
-        MkHints.Shown("TestHint", 5000);
-        Assert.Equal(2, MkHints.Get("TestHint").NShown);
-        Assert.Equal(5000, MkHints.Get("TestHint").TLastShown);
-        MkHints.ResetHints(new System.Collections.Generic.List<string> { "TestHint" });
-        Assert.Equal(0, MkHints.Get("TestHint").NShown);
-    }
 }

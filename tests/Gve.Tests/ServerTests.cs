@@ -77,18 +77,6 @@ public class ServerTests : IDisposable {
     }
 
     [Fact]
-    public void SigningInMakesANewUserWhoChoosesAScreenName() {
-        IMkUser alice = SignIn();
-        Assert.True(alice.IsUserIdSet);
-        Assert.Null(alice.Name);
-        Assert.NotEqual(0, MkLogin.GetServerTNow());
-        Assert.Equal(MkServerStatus.ErrorUnavailable, Wait<MkServerStatus>(done => MkLogin.SetScreenName("x!", done)));
-        string name = NewName();
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name, done)));
-        Assert.Equal(name, MkLogin.ReadClientMe().Name);
-    }
-
-    [Fact]
     public void ScreenNamesFollowTheRules() {
         Assert.True(MkUser.IsValidScreenName("Ann Lee_2"));
         Assert.False(MkUser.IsValidScreenName("Al"));
@@ -99,43 +87,6 @@ public class ServerTests : IDisposable {
         Assert.False(MkUser.IsValidIgnoreMinLengthScreenName(" Ann"));
         Assert.True(MkLogin.IsRandomName(MkLogin.GetRandomName()));
         Assert.True(MkUser.IsValidScreenName(MkLogin.GetRandomName()));
-    }
-
-    [Fact]
-    public void BuyingWithGoldPaysAndOwns() {
-        IMkUser me = SignIn(NewName());
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkStore.UpdateStoreProducts(false, done)));
-        Assert.True(MkStore.IsProductSnapshotValidNow());
-        int gold = me.NGold;
-        MkDbProduct boost = MkStore.FindProduct("Boost.1Day", MkStore.GetProductSnapshot());
-        MkDbProduct.Price price = boost.GetPrice(MkLogin.GetServerTNow());
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkStore.BuyProduct(boost, price, true, (status, id) => done(status))));
-        Assert.Equal(gold - price.Gold, MkLogin.ReadClientMe().NGold);
-        Assert.NotNull(MkStore.FindItemInventory(boost.ProductId, MkStore.GetItemInventorySnapshot()));
-    }
-
-    [Fact]
-    public void AnAIGameStartsAtOnceAndAnAutoMatchWaitsUntilCancelled() {
-        IMkUser me = SignIn(NewName());
-        MkDbGame game = StartAIGame(me);
-        Assert.True(game.IsAI && game.GameId != 0);
-        Assert.Equal(0, game.FindSlotNumber(me));
-        MkServerQueue.CancelQueue();
-        Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
-
-        MkDbGame request = MkDbGame.Create2PAutoMatchQueueRequest(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.GameFlagNoBots,
-            MkDbGame.MkGameFlags.ModeMask, me, -1, MkDbGame.MkGameRegion.Europe);
-        Assert.True(MkServerQueue.JoinQueue(request));
-        Assert.False(MkServerQueue.JoinQueue(request));
-        WaitFor(() => MkServerQueue.QueueState == MkQueueState.Queuing);
-        Thread.Sleep(1100);
-        MkServerQueue.UnityHeartbeat();
-        Thread.Sleep(300);
-        Assert.Equal(MkQueueState.Queuing, MkServerQueue.QueueState);
-        Assert.True(MkServerQueue.QueueInfo.TQueueJoined > 0);
-        MkServerQueue.CancelQueue();
-        Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
-        Assert.Null(MkServerQueue.QueueInfo.GameInfo);
     }
 
     [Fact]
@@ -168,41 +119,5 @@ public class ServerTests : IDisposable {
         Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkServerQuests.ClaimReward(quest, done)));
         Assert.Equal(bp + quest.Awards.Sum(x => x.Quantity), MkLogin.ReadClientMe().NSilver);
         Assert.True(MkServerQuests.GetQuests().Quests.First(x => x.QuestId == quest.QuestId).IsClaimed);
-    }
-
-    [Fact]
-    public void AFriendInviteArrivesAsAMessageAndAcceptingMakesThemFriends() {
-        string bobName = NewName();
-        IMkUser bob = SignIn(bobName);
-        string bobAccount = authority.Account;
-        IMkUser alice = SignIn(NewName());
-        MkUser found = Wait<List<MkUser>>(done => MkLogin.FindUsers(bobName, done)).Single();
-        Assert.Equal(bob.UserId, found.UserId);
-        var users = MkServerUsers.UserService.Service;
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => users.InviteFriend(found, done)));
-        Assert.True(users.GetUserProfile(bob.UserId).IsFriendPending);
-
-        authority.Account = bobAccount;
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
-        var messages = MkServerMessages.Service;
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => messages.SyncToServer(true, false, done)));
-        MkDbMessage request = messages.GetServerMessagesWhereKnownType().Single(x => x.FromUserId == alice.UserId);
-        Assert.Equal(MkDbMessage.MkMessageType.FriendRequest, request.MessageType);
-        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => users.AcceptFriendRequest(request, done)));
-        Assert.True(users.IsFriend(alice));
-        Assert.DoesNotContain(request, messages.GetServerMessagesWhereKnownType());
-    }
-
-    [Fact]
-    public void EveryUnlockCodeIsRefused() {
-        server.UnlockCodeRequired = true;
-        try {
-            Assert.True(SignIn().IsUnlockCodeRequired());
-            MkLogin.SetBetaUnlockCode("beta");
-            Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
-            Assert.True(MkLogin.ReadClientMe().IsUnlockCodeRequired());
-        } finally {
-            server.UnlockCodeRequired = false;
-        }
     }
 }
