@@ -6,15 +6,15 @@
 //                              first object from go upwards that has an IPointerDownHandler (else
 //                              the first IPointerClickHandler takes the press); the first
 //                              IDragHandler from go upwards is readied.
-//   Dispatch.Drag(go, delta)   finger moves by delta (pixels) and is now over go (enter/exit as the
-//                              object under it changes); once it is EventSystem.pixelDragThreshold
-//                              from the press point the drag begins (OnBeginDrag; a pressed object
-//                              other than the dragged one gets OnPointerUp and loses the click),
-//                              then OnDrag.
-//   Dispatch.Release(go)       finger up over go: OnPointerUp on the pressed object, OnPointerClick
-//                              on it when it is also go's click handler and has not lost the click
-//                              (eventData.dragging tells a click that ends a drag), OnEndDrag when
-//                              dragging, then OnPointerExit.
+//   Dispatch.Drag(go, delta)   finger moves by delta (pixels) and is now over go, or over no object
+//                              when go is null (enter/exit as the object under it changes); once
+//                              it is EventSystem.pixelDragThreshold from the press point the drag
+//                              begins (OnBeginDrag; a pressed object other than the dragged one
+//                              gets OnPointerUp and loses the click), then OnDrag.
+//   Dispatch.Release(go)       finger up over go (or none): OnPointerUp on the pressed object,
+//                              OnPointerClick on it when it is also go's click handler and has not
+//                              lost the click (eventData.dragging tells a click that ends a drag),
+//                              OnEndDrag when dragging, then OnPointerExit.
 //   Dispatch.Click(go[, at])   Press then Release on go, as a tap. A Button is itself a click
 //                              handler (its onClick), so "click" works on a Button too.
 //   Dispatch.Type(go, text)    selects all of go's InputField (as focusing it does), then types text
@@ -23,13 +23,13 @@
 //                              then onEndEdit with the whole text. An inactive or non-interactable
 //                              field takes nothing: false.
 //
-// Unless a point is given, the finger is at go's transform position (x, y): on a screen-space
-// canvas that is the screen point. pointerCurrentRaycast is the object under the finger,
-// pointerPressRaycast the pressed one, and EventSystem.RaycastAll answers the object under the
-// finger. As in Unity, only enabled components on active objects receive events, and an object
-// takes the press if it handles it, even inside another that handles clicks; when that click
-// handler handles presses too (a GveUI_ScrollList, which picks the button pressed), it takes part
-// in the press as well: OnPointerDown, OnPointerUp and the click. One finger (pointer id 0) at a time.
+// Unless a point is given, the finger is at go's transform position (x, y), Dispatch.Position(go):
+// on a screen-space canvas that is the screen point. pointerCurrentRaycast is the object under the
+// finger, pointerPressRaycast the pressed one, and EventSystem.RaycastAll answers the object under
+// the finger. As in Unity, events go to the object under the finger and its parents only, to enabled
+// components on active objects; an object inside a CanvasGroup that doesn't block raycasts takes
+// none (the finger is on the object behind it: a list that picks its items itself, GveUI_ScrollList,
+// has its items in such a group). One finger (pointer id 0) at a time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,8 +39,6 @@ namespace UnityEngine.EventSystems {
     public static class Dispatch {
         private static PointerEventData pointer;
         private static GameObject entered;
-        /** The click handler above the pressed object that takes part in the press, or null. */
-        private static GameObject pressedToo;
 
         public static void Click(GameObject go, Vector2? at = null) {
             Press(go, at);
@@ -57,8 +55,6 @@ namespace UnityEngine.EventSystems {
             pointer.pointerPress = ExecuteHierarchy<IPointerDownHandler>(go, h => h.OnPointerDown(pointer))
                 ?? GetEventHandler<IPointerClickHandler>(go);
             pointer.pointerDrag = GetEventHandler<IDragHandler>(go);
-            pressedToo = GetEventHandler<IPointerClickHandler>(go);
-            if (pressedToo == pointer.pointerPress || !Execute<IPointerDownHandler>(pressedToo, h => h.OnPointerDown(pointer))) pressedToo = null;
         }
 
         public static void Drag(GameObject go, Vector2 delta) {
@@ -81,12 +77,10 @@ namespace UnityEngine.EventSystems {
         public static void Release(GameObject go) {
             MoveOver(go, pointer.position);
             Execute<IPointerUpHandler>(pointer.pointerPress, h => h.OnPointerUp(pointer));
-            Execute<IPointerUpHandler>(pressedToo, h => h.OnPointerUp(pointer));
             GameObject clicked = GetEventHandler<IPointerClickHandler>(go);
-            if (clicked != null && (clicked == pointer.pointerPress || clicked == pressedToo) && pointer.eligibleForClick) {
+            if (clicked != null && clicked == pointer.pointerPress && pointer.eligibleForClick) {
                 Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(pointer));
             }
-            pressedToo = null;
             pointer.eligibleForClick = false;
             pointer.pointerPress = null;
             if (pointer.pointerDrag != null && pointer.dragging) Execute<IEndDragHandler>(pointer.pointerDrag, h => h.OnEndDrag(pointer));
@@ -107,7 +101,8 @@ namespace UnityEngine.EventSystems {
             return true;
         }
 
-        private static Vector2 Position(GameObject go) {
+        /** Where the finger is on go unless a point is given: its transform position (x, y). */
+        public static Vector2 Position(GameObject go) {
             Vector3 p = go.transform.position;
             return new Vector2(p.x, p.y);
         }
@@ -132,6 +127,8 @@ namespace UnityEngine.EventSystems {
         }
 
         private static List<T> Handlers<T>(GameObject go) where T : class, IEventSystemHandler {
+            CanvasGroup group = go.GetComponentInParent<CanvasGroup>();
+            if (group != null && !group.blocksRaycasts) return new List<T>();
             return go.GetComponents<Component>().OfType<T>()
                 .Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
         }
