@@ -1,5 +1,5 @@
 // Stands in for the Unity engine's UnityEngine.UI controls (Button, Slider, InputField): they keep
-// their state and raise their events as Unity does. Dispatch (EventSystems) clicks and types.
+// their state and raise their events as Unity does. Dispatch (EventSystems) clicks, drags and types.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -18,10 +18,21 @@ namespace UnityEngine.UI {
         }
     }
 
-    public class Slider : Selectable {
+    [RequireComponent(typeof(RectTransform))]
+    public class Slider : Selectable, IPointerDownHandler, IDragHandler {
         public class SliderEvent : UnityEvent<float> { }
         private float current;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public void OnPointerDown(PointerEventData eventData) { UpdateDrag(eventData); }
+        public void OnDrag(PointerEventData eventData) { UpdateDrag(eventData); }
+
+        /** On an active, interactable slider the value is the pointer's place along its rect, left to right. */
+        private void UpdateDrag(PointerEventData eventData) {
+            RectTransform rt = (RectTransform)transform;
+            if (!isActiveAndEnabled || !interactable || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, eventData.position, null, out Vector2 local)) return;
+            value = (local.x - rt.rect.xMin) / rt.rect.width;
+        }
 
         /** Kept within 0..1; a change invokes onValueChanged. */
         public float value {
