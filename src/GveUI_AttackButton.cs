@@ -19,7 +19,7 @@ public class GveUI_AttackButton : GveUI_ImageButton
     public static GveUI_AttackButton CreateInstance(GameObject parent, ButtonHandler handler)
     {
         var buttonGameObject = GveGameController.GetUIInstance("Buttons/ImageButton2");
-        buttonGameObject.name = "AttackButton";
+        buttonGameObject.name = "AttackButton" + parent.transform.childCount;
         buttonGameObject.transform.SetParent(parent.transform, false);
         var button = buttonGameObject.AddComponent<GveUI_AttackButton>();
         button.Init(null, true, handler, null);
