@@ -4,11 +4,20 @@
 // engine stand-in's input (Dispatch, Input):
 //   click PATH        press, release and click on the active object at PATH, as a finger would
 //   click PATH at X Y the same at screen point X Y (a 3D view that picks by position: the skill tree)
+//   hold PATH SECONDS press on the object at PATH, run frames for that long, then release (a long press)
+//   drag FROM to TO   a finger down at FROM, moved to TO over the next frames (a third of a second),
+//                     then up; FROM and TO are each a PATH (at its object's point, as for click) or
+//                     X Y. From a PATH the UI takes the drag (the finger is over FROM's object, then
+//                     once it moves over TO's, none for a point); from a point the scene takes it,
+//                     through the mouse (as tap)
 //   type PATH TEXT    type TEXT into the InputField at PATH, a character at a time
 //   tap X Y           mouse button 0 down at screen point X Y for one frame, up the next
+//   wheel AMOUNT      the mouse wheel (axis "Mouse ScrollWheel") turned by AMOUNT for one frame
 //   key NAME          a key down for one frame (Escape is the back button)
+//   pause SECONDS     the app goes to the background for that long (OnApplicationPause; no frames run)
 //   wait SECONDS      run frames for that long
-//   screen            each active object that shows text or can be clicked: path, text, interactable
+//   screen            each active object that shows text or can be clicked: path, text, interactable;
+//                     then each unit and orb the main camera sees: name, hero and team, the point to tap
 //   quit              (or end of input)
 // PATH is an object's name, or a/b/c under a root object. The log goes to standard output.
 using System;
@@ -23,6 +32,9 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Player {
+    /** The frames a drag's finger takes to move, a third of a second. */
+    private const int DragFrames = PlayerLoop.FrameRate / 3;
+
     public static void Main() {
         StartServer();
         var commands = new BlockingCollection<string>();
@@ -65,6 +77,7 @@ public static class Player {
             case "screen":
                 Console.WriteLine("== screen");
                 foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null)) Show(root.transform, root.name);
+                ShowSeen();
                 Console.WriteLine("== end");
                 return true;
             case "click":
@@ -72,6 +85,19 @@ public static class Player {
                 float[] at = pathAt.Length > 1 ? pathAt[1].Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray() : null;
                 GameObject clicked = Find(pathAt[0]);
                 if (clicked != null) Dispatch.Click(clicked, at != null ? new Vector2(at[0], at[1]) : null);
+                break;
+            case "hold":
+                int last = rest.LastIndexOf(' ');
+                GameObject held = Find(rest.Substring(0, Math.Max(0, last)));
+                if (held == null) break;
+                Dispatch.Press(held);
+                PlayerLoop.Run(float.Parse(rest.Substring(last + 1), CultureInfo.InvariantCulture));
+                Dispatch.Release(held);
+                break;
+            case "drag":
+                string[] fromTo = rest.Split(" to ");
+                if (fromTo.Length != 2) Console.WriteLine("== drag FROM to TO");
+                else if (Place(fromTo[0], out GameObject from, out Vector2 start) && Place(fromTo[1], out GameObject to, out Vector2 end)) Drag(from, start, to, end);
                 break;
             case "type":
                 string[] pathText = rest.Split(' ', 2);
@@ -85,6 +111,14 @@ public static class Player {
                 PlayerLoop.Run(1f / PlayerLoop.FrameRate);
                 Input.SetMouseButton(0, false);
                 break;
+            case "wheel":
+                Input.SetAxis("Mouse ScrollWheel", float.Parse(rest, CultureInfo.InvariantCulture));
+                break;
+            case "pause":
+                PlayerLoop.ApplicationPause(true);
+                Thread.Sleep(TimeSpan.FromSeconds(float.Parse(rest, CultureInfo.InvariantCulture)));
+                PlayerLoop.ApplicationPause(false);
+                break;
             case "key":
                 if (Enum.TryParse(rest, true, out KeyCode key)) Input.PressKey(key);
                 else Console.WriteLine("== no key " + rest);
@@ -97,10 +131,62 @@ public static class Player {
         return true;
     }
 
+    /** Where a finger goes: X Y (no object), or the active object at PATH and its position; false if there is none. */
+    private static bool Place(string place, out GameObject go, out Vector2 at) {
+        string[] xy = place.Split(' ');
+        go = null;
+        at = Vector2.zero;
+        if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+            && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) {
+            at = new Vector2(x, y);
+            return true;
+        }
+        go = Find(place);
+        if (go != null) at = Dispatch.Position(go);
+        return go != null;
+    }
+
+    /** A finger down at start, moved to end over DragFrames frames, then up: on from's UI object (then
+     * over to's: none for a point), or with no object on the scene, through the mouse. */
+    private static void Drag(GameObject from, Vector2 start, GameObject to, Vector2 end) {
+        if (from != null) Dispatch.Press(from, start);
+        else { Input.mousePosition = start; Input.SetMouseButton(0, true); }
+        for (int i = 1; i <= DragFrames; i++) {
+            PlayerLoop.Run(1f / PlayerLoop.FrameRate);
+            if (from != null) Dispatch.Drag(to, (end - start) * (1f / DragFrames));
+            else Input.mousePosition = Vector3.Lerp(start, end, (float)i / DragFrames);
+        }
+        PlayerLoop.Run(1f / PlayerLoop.FrameRate);
+        if (from != null) Dispatch.Release(to);
+        else Input.SetMouseButton(0, false);
+    }
+
     private static GameObject Find(string path) {
         GameObject go = GameObject.Find(path);
         if (go == null) Console.WriteLine("== no active object at " + path);
         return go;
+    }
+
+    /** Prints each unit and orb that the main camera sees (a unit not in the fog): its name (and a unit's
+     * hero and team), and the screen point to tap. */
+    private static void ShowSeen() {
+        Camera camera = Camera.main;
+        if (camera == null) return;
+        foreach (GveCharacter unit in UnityEngine.Object.FindObjectsOfType<GveCharacter>()) {
+            string at = SeenAt(camera, unit.gameObject);
+            if (at != null && unit.IsRendered) Console.WriteLine("unit " + unit.name + " " + unit.Character.UnityName + " (" + unit.Team + ")" + at);
+        }
+        foreach (GveDrop orb in UnityEngine.Object.FindObjectsOfType<GveDrop>()) {
+            string at = SeenAt(camera, orb.gameObject);
+            if (at != null) Console.WriteLine("orb " + orb.name + at);
+        }
+    }
+
+    /** " at X Y", go's screen point, when the camera sees go (in its view, on a layer it draws); else null. */
+    private static string SeenAt(Camera camera, GameObject go) {
+        Vector3 p = camera.WorldToScreenPoint(go.transform.position);
+        bool seen = (camera.cullingMask & 1 << go.layer) != 0 && p.z > 0 && p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
+        return seen ? string.Format(CultureInfo.InvariantCulture, " at {0:F0} {1:F0}", p.x, p.y) : null;
     }
 
     /** Prints t and the active objects below it that show text or can be clicked. */

@@ -3,7 +3,6 @@ using System.Reflection;
 using Mk.Common;
 using Mk.Common.Gamecore;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using static PlayerSession;
 
@@ -87,11 +86,8 @@ public class JobsBattleTests : PlayerSession.Test {
     [Fact]
     public void LongPressAUnitShowsItsStats() {
         GveGame game = StartBattle("job-stats", true);
-        GameObject button = GameObject.Find(Units + "Team0_1");
         Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
-        Dispatch.Press(button);
-        PlayerLoop.Run(0.5f);
-        Dispatch.Release(button);
+        Play("hold " + Units + "Team0_1 0.5");
         Assert.Equal(game.thisTeamUnits[1].Character.UIName, Text("CanvasScreenCombat/PanelCharacter/PanelStats/TextTitle"));
         Play("click CanvasScreenCombat/PanelCharacter/TextButtonClose");
         Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
@@ -109,9 +105,7 @@ public class JobsBattleTests : PlayerSession.Test {
     public void CastAnAbilityAtATarget() {
         GveGame game = StartBattle("job-ability", true);
         GveCharacter orc = game.thisTeamUnits[0];
-        Play("click " + Units + "Team0_0", "wait 0.3");
-        GveUI_AttackButton button = Object.FindObjectsOfType<GveUI_AttackButton>().Single(x => x.Attack?.UnityName == "ChaosSmash_Orc");
-        Dispatch.Click(button.gameObject);
+        Play("click " + Units + "Team0_0", "wait 0.3", "click CanvasScreenCombat/PanelCombatButtons/AbilityPanel_Team0_0/AttackButton0"); // ChaosSmash
         Vector3 at = Camera.main.WorldToScreenPoint(orc.transform.position + new Vector3(5, 0, 0));
         Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
         WaitFor(() => orc.StatSnapshot.Abilities.Any(x => x.Attack.UnityName == "ChaosSmash_Orc" && x.TCooldownDoneMs > 0), 3); // cast: cooling down

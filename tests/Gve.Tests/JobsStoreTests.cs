@@ -113,6 +113,7 @@ public class JobsStoreTests : Test {
         } finally {
             MkSettings.Sound = before.Sound;
             MkSettings.Music = before.Music;
+            MkSettings.MusicVolume = before.MusicVolume;
             MkSettings.Invites = before.Invites;
         }
     }
@@ -154,6 +155,9 @@ public class JobsStoreTests : Test {
             WaitFor(() => PsaiCore.Instance.GetVolume() == 0);
             Play("click " + Settings + "PanelRowMusic/CheckboxButton");
             WaitFor(() => PsaiCore.Instance.GetVolume() == volume);
+            Play("drag " + Settings + "PanelRowMusic/Slider to -30 0", "click " + Settings + "TextButtonClose"); // the slider, 100 wide at 0 0, to a fifth
+            Assert.Equal(GveUI_Settings.VolumeSliderToLinear(0.2f), MkSettings.MusicVolume, 5);
+            WaitFor(() => PsaiCore.Instance.GetVolume() == MusicMainVolume * MkSettings.MusicVolume);
         });
     }
 
