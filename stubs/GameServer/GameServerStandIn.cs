@@ -57,6 +57,7 @@ namespace GameServer {
         private static readonly JsonSerializer json = new JsonSerializer();
 
         private readonly HttpListener listener = new HttpListener();
+        private readonly PhotonRelay photonRelay = new PhotonRelay();
         private readonly Dictionary<string, Func<User, JObject, JObject>> calls;
         private readonly Dictionary<long, User> users = new Dictionary<long, User>();
         private readonly Dictionary<string, User> usersByLogin = new Dictionary<string, User>();
@@ -157,6 +158,10 @@ namespace GameServer {
                     context = listener.GetContext();
                 } catch (Exception) { // stopped
                     return;
+                }
+                if (context.Request.IsWebSocketRequest) {
+                    photonRelay.Join(context);
+                    continue;
                 }
                 JObject answer;
                 try {

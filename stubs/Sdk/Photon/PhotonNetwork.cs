@@ -1,7 +1,17 @@
 // Stands in for Photon PUN classic's PhotonNetwork, NetworkingPeer, rooms and events (global namespace).
-// The Photon cloud is this process: connecting, regions and rooms succeed at once, events raised go
-// to this process's listeners, and no other machine ever joins a room.
+// Connecting and regions succeed at once on this machine. The rooms are kept by the relay that the
+// game server stand-in hosts (PhotonRelay): joining a room opens a WebSocket to MK_SERVER_URL (ws://,
+// the room's name as path), so the Players of this machine that use one server and join one room name
+// share it. The room's player count is the relay's; an event raised goes to the room's other players,
+// whose PhotonHandler passes it to OnEventCall on its next Update, in order, with the sender's actor
+// number. Disconnect (GvePhoton2 also disconnects on a pause) or a lost relay leaves the room.
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 
 public static class PhotonNetwork {
@@ -16,10 +26,13 @@ public static class PhotonNetwork {
 
     public static readonly ServerSettings PhotonServerSettings = Resources.Load<ServerSettings>("PhotonServerSettings");
 
-    /** This client's actor number in its room: it is always the only one there. */
-    private const int LocalActor = 1;
+    /** The socket to the relay while in a room, and what it received, for PhotonHandler to deliver. */
+    private class RelayConnection {
+        public readonly ClientWebSocket Socket = new ClientWebSocket();
+        public readonly ConcurrentQueue<KeyValuePair<WebSocketMessageType, byte[]>> Received = new ConcurrentQueue<KeyValuePair<WebSocketMessageType, byte[]>>();
+    }
 
-    private static readonly Queue<KeyValuePair<byte, object>> events = new Queue<KeyValuePair<byte, object>>();
+    private static RelayConnection relay;
 
     static PhotonNetwork() {
         PlayerLoop.Resetting += () => {
@@ -32,7 +45,7 @@ public static class PhotonNetwork {
     internal static void Connect(ClientState state) {
         if (PhotonHandler.SP == null) {
             var handler = new GameObject("PhotonMono");
-            Object.DontDestroyOnLoad(handler);
+            UnityEngine.Object.DontDestroyOnLoad(handler);
             PhotonHandler.SP = handler.AddComponent<PhotonHandler>();
         }
         connectionStateDetailed = state;
@@ -69,36 +82,77 @@ public static class PhotonNetwork {
         return true;
     }
 
-    /** Creates the room and joins it as its only player: no other machine ever joins. */
+    /** Joins the room at the relay, or creates it there; Joined once the relay tells the room's player count. */
     public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby) {
+        RelayConnection connection = new RelayConnection();
+        try {
+            connection.Socket.ConnectAsync(new UriBuilder(Environment.GetEnvironmentVariable("MK_SERVER_URL")) { Scheme = "ws", Path = roomName }.Uri,
+                CancellationToken.None).GetAwaiter().GetResult();
+        } catch (Exception e) {
+            Debug.LogWarning("JoinOrCreateRoom " + roomName + " no relay at MK_SERVER_URL: " + e.Message);
+            return false;
+        }
+        relay = connection;
         room = new Room(roomName, roomOptions);
-        connectionStateDetailed = ClientState.Joined;
+        connectionStateDetailed = ClientState.Joining;
+        new Thread(() => Receive(connection)) { IsBackground = true, Name = "Photon " + roomName }.Start();
         return true;
     }
 
+    /** Queues what the relay sends, until the connection closes (marked by a Close message). */
+    private static void Receive(RelayConnection connection) {
+        try {
+            KeyValuePair<WebSocketMessageType, byte[]> message;
+            do {
+                connection.Received.Enqueue(message = PhotonRelay.Receive(connection.Socket));
+            } while (message.Key != WebSocketMessageType.Close);
+        } catch (Exception) {
+            connection.Received.Enqueue(new KeyValuePair<WebSocketMessageType, byte[]>(WebSocketMessageType.Close, null));
+        }
+        connection.Socket.Dispose();
+    }
+
+    /** Leaves the room: the relay tells the others. */
     public static void Disconnect() {
+        if (relay != null) {
+            relay.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+            relay = null;
+        }
         room = null;
-        events.Clear();
         connectionStateDetailed = ClientState.Disconnected;
     }
 
-    /** Queues the event for this process's listeners; false outside a room. */
+    /** Sends the event (its content a byte array, as the client's are) to the room's other players; false outside a room. */
     public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options) {
-        if (room == null) {
+        if (relay == null) {
             return false;
         }
-        events.Enqueue(new KeyValuePair<byte, object>(eventCode, eventContent));
-        return true;
+        try {
+            relay.Socket.SendAsync(new ArraySegment<byte>(new[] { eventCode }.Concat((byte[])eventContent).ToArray()), WebSocketMessageType.Binary, true,
+                CancellationToken.None).GetAwaiter().GetResult();
+            return true;
+        } catch (Exception) { // the relay is lost: the next Update disconnects
+            return false;
+        }
     }
 
-    /** Events leave at once in this process; PhotonHandler delivers them on its next Update. */
+    /** Events leave as they are raised; PhotonHandler delivers those received on its next Update. */
     public static void SendOutgoingCommands() {
     }
 
+    /** Delivers what the relay sent: the room's player count, the others' events; a closed relay disconnects. */
     internal static void DispatchEvents() {
-        while (events.Count > 0) {
-            var e = events.Dequeue();
-            OnEventCall?.Invoke(e.Key, e.Value, LocalActor);
+        RelayConnection connection = relay;
+        KeyValuePair<WebSocketMessageType, byte[]> message;
+        while (connection != null && connection == relay && connection.Received.TryDequeue(out message)) {
+            if (message.Key == WebSocketMessageType.Close) {
+                Disconnect();
+            } else if (message.Key == WebSocketMessageType.Text) {
+                room.playerCount = int.Parse(Encoding.UTF8.GetString(message.Value));
+                connectionStateDetailed = ClientState.Joined;
+            } else {
+                OnEventCall?.Invoke(message.Value[4], message.Value.Skip(5).ToArray(), BitConverter.ToInt32(message.Value, 0));
+            }
         }
     }
 }
@@ -130,14 +184,13 @@ public class RoomInfo {
 
 public class Room : RoomInfo {
     public string name { get; private set; }
-    public int playerCount { get; private set; }
+    public int playerCount { get; internal set; }
     public int maxPlayers { get; private set; }
     private readonly bool isOpen;
     private readonly bool isVisible;
 
     internal Room(string name, RoomOptions options) {
         this.name = name;
-        playerCount = 1;
         maxPlayers = options.maxPlayers;
         isOpen = options.isOpen;
         isVisible = options.isVisible;
