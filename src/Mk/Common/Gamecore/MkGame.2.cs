@@ -201,14 +201,18 @@ namespace Mk.Common.Gamecore {
             }
         }
 
-        /** The unit is the client's hero (a copy with an id of its own when the hero is already in the game), at full health with its skills. */
+        /**
+         * The unit is the client's hero (a copy with an id of its own when the hero is already in the game, or is another
+         * player's: this client's own team has the heroes it chose), at full health with its skills.
+         */
         private void AddUnit(MkAction action, long t) {
             string[] names = action.Name.Split('|');
             MkGameObject prototype;
             if (!gameObjects.TryGetValue(names[0], out prototype)) {
                 prototype = GveDb.FindCharacter(names[0]);
             }
-            MkCharacter character = (MkCharacter)(units.Any(x => x.Character == prototype) ? prototype.CloneWithNewId() : prototype);
+            bool isOtherPlayers = !vsAi && action.Value != ClientNumber;
+            MkCharacter character = (MkCharacter)(isOtherPlayers || units.Any(x => x.Character == prototype) ? prototype.CloneWithNewId() : prototype);
             character.Register();
             MkAStarUnitPosition home = new MkAStarUnitPosition(action.Position, action.Forward);
             Unit unit = new Unit {

@@ -38,6 +38,7 @@ namespace Mk.Common.Gamecore {
         public static float GlobalHitTestTouchErrorRadius { get; set; }
 
         private readonly MkLockStep lockStep;
+        private readonly bool vsAi;
         private readonly IMkAIGameState aiGameState;
         private readonly List<MkAI> ais = new List<MkAI>();
         private readonly Dictionary<string, MkGameObject> gameObjects = new Dictionary<string, MkGameObject>();
@@ -49,6 +50,7 @@ namespace Mk.Common.Gamecore {
                 Func<long> getGameTime, Action sendFlush, SendMessageToOthers sendMessageToOthers, IMkAIGameState gameState) {
             GameInfo = gameInfo;
             ClientNumber = myClientNumber;
+            this.vsAi = vsAi;
             AStar = aStar;
             this.dropLocations = dropLocations;
             this.castleObserverPositions = castleObserverPositions;
