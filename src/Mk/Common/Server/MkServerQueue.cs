@@ -84,14 +84,16 @@ namespace Mk.Common.Server {
                 QueueState = MkQueueState.ErrorFatal;
                 return;
             }
-            QueueState = answer["QueueState"].ToObject<MkQueueState>();
-            if (QueueState == MkQueueState.Idle) {
+            // The state is set last: the queue panel reads it on the main thread, then the info it tells of
+            MkQueueState queueState = answer["QueueState"].ToObject<MkQueueState>();
+            if (queueState == MkQueueState.Idle) {
                 QueueInfo = new MkQueueInfo();
             } else if (answer["Game"].Type != JTokenType.Null) {
                 QueueInfo.GameInfo = answer["Game"].ToObject<MkDbGame>();
                 QueueInfo.TQueueJoined = (long)answer["TQueueJoined"];
                 QueueInfo.TMatchExpires = (long)answer["TMatchExpires"];
             }
+            QueueState = queueState;
         }
 
         /** Asks the server how the queued game is doing, at most once a second. */
