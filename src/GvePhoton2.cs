@@ -689,6 +689,7 @@ public class GvePhoton2 : Photon.MonoBehaviour
                             if (realTimeMessaging != null)
                             {
                                 realTimeMessaging.TickConnected();
+                                SendClientStateBeaconConnected(realTimeMessaging, MkUtil.TimeElapsedMs);
                             }
                         }
                         break;
