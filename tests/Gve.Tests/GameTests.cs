@@ -226,7 +226,7 @@ public class GameTests {
         clients[0].Run(500);
         isListening1 = true;
         clients[1].T = 30;
-        clients[1].Add(1, "Warlock", 80, 30);
+        clients[1].Add(1, "Orc", 80, 30); // the hero client 0 chose too
         clients[1].Run(300);
         clients[0].Run(300);
         Assert.Empty(clients[1].Actions.OfType<MkGameAction2AddUnit>());
@@ -234,6 +234,7 @@ public class GameTests {
             clients[i % 2].Run(100);
         }
         Assert.All(clients, x => Assert.Equal(2, x.Actions.OfType<MkGameAction2AddUnit>().Count()));
+        Assert.Same(GveDb.FindCharacter("Orc"), clients[1].Unit(1, 0)); // its own unit is the hero it chose (its unit button's)
 
         clients[0].Game.SendMoveUnit(clients[0].Unit(0, 0), new MkAStarUnitPosition(new MkVector2(30, 30), MkVector2.zero));
         clients[0].Run(500);
