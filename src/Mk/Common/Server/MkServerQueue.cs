@@ -136,13 +136,14 @@ namespace Mk.Common.Server {
             }
         }
 
-        /** Queues again for the game whose match another player declined. */
+        /** Queues the signed-in user again for the game whose match another player declined. */
         public static bool RejoinQueue(MkDbGame game) {
             MkDbQuest quest;
             lock (sync) {
                 quest = QueueInfo.QuestInfo;
                 QueueState = MkQueueState.Idle;
             }
+            game.Slots[0].UserId = MkLogin.ReadClientMe().UserId;
             return JoinQueue(game, quest);
         }
 
