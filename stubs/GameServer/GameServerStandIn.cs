@@ -596,8 +596,9 @@ namespace GameServer {
             if (slot.MatchState < MkMatchState.AwardComplete && state >= slot.MatchState) {
                 if (slot.MatchState < MkMatchState.AwardPending && state >= MkMatchState.AwardPending) { // the game is over
                     me.Record.IsFirstAutoMatchWon |= isVictory && game.IsMatched;
-                    Progress(me, q => q.QuestId == game.QuestId || q.QuestType.ToString().StartsWith("Play")
-                        || (isVictory && (q.QuestType.ToString().StartsWith("Win") || q.QuestType == MkDbQuestType.TutorialWin1Game)));
+                    Progress(me, q => (q.QuestId == game.QuestId || q.QuestType.ToString().StartsWith("Play")
+                        || (isVictory && (q.QuestType.ToString().StartsWith("Win") || q.QuestType == MkDbQuestType.TutorialWin1Game)))
+                        && (q.NUnitsPerTeam == -1 || q.NUnitsPerTeam == game.NUnitsPerTeam));
                 }
                 slot.MatchState = state;
                 me.Record.Presence = state >= MkMatchState.AwardPending ? MkUserPresence.Available : game.IsAI ? MkUserPresence.InGameVsAI : MkUserPresence.InGamePvP;

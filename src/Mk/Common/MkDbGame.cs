@@ -115,12 +115,13 @@ namespace Mk.Common {
                 new MkPlayerSlot(user.UserId, MkPlayerSlot.MkMatchType.Invite), new MkPlayerSlot(invitedFriend.UserId, MkPlayerSlot.MkMatchType.Friend));
         }
 
-        /** Tutorial quests (the practice game too) are played against the AI, the others are auto-matched. */
+        /** Tutorial quests (the practice game too) are played against the AI, the others are auto-matched: events with players only, with the quest's number of heroes. */
         public static MkDbGame CreateQuest(MkDbQuest quest, IMkUser user, MkGameRegion region) {
             bool isVsAI = quest.QuestCategory == MkDbQuestCategory.Tutorial;
+            MkGameFlags flags = quest.QuestCategory == MkDbQuestCategory.Event ? MkGameFlags.AIVersus2PvP : MkGameFlags.AutoMatchVersus2PvP;
             MkDbGame game = isVsAI ?
                 Create2PvsAI(MkMapId.MidnightOld5x9, MkGameFlags.DefaultFlags, MkGameFlags.None, user, 3) :
-                Create2PAutoMatchQueueRequest(MkMapId.MidnightOld5x9, MkGameFlags.AutoMatchVersus2PvP, MkGameFlags.ModeMask | MkGameFlags.AutoMatchVersus2PvP, user, -1, region);
+                Create2PAutoMatchQueueRequest(MkMapId.MidnightOld5x9, flags, MkGameFlags.ModeMask | flags, user, quest.NUnitsPerTeam, region);
             game.QuestType = quest.QuestType;
             game.QuestId = quest.QuestId;
             if (quest.QuestType == MkDbQuestType.TutorialAbilities) {

@@ -48,6 +48,8 @@ namespace Mk.Common {
         [JsonIgnore] public bool IsCompleted { get { return NCompleted >= NRepeats; } }
         [JsonIgnore] public bool IsRepeated { get { return NRepeats > 1; } }
         [JsonIgnore] public bool isTimeLimited { get { return TExpires != 0; } }
+        /** The number of heroes a game needs to count for a quest that names one (…NUnits…, in the extras), else -1: any */
+        [JsonIgnore] public int NUnitsPerTeam { get { return QuestType.ToString().Contains("NUnits") ? GetExtrasAsInt(3) : -1; } }
 
         [JsonIgnore] public int QuestAction {
             get {
