@@ -76,8 +76,9 @@ namespace Mk.Common {
             return TExpires != 0 && tNow >= TExpires;
         }
 
+        /** Started, not expired and not claimed yet */
         public bool IsActive(long tServerNow) {
-            return tServerNow >= TStart && !IsExpired(tServerNow);
+            return tServerNow >= TStart && !IsExpired(tServerNow) && !IsClaimed;
         }
 
         public int GetExtrasAsInt(int defaultValue) {
