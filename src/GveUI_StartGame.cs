@@ -259,6 +259,7 @@ public class GveUI_StartGame : MonoBehaviour {
 
 
     public void RefreshFriends() {
+        MkServerUsers.UserService.Service.RefreshNow();
     }
 
     public void DbgForceException() {

@@ -29,6 +29,12 @@ namespace Mk.Common.Server {
         /** Asks the server for the data; onDone when the answer is in. */
         protected abstract void Refresh(Action onDone);
 
+        /** Asks the server for the data now, unless a refresh is on its way. */
+        public void RefreshNow() {
+            tElapsedLastRefresh = MkUtil.TimeElapsedMs - RefreshIntervalMs;
+            RefreshIfStale();
+        }
+
         private void RefreshIfStale() {
             if (MkLogin.ReadClientMe() == null || MkUtil.TimeElapsedMs - tElapsedLastRefresh < RefreshIntervalMs || isRefreshing.GetAndSet()) {
                 return;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Mk.Common.Server {
@@ -70,13 +71,14 @@ namespace Mk.Common.Server {
                 Post("users/friends", null, status => onDone());
             }
 
-            /** Every users call answers with the profiles it changed. */
+            /** Every users call answers with the profiles it changed; a known profile is updated in place, as its readers hold it. */
             private void Post(string call, object request, Action<MkServerStatus> onDone) {
                 MkServerHttp.Post(call, request, (status, answer) => {
                     if (status == MkServerStatus.OK) {
                         lock (profiles) {
-                            foreach (MkUserProfile profile in answer["Profiles"].ToObject<List<MkUserProfile>>()) {
-                                profiles[profile.UserId] = profile;
+                            foreach (JObject json in answer["Profiles"]) {
+                                MkUserProfile profile = GetUserProfile((long)json["UserId"]) ?? (profiles[(long)json["UserId"]] = new MkUserProfile());
+                                JsonConvert.PopulateObject(json.ToString(), profile);
                             }
                             version++;
                         }
