@@ -34,13 +34,14 @@ public class GveUI_PanelUnlock : MonoBehaviour
     }
 
     /// <summary>
-    /// A null product, as for an owned unit, or a free price hides the panel.
+    /// A null product, as for a unit not sold, an owned product or a free price hides the panel.
     /// </summary>
     public void SetProduct(MkDbProduct product)
     {
         this.product = product;
         var currentPrice = GetCurrentPrice();
-        bool isForSale = currentPrice != null && !currentPrice.IsFree;
+        bool isForSale = currentPrice != null && !currentPrice.IsFree
+            && MkStore.FindItemInventory(product.ProductId, MkStore.GetItemInventorySnapshot()) == null;
         if (isForSale)
         {
             price.SetPrice(currentPrice);
