@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Mk.Common.Gve;
 using Mk.Common.Server;
 
 namespace Mk.Common {
@@ -57,10 +58,14 @@ namespace Mk.Common {
             MkServerHttp.Post("redeemGold", new { product.ProductId, TransactionId = transactionId }, MkServerHttp.StatusOnly(onDone));
         }
 
-        /** Pays the price in gold or else in BP; the user and the items come back with the answer. */
+        /** Pays the price in gold or else in BP, logged; the user and the items come back with the answer. */
         public static void BuyProduct(MkDbProduct product, MkDbProduct.Price price, bool withGold, Action<MkServerStatus, string> onDone) {
-            MkServerHttp.Post("buyProduct", new { product.ProductId, price.Gold, price.Silver, WithGold = withGold },
-                (status, answer) => onDone(status, product.ProductId));
+            MkServerHttp.Post("buyProduct", new { product.ProductId, price.Gold, price.Silver, WithGold = withGold }, (status, answer) => {
+                if (status == MkServerStatus.OK) {
+                    GveAnalytics.LogEventProductPurchase(product, price, withGold);
+                }
+                onDone(status, product.ProductId);
+            });
         }
     }
 }

@@ -123,6 +123,15 @@ namespace Mk.Common.Gve {
             foreach (var service in StartedServices()) service.LogCurrencyPurchase(iapProduct, iapTransactionId);
         }
 
+        /** A queue event of the game (e.g. "QueueJoin"), with the time spent in the queue. */
+        public static void LogEventQueue(MkDbGame gameInfo, string eventAction, long tElapsedMs) {
+            foreach (var service in StartedServices()) service.LogEventQueue(gameInfo, eventAction, tElapsedMs);
+        }
+
+        public static void LogEventProductPurchase(MkDbProduct product, MkDbProduct.Price price, bool payWithGold) {
+            foreach (var service in StartedServices()) service.LogEventProductPurchase(product, price, payWithGold);
+        }
+
         public static void LogEventCharacter(IEnumerable<MkCharacter> characters, string eventAction, long value) {
             foreach (var service in StartedServices()) service.LogEventCharacter(characters, eventAction, value);
         }

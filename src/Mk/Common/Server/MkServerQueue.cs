@@ -1,4 +1,5 @@
 using System;
+using Mk.Common.Gve;
 using Newtonsoft.Json.Linq;
 
 namespace Mk.Common.Server {
@@ -40,7 +41,11 @@ namespace Mk.Common.Server {
 
         /** False unless idle */
         public static bool JoinQueue(MkDbGame game, MkDbQuest quest) {
-            return Start("queue/join", game, quest);
+            if (!Start("queue/join", game, quest)) {
+                return false;
+            }
+            LogQueue("QueueJoin");
+            return true;
         }
 
         public static bool StartAIGame(MkDbGame game) {
@@ -61,6 +66,12 @@ namespace Mk.Common.Server {
                 Send(call, new { Game = game, QuestId = quest != null ? quest.QuestId : 0 });
             }
             return true;
+        }
+
+        /** Logs a queue event of the game queued for, with the time since it was joined. */
+        private static void LogQueue(string eventAction) {
+            long tJoined = QueueInfo.TQueueJoined;
+            GveAnalytics.LogEventQueue(QueueInfo.GameInfo, eventAction, tJoined != 0 ? MkLogin.GetServerTNow() - tJoined : 0);
         }
 
         /** Sends a queue call whose answer sets the queue state, unless a later call was sent meanwhile. */
@@ -108,12 +119,14 @@ namespace Mk.Common.Server {
 
         public static void AcceptMatch() {
             lock (sync) {
+                LogQueue("QueueAccept");
                 Send("queue/accept", null);
             }
         }
 
         public static void DeclineMatch() {
             lock (sync) {
+                LogQueue("QueueDecline");
                 Send("queue/decline", null);
             }
         }
@@ -123,6 +136,9 @@ namespace Mk.Common.Server {
             lock (sync) {
                 if (QueueState == MkQueueState.Idle) {
                     return;
+                }
+                if (QueueState != MkQueueState.GameStart) { // else the game is launched, not cancelled
+                    LogQueue("QueueCancel");
                 }
                 if (QueueState == MkQueueState.Joining) {
                     ErrorStatus = MkServerStatus.CancelQueue_Canceled;
