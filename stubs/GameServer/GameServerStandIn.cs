@@ -18,6 +18,7 @@ using Mk.Common.Json;
 using Mk.Common.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UnityEngine.Purchasing;
 
 namespace GameServer {
     public class GameServerStandIn {
@@ -347,10 +348,10 @@ namespace GameServer {
             return Answer("User", me.Record, "Items", ItemsOf(me), "Quests", QuestsOf(me));
         }
 
-        /** A gold pack the platform store was paid for is credited, once per transaction. */
+        /** A gold pack the platform store (the billing stand-in) answered as paid is credited, once per transaction. */
         private JObject RedeemGold(User me, JObject req) {
             JToken pack = rules["GoldProducts"].FirstOrDefault(x => (string)x["ProductId"] == (string)req["ProductId"]);
-            if (pack == null || !goldTransactions.Add((string)req["TransactionId"])) {
+            if (pack == null || !StoreController.IsPaid((string)req["ProductId"], (string)req["TransactionId"]) || !goldTransactions.Add((string)req["TransactionId"])) {
                 return Refuse();
             }
             me.Record.NGold += (int)pack["Gold"] + (int)pack["Bonus"];

@@ -1,6 +1,7 @@
 // Stands in for Unity IAP (UnityEngine.Purchasing): a store initialised with product ids, listing
 // the ones its catalogue (store.json beside the assembly, the prices set in the store's console)
-// sells, whose purchases answer unpaid, unless a test's own call has set TestPurchasesSucceed.
+// sells, whose purchases answer unpaid, unless a test's own call has set TestPurchasesSucceed; it
+// tells the server stand-in, in the same process, which purchases it answered as paid.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,8 +30,18 @@ namespace UnityEngine.Purchasing {
         /** Set only by a test's own call: purchases of known products are then paid. PlayerLoop.Reset clears it. */
         public static bool TestPurchasesSucceed { get; set; }
 
+        /** The purchases answered as paid, as product id and transaction id */
+        private static readonly HashSet<(string, string)> paid = new HashSet<(string, string)>();
+
         static StoreController() {
             PlayerLoop.Resetting += () => TestPurchasesSucceed = false;
+        }
+
+        /** Whether the store answered this purchase as paid, as the platform tells a game's server that checks a receipt. */
+        public static bool IsPaid(string productId, string transactionId) {
+            lock (paid) {
+                return paid.Contains((productId, transactionId));
+            }
         }
 
         private readonly HashSet<string> productIds;
@@ -50,7 +61,11 @@ namespace UnityEngine.Purchasing {
             if (!productIds.Contains(productId)) {
                 onResult(productId, false, null, PurchaseFailureReason.ProductUnavailable);
             } else if (TestPurchasesSucceed) {
-                onResult(productId, true, Guid.NewGuid().ToString(), PurchaseFailureReason.None);
+                string transactionId = Guid.NewGuid().ToString();
+                lock (paid) {
+                    paid.Add((productId, transactionId));
+                }
+                onResult(productId, true, transactionId, PurchaseFailureReason.None);
             } else {
                 onResult(productId, false, null, PurchaseFailureReason.PaymentDeclined);
             }
