@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Mk.Common;
+using Mk.Common.Json;
 using Mk.Common.Server;
 using UnityEngine;
 using Xunit;
@@ -12,6 +13,7 @@ public class JobsHomeTests : PlayerSession.Test {
     private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
     private const string Quests = Panels + "PanelHome/PanelHome2/PanelR/";
     private const string Play = Panels + "PanelCreateGame/PanelStartGame/TextButtonPlayCancel";
+    private const string Queue = "GameController/CanvasStartGame/PanelPlay/PanelQueue/";
 
     [Fact]
     public void SwitchBetweenHomeHeroesSkillsAndFriends() {
@@ -61,17 +63,50 @@ public class JobsHomeTests : PlayerSession.Test {
         WaitFor(() => GameObject.Find(Panels + "PanelHome") != null);
     }
 
+    /** The tutorials done and claimed on the user's other device (their games won, a skill and the free hero unlocked), the first daily quest too; then synced, as a new start would */
+    private static void DoTheTutorialsElsewhere() {
+        IMkUser me = MkLogin.ReadClientMe();
+        foreach (long questId in new long[] { 1, 2 }) {
+            MkDbGame game = MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3);
+            long gameId = (long)Post(me.UserId, "queue/startAI", new { Game = game, QuestId = questId })["Game"]["GameId"];
+            Post(me.UserId, "games/advance", new { GameId = gameId, MatchState = MkMatchState.AwardPending });
+        }
+        foreach (string product in new[] { "Skill63", "Hero.Lizard1" }) {
+            Post(me.UserId, "buyProduct", new { ProductId = product, WithGold = false });
+        }
+        foreach (long questId in new long[] { 1, 2, 3, 4, 5, 7 }) {
+            Post(me.UserId, "quests/claim", new { QuestId = questId });
+        }
+        MkLogin.Sync(false, null);
+    }
+
+    /** Leaves the queue, on the server too (so no other test's player is matched), then back Home */
+    private static void CancelSearch() {
+        MkServerQueue.CancelQueue();
+        WaitFor(() => (int)Post(MkLogin.ReadClientMe().UserId, "queue/heartbeat", null)["QueueState"] == (int)MkQueueState.Idle);
+        PlayerSession.Play("click " + Nav + "ImageButtonHome");
+    }
+
     [Fact]
-    public void AMeetupIsRefusedUntilTheTutorialsAreDone() {
+    public void AMeetupIsRefusedUntilTheTutorialsAreDoneThenHasNoBotsAndADailyQuestPlaysItsHeroCount() {
+        const string Meetup = Panels + "PanelHome/PanelHome2/PanelEvents/TextButtonPlay";
         Server.TEventsStart = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 60000;
         try {
             SignIn();
-            WaitFor(() => GameObject.Find(Panels + "PanelHome/PanelHome2/PanelEvents/TextButtonPlay") != null);
+            WaitFor(() => GameObject.Find(Meetup) != null);
+            PlayerSession.Play("click " + Meetup);
+            WaitFor(() => Text("GameController/CanvasStartGame/PanelDialog(Clone)/TextLabelMessage") == Mks.TutorialsRequiredBeforeMeetup.V);
+            Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
+            DoTheTutorialsElsewhere();
+            WaitFor(() => GameObject.Find(Meetup) != null && Text(Quests + "ButtonQuest1/TextDetail") == "Play game with 4 Heroes");
         } finally {
             Server.TEventsStart = 0;
         }
-        PlayerSession.Play("click " + Panels + "PanelHome/PanelHome2/PanelEvents/TextButtonPlay");
-        WaitFor(() => Text("GameController/CanvasStartGame/PanelDialog(Clone)/TextLabelMessage") == Mks.TutorialsRequiredBeforeMeetup.V);
-        Assert.Equal(MkQueueState.Idle, MkServerQueue.QueueState);
+        PlayerSession.Play("click " + Meetup);
+        WaitFor(() => Text(Queue + "TextLabelDetail") == "Any Heroes, No Bots");
+        CancelSearch();
+        PlayerSession.Play("click " + Quests + "ButtonQuest1", "click " + Play);
+        WaitFor(() => Text(Queue + "TextLabelDetail") == "4 Heroes");
+        CancelSearch();
     }
 }

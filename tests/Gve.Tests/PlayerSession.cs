@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using GameServer;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -11,6 +13,7 @@ using Xunit;
 public static class PlayerSession {
     /** The server all sessions use; it keeps its users between boots. */
     public static readonly GameServerStandIn Server = GameServerStandIn.Start();
+    private static readonly HttpClient http = new HttpClient();
 
     /** Starts the game afresh as the account named user: signed in to nothing yet, unless this account signed in before. */
     public static void Boot(string user) {
@@ -50,6 +53,14 @@ public static class PlayerSession {
             Console.SetOut(console);
         }
         return log.ToString();
+    }
+
+    /** A call of the server's HTTP API as the user's other device would make it (or another user's) */
+    public static JObject Post(long userId, string call, object request) {
+        JObject body = JObject.FromObject(request ?? new object());
+        body["SessionUserId"] = userId;
+        string url = Environment.GetEnvironmentVariable("MK_SERVER_URL").TrimEnd('/') + "/" + call;
+        return JObject.Parse(http.PostAsync(url, new StringContent(body.ToString())).Result.Content.ReadAsStringAsync().Result);
     }
 
     /** Runs frames until condition holds; fails after seconds. */

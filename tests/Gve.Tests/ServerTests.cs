@@ -102,6 +102,7 @@ public class ServerTests : IDisposable {
         Assert.True(earned > 0);
         Assert.Equal(bp, MkLogin.ReadClientMe().NSilver);
         Assert.True(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1Game).IsCompleted);
+        Assert.False(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1GameNUnits).IsCompleted); // with 4 heroes, not 3
         Wait<MkServerStatus>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardComplete, (s, g) => done(s)));
         Assert.Equal(bp + earned, MkLogin.ReadClientMe().NSilver);
     }
