@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using Mk.Common;
 using Mk.Common.Json;
 using Mk.Common.Server;
@@ -21,7 +20,6 @@ public class JobsSocialTests : PlayerSession.Test {
     private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
     private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
     private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
-    private static readonly HttpClient http = new HttpClient();
 
     /** The other user */
     private class Other {
@@ -42,13 +40,6 @@ public class JobsSocialTests : PlayerSession.Test {
         public bool HasMessage(MkDbMessage.MkMessageType type) {
             return Call("messages/sync")["Messages"].Any(x => (MkDbMessage.MkMessageType)(int)x["MessageType"] == type);
         }
-    }
-
-    private static JObject Post(long userId, string call, object request) {
-        JObject body = JObject.FromObject(request ?? new object());
-        body["SessionUserId"] = userId;
-        string url = Environment.GetEnvironmentVariable("MK_SERVER_URL").TrimEnd('/') + "/" + call;
-        return JObject.Parse(http.PostAsync(url, new StringContent(body.ToString())).Result.Content.ReadAsStringAsync().Result);
     }
 
     private static MkQueueState QueueStateOf(long userId) {
@@ -120,6 +111,10 @@ public class JobsSocialTests : PlayerSession.Test {
             "click " + Friends + "PanelAddFriends/TextButtonAddFriend");
     }
 
+    private static bool IsEnabled(string button) {
+        return GameObject.Find(button).GetComponent<GveUI_ImageButton>().IsInteractionEnabled;
+    }
+
     /** The friend list's row that shows name (the client keeps profiles it has seen), or null */
     private static GameObject Row(string name) {
         Text text = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(x => x.name == "TextName" && x.text == name && x.gameObject.activeInHierarchy);
@@ -136,21 +131,23 @@ public class JobsSocialTests : PlayerSession.Test {
     }
 
     [Fact]
-    public void AnAutoMatchWaitsInTheQueueUntilCancelled() {
+    public void AnAutoMatchWaitsInTheQueueUntilCancelledAndBothAreLogged() {
         IMkUser me = SignIn();
         CreateGame("Item 1 No Bots");
-        Play("click " + PlayCancel);
+        string logged = Logged("click " + PlayCancel);
         WaitFor(() => Text(Queue + "TextLabelStatus") == "Searching for matched game...");
         Assert.StartsWith("wait: ", Text(Queue + "TextLabelYourWait"));
         Play("click " + Queue + "ImageButtonPlay", "wait 0.2");
         Assert.Equal("You are searching for this game", Text(Create + "PanelStartGame/TextPlayCancelInfo"));
-        Play("click " + PlayCancel);
+        logged += Logged("click " + PlayCancel);
         WaitFor(() => Text(Queue + "TextLabelStatus") == null);
         Assert.Equal(MkQueueState.Idle, QueueStateOf(me.UserId));
+        Assert.Matches("Analytics [0-9]+ QueueAutoMatch.Join PvP 2x-?[0-9]+=0", logged);
+        Assert.Matches("Analytics [0-9]+ QueueAutoMatch.Cancel PvP 2x-?[0-9]+=[0-9]+", logged);
     }
 
     [Fact]
-    public void DecliningAFoundMatchTellsTheOtherAndLeavesTheQueue() {
+    public void DecliningAFoundMatchTellsTheOtherWhoseNewMatchQueuesThemAgain() {
         IMkUser me = SignIn();
         Other bob = new Other();
         FindMatch(bob);
@@ -159,6 +156,12 @@ public class JobsSocialTests : PlayerSession.Test {
         Assert.Equal(MkQueueState.MatchDeclined, bob.QueueState);
         Play("click " + Match + "TextButtonMatchRight");
         WaitFor(() => MkServerQueue.QueueState == MkQueueState.Idle);
+        FindMatch(bob);
+        bob.Call("queue/decline");
+        WaitFor(() => Text(Match + "TextLabelMatchFound") == "Other player left");
+        Play("click " + Match + "TextButtonMatchRight"); // New Match
+        WaitFor(() => MkServerQueue.QueueState == MkQueueState.Queuing);
+        Assert.Equal(me.UserId, (long)Post(me.UserId, "queue/heartbeat", null)["Game"]["Slots"][0]["UserId"]);
         LeaveQueue(me, bob);
     }
 
@@ -217,7 +220,7 @@ public class JobsSocialTests : PlayerSession.Test {
     }
 
     [Fact]
-    public void AddingAFriendByNameRefusesSelfAndBotsThenSendsTheRequest() {
+    public void AddingAFriendByNameRefusesSelfAndBotsThenSendsTheRequestWhoseAcceptEnablesBattle() {
         IMkUser me = SignIn();
         Other bob = new Other();
         AddFriend(me.Name);
@@ -228,6 +231,11 @@ public class JobsSocialTests : PlayerSession.Test {
         ShowDialogAndClick("Invitation sent!");
         Assert.True(bob.HasMessage(MkDbMessage.MkMessageType.FriendRequest));
         WaitFor(() => Row(bob.Name) != null);
+        bob.Call("users/acceptFriend", new { me.UserId });
+        Play("click " + Queue + "ButtonNotifications");
+        ShowDialogAndClick("\"" + bob.Name + "\" accepted your Add Friend request");
+        Dispatch.Click(Row(bob.Name));
+        WaitFor(() => IsEnabled(Friends + "PanelBottom/ImageButtonBattle"));
     }
 
     [Fact]
@@ -242,6 +250,7 @@ public class JobsSocialTests : PlayerSession.Test {
         Play("wait 0.1", "click " + Friends + "PanelBottom/ImageButtonBlock");
         ShowDialogAndClick("Block \"" + bob.Name + "\"?");
         WaitFor(isBlocked);
+        WaitFor(() => !IsEnabled(Friends + "PanelBottom/ImageButtonBlock"));
         Play("click " + Friends + "PanelTop/PanelTabButtons/TextBlocked");
         WaitFor(() => Row(bob.Name) != null);
         Dispatch.Click(Row(bob.Name));
@@ -249,6 +258,8 @@ public class JobsSocialTests : PlayerSession.Test {
         ShowDialogAndClick("Un-block \"" + bob.Name + "\"?");
         WaitFor(() => !isBlocked());
         WaitFor(() => Row(bob.Name) == null);
+        Play("click " + Friends + "PanelBottom/TextButtonRight", "wait 0.2");
+        Assert.Null(Text(Dialog + "TextLabelMessage")); // nobody left to un-block
     }
 
     [Fact]
