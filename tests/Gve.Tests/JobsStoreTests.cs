@@ -2,8 +2,10 @@ using System.IO;
 using System.Linq;
 using Mk.Common;
 using Mk.Common.Json;
+using Mk.Common.Server;
 using psai.net;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 using static PlayerSession;
 using SkillState = GveSkillTreeData.GveSkillState;
@@ -50,8 +52,11 @@ public class JobsStoreTests : Test {
         SignIn();
         OpenFirstSkillPurchase();
         WaitFor(() => Text(Purchase + "PanelBuyWithSilver/TextBalance") == "600");
-        Play("click " + Purchase + "PanelBuyWithSilver/TextButtonUnlock");
-        WaitFor(() => Text(SkillInfo + "PanelPrice/TextUnlocked") == "Unlocked");
+        WithOutput(output => {
+            Play("click " + Purchase + "PanelBuyWithSilver/TextButtonUnlock");
+            WaitFor(() => Text(SkillInfo + "PanelPrice/TextUnlocked") == "Unlocked");
+            Assert.Matches("Analytics [0-9]+ Product.BuyWithBP Skill63=400", output.ToString());
+        });
         var skills = Object.FindObjectOfType<GveSkillTreeController>().AllSkills;
         GveSkillTree.GveSkill first = skills.Single(x => x.SkillNumber == 63);
         Assert.Equal(SkillState.Acquired, first.ModeState);
@@ -80,7 +85,7 @@ public class JobsStoreTests : Test {
     }
 
     [Fact]
-    public void GoldPacksAreListedAndAnUnpaidPurchaseShowsTheError() {
+    public void GoldPacksAreListedAnUnpaidPurchaseShowsTheErrorAndAPaidOneUnlocksTheHeroNoLongerForSale() {
         SignIn();
         OpenHeroPurchase();
         Play("click " + Purchase + "PanelBuyWithGold/TextButtonBuyCurrency");
@@ -89,6 +94,22 @@ public class JobsStoreTests : Test {
         Play("click " + pack + "TextButtonBuy");
         WaitFor(() => Text(Message) == "Sorry, an error occurred. Please try again later");
         Assert.Equal(20, MkLogin.ReadClientMe().NGold);
+        MkServerStatus? redeemed = null;
+        MkStore.RedeemGold(MkProductIAP.AllGoldProducts[0], "unpaid", x => redeemed = x); // a receipt the store never paid for
+        WaitFor(() => redeemed != null);
+        Assert.Equal(MkServerStatus.ErrorUnavailable, redeemed);
+        StoreController.TestPurchasesSucceed = true;
+        Play("click " + Canvas + "PanelDialog(Clone)/TextButtonOK", "click " + Purchase + "PanelBuyWithGold/TextButtonBuyCurrency");
+        WaitFor(() => Text(pack + "TextPrice") == "$0.99");
+        Play("click " + pack + "TextButtonBuy");
+        WaitFor(() => Text(Message) == Mks.BuyGoldSuccess.V);
+        Play("click " + Canvas + "PanelDialog(Clone)/TextButtonOK");
+        WaitFor(() => Text(Purchase + "PanelBuyWithGold/TextBalance") == "90");
+        Play("click " + Purchase + "PanelBuyWithGold/TextButtonUnlock");
+        WaitFor(() => Text(Message) == "Unit is unlocked!");
+        Play("click " + Canvas + "PanelDialog(Clone)/TextButtonOK", "wait 0.2");
+        Assert.Equal("Gargos", Text(Heroes + "PanelStats/TextTitle"));
+        Assert.Null(GameObject.Find(Heroes + "PanelUnlock/TextButtonUnlock"));
     }
 
     /** Plays job with the console (the game's log, the engine's OpenURL and the analytics lines) written to its output. */
