@@ -95,13 +95,16 @@ namespace Mk.Common.Server {
                 QueueState = MkQueueState.ErrorFatal;
                 return;
             }
-            QueueState = answer["QueueState"].ToObject<MkQueueState>();
-            if (QueueState == MkQueueState.Idle) {
-                QueueInfo = new MkQueueInfo();
-            } else if (answer["Game"].Type != JTokenType.Null) {
+            // The queue panel reads the state unlocked, then the game and its expiry: a game comes in before its state
+            MkQueueState state = answer["QueueState"].ToObject<MkQueueState>();
+            if (state != MkQueueState.Idle && answer["Game"].Type != JTokenType.Null) {
                 QueueInfo.GameInfo = answer["Game"].ToObject<MkDbGame>();
                 QueueInfo.TQueueJoined = (long)answer["TQueueJoined"];
                 QueueInfo.TMatchExpires = (long)answer["TMatchExpires"];
+            }
+            QueueState = state;
+            if (QueueState == MkQueueState.Idle) {
+                QueueInfo = new MkQueueInfo();
             }
         }
 
