@@ -18,6 +18,7 @@ using Mk.Common.Json;
 using Mk.Common.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UnityEngine.Purchasing;
 
 namespace GameServer {
     public class GameServerStandIn {
@@ -353,10 +354,10 @@ namespace GameServer {
             return Answer("User", me.Record, "Items", ItemsOf(me), "Quests", QuestsOf(me));
         }
 
-        /** A gold pack the platform store was paid for is credited, once per transaction. */
+        /** A gold pack the platform store (the billing stand-in) answered as paid is credited, once per transaction. */
         private JObject RedeemGold(User me, JObject req) {
             JToken pack = rules["GoldProducts"].FirstOrDefault(x => (string)x["ProductId"] == (string)req["ProductId"]);
-            if (pack == null || !goldTransactions.Add((string)req["TransactionId"])) {
+            if (pack == null || !StoreController.IsPaid((string)req["ProductId"], (string)req["TransactionId"]) || !goldTransactions.Add((string)req["TransactionId"])) {
                 return Refuse();
             }
             me.Record.NGold += (int)pack["Gold"] + (int)pack["Bonus"];
@@ -602,8 +603,9 @@ namespace GameServer {
             if (slot.MatchState < MkMatchState.AwardComplete && state >= slot.MatchState) {
                 if (slot.MatchState < MkMatchState.AwardPending && state >= MkMatchState.AwardPending) { // the game is over
                     me.Record.IsFirstAutoMatchWon |= isVictory && game.IsMatched;
-                    Progress(me, q => q.QuestId == game.QuestId || q.QuestType.ToString().StartsWith("Play")
-                        || (isVictory && (q.QuestType.ToString().StartsWith("Win") || q.QuestType == MkDbQuestType.TutorialWin1Game)));
+                    Progress(me, q => (q.QuestId == game.QuestId || q.QuestType.ToString().StartsWith("Play")
+                        || (isVictory && (q.QuestType.ToString().StartsWith("Win") || q.QuestType == MkDbQuestType.TutorialWin1Game)))
+                        && (q.NUnitsPerTeam == -1 || q.NUnitsPerTeam == game.NUnitsPerTeam));
                 }
                 slot.MatchState = state;
                 me.Record.Presence = state >= MkMatchState.AwardPending ? MkUserPresence.Available : game.IsAI ? MkUserPresence.InGameVsAI : MkUserPresence.InGamePvP;
