@@ -1,4 +1,5 @@
 using System;
+using Mk.Common.Gve;
 using Newtonsoft.Json.Linq;
 
 namespace Mk.Common.Server {
@@ -40,7 +41,11 @@ namespace Mk.Common.Server {
 
         /** False unless idle */
         public static bool JoinQueue(MkDbGame game, MkDbQuest quest) {
-            return Start("queue/join", game, quest);
+            if (!Start("queue/join", game, quest)) {
+                return false;
+            }
+            LogQueue("QueueJoin");
+            return true;
         }
 
         public static bool StartAIGame(MkDbGame game) {
@@ -61,6 +66,12 @@ namespace Mk.Common.Server {
                 Send(call, new { Game = game, QuestId = quest != null ? quest.QuestId : 0 });
             }
             return true;
+        }
+
+        /** Logs a queue event of the game queued for, with the time since it was joined. */
+        private static void LogQueue(string eventAction) {
+            long tJoined = QueueInfo.TQueueJoined;
+            GveAnalytics.LogEventQueue(QueueInfo.GameInfo, eventAction, tJoined != 0 ? MkLogin.GetServerTNow() - tJoined : 0);
         }
 
         /** Sends a queue call whose answer sets the queue state, unless a later call was sent meanwhile. */
@@ -84,13 +95,16 @@ namespace Mk.Common.Server {
                 QueueState = MkQueueState.ErrorFatal;
                 return;
             }
-            QueueState = answer["QueueState"].ToObject<MkQueueState>();
-            if (QueueState == MkQueueState.Idle) {
-                QueueInfo = new MkQueueInfo();
-            } else if (answer["Game"].Type != JTokenType.Null) {
+            // The queue panel reads the state unlocked, then the game and its expiry: a game comes in before its state
+            MkQueueState state = answer["QueueState"].ToObject<MkQueueState>();
+            if (state != MkQueueState.Idle && answer["Game"].Type != JTokenType.Null) {
                 QueueInfo.GameInfo = answer["Game"].ToObject<MkDbGame>();
                 QueueInfo.TQueueJoined = (long)answer["TQueueJoined"];
                 QueueInfo.TMatchExpires = (long)answer["TMatchExpires"];
+            }
+            QueueState = state;
+            if (QueueState == MkQueueState.Idle) {
+                QueueInfo = new MkQueueInfo();
             }
         }
 
@@ -108,12 +122,14 @@ namespace Mk.Common.Server {
 
         public static void AcceptMatch() {
             lock (sync) {
+                LogQueue("QueueAccept");
                 Send("queue/accept", null);
             }
         }
 
         public static void DeclineMatch() {
             lock (sync) {
+                LogQueue("QueueDecline");
                 Send("queue/decline", null);
             }
         }
@@ -123,6 +139,9 @@ namespace Mk.Common.Server {
             lock (sync) {
                 if (QueueState == MkQueueState.Idle) {
                     return;
+                }
+                if (QueueState != MkQueueState.GameStart) { // else the game is launched, not cancelled
+                    LogQueue("QueueCancel");
                 }
                 if (QueueState == MkQueueState.Joining) {
                     ErrorStatus = MkServerStatus.CancelQueue_Canceled;
@@ -136,13 +155,14 @@ namespace Mk.Common.Server {
             }
         }
 
-        /** Queues again for the game whose match another player declined. */
+        /** Queues the signed-in user again for the game whose match another player declined. */
         public static bool RejoinQueue(MkDbGame game) {
             MkDbQuest quest;
             lock (sync) {
                 quest = QueueInfo.QuestInfo;
                 QueueState = MkQueueState.Idle;
             }
+            game.Slots[0].UserId = MkLogin.ReadClientMe().UserId;
             return JoinQueue(game, quest);
         }
 
