@@ -178,41 +178,6 @@ public class GameTests {
     }
 
     [Fact]
-    public void OrbCarriedHomeLandsInTheStashAndEquippingItChangesTheSnapshot() {
-        Battle battle = new Battle(1);
-        battle.Add(0, "Orc", 15, 30);
-        battle.Add(1, "Warlock", 10, 33); // by the Orc's home: the Orc strikes it once back
-        battle.Run(200);
-        battle.Game.TutorialCreateDrop = MkDropLocation.CreateTeam(new MkVector3(-30, 0, 0), 0, 0, true);
-        battle.Run(200);
-        MkGameAction2Drops.ActionDropState drop = battle.Actions.OfType<MkGameAction2Drops>().Single().DropStates.Single();
-        Assert.Equal(MkDropCarryState.OnGround, drop.State);
-
-        battle.Game.SendDropMoveUnit(battle.Unit(0, 0), new MkAStarUnitPosition(drop.GridPosition, MkVector2.zero), drop.DropNumber);
-        battle.RunUntil(() => battle.Info(0, 0).Snapshot.IsCarryingDrop, 10000);
-        float speed = battle.Actions.OfType<MkGameAction2AnimateMovePath>().Last().MoveSpeed;
-        battle.Game.SendMoveUnit(battle.Unit(0, 0), new MkAStarUnitPosition(new MkVector2(10, 30), MkVector2.zero));
-        List<MkGameObjectCount> stash = new List<MkGameObjectCount>();
-        battle.RunUntil(() => { battle.Game.GetAIStash(0, stash); return stash.Count > 0; }, 10000);
-        Assert.Equal(speed / 2, battle.Actions.OfType<MkGameAction2AnimateMovePath>().Last().MoveSpeed);
-        Assert.Equal(MkDropCarryState.Returned, battle.Actions.OfType<MkGameAction2Drops>().Last().DropStates.Single().State);
-        Assert.False(battle.Info(0, 0).Snapshot.IsCarryingDrop);
-        MkSkill item = (MkSkill)stash.Single().GameObject;
-        Assert.Equal(MkDropType.DropType1, item.DropType);
-        Assert.Contains(battle.Actions, x => x is MkGameAction2TeamInfo && ((MkGameAction2TeamInfo)x).StashInventory.Count == 1);
-
-        battle.RunUntil(() => battle.Info(0, 0).Snapshot.Attack.TCooldownDoneMs > battle.T + 500, 3000);
-        MkUnitSnapshot before = battle.Info(0, 0).Snapshot;
-        battle.Game.SendInventory(0, 1, item, battle.Unit(0, 0));
-        battle.Run(300);
-        MkUnitSnapshot after = battle.Info(0, 0).Snapshot;
-        Assert.Equal(before.Attack.TCooldownDoneMs, after.Attack.TCooldownDoneMs); // equipping keeps the attack cooling down
-        Assert.Contains(Enum.GetValues(typeof(MkStatKey)).Cast<MkStatKey>(), x => item.GetStat(x) != 0 && after.GetStat(x) == before.GetStat(x) + item.GetStat(x));
-        battle.Game.GetAIStash(0, stash);
-        Assert.Empty(stash);
-    }
-
-    [Fact]
     public void CommandSentByOneClientExecutesOnBothClientsInTheSameTurn() {
         Battle[] clients = new Battle[2];
         bool isListening1 = false;

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Mk.Common;
 using Mk.Common.Gamecore;
+using Mk.Common.Server;
 using UnityEngine;
 using Xunit;
 using static PlayerSession;
@@ -12,34 +13,27 @@ public class JobsBattleTests : PlayerSession.Test {
     private const string Units = "CanvasScreenCombat/PanelUnitButtons/Unit ";
     private const string Chooser = "CanvasScreenCombat/PanelUnitChooser/PanelScrollRect/PanelScrollContent/Unit ";
 
-    /** Signs a new user in, keeping the offered name, and waits for Home. */
-    private static void SignIn(string user) {
-        Boot(user + "-" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
-        Play("click " + Home + "PanelLogin/PanelSelectLogin/PanelSignInWithFacebook");
-        WaitFor(() => Text(Home + "PanelLogin/InputFieldScreenName") != null);
-        Play("click " + Home + "PanelLogin/TextButtonOK");
-        WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1/TextTitle") != null);
-    }
-
     /** Signs a new user in and plays the quest at one of Home's quest buttons. */
-    private static void LaunchQuest(string user, int questButton) {
-        SignIn(user);
-        Play("click " + Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest" + questButton);
+    private static void LaunchQuest(int questButton) {
+        string quest = Home + "PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest" + questButton;
+        SignIn();
+        WaitFor(() => Text(quest + "/TextTitle") != null);
+        Play("click " + quest);
         WaitFor(() => Text(Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartQuest/TextTitle") != null);
         Play("click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
     }
 
     /** Signs a new user in and opens team select of the quest at Home's first quest button. */
-    private static GveGame StartQuest(string user) {
-        LaunchQuest(user, 1);
+    private static GveGame StartQuest() {
+        LaunchQuest(1);
         WaitFor(() => GameObject.Find(Chooser + "Orc") != null);
         return GveGame.GetGame();
     }
 
     /** Signs a new user in and opens team select of a 3-hero game against the AI (Play, Only Bots). */
-    private static GveGame StartAIGame(string user) {
+    private static GveGame StartAIGame() {
         const string Options = Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelCreateGameOptions/";
-        SignIn(user);
+        SignIn();
         Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay");
         WaitFor(() => Text(Options + "PanelOpponent/PanelSpinner/ItemMenu/Text") != null);
         Play("click " + Options + "PanelOpponent/PanelSpinner/ItemMenu", "click " + Options + "PanelOpponent/PanelSpinner/ItemMenu/PanelDropDown/Item 2 Only Bots",
@@ -50,8 +44,8 @@ public class JobsBattleTests : PlayerSession.Test {
     }
 
     /** Picks three free heroes from the chooser (a tap selects, a second tap places) and locks in. */
-    private static GveGame StartBattle(string user, bool vsAI = false) {
-        GveGame game = vsAI ? StartAIGame(user) : StartQuest(user);
+    private static GveGame StartBattle(bool vsAI = false) {
+        GveGame game = vsAI ? StartAIGame() : StartQuest();
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
             Play("click " + Chooser + hero, "click " + Chooser + hero);
         }
@@ -62,7 +56,7 @@ public class JobsBattleTests : PlayerSession.Test {
 
     [Fact]
     public void PickTheTeam() {
-        GveGame game = StartQuest("job-team");
+        GveGame game = StartQuest();
         Play("click " + Chooser + "Skeleton", "click " + Chooser + "Skeleton");
         Assert.Null(GameObject.Find(Units + "Skeleton")); // locked: stays out
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
@@ -75,19 +69,22 @@ public class JobsBattleTests : PlayerSession.Test {
 
     [Fact]
     public void CommandAUnitToMove() {
-        GveGame game = StartBattle("job-move");
+        GveGame game = StartBattle();
         GveCharacter unit = game.thisTeamUnits[0];
         Vector3 goal = unit.transform.position + new Vector3(0, 0, 8);
         Vector3 at = Camera.main.WorldToScreenPoint(goal);
         Play("click " + Units + "Team0_0", "tap " + at.x + " " + at.y);
         WaitFor(() => (unit.transform.position - goal).magnitude < 1f, 5);
+        Vector3 view = Camera.main.transform.position;
+        Play("drag 960 540 to 960 240", "wait 0.5"); // a drag pans the view
+        Assert.True((Camera.main.transform.position - view).magnitude > 1f);
         Play("click CanvasScreenCombat/PanelMiniMap", "click CanvasScreenCombat/PanelMiniMap", "wait 0.6"); // a double tap zooms in
         Assert.Equal(0.49f, GveCamera.GveCameraPinchZoom.GetCurrentZoom(), 3);
     }
 
     [Fact]
     public void LongPressAUnitShowsItsStats() {
-        GveGame game = StartBattle("job-stats", true);
+        GveGame game = StartBattle(true);
         Assert.Null(GameObject.Find("CanvasScreenCombat/PanelCharacter/TextButtonClose"));
         Play("hold " + Units + "Team0_1 0.5");
         Assert.Equal(game.thisTeamUnits[1].Character.UIName, Text("CanvasScreenCombat/PanelCharacter/PanelStats/TextTitle"));
@@ -97,7 +94,7 @@ public class JobsBattleTests : PlayerSession.Test {
 
     [Fact]
     public void QuitTheBattleFromSettings() {
-        StartBattle("job-quit", true);
+        StartBattle(true);
         Play("click CanvasScreenCombat/ButtonSettings", "wait 0.1", "click CanvasSettings/PanelBattle/TextButtonExitBattle", "wait 0.1",
             "click CanvasSettings/PanelDialog(Clone)/TextButtonOK");
         WaitFor(() => GveGame.GetGame() == null && Text(Home + "PanelPlay/PanelQueue/PanelAvailableCurrency/TextSilver") != null);
@@ -105,19 +102,23 @@ public class JobsBattleTests : PlayerSession.Test {
 
     [Fact]
     public void CastAnAbilityAtATarget() {
-        GveGame game = StartBattle("job-ability", true);
+        GveGame game = StartBattle(true);
         GveCharacter orc = game.thisTeamUnits[0];
-        Play("click " + Units + "Team0_0", "wait 0.3", "click CanvasScreenCombat/PanelCombatButtons/AbilityPanel_Team0_0/AttackButton0"); // ChaosSmash
+        const string Ability = "CanvasScreenCombat/PanelCombatButtons/AbilityPanel_Team0_0/AttackButton0"; // ChaosSmash
+        Play("click " + Units + "Team0_0", "wait 0.3", "click " + Ability);
+        GveUI_AttackButton button = GameObject.Find(Ability).GetComponent<GveUI_AttackButton>();
+        Assert.True(button.IsForceHighlight && GameObject.Find("TextAbilityHint") != null); // aiming
         Vector3 start = orc.transform.position;
         Vector3 at = Camera.main.WorldToScreenPoint(start + new Vector3(5, 0, 0));
         Play("click " + Units + "Team0_2", "tap " + at.x + " " + at.y);
+        Assert.False(button.IsForceHighlight || GameObject.Find("TextAbilityHint") != null); // the tap ended the aim
         WaitFor(() => orc.StatSnapshot.Abilities.Any(x => x.Attack.UnityName == "ChaosSmash_Orc" && x.TCooldownDoneMs > 0), 3); // cast: cooling down
         WaitFor(() => (orc.transform.position - start - new Vector3(14, 0, 0)).magnitude < 1.5f, 3); // leapt along the aim, its range away
     }
 
     [Fact]
     public void VictoryAwardsBPAndOffersABoost() {
-        GveGame game = StartBattle("job-victory", true);
+        GveGame game = StartBattle(true);
         const string Screen = "CanvasScreenCombat/PanelVictoryDefeat/";
         game.ExecuteVictoryDefeat(true, false, 0); // as the last enemy falls
         WaitFor(() => Text(Screen + "PanelScreen1/TextVictoryDefeat") == "VICTORY");
@@ -127,11 +128,13 @@ public class JobsBattleTests : PlayerSession.Test {
         Assert.Equal("24 Hours", Text("CanvasScreenCombat/PanelDialogProducts(Clone)/PanelHLayout/PanelProduct1/TextDetail1"));
         Play("click CanvasScreenCombat/PanelDialogProducts(Clone)/TextButtonClose", "wait 0.5", "click " + Screen + "PanelScreen2/TextButtonContinue");
         WaitFor(() => GveGame.GetGame() == null && Mk.Common.MkLogin.ReadClientMe().NSilver == 1100); // home, awarded
+        WaitFor(() => MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1Game).IsCompleted);
+        Assert.False(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1GameNUnits).IsCompleted); // with 4 heroes, not 3
     }
 
     [Fact]
     public void TheBasicTutorialGuidesTheFirstMove() {
-        StartBattle("job-tutorial");
+        StartBattle();
         const string Hint = "CanvasScreenCombat/PanelDialogHint(Clone)/PanelHint/";
         WaitFor(() => Text(Hint + "TextHint") == "You will control three Heroes for this tutorial. Regular games vary from 2-5.");
         Play("click " + Hint + "TextButtonOK", "click " + Units + "Team0_0");
@@ -141,7 +144,7 @@ public class JobsBattleTests : PlayerSession.Test {
 
     [Fact]
     public void TheAbilitiesTutorialFieldsTheHeroesItsStepsLead() {
-        LaunchQuest("job-tutorial2", 2);
+        LaunchQuest(2);
         WaitFor(() => GveGame.GetGame()?.thisTeamUnits.Count == 3); // no team select: the team is the tutorial's
         Assert.Equal(new[] { "Orc", "DarkKnight", "Warlock" }, GveGame.GetGame().thisTeamUnits.Select(x => x.Character.UnityName));
     }
@@ -149,7 +152,7 @@ public class JobsBattleTests : PlayerSession.Test {
     [Fact]
     public void APvPSearchWaitsForAnOpponentThroughAPause() {
         const string Options = Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelCreateGameOptions/PanelOpponent/PanelSpinner/ItemMenu";
-        SignIn("job-pvp");
+        SignIn();
         Play("click " + Home + "PanelPlay/PanelQueue/ImageButtonPlay", "wait 0.5", "click " + Options,
             "click " + Options + "/PanelDropDown/Item 1 No Bots", "click " + Home + "PanelPlay/PanelNavLeft/PanelCreateGame/PanelStartGame/TextButtonPlayCancel");
         WaitFor(() => Text(Home + "PanelPlay/PanelQueue/TextLabelStatus") == "Searching for matched game...");
@@ -166,7 +169,7 @@ public class JobsBattleTests : PlayerSession.Test {
 
     [Fact]
     public void AnOrbCarriedHomeFillsTheStashAndEquipGivesItToTheUnit() {
-        GveGame game = StartBattle("job-stash", true);
+        GveGame game = StartBattle(true);
         GveCharacter warlock = game.thisTeamUnits[2];
         int nBonuses = warlock.StatSnapshot.Bonuses.Count;
         MkGame model = (MkGame)typeof(GveGame).GetField("game", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);

@@ -48,12 +48,14 @@ public class ModelDataTests {
         int i = warlock.FindAbilityIndex("FireStrike_Warlock");
         float damage = warlock.Abilities[i].AttackDamageInstant;
         warlock.Abilities[i].TCooldownDoneMs = 5000;
+        warlock.Attack.TCooldownDoneMs = 700;
         warlock.Hp -= 100;
         int maxHp = warlock.MaxHp;
 
         warlock.Equip(GveDb.FindItem("RingSpellDamage1"));
         Assert.Equal(damage * 1.1f, warlock.Abilities[i].AttackDamageInstant, 3);
         Assert.Equal(5000, warlock.Abilities[i].TCooldownDoneMs);
+        Assert.Equal(700, warlock.Attack.TCooldownDoneMs);
 
         warlock.Equip(GveDb.FindItem("RingHealth2"));
         Assert.Equal((int)Math.Round(maxHp * 1.2f), warlock.MaxHp);

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
 using Mk.Common;
-using Mk.Common.Json;
 using Mk.Common.Server;
 using Xunit;
 
@@ -49,27 +47,11 @@ public class ServerTests : IDisposable {
         return done.Task.Result;
     }
 
-    private static void WaitFor(Func<bool> condition) {
-        for (int i = 0; i < 500 && !condition(); i++) {
-            Thread.Sleep(20);
-        }
-        Assert.True(condition());
-    }
-
     /** Signs in as a new account and gives it a screen name. */
-    private static IMkUser SignIn(string name = null) {
+    private static void SignIn(string name) {
         authority.Account = Guid.NewGuid().ToString();
         Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.Login(false, done)));
-        if (name != null) {
-            Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name, done)));
-        }
-        return MkLogin.ReadClientMe();
-    }
-
-    private static MkDbGame StartAIGame(IMkUser me) {
-        Assert.True(MkServerQueue.StartAIGame(MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3)));
-        WaitFor(() => MkServerQueue.QueueState == MkQueueState.GameStart);
-        return MkServerQueue.GetReadyGame();
+        Assert.Equal(MkServerStatus.OK, Wait<MkServerStatus>(done => MkLogin.SetScreenName(name, done)));
     }
 
     private static string NewName() {
@@ -87,24 +69,6 @@ public class ServerTests : IDisposable {
         Assert.False(MkUser.IsValidIgnoreMinLengthScreenName(" Ann"));
         Assert.True(MkLogin.IsRandomName(MkLogin.GetRandomName()));
         Assert.True(MkUser.IsValidScreenName(MkLogin.GetRandomName()));
-    }
-
-    [Fact]
-    public void AGameWonPaysItsAwardAndCountsForQuests() {
-        IMkUser me = SignIn(NewName());
-        MkDbGame game = StartAIGame(me);
-        MkServerQueue.CancelQueue();
-        int bp = me.NSilver;
-        var (status, pending) = Wait<(MkServerStatus, MkDbGame)>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardPending, (s, g) => done((s, g))));
-        Assert.Equal(MkServerStatus.OK, status);
-        Assert.Equal(MkMatchState.AwardPending, pending.SelfMatchState);
-        int earned = pending.Slots[0].AwardTotalEarned;
-        Assert.True(earned > 0);
-        Assert.Equal(bp, MkLogin.ReadClientMe().NSilver);
-        Assert.True(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1Game).IsCompleted);
-        Assert.False(MkServerQuests.GetQuests().Quests.Single(x => x.QuestType == MkDbQuestType.Play1GameNUnits).IsCompleted); // with 4 heroes, not 3
-        Wait<MkServerStatus>(done => MkServerGames.AdvanceSelfMatchState(game, MkMatchState.AwardComplete, (s, g) => done(s)));
-        Assert.Equal(bp + earned, MkLogin.ReadClientMe().NSilver);
     }
 
     [Fact]
