@@ -64,7 +64,7 @@ public class JobsHomeTests : PlayerSession.Test {
     }
 
     /** The tutorials done and claimed on the user's other device (their games won, a skill and the free hero unlocked), the first daily quest too; then synced, as a new start would */
-    private static void DoTheTutorialsElsewhere() {
+    internal static void DoTheTutorialsElsewhere() {
         IMkUser me = MkLogin.ReadClientMe();
         foreach (long questId in new long[] { 1, 2 }) {
             MkDbGame game = MkDbGame.Create2PvsAI(MkDbGame.MkMapId.MidnightOld5x9, MkDbGame.MkGameFlags.None, MkDbGame.MkGameFlags.None, me, 3);

@@ -19,6 +19,7 @@ public class JobsSocialTests : PlayerSession.Test {
     private const string PlayCancel = Create + "PanelStartGame/TextButtonPlayCancel";
     private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
     private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
+    private const string Quest = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1";
     private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
 
     /** The other user */
@@ -88,9 +89,13 @@ public class JobsSocialTests : PlayerSession.Test {
         return game;
     }
 
-    /** This user and bob queue for a no-bots auto-match, and the match is found. */
-    private static void FindMatch(Other bob) {
-        CreateGame("Item 1 No Bots");
+    /** This user queues for a no-bots auto-match (or for the Home quest at path), bob joins, and the match is found. */
+    private static void FindMatch(Other bob, string quest = null) {
+        if (quest == null) {
+            CreateGame("Item 1 No Bots");
+        } else {
+            Play("click " + quest);
+        }
         Play("click " + PlayCancel);
         WaitFor(() => MkServerQueue.QueueState == MkQueueState.Queuing);
         bob.Call("queue/join", new { Game = NoBotsGame(bob.Id), QuestId = 0 });
@@ -156,12 +161,17 @@ public class JobsSocialTests : PlayerSession.Test {
         Assert.Equal(MkQueueState.MatchDeclined, bob.QueueState);
         Play("click " + Match + "TextButtonMatchRight");
         WaitFor(() => MkServerQueue.QueueState == MkQueueState.Idle);
-        FindMatch(bob);
+        JobsHomeTests.DoTheTutorialsElsewhere();
+        WaitFor(() => Text(Quest + "/TextDetail") == "Play game with 4 Heroes");
+        FindMatch(bob, Quest);
         bob.Call("queue/decline");
         WaitFor(() => Text(Match + "TextLabelMatchFound") == "Other player left");
         Play("click " + Match + "TextButtonMatchRight"); // New Match
         WaitFor(() => MkServerQueue.QueueState == MkQueueState.Queuing);
-        Assert.Equal(me.UserId, (long)Post(me.UserId, "queue/heartbeat", null)["Game"]["Slots"][0]["UserId"]);
+        JToken game = Post(me.UserId, "queue/heartbeat", null)["Game"];
+        Assert.Equal(me.UserId, (long)game["Slots"][0]["UserId"]);
+        Assert.Equal(8, (long)game["QuestId"]); // the quest's own game again, with its 4 heroes
+        Assert.Equal(4, (int)game["NUnitsPerTeam"]);
         LeaveQueue(me, bob);
     }
 

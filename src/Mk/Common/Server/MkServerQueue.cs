@@ -155,12 +155,15 @@ namespace Mk.Common.Server {
             }
         }
 
-        /** Queues the signed-in user again for the game whose match another player declined. */
+        /** Queues the signed-in user again for the game whose match another player declined: a queued quest's own game, else game. */
         public static bool RejoinQueue(MkDbGame game) {
             MkDbQuest quest;
             lock (sync) {
                 quest = QueueInfo.QuestInfo;
                 QueueState = MkQueueState.Idle;
+            }
+            if (quest != null) {
+                game = MkDbGame.CreateQuest(quest, MkLogin.ReadClientMe(), game.ServerRegion);
             }
             game.Slots[0].UserId = MkLogin.ReadClientMe().UserId;
             return JoinQueue(game, quest);
