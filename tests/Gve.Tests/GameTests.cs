@@ -41,14 +41,14 @@ public class GameTests {
             return info;
         }
 
-        /** Runs turns for ms of game time, playing back every action. */
+        /** Runs turns for ms of game time, playing back each action as the client does, by the last turn's end. */
         public void Run(long ms) {
             for (long tEnd = T + ms; T < tEnd;) {
                 T += MkLockStep.TurnMs;
                 Game.RealTimeMessaging.TickConnected();
                 Game.UpdateAIs(T);
                 MkGameAction2 action;
-                while ((action = Game.ActionReader.DequeueActionForPlayback(long.MaxValue)) != null) {
+                while ((action = Game.ActionReader.DequeueActionForPlayback(Game.ActionReader.TTurnEnd)) != null) {
                     Actions.Add(action);
                 }
             }
@@ -133,7 +133,7 @@ public class GameTests {
     [Fact]
     public void AreaAbilityHitsOnlyTheHeroesInsideItsArea() {
         Battle battle = new Battle(3);
-        battle.Add(0, "Orc", 20, 30);
+        battle.Add(0, "Orc", 10, 30);
         battle.Add(0, "Warlock", 10, 5);
         battle.Add(0, "DarkKnight", 10, 55);
         battle.Add(1, "Warlock", 40, 30);
@@ -142,7 +142,15 @@ public class GameTests {
         battle.Run(200);
         MkAttack cataclysm = battle.Unit(0, 0).Abilities.Single(x => x.UnityName == "Cataclysm_Orc");
         battle.Game.SendAbility(battle.Unit(0, 0), cataclysm, null, new MkVector2(41, 30), 1);
-        battle.Run(5000);
+        battle.Run(200);
+        Assert.Equal(0, battle.Info(0, 0).Snapshot.Abilities.Single(x => x.Attack == cataclysm).UIStateCount); // on its way: not cast yet
+        battle.Run(4800); // walked into range, cast, landed; its effect runs 2 s more
+        battle.Game.SendMoveUnit(battle.Unit(0, 1), new MkAStarUnitPosition(new MkVector2(10, 15), MkVector2.zero));
+        battle.Run(500);
+        Assert.Contains(battle.Actions.OfType<MkGameAction2AnimateMovePath>(), x => x.UnitId.Equals(battle.Unit(0, 1).Id)); // a later turn's move is not held behind the effect
+        Assert.DoesNotContain(battle.Actions, x => x is MkGameAction2EffectEnd);
+        battle.Run(1500);
+        Assert.Contains(battle.Actions, x => x is MkGameAction2EffectEnd);
 
         Assert.True(battle.Info(1, 0).Snapshot.Hp < battle.Info(1, 0).Snapshot.MaxHp);
         Assert.True(battle.Info(1, 1).Snapshot.Hp < battle.Info(1, 1).Snapshot.MaxHp);
@@ -163,11 +171,11 @@ public class GameTests {
         battle.Add(1, "Warlock", 40, 30);
         battle.Add(1, "Skeleton", 90, 55);
         battle.Run(200);
-        ai.SetUnitMoveTargets(new[] { new MkVector2(30, 30), MkVector2.NaN });
+        ai.SetUnitMoveTargets(new[] { new MkVector2(30, 30), new MkVector2(90, 64.5f) });
         ai.SetSoleLethalAbility("Cataclysm_Orc");
         battle.Run(4000);
         Assert.True((battle.Info(1, 0).Position - new MkVector2(30, 30)).magnitude < 0.01f);
-        Assert.True((battle.Info(1, 1).Position - new MkVector2(90, 55)).magnitude < 0.01f);
+        Assert.True((battle.Info(1, 1).Position - new MkVector2(90, 60)).magnitude < 0.01f); // a target off the grid: at its edge
 
         battle.Game.SendAttackUnit(battle.Unit(0, 0), battle.Unit(1, 0));
         battle.Run(30000);

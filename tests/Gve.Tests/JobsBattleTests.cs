@@ -147,6 +147,11 @@ public class JobsBattleTests : PlayerSession.Test {
         LaunchQuest(2);
         WaitFor(() => GveGame.GetGame()?.thisTeamUnits.Count == 3); // no team select: the team is the tutorial's
         Assert.Equal(new[] { "Orc", "DarkKnight", "Warlock" }, GveGame.GetGame().thisTeamUnits.Select(x => x.Character.UnityName));
+        const string Hint = "CanvasScreenCombat/PanelDialogHint(Clone)/PanelHint/TextHint";
+        WaitFor(() => Text(Hint)?.StartsWith("Each Hero has three Abilities.") == true);
+        Play("click " + Units + "Team0_0", "hold CanvasScreenCombat/PanelCombatButtons/AbilityPanel_Team0_0/AttackButton2 2"); // Cataclysm's description
+        WaitFor(() => Text(Hint) == "Good! Now drag the ground until you see an Enemy.");
+        WaitFor(() => GveGame.GetGame().enemyTeamUnits[0].IsRendered, 2); // the enemy the tutorial reveals is seen, far from the heroes
     }
 
     [Fact]

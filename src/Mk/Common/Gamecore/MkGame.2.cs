@@ -42,9 +42,13 @@ namespace Mk.Common.Gamecore {
             public Unit Target;
             public int DropNumber;
             public int AbilityIndex;
+            /** The client's count of the ability ordered, its UIStateCount once the order ends: cast, or not */
+            public int AbilityUIStateCount;
             public long TBusyUntil;
             public long TUnderAttackUntil;
             public MkAStarPath Path;
+            /** Shown to the other teams wherever it stands (by the tutorial) */
+            public bool IsRevealed;
 
             public MkId Id { get { return Character.Id; } }
             public bool IsAlive { get { return Snapshot.Hp > 0; } }
@@ -115,6 +119,9 @@ namespace Mk.Common.Gamecore {
                     unit.Snapshot.Hp = Math.Min(unit.Snapshot.MaxHp, unit.Snapshot.Hp + (int)unit.Snapshot.GetStat(MkStatKey.HpRegen));
                 }
                 UpdateUnit(unit, t);
+                if (unit.Order != Order.Ability) {
+                    EndAbilityOrder(unit);
+                }
             }
             events.RunUntil(tEnd);
             UpdateDrops(tEnd);
@@ -161,6 +168,7 @@ namespace Mk.Common.Gamecore {
                     Equip(unit, action.ClientNumber, GveDb.FindItem(action.Name), action.Count, t);
                     return;
                 case MkAction.ActionKind.UnitVisible:
+                    unit.IsRevealed = action.Value != 0;
                     SetConditions(unit, MkSpecialConditionFlags.Invisible, action.Value == 0);
                     return;
                 case MkAction.ActionKind.Ability:
@@ -168,8 +176,9 @@ namespace Mk.Common.Gamecore {
                         log.Error("Execute no such ability ", action);
                         return;
                     }
-                    MkAbilitySnapshot ability = unit.Snapshot.Abilities[action.Value];
-                    ability.UIStateCount = Math.Max(ability.UIStateCount, action.Count);
+                    EndAbilityOrder(unit);
+                    unit.AbilityIndex = action.Value;
+                    unit.AbilityUIStateCount = action.Count;
                     break;
             }
             if (!unit.IsAlive) {
@@ -192,7 +201,6 @@ namespace Mk.Common.Gamecore {
                     break;
                 case MkAction.ActionKind.Ability:
                     unit.Order = Order.Ability;
-                    unit.AbilityIndex = action.Value;
                     break;
                 case MkAction.ActionKind.Idle:
                     unit.Order = Order.Idle;
@@ -281,6 +289,12 @@ namespace Mk.Common.Gamecore {
             }
         }
 
+        /** Reports the ability ordered last as done with, cast or not (its UIStateCount), so the client's button takes orders again. */
+        private void EndAbilityOrder(Unit unit) {
+            MkAbilitySnapshot ability = unit.Snapshot.Abilities[unit.AbilityIndex];
+            ability.UIStateCount = Math.Max(ability.UIStateCount, unit.AbilityUIStateCount);
+        }
+
         /** Casts when the target is in range, else runs toward it. */
         private void ApproachAndCast(Unit unit, MkAbilitySnapshot ability, Unit target, MkVector2 goal, MkAStarUnitPosition position, long t) {
             float distance = (goal - position.Grid).magnitude;
@@ -309,7 +323,7 @@ namespace Mk.Common.Gamecore {
                 points.Add(AStar.GetPointCenter(nodes[i]));
             }
             if (isReached) {
-                points.Add(goal);
+                points.Add(AStar.ClipGridPoint(goal)); // a goal off the grid is reached at its edge
             }
             MkMovePathLinear path = new MkMovePathLinear();
             path.Create(points.ToArray());
@@ -377,7 +391,8 @@ namespace Mk.Common.Gamecore {
             turnActions.Add(effect);
             events.Add(tHit, () => {
                 Land(unit, ability, target, goal, position.Grid, direction, tHit);
-                turnActions.Add(new MkGameAction2EffectEnd(tHit + (long)(ability.AttackDuration * 1000), instance));
+                long tEffectEnd = tHit + (long)(ability.AttackDuration * 1000);
+                events.Add(tEffectEnd, () => turnActions.Add(new MkGameAction2EffectEnd(tEffectEnd, instance)));
             });
         }
 
@@ -619,7 +634,7 @@ namespace Mk.Common.Gamecore {
 
         #region Visibility
 
-        /** Enemies see a unit within their heroes' or their castle's observation range, unless it is invisible. */
+        /** Enemies see a unit within their heroes' or their castle's observation range, or one revealed, unless it is invisible. */
         private void UpdateVisibility(long t) {
             foreach (Unit unit in units) {
                 unit.Snapshot.IsVisibleToEnemy = unit.IsAlive && Enumerable.Range(0, NPlayers).Any(x => x != unit.Team && IsSeenBy(unit, x, t));
@@ -631,6 +646,9 @@ namespace Mk.Common.Gamecore {
             if (unit.Snapshot.IsConditionSet(MkSpecialConditionFlags.Invisible)
                     && !units.Any(x => x.Team == team && x.IsAlive && x.Snapshot.IsConditionSet(MkSpecialConditionFlags.IsSuperAwake))) {
                 return false;
+            }
+            if (unit.IsRevealed) {
+                return true;
             }
             if (team < castleObserverPositions.Count
                     && (AStar.WorldToGrid(castleObserverPositions[team].toVector3, false) - p).magnitude <= CastleObservationRange * GridPerWorld) {

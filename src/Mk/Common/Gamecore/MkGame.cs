@@ -155,7 +155,7 @@ namespace Mk.Common.Gamecore {
 
         /**
          * Casts one of the unit's abilities at a unit, or at a grid position (or direction) when target
-         * is null. The ability's UIStateCount becomes uiStateCount when the command executes.
+         * is null. The ability's UIStateCount becomes uiStateCount when the unit casts it, or its order ends uncast.
          */
         public void SendAbility(MkCharacter character, MkAttack ability, MkCharacter target, MkVector2 position, int uiStateCount) {
             MkAction action = UnitAction(MkAction.ActionKind.Ability, character);
