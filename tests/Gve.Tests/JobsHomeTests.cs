@@ -11,7 +11,7 @@ using static PlayerSession;
 public class JobsHomeTests : PlayerSession.Test {
     private const string Panels = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/";
     private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
-    private const string Quests = Panels + "PanelHome/PanelHome2/PanelR/";
+    internal const string Quests = Panels + "PanelHome/PanelHome2/PanelR/";
     private const string Play = Panels + "PanelCreateGame/PanelStartGame/TextButtonPlayCancel";
     private const string Queue = "GameController/CanvasStartGame/PanelPlay/PanelQueue/";
 

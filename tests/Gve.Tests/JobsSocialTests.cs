@@ -19,7 +19,7 @@ public class JobsSocialTests : PlayerSession.Test {
     private const string PlayCancel = Create + "PanelStartGame/TextButtonPlayCancel";
     private const string Friends = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelFriends/";
     private const string Nav = "GameController/CanvasStartGame/PanelPlay/PanelNav/PanelButtonScale/";
-    private const string Quest = "GameController/CanvasStartGame/PanelPlay/PanelNavLeft/PanelHome/PanelHome2/PanelR/ButtonQuest1";
+    private const string Quest = JobsHomeTests.Quests + "ButtonQuest1";
     private const string Dialog = "GameController/CanvasStartGame/PanelDialog(Clone)/";
 
     /** The other user */

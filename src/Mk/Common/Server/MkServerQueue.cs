@@ -162,10 +162,11 @@ namespace Mk.Common.Server {
                 quest = QueueInfo.QuestInfo;
                 QueueState = MkQueueState.Idle;
             }
+            IMkUser me = MkLogin.ReadClientMe();
             if (quest != null) {
-                game = MkDbGame.CreateQuest(quest, MkLogin.ReadClientMe(), game.ServerRegion);
+                game = MkDbGame.CreateQuest(quest, me, game.ServerRegion);
             }
-            game.Slots[0].UserId = MkLogin.ReadClientMe().UserId;
+            game.Slots[0].UserId = me.UserId;
             return JoinQueue(game, quest);
         }
 
