@@ -429,7 +429,7 @@ public class GveAStar : MonoBehaviour {
 			}
 
 			// Draw the path
-			if (uo.Path.Count > 0) {
+			if (uo != null && uo.Path.Count > 0) {
                 Gizmos.color = (uo.IsGoalReached) ? Color.green : new Color(1f, 0.5f, 0f);
 				MkAStarPoint lastPosition = uo.Path[0];
 				Vector3 lastDirectionWorld = aStar.GridToWorld(aStar.GetPointCenter(lastPosition));
