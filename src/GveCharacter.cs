@@ -470,6 +470,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
     public void ExecuteAction(MkGameAction2AnimateBatchMotion newAction) {
         animationCopier.Copy((MkGameAction2)newAction, currentAnimateBatchMotion);
         currentAnimation2 = currentAnimateBatchMotion;
+        triggerEventsAnimationLastAnimation = null;
         nextAnimateTargetState = FindMatch(currentAnimateBatchMotion.ClipName);
         nextAnimateBlendInDuration = 0.25f;
         nextAnimatePlaySpeed = currentAnimateBatchMotion.PlaySpeed;
@@ -961,8 +962,8 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
 
 	private void TriggerAnimationEvents(long tRender, MkGameAction2Animate eventsAnimation) {
         // A new action object restarts the event window at 0. Actions are copied into reused
-        // fields, so the same instance would never count as new. Resetting depends on
-        // currentAnimation2 switching between the per-type instances.
+        // fields, so the same instance would never count as new. ExecuteAction for a batch
+        // motion clears the last instance, so each new batch motion also resets the window.
         if (triggerEventsAnimationLastAnimation != eventsAnimation) {
             triggerEventsAnimationLastW = 0;
             triggerEventsAnimationLastAnimation = eventsAnimation;
