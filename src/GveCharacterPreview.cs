@@ -74,11 +74,11 @@ public class GveCharacterPreview : GveCharacter
 	private void Update()
 	{
 		// Animator speed is set to the inverse of the time scale so the preview plays at real
-		// speed; a time scale of 0 would give an infinite speed.
+		// speed; a time scale of 0 keeps the default speed.
 		if (currentAnimatorTimeScale != Time.timeScale)
 		{
 			currentAnimatorTimeScale = Time.timeScale;
-			animator.speed = 1 / currentAnimatorTimeScale;
+			animator.speed = currentAnimatorTimeScale > 0f ? 1 / currentAnimatorTimeScale : 1f;
 		}
 
 		var stateInfo = UnitAnimator.GetCurrentAnimatorStateInfo(0);
