@@ -95,7 +95,7 @@ public class GveDrop : MonoBehaviour {
 
     public static void ReleaseResources() {
         foreach (var drop in allActiveDrops.Values) {
-            Destroy(drop);
+            Destroy(drop.gameObject);
         }
         allActiveDrops.Clear();
         dropPositionsParent = null;
@@ -293,10 +293,10 @@ public class GveDrop : MonoBehaviour {
                     // Unlink must run while dropState still holds the old value, because
                     // UnlinkIfCarried only acts when the drop is currently Carried.
                     UnlinkIfCarried();
-                    carryingUnit = newUnit;
-                    // Searched after carryingUnit is set, but this drop is not yet Carried, so it
-                    // cannot find itself as the tail.
+                    // Searched before carryingUnit is set, so this drop still has its old carrier
+                    // and cannot find itself as the tail.
                     var lastInChain = FindLastDropInChain(newUnit);
+                    carryingUnit = newUnit;
                     if (lastInChain != null) {
                         // the chain is L<-prev..prev..outside-prev<-this<-unit
                         lastInChain.nextChainedDrop = this;

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Mk.Common;
 using Mk.Common.Gamecore;
+using Mk.Common.GveInterface;
 using Mk.Common.Server;
 using UnityEngine;
 using Xunit;
@@ -187,5 +188,18 @@ public class JobsBattleTests : PlayerSession.Test {
         Assert.Equal("1", Text("CanvasScreenCombat/PanelStash/PanelScrollRect/PanelScrollContent/ItemButton/TextOverlay"));
         Play("click CanvasScreenCombat/TextButtonEquipItem");
         WaitFor(() => warlock.StatSnapshot.Bonuses.Count == nBonuses + 1 && string.IsNullOrEmpty(Text("CanvasScreenCombat/ButtonStashTop/TextOverlay")), 2); // the stash is spent
+    }
+
+    [Fact]
+    public void AnOrbTakenFromItsCarrierFollowsTheNewOne() {
+        GveGame game = StartBattle(true);
+        GveCharacter orc = game.thisTeamUnits[0], darkKnight = game.thisTeamUnits[1];
+        foreach (GveCharacter carrier in new[] { orc, darkKnight }) { // handed on within a turn, as the model's drop action tells it
+            GveDrop.UpdateDropState(0, new MkGameAction2Drops.ActionDropState(99, MkDropType.DropType1, false, 0, MkDropCarryState.Carried,
+                carrier.Character.Id, MkVector2.zero), carrier, carrier.transform.position);
+        }
+        PlayerLoop.Run(3f);
+        Vector3 gap = Object.FindObjectOfType<GveDrop>().transform.position - darkKnight.transform.position;
+        Assert.True(new Vector2(gap.x, gap.z).magnitude < 2f); // at the DarkKnight, not left where the Orc had it
     }
 }
