@@ -41,7 +41,9 @@ public class GveUI_Arrow : GveUI_Indicator
         // Rescales only when a value actually changed, so SetScale is not rerun every frame.
         if (Width != currentWidth || Length != currentLength || newHide != ArrowHead.gameObject.activeSelf)
         {
+            bool showArrowHead = ShowArrowHead;
             SetScale(newHide, Width, Length);
+            ShowArrowHead = showArrowHead;
         }
 
         if (pointToIfOffScreen != null)
