@@ -238,6 +238,10 @@ public class GveUI_DialogProducts : MonoBehaviour {
     }
 
     private void OnUnlock() {
+      if (price == null) {
+        log.Error("OnUnlock canceling due to null price for ", product);
+        return;
+      }
       dialogProducts.OnUnlock(product, price);
     }
   }
