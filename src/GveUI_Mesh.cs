@@ -56,8 +56,8 @@ public class GveUI_Mesh {
             // Starts at 1 because vertex 0 is the center; iSegment+1 reaches nSegments+1, the
             // closing rim vertex.
             for (int iSegment = 1; iSegment <= nSegments; ++iSegment) {
-                if (clockwise) {
-                    // The winding is reversed for clockwise so the faces keep the same facing
+                if (!clockwise) {
+                    // The winding is reversed for counter-clockwise so the faces keep the same facing
                     // either way.
                     uiMesh.triangles[iTriangle++] = 0;
                     uiMesh.triangles[iTriangle++] = iSegment + 1;
@@ -76,7 +76,7 @@ public class GveUI_Mesh {
                 // Pair j occupies vertices 2j (outer) and 2j+1 (inner), so a segment spans
                 // iStart..iStart+3.
                 int iStart = iSegment * 2;
-                if (clockwise) {
+                if (!clockwise) {
                     uiMesh.triangles[iTriangle++] = iStart;
                     uiMesh.triangles[iTriangle++] = iStart + 1;
                     uiMesh.triangles[iTriangle++] = iStart + 3;
@@ -199,9 +199,9 @@ public class GveUI_Mesh {
         for (int j = 0; j <= NSegments; ++j) {
             // E.g. 4 segments at 0.6: points at 0, 0.25, 0.5, 0.6, 0.6 of a turn.
             float minFrac = Mathf.Min((float)j * frac, fractionFilled);
-            // 0.25 of a turn puts the start at the top (+y, or +z in the xz plane); clockwise adds
-            // and counter-clockwise subtracts.
-            float angleRad = (Clockwise ? 0.25f + minFrac : 0.25f - minFrac) * 2.0f * Mathf.PI;
+            // 0.25 of a turn puts the start at the top (+y, or +z in the xz plane); clockwise subtracts
+            // and counter-clockwise adds.
+            float angleRad = (Clockwise ? 0.25f - minFrac : 0.25f + minFrac) * 2.0f * Mathf.PI;
             float x = radius * Mathf.Cos(angleRad);
             float y = radius * Mathf.Sin(angleRad);
             if (Filled) {
