@@ -168,6 +168,7 @@ public class GveUI_PanelCharacter : MonoBehaviour
 
   public void SetSelectedAbility(MkAttack attack)
   {
+    SelectedAbility = attack;
     PanelStatsRight.SetSelectedAbility(attack);
   }
 
