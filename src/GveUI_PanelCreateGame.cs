@@ -652,9 +652,10 @@ public class GveUI_PanelCreateGame : GveUI_StartGame.MainPanel {
                 }
             } else if (status == MkServerStatus.ErrorGameNotAvailable) {
                 log.Error("OnClickPlayCancelCreateInviteGame Unavailable " + gameInfo);
-                GveUI_Dialog.CreateOk(dialogContext,
-                    Mks.InviteFailed // "Invitation cannot be sent"
-                    );
+                GveGameController.QueueUnityMainThreadActionStatic(() =>
+                    GveUI_Dialog.CreateOk(dialogContext,
+                        Mks.InviteFailed // "Invitation cannot be sent"
+                        ));
             }
         });
     }
