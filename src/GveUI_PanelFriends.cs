@@ -375,14 +375,14 @@ public class GveUI_PanelFriends : GveUI_StartGame.MainPanel
     }
 
     /// <summary>
-    /// Assumes a non-null user. DoShow passes whatever ReadClientMe returned. The bonus can be
+    /// A null user counts as no win and no referrer. DoShow passes whatever ReadClientMe returned. The bonus can be
     /// claimed only after the first auto-match win and while no referrer is recorded; a nonzero
     /// ReferrerUserId means it was already claimed.
     /// </summary>
     private void RefreshWelcomeBonusUIState(IMkUser me)
     {
-        bool isFirstAutoMatchWon = me.IsFirstAutoMatchWon;
-        bool referrerIsSet = me.ReferrerUserId != 0;
+        bool isFirstAutoMatchWon = me != null && me.IsFirstAutoMatchWon;
+        bool referrerIsSet = me != null && me.ReferrerUserId != 0;
         // Example: if the first auto match is won and the referrer is 0, the bonus is ready. If
         // the first match is won and the referrer is 42, it is done and the input is hidden.
         isWelcomeBonusReady = isFirstAutoMatchWon && !referrerIsSet;
