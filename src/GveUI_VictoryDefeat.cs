@@ -58,7 +58,7 @@ public class GveUI_VictoryDefeat:MonoBehaviour {
 	/// Updated when server writes its results.
 	private MkDbGame serverGame;
 
-	private List<MkDbProduct> boostProducts;
+	private List<MkDbProduct> boostProducts = new List<MkDbProduct>();
 
 	public static GveUI_VictoryDefeat Init(GameObject panel, Action OnComplete) {
 		var self = panel.AddComponent<GveUI_VictoryDefeat>();
