@@ -149,6 +149,9 @@ public class GveUI_WaitError : MonoBehaviour, IMkServerObserver {
     /// </summary>
     private void Update() {
         lock (outstandingObservers) {
+            if (outstandingObservers.Count == 0) {
+                return;
+            }
             int nWaiting = 0;
             MkServerStatus reportError = MkServerStatus.OK;
             // Starting value only needs to exceed MasterTimeoutMs so that, with nothing pending,
