@@ -587,7 +587,8 @@ public class GveUI_PanelFriends : GveUI_StartGame.MainPanel
         {
             IMkUser me = MkLogin.ReadClientMe();
 
-            GveUI_Dialog.CreateOk(dialogContext, Mks.WelcomeBonusDialogSuccess);
+            GveGameController.QueueUnityMainThreadActionStatic(() =>
+                GveUI_Dialog.CreateOk(dialogContext, Mks.WelcomeBonusDialogSuccess));
 
             // The refresh is queued for the main thread because the result callback may arrive on
             // another thread, and Unity UI may only be touched from the main thread.
