@@ -191,7 +191,7 @@ public class GveAStar : MonoBehaviour {
 
 		// Node list is captured once here for gizmo drawing; later SetObstructions calls will not
 		// show in it.
-		newPermanentlyObstructedNodes = mAStar.FindAllObstructedNodes(240);
+		newPermanentlyObstructedNodes = mAStar.FindAllObstructedNodes(MkAStar.PermanentObstructionMasks);
 		long tFind = MkUtil.TimeElapsedMs;
 
         // Runs on every build, even when debugVisible is false, so any earlier debug GveAStar

@@ -143,7 +143,7 @@ public class GveBattleZone {
 			GameObject buffParent = techContainer.FindChild("Buffs");
 			// Slots are indexed by the team number in the name; a team with no marker keeps
 			// Vector3.zero, and a team number above 1 throws.
-			Vector3[] buffs = new Vector3[2];
+			Vector3[] buffs = new Vector3[MaxNTeams];
 			foreach (Transform buff in buffParent.transform) {
 				Match match = parseHomeBuff.Match(buff.name);
 				if (match.Success) {
@@ -158,7 +158,7 @@ public class GveBattleZone {
 
 			GameObject cameraParent = techContainer.FindChild("Cameras");
 			// A team with no camera marker leaves a null slot in StartCameraPositions.
-			Transform[] cameras = new Transform[2];
+			Transform[] cameras = new Transform[MaxNTeams];
 			foreach (Transform cameraTf in cameraParent.transform) {
 				Match match = parseStartCamera.Match(cameraTf.name);
 				if (match.Success) {
@@ -172,7 +172,7 @@ public class GveBattleZone {
 			StartCameraPositions = new List<Transform>(cameras).AsReadOnly();
 			GameObject returnParent = techContainer.gameObject.FindChild("DropReturn");
 			List<GveDropReturn> dropReturns = new List<GveDropReturn>();
-			for (int iTeam = 0; iTeam < 2; iTeam++) {
+			for (int iTeam = 0; iTeam < MaxNTeams; iTeam++) {
 				GameObject returnOb = returnParent.FindChild("DropReturnOrb" + MkUtil.ToStringInvarient(iTeam));
 				dropReturns.Add(GveDropReturn.Init(returnOb));
 			}

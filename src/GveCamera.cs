@@ -405,7 +405,7 @@ public class GveCamera : MonoBehaviour
             log.Error("xxx GveCameraGroup FOV vertical ",
                 this.verticalFieldOfViewDegrees, " horizontal ", this.horizontalFieldOfViewDegrees);
 
-            this.cameraHorizontal = Quaternion.AngleAxis(90, Vector3.up) * cameraDirection;
+            this.cameraHorizontal = ROTATE_90_Y * cameraDirection;
             tmpTransform = new GameObject().transform;
             tmpTransform.name = "TmpTransform";
             // Weight grows with group size: 1 character gives 0 and a factor of 1.0; 2 give 1/3

@@ -285,7 +285,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
         // localScale.y is taken as already normalized. The combat UnitScale is then doubled,
         // matching DefaultScaleCombat.
         UnitScaleNormalized = isCharacterPreview ? 2.0f * transform.localScale.y : transform.localScale.y;
-        UnitScale = isCharacterPreview ? UnitScaleNormalized : UnitScaleNormalized * 2.0f;
+        UnitScale = isCharacterPreview ? UnitScaleNormalized : UnitScaleNormalized * DefaultScaleCombat;
         // For example, UnitScale 2 gives a world height of 4.1.
         UnitHeightWorld = DefaultUnitHeight * UnitScale;
         Character = character;
@@ -1086,7 +1086,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
         // 0.25s blend over a 2s clip is 0.125. When the length is 0, the raw seconds are passed
         // instead.
         float normalizedFadeDuration = (animationDuration > 0) ? (blendInDuration / animationDuration) : blendInDuration;
-        UnitAnimator.CrossFade(targetState.StateName, normalizedFadeDuration, /*layer*/0, /*normalizedOffsetTime*/0);
+        UnitAnimator.CrossFade(targetState.StateName, normalizedFadeDuration, BaseLayerIndex, /*normalizedOffsetTime*/0);
         currentAnimationState = targetState;
         dbgCurrentAnimationStateHasBeenReached = false;
     }

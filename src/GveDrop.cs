@@ -139,7 +139,7 @@ public class GveDrop : MonoBehaviour {
         // The capsule is 6.5 tall and its base sits 1 below the ground, so its center is at 6.5 /
         // 2 - 1 = 2.25.
         c.center = new Vector3(0f, totalHeight*0.5f - 1f, 0f); // base is 1f below ground
-        c.radius = 1f;
+        c.radius = DropHitTestRadius;
         c.height = totalHeight;
         c.direction = 1; // "y axis"
         component.dropHitTestCollider = c;

@@ -563,7 +563,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
             bool isSelected = selectedUnits.Contains(character);
             character.AttackPanel.SetPanelVisible(isSelected);
             character.UpdateAttackPanel(
-                3,
+                MaxNAbilitiesPerUnitMultiSelect,
                 isSoleSelection ? true : false
             );
         }

@@ -236,7 +236,7 @@ public partial class GveGame : IMkAIGameState
                     // time and not every frame.
                     tutorialAI.SetUnitMoveTargets(tutorialBasicEnemyPositions);
                 }
-                if (tElapsedInThisStep > 3000)
+                if (tElapsedInThisStep > TutorialFirstHintDelayMs)
                 {
                     dialogHint.TriggerHint(
                         GveHint.TutorialCombat_SelectUnit,
@@ -473,7 +473,7 @@ public partial class GveGame : IMkAIGameState
         var chr = TutorialFindUnit(characterUnityName);
         if (chr != null)
         {
-            trackCamera.BlendToCamera(chr.UnitCamera, 0.4f, MkEase.EaseStyle.Cubic);
+            trackCamera.BlendToCamera(chr.UnitCamera, CameraBlendTimeCharacterToCharacter, MkEase.EaseStyle.Cubic);
         }
     }
 
@@ -506,7 +506,7 @@ public partial class GveGame : IMkAIGameState
         int n = selectedUnits.Count;
         // Needs exactly one selected unit. Any other count only logs.
         if (n == 1)
-            trackCamera.BlendToCamera(selectedUnits[0].UnitCamera, 0.4f, MkEase.EaseStyle.Cubic);
+            trackCamera.BlendToCamera(selectedUnits[0].UnitCamera, CameraBlendTimeCharacterToCharacter, MkEase.EaseStyle.Cubic);
         else
         {
             log.Error("TutorialSetCameraToSelectedUnit selectedUnits.Count ", n);
@@ -554,7 +554,7 @@ public partial class GveGame : IMkAIGameState
                         MkVector2.NaN,
                     });
                 }
-                if (tElapsedInThisStep > 3000)
+                if (tElapsedInThisStep > TutorialFirstHintDelayMs)
                 {
                     var ub = TutorialFindUnitButton("Orc");
                     if (ub != null)

@@ -787,7 +787,7 @@ public partial class GveGame : IMkAIGameState
     {
         // Caps the team at five, at maxNPlayers and at the number of units available; e.g. 8 units
         // with maxNPlayers 3 gives 3, and 2 units with maxNPlayers 4 gives 2.
-        int N = Math.Min(Math.Min(maxNPlayers, 5), units.Count);
+        int N = Math.Min(Math.Min(maxNPlayers, GveBattleZone.MaxNUnitsPerTeam), units.Count);
         List<MkCharacter> list = new List<MkCharacter>(units);
         MkUtil.Shuffle(list);
         // Shuffled before trimming, so the kept units are a random subset and not simply the first

@@ -150,9 +150,9 @@ public class GveUI_Login : System.Object {
     } else {
       // Lengths 3 and 15 only pick the message; the accept/reject decision comes from
       // IsValidScreenName alone.
-      if (text.Length < 3)
+      if (text.Length < MkUser.MinScreenNameLength)
         textError.text = Mks.ScreenNameTooShort.V;
-      else if (text.Length > 15)
+      else if (text.Length > MkUser.MaxScreenNameLength)
         textError.text = Mks.ScreenNameTooLong.V;
       else
         textError.text = Mks.ScreenNameInvalid.V;

@@ -746,8 +746,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 	private void OnMessageSyncDone(MkServerStatus status)
 	{
 		lockSyncServerMessages.Clear();
-		// Status 0 means success.
-		if (status == 0)
+		if (status == MkServerStatus.OK)
 		{
 			if (!CheckShowNotification())
 			{
@@ -803,7 +802,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 
 					// requery awards
 					MkLogin.Login(true, status => 
-						{ if (status != 0) { log.Warn("Referral message clientMe refresh failed " + status); } });
+						{ if (status != MkServerStatus.OK) { log.Warn("Referral message clientMe refresh failed " + status); } });
 					GveGameController.SoundPlayGeneral("AcquireSkillSmall");
 
 					var info = oldestMessage.ParseDataJson<MkReferralInfo>();
@@ -882,7 +881,7 @@ public class GveUI_PanelQueue : MonoBehaviour
 
 	private void OnFriendAccepted(MkServerStatus status)
 	{
-		if (status == 0)
+		if (status == MkServerStatus.OK)
 		{
 			playController.RefreshFriends();
 			GveUI_Dialog.CreateOk(dialogContext, (isOk) => CheckShowNotification(), Mks.FriendAdded);

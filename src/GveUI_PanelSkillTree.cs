@@ -99,7 +99,7 @@ public class GveUI_PanelSkillTree : GveUI_StartGame.MainPanel {
                     }
                 }
                 // base node is always unlocked
-                if (!hasAttached && itemInventory != null && skill.SkillNumber == 63) {
+                if (!hasAttached && itemInventory != null && skill.SkillNumber == GveSkillTree.FirstSkillNumber) {
                     hasAttached = true;
                 }
                 skill.SetState(hasAttached ? GveSkillTreeData.GveSkillState.Available : GveSkillTreeData.GveSkillState.Disabled);
@@ -109,7 +109,7 @@ public class GveUI_PanelSkillTree : GveUI_StartGame.MainPanel {
         // Until FirstSkillProductId is owned, the selection is forced to node 63 on every refresh.
         // Without a node 63 it is set to null.
         if (!ownedSkillProductIds.Contains(GveSkillTreeController.FirstSkillProductId)) {
-            skillTreeController.SetSelectedSkill(skillTreeController.AllSkills.FirstOrDefault(x => x.SkillNumber == 63));
+            skillTreeController.SetSelectedSkill(skillTreeController.AllSkills.FirstOrDefault(x => x.SkillNumber == GveSkillTree.FirstSkillNumber));
         }
         // Re-selects the current node so that the info panel shows the new ownership and prices.
         OnSelectSkill(skillTreeController.CurrentSelection);
