@@ -446,7 +446,7 @@ public class GveCamera : MonoBehaviour
         private const float SmoothingAdjustMax = 0.2f;
         private const float TwoPi = (float)(2.0 * System.Math.PI);
         private const float OrbitDegreesPerSec = 5.0f;
-        private const float OrbitRadiansPerSec = (float)(MkUtil.Deg2Rad * OrbitDegreesPerSec);
+        private const float OrbitRadiansPerSec = MkUtil.Deg2Rad * OrbitDegreesPerSec;
         private const float CameraRangeElevationZero = 3.0f;
         private const float CameraRangeElevationFull = 8.0f;
         private const float MinBBoxMaxDimension = 3.0f;

@@ -397,8 +397,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
         // First throws if SetSnapshot has not yet assigned this attack to a slot.
         AbilityUIState abilityUIState = abilityUIStates.First((AbilityUIState x) => x.Attack == abilityAttack);
         // Each lock takes a new, increasing count shared by all slots.
-        int newUIStateCount = abilityUIStateCount.Increment();
-        abilityUIState.StateCount = newUIStateCount;
+        abilityUIState.StateCount = abilityUIStateCount.Increment();
         return abilityUIState.StateCount;
     }
 
@@ -456,7 +455,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
 
     public void ExecuteAction(MkGameAction2AnimateIdle newAction)
     {
-        animationCopier.Copy((MkGameAction2)newAction, currentAnimateIdle);
+        animationCopier.Copy(newAction, currentAnimateIdle);
         currentAnimation2 = currentAnimateIdle;
         // Idle clip names are stored without a layer prefix, so "Base Layer." is added here. Batch
         // motion names are used as they are.
@@ -468,7 +467,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
     private readonly MkGameAction2.Copier animationCopier = new MkGameAction2.Copier();
     private readonly MkGameAction2AnimateIdle currentAnimateIdle = new MkGameAction2AnimateIdle();
     public void ExecuteAction(MkGameAction2AnimateBatchMotion newAction) {
-        animationCopier.Copy((MkGameAction2)newAction, currentAnimateBatchMotion);
+        animationCopier.Copy(newAction, currentAnimateBatchMotion);
         currentAnimation2 = currentAnimateBatchMotion;
         triggerEventsAnimationLastAnimation = null;
         nextAnimateTargetState = FindMatch(currentAnimateBatchMotion.ClipName);
@@ -478,7 +477,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
 
     private readonly MkGameAction2AnimateBatchMotion currentAnimateBatchMotion = new MkGameAction2AnimateBatchMotion();
     public void ExecuteAction(MkGameAction2AnimateMovePath newAction) {
-        animationCopier.Copy((MkGameAction2)newAction, currentAnimateMovePath);
+        animationCopier.Copy(newAction, currentAnimateMovePath);
         currentAnimation2 = currentAnimateMovePath;
         nextAnimateTargetState = FindMatch(IsUsingShield ? RunInPlaceWithShieldStateName : RunInPlaceStateName, GetMoves());
         nextAnimateBlendInDuration = 0.2f;
@@ -1179,8 +1178,6 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
     void LateUpdate () {
         // Update attributes that follow animated movement
 
-        float colliderRadius;
-
         // Keep up with unit's world center
         UnitCenter = transform.position + new Vector3(0, UnitHeightWorld * 0.5f, 0);
 
@@ -1192,8 +1189,7 @@ public abstract class GveCharacter : MonoBehaviour, GveFOW.IFOWRenderer, IMkUnit
             // dividing by scale keeps the world-space margin fixed. For example, an error of 0.4
             // at scale 2 adds 0.2 to the 0.5 radius.
             float colliderTouchErrorRadiusScaled = unitTouchError / UnitScale;
-            colliderRadius = colliderInitialRadius + colliderTouchErrorRadiusScaled;
-            unitCollider.radius = colliderRadius;
+            unitCollider.radius = colliderInitialRadius + colliderTouchErrorRadiusScaled;
             colliderTouchErrorRadius = unitTouchError;
         }
     }

@@ -61,8 +61,7 @@ public class GveDebug : MonoBehaviour
 			{
 				go = GveGameController.GetUIInstance("Canvas/CanvasDebug");
 				go.name = "CanvasDebug";
-				var debugInstance = go.AddComponent<GveDebug>();
-                currentDebugInstance = debugInstance;
+                currentDebugInstance = go.AddComponent<GveDebug>();
                 log.Info("AddDebugCanvas loaded resource ", go);
 			}
 			else

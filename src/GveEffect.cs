@@ -199,8 +199,7 @@ public class GveEffect : MonoBehaviour
 		string resourcePath = "Effects/" + unityName;  // Resources.Load includes ".prefab"
 		try
 		{
-			GameObject loaded = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(resourcePath));
-			return loaded;
+			return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(resourcePath));
 		}
 		catch (Exception e)
 		{

@@ -61,8 +61,7 @@ public class GveFPS : MonoBehaviour
             float avg = ((float)s) / FPS_HISTORY_LENGTH;
             // Average ms per frame converted to frames per second, e.g. 15 frames totalling 500 ms
             // gives 33.3 ms and 30 fps.
-            float fps = 1.0f / (avg * 0.001f);
-			Fps = fps;
+			Fps = 1.0f / (avg * 0.001f);
 			FpsMaxMs = tMaxMs;
         }
 	}

@@ -31,8 +31,7 @@ public partial class GveGame : IMkAIGameState
         // a forward of (0.6, 0, 0.8) stays (0.6, 0.8).
         var forward = new MkVector2(go.forward.x, go.forward.z).normalized;
 
-        var position = new MkAStarUnitPosition(grid, forward);
-        return position;
+        return new MkAStarUnitPosition(grid, forward);
     }
 
     private void InitCameras()
@@ -219,7 +218,7 @@ public partial class GveGame : IMkAIGameState
     {
 
         // Gameobjects already have ID in the object, but adding as strings is faster, so we add first as objects (strings)
-        game.SendGameObjects(units.Cast<MkGameObject>());
+        game.SendGameObjects(units);
 
         ReadOnlyCollection<GameObject> startPositionMarkers = battleZone.GetTeamStartPositions(teamNumber);
 
@@ -243,8 +242,7 @@ public partial class GveGame : IMkAIGameState
         var team1Start = battleZone.GetTeamStartPositions(1);
 
         // Points from team 1's first marker to team 0's first marker.
-        var vector = team0Start[0].transform.position - team1Start[0].transform.position;
-        return vector;
+        return team0Start[0].transform.position - team1Start[0].transform.position;
     }
 
     /// <summary>
@@ -596,14 +594,13 @@ public partial class GveGame : IMkAIGameState
 
     private void ExecuteUnitSnapshot(MkGameAction2UnitSnapshot action)
     {
-        long t = action.TTrigger;
         int nSnapshots = action.NSnapshots;
         var snapshots = action.Snapshots;
 
         // Don't apply snapshots until the units exist
         if (initCameraDone)
         {
-            long timestamp = t;
+            long timestamp = action.TTrigger;
             for (int i = 0; i < nSnapshots; i++)
             {
                 // Only the first NSnapshots entries count, because the array can be longer than
@@ -784,8 +781,7 @@ public partial class GveGame : IMkAIGameState
     private MkVector2 GetGridPosition(GveCharacter character)
     {
         Vector3 position = character.gameObject.transform.position;
-        MkVector2 grid = AStar.WorldToGrid(position);
-        return grid;
+        return AStar.WorldToGrid(position);
     }
 
     /// <summary>

@@ -564,7 +564,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
             character.AttackPanel.SetPanelVisible(isSelected);
             character.UpdateAttackPanel(
                 MaxNAbilitiesPerUnitMultiSelect,
-                isSoleSelection ? true : false
+                isSoleSelection
             );
         }
         // A sole selection shows its panel at full size. Any other selection count uses the

@@ -766,7 +766,7 @@ public partial class GveGame : IMkAIGameState
         // The ray starts 100 units above the position and points down, so terrain up to 100 units
         // higher than the given point is still hit; only the terrain layer is tested.
         Ray groundRay = new Ray(position + new Vector3(0, 100, 0), Vector3.down);
-        if (Physics.Raycast(groundRay, out RaycastHit hitInfo, float.PositiveInfinity, (int)(GveGameController.LayerTerrainMask)))
+        if (Physics.Raycast(groundRay, out RaycastHit hitInfo, float.PositiveInfinity, GveGameController.LayerTerrainMask))
         {
             terrainY = hitInfo.point.y;
             return true;
@@ -894,7 +894,7 @@ public partial class GveGame : IMkAIGameState
         while ((action = game.ActionReader.DequeueActionForPlayback(tGameNow)) != null)
         {
             n++;
-            switch ((MkGameAction2Type)action.ActionType)
+            switch (action.ActionType)
             {
                 // None actions are serialization padding and are skipped without effect.
                 case MkGameAction2Type.None: // Padding for serialization

@@ -132,8 +132,7 @@ public class GveGameController : MonoBehaviour, IMkGameController {
         try {
             // Resources.Load returns null for a missing prefab, and Instantiate then throws an
             // ArgumentException, which is not the KeyNotFoundException caught here.
-            GameObject r = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), position, orientation);
-            return r;
+            return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), position, orientation);
         } catch (KeyNotFoundException) {
             throw new ArgumentException("GetCharacterFactoryInstance did not find " + path);
         }
@@ -142,17 +141,14 @@ public class GveGameController : MonoBehaviour, IMkGameController {
     public static bool IsScreenNarrow() {
         //iPhoneX 2.2449
         //iPhone6 1.7059
-        var r = Screen.width < 1.555555f * Screen.height;
-
-        return r;
+        return Screen.width < 1.555555f * Screen.height;
     }
 
     /** Factory for items */
     public static GameObject GetWeaponInstance(String unityName) {
         string path = "Weapons/" + unityName;
         try {
-            GameObject r = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path));
-            return r;
+            return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path));
         } catch (Exception) {
             throw new ArgumentException("GetWeaponFactoryInstance did not find " + path);
         }
@@ -176,8 +172,7 @@ public class GveGameController : MonoBehaviour, IMkGameController {
     public static GameObject GetUIInstance(String uiResourcePath) {
         string path = "UI/" + uiResourcePath;
         try {
-            GameObject r = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path));
-            return r;
+            return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path));
         } catch (Exception testException) {
             throw new ArgumentException("GetUIInstance failed for " + path, testException);
         }

@@ -800,8 +800,7 @@ public partial class GveGame
                     {
                         found = unit;
                         foundScreenDistance = screenDistance;
-                        float worldDistance = (Camera.main.transform.position - center).magnitude;
-                        foundWorldDistance = worldDistance;
+                        foundWorldDistance = (Camera.main.transform.position - center).magnitude;
                     }
                 }
             }
@@ -842,7 +841,7 @@ public partial class GveGame
         Camera camera = Camera.main;
         Ray ray = camera.ScreenPointToRay(mousePosition);
         RaycastHit hitInfo;
-        int layerMask = (int) GveGameController.LayerDropsMask;
+        int layerMask = GveGameController.LayerDropsMask;
         if (Physics.Raycast(ray, out hitInfo, Mathf.Infinity, layerMask))
         {
             GveDrop found = hitInfo.transform.GetComponent<GveDrop>();

@@ -187,10 +187,7 @@ public class GveMusic {
         PsaiCore.Instance.StopMusic( true, 2 );
       }
     } else {
-      HeroicAnthemTheme theme = HeroicAnthemTheme.BasicMood;
-      float vol = VolumeMain;
-      
-      PlayMusicTheme( theme, intensity, vol );
+      PlayMusicTheme( HeroicAnthemTheme.BasicMood, intensity, VolumeMain );
     }
   }
 
@@ -296,8 +293,7 @@ public class GveMusic {
       if (Mathf.Abs( next_db - vol_db ) < 1)
         PsaiCore.Instance.SetVolume( vol );
       else {
-        float vol_next = next_db.dB2Linear();
-        PsaiCore.Instance.SetVolume( vol_next );
+        PsaiCore.Instance.SetVolume( next_db.dB2Linear() );
       }
     }
   }

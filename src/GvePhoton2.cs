@@ -32,8 +32,8 @@ public class GvePhoton2 : Photon.MonoBehaviour
     private const int ClientStateBeaconIntervalMs = 2000; // how frequently StateBeacon is sent from client
 
     // A tag associated with net messages, forwarded by Photon.
-    private const byte GveLockStepEventCode = (byte) 1;
-    private const byte TestMessageEventCode = (byte) 2;
+    private const byte GveLockStepEventCode = 1;
+    private const byte TestMessageEventCode = 2;
 
     private const string PhotonCustomRoomPropertyGameInfo = "g";
 

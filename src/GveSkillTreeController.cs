@@ -122,7 +122,7 @@ public class GveSkillTreeController
 		// Depth 1 draws this camera after lower-depth cameras, putting the tree on top of the
 		// panel.
 		SKillTreeCamera.depth = 1;
-		SKillTreeCamera.cullingMask = (int)GveGameController.LayerSkillTreeMask;
+		SKillTreeCamera.cullingMask = GveGameController.LayerSkillTreeMask;
 		SKillTreeCamera.transparencySortMode = TransparencySortMode.Orthographic;
 
 		// The tree's objects, camera mask and lights all share the SkillTree layer, so only this
@@ -131,7 +131,7 @@ public class GveSkillTreeController
 
 		foreach (Light light in Tech.GetComponentsInChildren<Light>())
 		{
-			light.cullingMask = (int)GveGameController.LayerSkillTreeMask;
+			light.cullingMask = GveGameController.LayerSkillTreeMask;
 		}
 
 		// Clear the UI initially

@@ -56,7 +56,7 @@ public class GveUI_Flasher : MonoBehaviour {
   private void Update() {
     // The phase is counted down from tStartFlash: relMs is IntervalMs at the start of each period
     // and falls toward 1 just before the next one.
-    long relMs = ((long) IntervalMs) - ((MkUtil.TimeElapsedMs - tStartFlash) % IntervalMs);
+    long relMs = IntervalMs - ((MkUtil.TimeElapsedMs - tStartFlash) % IntervalMs);
     float intervalAlpha = Mathf.Clamp01(((float) relMs) / ((float) IntervalMs));
     if (intervalAlpha > 1) {
       intervalAlpha = 1;

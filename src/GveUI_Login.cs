@@ -418,7 +418,7 @@ public class GveUI_Login : System.Object {
         // All authorities are initialized, so show panel with all
         if (MkLogin.IsAllLoginAuthoritiesInitialized()) {
           // Clears the stored client user before asking for a new sign-in.
-          MkLogin.WriteClientMe((MkUser)null);
+          MkLogin.WriteClientMe(null);
           ShowSelectLogin();
         } else {
           ShowError(MkServerStatus.ErrorNetwork);

@@ -195,10 +195,10 @@ public class GveUI_Mesh {
 
         // Clamped only after being stored in the field, so the field keeps the raw value.
         fractionFilled = Mathf.Clamp01(fractionFilled);
-        float frac = 1.0f / (float)NSegments;
+        float frac = 1.0f / NSegments;
         for (int j = 0; j <= NSegments; ++j) {
             // E.g. 4 segments at 0.6: points at 0, 0.25, 0.5, 0.6, 0.6 of a turn.
-            float minFrac = Mathf.Min((float)j * frac, fractionFilled);
+            float minFrac = Mathf.Min(j * frac, fractionFilled);
             // 0.25 of a turn puts the start at the top (+y, or +z in the xz plane); clockwise subtracts
             // and counter-clockwise adds.
             float angleRad = (Clockwise ? 0.25f - minFrac : 0.25f + minFrac) * 2.0f * Mathf.PI;

@@ -339,7 +339,7 @@ public class GveUI_MiniMap : MonoBehaviour,
                 rectTransform.anchoredPosition = new Vector2(grid.x * width, grid.y * height - rc.height);
                 miniMapUnit.GameObject.SetActive(true);
 
-                Vector3 miniMapUnitPos = gameCamera.WorldToViewportPoint(((Component)miniMapUnit.Character).transform.position); // returned point is in normalized viewport coordinates.
+                Vector3 miniMapUnitPos = gameCamera.WorldToViewportPoint(miniMapUnit.Character.transform.position); // returned point is in normalized viewport coordinates.
                 // The inner 80% of the viewport counts as on screen, so units near the edge still
                 // get a marker.
                 isOnScreen = miniMapUnitPos.x > 0.1f && miniMapUnitPos.x < 0.9f && miniMapUnitPos.y > 0.1f && miniMapUnitPos.y < 0.9f;

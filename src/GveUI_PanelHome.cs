@@ -73,7 +73,7 @@ public class GveUI_PanelHome: GveUI_StartGame.MainPanel {
 
         // Pre-filling every category means quests of any category can be added later without a
         // missing-key check.
-        foreach (MkDbQuestCategory category in Enum.GetValues(typeof(MkDbQuestCategory)).Cast<MkDbQuestCategory>()) {
+        foreach (MkDbQuestCategory category in Enum.GetValues(typeof(MkDbQuestCategory))) {
             snapshotByCategory[category] = new List<MkDbQuest>();
         }
 

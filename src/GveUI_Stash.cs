@@ -45,7 +45,7 @@ public class GveUI_Stash : MonoBehaviour {
             buttons.Add(CreateButton());
         }
         this.scrollListController = panelScrollRect.gameObject.AddComponent<GveUI_ScrollList>();
-        scrollListController.Init(buttons.Cast<GveUI_ImageButton>(), OnClickScrollList);
+        scrollListController.Init(buttons, OnClickScrollList);
         this.buttonEquipItem = GveUI_TextButton.InitInstance(gameObjectButtonEquipItem, new GveUI_ImageButton.SimpleButtonHandler(onClickEquipItem));
         // buttonEquipItem must be assigned before this, because SetSelectedItem refreshes it. The
         // empty default item means nothing is selected.

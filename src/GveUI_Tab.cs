@@ -157,8 +157,7 @@ public class GveUI_Tab : MonoBehaviour, IPointerClickHandler {
     }
 
     private void UpdateSelected() {
-        Sprite select = GveGame.GetUISpriteCached("Buttons/Tab/" + (IsSelected ? "TabBorderHighlighted" : "TabBorderEnabled"));
-        borderComponent.overrideSprite = select;
+        borderComponent.overrideSprite = GveGame.GetUISpriteCached("Buttons/Tab/" + (IsSelected ? "TabBorderHighlighted" : "TabBorderEnabled"));
     }
 
     public void OnPointerClick(PointerEventData eventData) {

@@ -54,8 +54,7 @@ public class GveUI_TextButton : GveUI_ImageButton
 
 		// The text turns gray both when disabled and when silently disabled, so it matches the
 		// background state.
-		var c = IsEnabled && !IsSilentDisabled ? Color.white : Color.gray;
-		textOverlay.color = c;
+		textOverlay.color = IsEnabled && !IsSilentDisabled ? Color.white : Color.gray;
 	}
 
 	#endregion

@@ -50,7 +50,7 @@ public class GveUI_UnitCamera : MonoBehaviour
         var lights = panelEnv.GetComponentsInChildren<Light>();
         foreach (var light in lights)
         {
-            light.cullingMask = (int)GveGameController.LayerPanelCharacterMask;
+            light.cullingMask = GveGameController.LayerPanelCharacterMask;
         }
 		var camera = GveUtil.FindComponent<Camera>(panelEnv, "Camera");
 	    camera.transparencySortMode = TransparencySortMode.Orthographic;

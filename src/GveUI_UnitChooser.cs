@@ -18,7 +18,7 @@ public class GveUI_UnitChooser:MonoBehaviour {
 
 	private const int PanelScrollContentIconSize = 100; // Width and height.
 	private const int PanelUnitChooserDefaultWidth = 216;
-	private readonly int PanelUnitChooserNarrowWidth = (int) Math.Round(166.0);
+	private readonly int PanelUnitChooserNarrowWidth = 166;
 
 	public delegate void OnSelectUnit(IMkUnitStats unit, bool wasAlreadySelected);
 	private GameObject panelScrollContent;
@@ -163,8 +163,7 @@ public class GveUI_UnitChooser:MonoBehaviour {
 
 	public float GetWidthCanvas() {
 		// Width in parent space: the rect width times this object's own x scale.
-		float widthUnitChooser = GetComponent<RectTransform>().rect.width * transform.localScale.x;
-		return widthUnitChooser;
+		return GetComponent<RectTransform>().rect.width * transform.localScale.x;
 	}
 
 	public void SetDisabledUnits(IEnumerable<IMkUnitStats> unitsToDisable) {
