@@ -104,25 +104,25 @@ public class GveAStar : MonoBehaviour {
         // With ray casts, we'd replace this with a super sample trace, and vote.
 		newDebugObstructions = new List<GveObstruction>();
         // All ray-cast obstacles share this one permanent mask id.
-        int gameId = mAStar.CreatePermanentObstructionMask(0);
+        int obstructionMask = mAStar.CreatePermanentObstructionMask(0);
 
         string onlyIncludingNameContaining = null;
 		List<GameObject> potentialRayCasteeObstacles = new List<GameObject>();
 		int obstructionLayer = GveGameController.LayerBattleZoneObstructions;
-		// Despite the name this walks every active GameObject in the scene, not only roots; only
-		// objects on the obstruction layer that carry a Collider are kept.
-		foreach (GameObject rootLevelObject in GameObject.FindObjectsOfType<GameObject>()) {
-            if (rootLevelObject.layer == obstructionLayer) {
-				if (onlyIncludingNameContaining == null || onlyIncludingNameContaining.Equals(rootLevelObject.name)) {
-					if (rootLevelObject.GetComponent<Collider>() != null) {
-						potentialRayCasteeObstacles.Add(rootLevelObject);
+		// This walks every active GameObject in the scene, not only roots; only objects on the
+		// obstruction layer that carry a Collider are kept.
+		foreach (GameObject sceneObject in GameObject.FindObjectsOfType<GameObject>()) {
+            if (sceneObject.layer == obstructionLayer) {
+				if (onlyIncludingNameContaining == null || onlyIncludingNameContaining.Equals(sceneObject.name)) {
+					if (sceneObject.GetComponent<Collider>() != null) {
+						potentialRayCasteeObstacles.Add(sceneObject);
 					}
 				}
             }
         }
 
-        foreach (GameObject rootLevelObject in potentialRayCasteeObstacles) {
-			Collider rayCasteeCollider = rootLevelObject.GetComponent<Collider>();
+        foreach (GameObject obstacleObject in potentialRayCasteeObstacles) {
+			Collider rayCasteeCollider = obstacleObject.GetComponent<Collider>();
 
 			// The obstruction rectangle, in node coordinates
 			// Get all the nodes in the rectangle by casting rays,
@@ -146,9 +146,9 @@ public class GveAStar : MonoBehaviour {
 			}
 
 			// The mask holds only this object's own layer, so rays hit any collider on that layer,
-			// not just rootLevelObject; overlapping obstacles mark the same nodes, which does no
+			// not just obstacleObject; overlapping obstacles mark the same nodes, which does no
 			// harm.
-			int rayCastExpectedLayerMask = 1 << rootLevelObject.layer;
+			int rayCastExpectedLayerMask = 1 << obstacleObject.layer;
 
 			float RayNodeSubSamples = 1f/RaySuperSample;
 			Vector3 aboveGroundRaySource = new Vector3(0f, ObstructionRayCastOriginElevation, 0f);
@@ -179,7 +179,7 @@ public class GveAStar : MonoBehaviour {
 							if (Physics.Raycast(ray, out rayCastHit, Mathf.Infinity, rayCastExpectedLayerMask)) {
 								// One hit is enough to mark the node; madeObstruction then stops
 								// the remaining samples for that node.
-								mAStar.SetObstructions(gridX, gridY, gameId);
+								mAStar.SetObstructions(gridX, gridY, obstructionMask);
 								madeObstruction = true;
 							} else {
 							}
@@ -199,31 +199,31 @@ public class GveAStar : MonoBehaviour {
         DestroyAllDebugAStar();
 
         if (debugVisible) {
-            GameObject medianGameObject = new GameObject("AStar " + battleFloor.name);
+            GameObject debugAStarObject = new GameObject("AStar " + battleFloor.name);
 
-            medianGameObject.transform.parent = battleFloor.transform;
-            medianGameObject.transform.localRotation = Quaternion.identity;
+            debugAStarObject.transform.parent = battleFloor.transform;
+            debugAStarObject.transform.localRotation = Quaternion.identity;
             // Centres the debug object on the grid; its BoxCollider is flat (y size 0) and spans
             // the floor bounds in XZ.
-            medianGameObject.transform.position = (mAStar.WorldGridMinXZ + mAStar.WorldGridMaxXZ) * 0.5f;
+            debugAStarObject.transform.position = (mAStar.WorldGridMinXZ + mAStar.WorldGridMaxXZ) * 0.5f;
             // localScale defaults to 1,1,1
             int rayLayer = LayerMask.NameToLayer(RayCastLayerName);
-            medianGameObject.layer = rayLayer;
+            debugAStarObject.layer = rayLayer;
 
-            BoxCollider barycentricCollider = medianGameObject.AddComponent<BoxCollider>();
-            barycentricCollider.size = new Vector3(battleBounds.size.x, 0, battleBounds.size.z);
-            GveAStar medianGveAStar = medianGameObject.AddComponent<GveAStar>();
+            BoxCollider gridCollider = debugAStarObject.AddComponent<BoxCollider>();
+            gridCollider.size = new Vector3(battleBounds.size.x, 0, battleBounds.size.z);
+            GveAStar debugGveAStar = debugAStarObject.AddComponent<GveAStar>();
 
 			// Be careful to pass circular references to the AStar after village parenting performed so that
 			// script instances are not copied.
-            medianGveAStar.battleFloor = battleFloor;
-            medianGveAStar.aStarCollider = barycentricCollider;
-			medianGveAStar.aStar = mAStar;
-			medianGveAStar.enableEditorGizmoRouting = enableEditorGizmoRouting;
-			medianGveAStar.obstructions = newDebugObstructions;
-			medianGveAStar.permanetObstructedNodes = newPermanentlyObstructedNodes;
-			medianGveAStar.shortTermObstructedNodes = newDebugOnlyList;
-			medianGveAStar.TestLines = newLines;
+            debugGveAStar.battleFloor = battleFloor;
+            debugGveAStar.aStarCollider = gridCollider;
+			debugGveAStar.aStar = mAStar;
+			debugGveAStar.enableEditorGizmoRouting = enableEditorGizmoRouting;
+			debugGveAStar.obstructions = newDebugObstructions;
+			debugGveAStar.permanetObstructedNodes = newPermanentlyObstructedNodes;
+			debugGveAStar.shortTermObstructedNodes = newDebugOnlyList;
+			debugGveAStar.TestLines = newLines;
         }
         log.Debug("CreateAStar build ", (tAStar - ms1), " ms, add obstructions ", (tFind - tAStar), " ms");
         return mAStar;
@@ -320,15 +320,15 @@ public class GveAStar : MonoBehaviour {
             // Loops run to Width and Height inclusive so the far edges are drawn too; a grid N
             // cells wide has N+1 lines.
             float fractionX = ((float)x) / aStar.Width;
-            Vector3 dbgAlphaFillA = Vector3.Lerp(topLeft, topRight, fractionX);
-            Vector3 dbgAlphaFillB = Vector3.Lerp(botLeft, botRight, fractionX);
-            Gizmos.DrawLine(dbgAlphaFillA + gizmoDrawOffset, dbgAlphaFillB + gizmoDrawOffset);
+            Vector3 columnLineStart = Vector3.Lerp(topLeft, topRight, fractionX);
+            Vector3 columnLineEnd = Vector3.Lerp(botLeft, botRight, fractionX);
+            Gizmos.DrawLine(columnLineStart + gizmoDrawOffset, columnLineEnd + gizmoDrawOffset);
         }
         for (int y = 0; y <= aStar.Height; y++) {
             float fractionY = ((float)y) / aStar.Height;
-            Vector3 dbgBravoFillA = Vector3.Lerp(topLeft, botLeft, fractionY);
-            Vector3 dbgBravoFillB = Vector3.Lerp(topRight, botRight, fractionY);
-            Gizmos.DrawLine(dbgBravoFillA + gizmoDrawOffset, dbgBravoFillB + gizmoDrawOffset);
+            Vector3 rowLineStart = Vector3.Lerp(topLeft, botLeft, fractionY);
+            Vector3 rowLineEnd = Vector3.Lerp(topRight, botRight, fractionY);
+            Gizmos.DrawLine(rowLineStart + gizmoDrawOffset, rowLineEnd + gizmoDrawOffset);
         }
 
 		if (permanetObstructedNodes != null) {
@@ -355,13 +355,13 @@ public class GveAStar : MonoBehaviour {
 				if (lPath != null && lPath.Path.Count > 0) {
                     Gizmos.color = (lPath.IsGoalReached) ? Color.green : new Color(1f, 0.5f, 0f);
 					MkAStarPoint last = lPath.Path[0];
-					Vector3 lastDirectionWorld = aStar.UnitToWorld(last.X + 0.5f, last.Y + 0.5f);
+					Vector3 lastNodeWorld = aStar.UnitToWorld(last.X + 0.5f, last.Y + 0.5f);
 					for (int i = 1; i < lPath.Path.Count; i++) {
 						MkAStarPoint node = lPath.Path[i];
-						Vector3 nodeDirectionWorld = aStar.UnitToWorld(node.X + 0.5f, node.Y + 0.5f);
-						Gizmos.DrawLine(lastDirectionWorld + gizmoDrawOffset, nodeDirectionWorld + gizmoDrawOffset);
+						Vector3 nodeWorld = aStar.UnitToWorld(node.X + 0.5f, node.Y + 0.5f);
+						Gizmos.DrawLine(lastNodeWorld + gizmoDrawOffset, nodeWorld + gizmoDrawOffset);
 						last = node;
-						lastDirectionWorld = nodeDirectionWorld;
+						lastNodeWorld = nodeWorld;
 					}
 				}
 
@@ -380,13 +380,13 @@ public class GveAStar : MonoBehaviour {
 			if (p.Path.Count > 0) {
                 Gizmos.color = (p.IsGoalReached) ? Color.green : new Color(1f, 0.5f, 0f);
 				MkAStarPoint last = p.Path[0];
-				Vector3 lastDirectionWorld = aStar.UnitToWorld(last.X + 0.5f, last.Y + 0.5f);
+				Vector3 lastNodeWorld = aStar.UnitToWorld(last.X + 0.5f, last.Y + 0.5f);
 				for (int i = 1; i < p.Path.Count; i++) {
 					MkAStarPoint node = p.Path[i];
-					Vector3 nodeDirectionWorld = aStar.UnitToWorld(node.X + 0.5f, node.Y + 0.5f);
-					Gizmos.DrawLine(lastDirectionWorld + gizmoDrawOffset, nodeDirectionWorld + gizmoDrawOffset);
+					Vector3 nodeWorld = aStar.UnitToWorld(node.X + 0.5f, node.Y + 0.5f);
+					Gizmos.DrawLine(lastNodeWorld + gizmoDrawOffset, nodeWorld + gizmoDrawOffset);
 					last = node;
-					lastDirectionWorld = nodeDirectionWorld;
+					lastNodeWorld = nodeWorld;
 				}
 			}
 		}
@@ -402,14 +402,14 @@ public class GveAStar : MonoBehaviour {
             Gizmos.color = new Color(1f, 0.5f, 0f);
 			this.FillNodes(moveInfo.Obstruction.StationaryObstruction);
 
-			MkAStarPath uo = moveInfo.Path;
+			MkAStarPath movePath = moveInfo.Path;
 
 			// Draw the animation, if there is one.
 			if (moveInfo.MoveAnimationLinear != null) {
 				MkAnimation aMove = moveInfo.MoveAnimationLinear;
 	            // Linear move colour: green if its path reached the goal, red if not, yellow with
 	            // no path.
-	            Gizmos.color = (uo != null) ? ((uo.IsGoalReached) ? Color.green : new Color(1f, 0.0f, 0f)) : Color.yellow;
+	            Gizmos.color = (movePath != null) ? ((movePath.IsGoalReached) ? Color.green : new Color(1f, 0.0f, 0f)) : Color.yellow;
 				log.AssertTrue(aMove.ClipType == MkAnimation.MkClipType.MoveForward, "moveForward wrong clip type ", aMove.ClipType);
 				float pathLength = (aMove.PEnd.Grid - aMove.PStart.Grid).magnitude;
 				// About two line segments per grid unit travelled, e.g. length 2.3 gives
@@ -429,16 +429,16 @@ public class GveAStar : MonoBehaviour {
 			}
 
 			// Draw the path
-			if (uo != null && uo.Path.Count > 0) {
-                Gizmos.color = (uo.IsGoalReached) ? Color.green : new Color(1f, 0.5f, 0f);
-				MkAStarPoint lastPosition = uo.Path[0];
-				Vector3 lastDirectionWorld = aStar.GridToWorld(aStar.GetPointCenter(lastPosition));
-				for (int i = 1; i < uo.Path.Count; i++) {
-					MkAStarPoint position = uo.Path[i];
-					Vector3 nodeDirectionWorld = aStar.GridToWorld(aStar.GetPointCenter(position));
-					Gizmos.DrawLine(lastDirectionWorld + gizmoDrawOffset, nodeDirectionWorld + gizmoDrawOffset);
+			if (movePath != null && movePath.Path.Count > 0) {
+                Gizmos.color = (movePath.IsGoalReached) ? Color.green : new Color(1f, 0.5f, 0f);
+				MkAStarPoint lastPosition = movePath.Path[0];
+				Vector3 lastNodeWorld = aStar.GridToWorld(aStar.GetPointCenter(lastPosition));
+				for (int i = 1; i < movePath.Path.Count; i++) {
+					MkAStarPoint position = movePath.Path[i];
+					Vector3 nodeWorld = aStar.GridToWorld(aStar.GetPointCenter(position));
+					Gizmos.DrawLine(lastNodeWorld + gizmoDrawOffset, nodeWorld + gizmoDrawOffset);
 					lastPosition = position;
-					lastDirectionWorld = nodeDirectionWorld;
+					lastNodeWorld = nodeWorld;
 				}
 			}
 		}

@@ -82,8 +82,8 @@ public class GveAnalyticsFlurry : Service {
         Dictionary<string, string> data = new Dictionary<string, string>();
         // Action and label share one parameter key, e.g. action "Win", label "Boss", value 3 gives
         // {"Win.Boss": "3"}; a null label uses just the action.
-        string eventLabelNominal = (eventLabel == null) ? eventAction : eventAction + "." + eventLabel;
-        data[eventLabelNominal] = value.ToString();
+        string parameterKey = (eventLabel == null) ? eventAction : eventAction + "." + eventLabel;
+        data[parameterKey] = value.ToString();
 
         DoEvent(eventCategory, data);
     }

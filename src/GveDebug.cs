@@ -155,9 +155,9 @@ public class GveDebug : MonoBehaviour
 		}
 
 		// Slow motion or hidden debug info hides the log and both buttons every frame.
-		var hideYellow = MkGame.DbgSlowMo || MkGame.DbgHideDebugInfo;
+		var hideDebugUI = MkGame.DbgSlowMo || MkGame.DbgHideDebugInfo;
 
-		if (hideYellow)
+		if (hideDebugUI)
 		{
 			logIsVisible = false;
 			UpdateLogDisplay();
@@ -250,7 +250,7 @@ public class GveDebug : MonoBehaviour
 			int maxTextLength = 16249;
 
 			string suppressedText;
-			string text1 = MkLog.GetLogHistory(logFilter, out suppressedText);
+			string historyText = MkLog.GetLogHistory(logFilter, out suppressedText);
 
 			StringBuilder mergedText = new StringBuilder(maxTextLength);
 			if (suppressedText.Length > 0)
@@ -273,15 +273,15 @@ public class GveDebug : MonoBehaviour
 			// Whatever room is left goes to the newest end of the history. For example, 16000
 			// characters of room and a history of 20000 characters keeps the last 16000
 			// characters, starting at offset 4000.
-			var suppressedCharCount = maxTextLength - mergedText.Length;
-			if (suppressedCharCount >= text1.Length)
+			var roomLeft = maxTextLength - mergedText.Length;
+			if (roomLeft >= historyText.Length)
 			{
-				mergedText.Append(text1);
+				mergedText.Append(historyText);
 			}
-			else if (suppressedCharCount > 0)
+			else if (roomLeft > 0)
 			{
-				var suppressedCharOffset = text1.Length - suppressedCharCount;
-				mergedText.Append(text1, suppressedCharOffset, suppressedCharCount);
+				var suppressedCharOffset = historyText.Length - roomLeft;
+				mergedText.Append(historyText, suppressedCharOffset, roomLeft);
 			}
 
 			logText.text = mergedText.ToString();

@@ -116,8 +116,8 @@ public class GveDrop : MonoBehaviour {
         if (dropPositionsParent == null) {
             throw new InvalidOperationException("CreateDropInstance drop parent null; is init done?");
         }
-        var clone = new GameObject("Drop #" + dropInfo.DropNumber);
-        clone.transform.SetParent(dropPositionsParent.transform, /* worldPositionStays: */ false);
+        var dropObject = new GameObject("Drop #" + dropInfo.DropNumber);
+        dropObject.transform.SetParent(dropPositionsParent.transform, /* worldPositionStays: */ false);
         // A drop first seen as Carried starts at the carrier instead of the reported position.
         if (dropInfo.State == MkDropCarryState.Carried) {
             log.Debug("CreateDropInstance initial state Carried ", dropInfo, ", replace position ", position,
@@ -127,13 +127,13 @@ public class GveDrop : MonoBehaviour {
         if (position.isNaN()) {
             log.Error("CreateDropInstance position is NaN ", position, " for ", dropInfo);
         }
-        clone.transform.position = position;
-        var component = clone.AddComponent<GveDrop>();
+        dropObject.transform.position = position;
+        var component = dropObject.AddComponent<GveDrop>();
         component.DropInfo = dropInfo;
         // Starts as OnGround even when the first state is different, so the SetDropState call
         // right after treats it as a transition and links, announces and plays sounds.
         component.dropState = MkDropCarryState.OnGround;
-        var c = clone.AddComponent<CapsuleCollider>();
+        var c = dropObject.AddComponent<CapsuleCollider>();
         // the elevator sprites are 5.5, the pillars are 6.5.
         const float totalHeight = 6.5f;
         // The capsule is 6.5 tall and its base sits 1 below the ground, so its center is at 6.5 /
@@ -143,19 +143,19 @@ public class GveDrop : MonoBehaviour {
         c.height = totalHeight;
         c.direction = 1; // "y axis"
         component.dropHitTestCollider = c;
-        clone.layer = GveGameController.LayerDrops;
+        dropObject.layer = GveGameController.LayerDrops;
         component.objectToFollow = null;
         component.followElevationOffset = dropInfo.IsPillar ? DropBallElevationPillar : DropBallElevation;
         component.followPoint = position + new Vector3(0f, component.followElevationOffset, 0f);
         // With both ranges 0 the follow speed scale is always 1.
         component.minFollowRange = component.maxFollowRange = 0f;
         component.dropBall = GveEffect.CreateIndicatorInstance("DropBall");
-        component.dropBall.transform.SetParent(clone.transform, false);
+        component.dropBall.transform.SetParent(dropObject.transform, false);
         component.dropBall.transform.position = position + new Vector3(0f, -1f, 0f);
         component.dropBeacon = GveEffect.CreateIndicatorInstance("DropBeacon");
-        component.dropBeacon.transform.SetParent(clone.transform, false);
+        component.dropBeacon.transform.SetParent(dropObject.transform, false);
         component.dropBeacon.transform.position = new Vector3(position.x, 0f, position.z);
-        GveGame.SoundPlayCombatOrCharacterTracking("DropAppear", clone, 0f);
+        GveGame.SoundPlayCombatOrCharacterTracking("DropAppear", dropObject, 0f);
         
         
         log.Debug("CreateDropInstance ", component);
@@ -273,10 +273,10 @@ public class GveDrop : MonoBehaviour {
                     break;
             }
             if (announce != null) {
-                var (text3, style) = (announce == Mks.OrbLost) ? 
+                var (dropType, style) = (announce == Mks.OrbLost) ? 
                     (this.DropInfo.DropType, GveUI_Announce.Style.Bad) :
                     (this.DropInfo.DropType, GveUI_Announce.Style.Good);
-                GveGame.GetGame().ShowAnnouncement(style, announce.Format(Mks.GetLabel(text3).V));            
+                GveGame.GetGame().ShowAnnouncement(style, announce.Format(Mks.GetLabel(dropType).V));            
             }
         }
 
@@ -389,9 +389,9 @@ public class GveDrop : MonoBehaviour {
             if (objectToFollow != null) {
                 followPoint = objectToFollow.transform.position + new Vector3(0f, followElevationOffset, 0f);
             }
-            var gameObjectPosition = dropBall.transform.position;
-            var targetPosition = followPoint - gameObjectPosition;
-            var projectXZ = new Vector2(targetPosition.x, targetPosition.z);
+            var ballPosition = dropBall.transform.position;
+            var toFollowPoint = followPoint - ballPosition;
+            var projectXZ = new Vector2(toFollowPoint.x, toFollowPoint.z);
             var dist = projectXZ.magnitude;
             // Speed ramps with horizontal distance: below minFollowRange it is 0, at
             // maxFollowRange or beyond it is 1. With 0.7 and 2, a gap of 1.35 gives (1.35 - 0.7) /
@@ -402,14 +402,14 @@ public class GveDrop : MonoBehaviour {
             // The lerp factor is 2 * scale * deltaTime; at 60 frames per second and full scale the
             // ball closes about 3.3% of the remaining gap each frame. A frame longer than 0.5 s
             // makes the factor reach 1, and Lerp clamps it, so the ball lands on the follow point.
-            var delta = Vector3.Lerp(gameObjectPosition, followPoint, FollowAccelerationScale * scale * Time.deltaTime);
+            var newBallPosition = Vector3.Lerp(ballPosition, followPoint, FollowAccelerationScale * scale * Time.deltaTime);
             // Height uses its own lerp without the distance scale, so the ball still rises or
             // sinks to its elevation while it sits inside the dead zone.
-            delta.y = Mathf.Lerp(gameObjectPosition.y, followPoint.y, FollowAccelerationScale * Time.deltaTime);
+            newBallPosition.y = Mathf.Lerp(ballPosition.y, followPoint.y, FollowAccelerationScale * Time.deltaTime);
             // base follows the object being chased
-            transform.position = new Vector3(delta.x, transform.position.y, delta.z);
+            transform.position = new Vector3(newBallPosition.x, transform.position.y, newBallPosition.z);
             // the ball follows the "follow point"
-            dropBall.transform.position = delta;
+            dropBall.transform.position = newBallPosition;
         }
 
         var newTouchError = GveGame.GlobalHitTestTouchErrorRadius;

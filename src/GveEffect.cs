@@ -297,9 +297,9 @@ public class GveEffect : MonoBehaviour
 		ge.TEnd = tStart + durationMs;
 
 		// Set up vertical position adjustment
-		float ueh = MotionType == MkEffectMotionType.Link ? targetUnit.UnitHeightWorld : (attacker != null ? attacker.UnitHeightWorld : 0.0f);
+		float unitHeight = MotionType == MkEffectMotionType.Link ? targetUnit.UnitHeightWorld : (attacker != null ? attacker.UnitHeightWorld : 0.0f);
 		ge.Elevation = MkAttack.GetEffectElevation(unityName);
-		if (ge.Elevation != MkEffectElevation.Ground && ueh == 0)
+		if (ge.Elevation != MkEffectElevation.Ground && unitHeight == 0)
 		{
 			log.Error("CreateEffectInstance ", unityName, " elevation ", ge.Elevation, " no target/attacker, using height 0"); ;
 		}
@@ -309,14 +309,14 @@ public class GveEffect : MonoBehaviour
 				ge.ElevationYAdjust = ElevationOffset_Ground;
 				break;
 			case MkEffectElevation.Hips:
-				ge.ElevationYAdjust = ElevationFractionOfUnit_Hips * ueh;
+				ge.ElevationYAdjust = ElevationFractionOfUnit_Hips * unitHeight;
 				break;
 			case MkEffectElevation.Chest:
-				ge.ElevationYAdjust = ElevationFractionOfUnit_Chest * ueh;
+				ge.ElevationYAdjust = ElevationFractionOfUnit_Chest * unitHeight;
 				break;
 			case MkEffectElevation.Halo:
 				// Halo sits a small fixed distance above the unit top, e.g. height 2.0 gives 2.1.
-				ge.ElevationYAdjust = ElevationFractionOfUnit_Halo * ueh + ElevationOffset_Halo;
+				ge.ElevationYAdjust = ElevationFractionOfUnit_Halo * unitHeight + ElevationOffset_Halo;
 				break;
 			default:
 				log.Error("CreateEffectInstance ", unityName, " TODO elevation ", ge.Elevation);
@@ -528,10 +528,10 @@ public class GveEffect : MonoBehaviour
 		forward.Normalize();
 		go.transform.forward = forward;
 
-		GveUI_Indicator ui_movetarget = go.AddComponent<GveUI_Indicator>();
-		ui_movetarget.Init(IsHiddenByUntargetableInvisibleFOW, IsScaledByGlobalScale, AdjustGlobalScale, UnitToFollow);
+		GveUI_Indicator indicator = go.AddComponent<GveUI_Indicator>();
+		indicator.Init(IsHiddenByUntargetableInvisibleFOW, IsScaledByGlobalScale, AdjustGlobalScale, UnitToFollow);
 		go.SetActive(true);
-		return ui_movetarget;
+		return indicator;
 	}
 	
 	// Indicate that tapping Mouse/TouchButton1 will start move
@@ -639,8 +639,8 @@ public class GveEffect : MonoBehaviour
 					// Beam position is frozen once destroy starts, and time is clamped to TEnd so
 					// the beam never overshoots the distance velocity times duration; the 0.001
 					// factor turns ms into seconds.
-					float tElapseMs = (Math.Min(tRender, TEnd) - TStart) * 0.001f;
-					transform.position = StartPosition + tElapseMs * Velocity;
+					float tElapsedSec = (Math.Min(tRender, TEnd) - TStart) * 0.001f;
+					transform.position = StartPosition + tElapsedSec * Velocity;
 				}
 				break;
 				
@@ -802,7 +802,7 @@ public class GveEffect : MonoBehaviour
 		{
 			// Alpha drop per frame scaled so the full 0..255 range clears in FadeOutDurationSec;
 			// at 60 fps deltaTime is about 0.0167, giving ceil(0.0167 * 512) = 9 per frame.
-			int total = Mathf.CeilToInt(Time.deltaTime * (256 / FadeOutDurationSec));  // full alpha range over the fade-out duration
+			int alphaDropPerFrame = Mathf.CeilToInt(Time.deltaTime * (256 / FadeOutDurationSec));  // full alpha range over the fade-out duration
 			foreach (ParticleSystem ps in fadeParticleSystems)
 			{
 				// Linear fade out to transparent over 0.5s from existing SpriteA alpha
@@ -819,7 +819,7 @@ public class GveEffect : MonoBehaviour
 					Color32 c = TmpParticles[i].color;
 					// Subtracting in int and clamping at 0 before the byte cast keeps a nearly
 					// transparent particle from wrapping back to opaque.
-					c.a = (byte)Math.Max(c.a - total, 0); // Don't wrap when alpha < total
+					c.a = (byte)Math.Max(c.a - alphaDropPerFrame, 0); // Don't wrap when alpha < alphaDropPerFrame
 					TmpParticles[i].color = c;
 				}
 				ps.SetParticles(TmpParticles, n);

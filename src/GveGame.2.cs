@@ -18,18 +18,18 @@ public partial class GveGame : IMkAIGameState
 {        
     public MkAStarUnitPosition ComputeUnitPosition(GveCharacter character)
     {
-        var go = character.transform;
-        var grid = AStar.WorldToGrid(go.position);
+        var unitTransform = character.transform;
+        var grid = AStar.WorldToGrid(unitTransform.position);
 
         // Compares the facing's vertical tilt against MinDragThresholdInches; a unit facing up or
         // down only logs an error and is then flattened onto the XZ plane.
-        if (Math.Abs(go.forward.y) > MinDragThresholdInches)
+        if (Math.Abs(unitTransform.forward.y) > MinDragThresholdInches)
         {
-            log.Error("ComputeUnitPosition forward has large Y ", go.forward);
+            log.Error("ComputeUnitPosition forward has large Y ", unitTransform.forward);
         }
         // World Z maps to grid Y; normalizing keeps the facing a unit vector whatever the tilt, so
         // a forward of (0.6, 0, 0.8) stays (0.6, 0.8).
-        var forward = new MkVector2(go.forward.x, go.forward.z).normalized;
+        var forward = new MkVector2(unitTransform.forward.x, unitTransform.forward.z).normalized;
 
         return new MkAStarUnitPosition(grid, forward);
     }

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 
 using Gve;
 using Mk.Common;
-using MUMU = Mk.Common.MkUtil;
 using Mk.Common.Gamecore;
 using Mk.Common.Gve;
 using Mk.Common.Server;
@@ -362,13 +361,13 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
             log.Info("OnTeamSelectionDone too few units selected, filling with random");
             var candidates = new List<IMkUnitStats>();
             foreach (IMkUnitStats u in availableUnits) {
-                if (MUMU.IsOwned(u) || MUMU.IsFree(u, GameInfo.TGameStart)) {
+                if (MkUtil.IsOwned(u) || MkUtil.IsFree(u, GameInfo.TGameStart)) {
                     if (!ourTrimUnits.Contains(u)) {
                         candidates.Add(u);
                     }
                 }
             }
-            MUMU.Shuffle(candidates);
+            MkUtil.Shuffle(candidates);
             if (ourTrimUnits.Count + candidates.Count < NUnitsPerTeam) {
                 throw new InvalidOperationException(
                     "OnTeamSelectionDone available count " + (ourTrimUnits.Count + candidates.Count)
@@ -496,9 +495,9 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
     
     private GveUI_AttackButton FindActivityButton(GveCharacter character, MkAttack ability)
     {
-        foreach (GveUI_AttackButton gameObject in character.AttackPanel.buttons) {
-            if (gameObject.Attack == ability) {
-                return gameObject;
+        foreach (GveUI_AttackButton button in character.AttackPanel.buttons) {
+            if (button.Attack == ability) {
+                return button;
             }
         }
         return null;

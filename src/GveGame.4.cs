@@ -795,19 +795,19 @@ public partial class GveGame : IMkAIGameState
                 if (firstUpdateForThisStep)
                 {
                     TutorialPanCameraToPosition(0.5f * (tutorialGridOutsideBaseBottom + TutorialGetUnitGridPosition("Warlock", tutorialGridOutsideBaseBottom)), 0.6f);
-                    tutorialAI.SetSoleLethalAbility(TutorialWarlordDirectionalAbilityUnityName);
+                    tutorialAI.SetSoleLethalAbility(TutorialWarlockDirectionalAbilityUnityName);
                 }
                 IsTutorialDisableUnitSelect = true;
                 IsTutorialDisableAbilityTrigger = false;
                 if (tElapsedInThisStep > 1000)
                 {
-                    ab = TutorialFindAbilityButton(TutorialWarlordDirectionalAbilityUnityName);
+                    ab = TutorialFindAbilityButton(TutorialWarlockDirectionalAbilityUnityName);
                     if (ab != null)
                     {
                         dialogHint.TriggerHint(
                             GveHint.TutorialCombat_DirectionalAbility1,
                             ab.gameObject,
-                            () => TutorialIsTargetingAbility(TutorialWarlordDirectionalAbilityUnityName),
+                            () => TutorialIsTargetingAbility(TutorialWarlockDirectionalAbilityUnityName),
                             TutorialNextStep);
                     }
                 }
@@ -816,16 +816,16 @@ public partial class GveGame : IMkAIGameState
             case 14:
                 dialogHint.TriggerHint(
                     GveHint.TutorialCombat_DirectionalAbility2,
-                    () => TutorialIsCastingAbility(TutorialWarlordDirectionalAbilityUnityName) || ! TutorialIsTargetingAbility(TutorialWarlordDirectionalAbilityUnityName),
+                    () => TutorialIsCastingAbility(TutorialWarlockDirectionalAbilityUnityName) || ! TutorialIsTargetingAbility(TutorialWarlockDirectionalAbilityUnityName),
                     TutorialNextStep);
                 break;
 
             case 15:
-                if (TutorialIsCastingAbility(TutorialWarlordDirectionalAbilityUnityName))
+                if (TutorialIsCastingAbility(TutorialWarlockDirectionalAbilityUnityName))
                 {
                     TutorialNextStep();
                 }
-                else if (!TutorialIsTargetingAbility(TutorialWarlordDirectionalAbilityUnityName))
+                else if (!TutorialIsTargetingAbility(TutorialWarlockDirectionalAbilityUnityName))
                 {
                     log.Warn("Directional ability not casting or targeting, canceled? Try again");
                     // A cancel goes back to step 13. Its first-frame pan and the sole-lethal setup

@@ -466,8 +466,8 @@ public partial class GveGame : IMkAIGameState
             }
             else
             {
-                MkAbilitySnapshot mkAttack = character.StatSnapshot.Abilities[iAttack];
-                game.uiTargeting.ShowAbiilityDetail(character, mkAttack);
+                MkAbilitySnapshot abilitySnapshot = character.StatSnapshot.Abilities[iAttack];
+                game.uiTargeting.ShowAbilityDetail(character, abilitySnapshot);
             }
             // Returning false here while OnLongPress in the unit handler returns true after
             // opening stats; the two handlers report long presses differently.

@@ -526,15 +526,15 @@ public partial class GveGame : IMkAIGameState
     // Note: tutorial view for 1 enemy: pos 22, 26.5 -- 5 enemy: 22, 18
 
 
-    private static readonly MkVector2 tutorialGridEnemy0 = new MkVector2(22f + GveMotion.S, 22f + GveMotion.S);
+    private static readonly MkVector2 tutorialGridEnemy0 = new MkVector2(22f + GveMotion.HalfCell, 22f + GveMotion.HalfCell);
     private static readonly MkVector2 tutorialGridViewEnemy1 = new MkVector2(26.5f, 22.0f);
-    private static readonly MkVector2 tutorialGridEnemy1 = new MkVector2(26.5f + GveMotion.S, 22f + GveMotion.S);
+    private static readonly MkVector2 tutorialGridEnemy1 = new MkVector2(26.5f + GveMotion.HalfCell, 22f + GveMotion.HalfCell);
     private static readonly MkVector2 tutorialGridViewEnemy2 = new MkVector2(22f, 18f);
-    private static readonly MkVector2 tutorialGridEnemy2 = new MkVector2(22f + GveMotion.S, 18f + GveMotion.S);
-    private static readonly MkVector2 tutorialGridEnemy3 = new MkVector2(27f + GveMotion.S, 19.6f + GveMotion.S);
+    private static readonly MkVector2 tutorialGridEnemy2 = new MkVector2(22f + GveMotion.HalfCell, 18f + GveMotion.HalfCell);
+    private static readonly MkVector2 tutorialGridEnemy3 = new MkVector2(27f + GveMotion.HalfCell, 19.6f + GveMotion.HalfCell);
 
     private static readonly MkVector2 tutorialGridBridgeCenter = new MkVector2(24.8f, 0f);
-    private static readonly MkVector2 tutorialGridEnemyOpenArea = new MkVector2(36.5f + GveMotion.S, 27.2f + GveMotion.S);
+    private static readonly MkVector2 tutorialGridEnemyOpenArea = new MkVector2(36.5f + GveMotion.HalfCell, 27.2f + GveMotion.HalfCell);
     private static readonly MkVector2 tutorialGridEnemyEntranceToBase = new MkVector2(24.5f, -1.7f);
     private static readonly MkVector2 tutorialGridEnemyInBase = new MkVector2(24.8f, -8.3f);
 
@@ -544,8 +544,8 @@ public partial class GveGame : IMkAIGameState
         tutorialGridEnemy0, tutorialGridEnemy1, tutorialGridEnemy2, tutorialGridEnemy3
 	});
 
-    private static readonly MkVector2 tutorialGridOutsideBaseTop = new MkVector2(34.5f + GveMotion.S, 5f + GveMotion.S);
-    private static readonly MkVector2 tutorialGridOutsideBaseBottom = new MkVector2(34.5f + GveMotion.S, -5f + GveMotion.S);
+    private static readonly MkVector2 tutorialGridOutsideBaseTop = new MkVector2(34.5f + GveMotion.HalfCell, 5f + GveMotion.HalfCell);
+    private static readonly MkVector2 tutorialGridOutsideBaseBottom = new MkVector2(34.5f + GveMotion.HalfCell, -5f + GveMotion.HalfCell);
 
     private const int TutorialFirstHintDelayMs = 3000;
 
@@ -570,7 +570,7 @@ public partial class GveGame : IMkAIGameState
 
     private const string TutorialDarkSmashUnityName = "DarkSmash_DarkKnight";
 
-    private const string TutorialWarlordDirectionalAbilityUnityName = "FireStrike_Warlock";
+    private const string TutorialWarlockDirectionalAbilityUnityName = "FireStrike_Warlock";
     
     /// <summary>
     /// Time the Story scene stashes were last seen, or -1 if not seen. /  
@@ -1060,8 +1060,8 @@ public partial class GveGame : IMkAIGameState
             // of war as a separate flag.
             if (thisTeamUnit.IsAlive && thisTeamUnit.StatSnapshot.IsOnMap)
             {
-                bool isSp = thisTeamUnit.StatSnapshot.IsConditionSet(MkSpecialConditionFlags.IsSuperAwake);
-                FOW.AddObserver(thisTeamUnit.transform.position,  thisTeamUnit.StatSnapshot.ObservationRange, isSp);
+                bool isSuperAwake = thisTeamUnit.StatSnapshot.IsConditionSet(MkSpecialConditionFlags.IsSuperAwake);
+                FOW.AddObserver(thisTeamUnit.transform.position,  thisTeamUnit.StatSnapshot.ObservationRange, isSuperAwake);
             }
         }
         // Own castle

@@ -164,8 +164,8 @@ public class GveGameController : MonoBehaviour, IMkGameController {
                 throw new ArgumentException("GetUIInstance could not load " + path);
             }
             return r;
-        } catch (Exception testException) {
-            throw new ArgumentException("GetUIInstance failed for " + path, testException);
+        } catch (Exception e) {
+            throw new ArgumentException("GetUIInstance failed for " + path, e);
         }
     }
 
@@ -173,8 +173,8 @@ public class GveGameController : MonoBehaviour, IMkGameController {
         string path = "UI/" + uiResourcePath;
         try {
             return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path));
-        } catch (Exception testException) {
-            throw new ArgumentException("GetUIInstance failed for " + path, testException);
+        } catch (Exception e) {
+            throw new ArgumentException("GetUIInstance failed for " + path, e);
         }
     }
 
@@ -921,8 +921,8 @@ public class GveGameController : MonoBehaviour, IMkGameController {
                 foreach (Vector3 pos in batchMotion.Positions) {
                     // Positions are written relative to the first sample, so every clip starts at
                     // (0,0) on the XZ plane.
-                    Vector3 it = pos - pStart;
-                    writer.Write(it.x.ToString("F3") + "f," + it.z.ToString("F3") + "f, ");
+                    Vector3 relativePosition = pos - pStart;
+                    writer.Write(relativePosition.x.ToString("F3") + "f," + relativePosition.z.ToString("F3") + "f, ");
                 }
                 writer.WriteLine("},");
             }

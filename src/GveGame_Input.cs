@@ -25,7 +25,7 @@ public partial class GveGame
             MkVector2 gridCoords = AStar.WorldToGrid(drop.transform.position);
             MkAStarUnitPosition position = new MkAStarUnitPosition(gridCoords, MkVector2.zero);
 
-			bool showDropConfirm = false;
+			bool dropConfirmShown = false;
             // Move is coordinated by the server.
             foreach (GveCharacter unit in selectedUnits)
             {
@@ -34,10 +34,10 @@ public partial class GveGame
     				// Every living selected unit is sent toward the same drop cell, but the pickup
     				// confirmation effect is shown once per click.
     				game.SendDropMoveUnit(unit.Character, position, drop.DropInfo.DropNumber);
-					if (!showDropConfirm)
+					if (!dropConfirmShown)
 					{
 						GveEffect.ShowDropPickupConfirm(drop.transform.position);
-						showDropConfirm = true;
+						dropConfirmShown = true;
 					}
 	            }
             }
@@ -88,16 +88,16 @@ public partial class GveGame
                 {
                     MkAStarUnitPosition position = new MkAStarUnitPosition(gridCoords, MkVector2.zero);
 
-					bool MoveConfirm = false;
+					bool moveConfirmShown = false;
 	                foreach (GveCharacter u in selectedUnits)
 	                {
 	                    if (u.IsAlive)
 		            {
 		                game.SendMoveUnit(u.Character, position);
-						if (!MoveConfirm)	// Show move FX on only one unit.
+						if (!moveConfirmShown)	// Show move FX on only one unit.
 						{
 							GveEffect.ShowMoveConfirm(hitPoint, null);
-							MoveConfirm = true;
+							moveConfirmShown = true;
 						}
 		            }
 		        }

@@ -4,7 +4,7 @@
 public static class GveMotion
 {
     /// <summary>
-    /// Half a grid cell: a cell's corner plus S is the cell's centre, where a unit stands.
+    /// Half a grid cell: a cell's corner plus HalfCell is the cell's centre, where a unit stands.
     /// </summary>
-    public const float S = 0.5f;
+    public const float HalfCell = 0.5f;
 }

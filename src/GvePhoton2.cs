@@ -440,10 +440,10 @@ public class GvePhoton2 : Photon.MonoBehaviour
         }
         else // else if not forceDisconnect
         {
-            var lockstep1 = this.realTimeMessaging;
-            if (lockstep1 != null)
+            var lockstep = this.realTimeMessaging;
+            if (lockstep != null)
             {
-                lockstep1.RealTimeClients.SetServerStats(PhotonNetwork.GetPing(), PhotonNetwork.ResentReliableCommands);
+                lockstep.RealTimeClients.SetServerStats(PhotonNetwork.GetPing(), PhotonNetwork.ResentReliableCommands);
             }
 
             // Get fresh values for use in logic below
@@ -661,7 +661,7 @@ public class GvePhoton2 : Photon.MonoBehaviour
                             break;
 
                         case MkTargetState.StateName.JoinGame:
-                        MkDbGame tjgGame = tState.GameInfo;
+                        MkDbGame targetGame = tState.GameInfo;
 
 						Room room = PhotonNetwork.room; // a Room or null
                             
@@ -669,7 +669,7 @@ public class GvePhoton2 : Photon.MonoBehaviour
                         // a new game, causes a full disconnect. The join then starts again from
                         // Disconnected.
                         if (room == null ||
-                            !tjgGame.RoomName.Equals(room.name))
+                            !targetGame.RoomName.Equals(room.name))
                         {
                             logNoDup("Update Joined/JoinGame " + tState + " does not match PhotonNetwork.room " + room +", Disconnect to restart connection");
 

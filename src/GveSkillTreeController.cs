@@ -273,13 +273,13 @@ public class GveSkillTreeController
 		bool startWithShield = false;
 
 		// Create a unit behind the click point
-		Vector3 screen = InterceptDragPlane(position2D);
+		Vector3 dragPlanePoint = InterceptDragPlane(position2D);
 
 		MkVector2 forward = new MkVector2(MkUtil.RandomDirection());
 
 		// The unit is placed 20 units behind the click point along its random heading, so it runs
 		// toward and through the click.
-		Vector3 position = screen - (20 * new Vector3(forward.x, 0, forward.y));
+		Vector3 position = dragPlanePoint - (20 * new Vector3(forward.x, 0, forward.y));
 		GveCharacter unit = GveCharacter.Create(null/*ControllerAI*/,
 			character,
 			position,

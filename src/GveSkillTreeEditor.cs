@@ -20,11 +20,11 @@ public class GveSkillTreeEditor : MonoBehaviour
         {
             try
             {
-                var skillsPlaced = base.transform.parent;
+                var parent = base.transform.parent;
                 // The skill nodes are expected under a sibling named Skills_Placed in this
                 // object's parent; if it is missing, this throws and is logged above.
-                var skillsPlaced2 = GveSkillTree.FindChildOrThrow(skillsPlaced, "Skills_Placed");
-                this.skillTreeData = new GveSkillTreeData(skillsPlaced2);
+                var skillsPlaced = GveSkillTree.FindChildOrThrow(parent, "Skills_Placed");
+                this.skillTreeData = new GveSkillTreeData(skillsPlaced);
             }
             catch (Exception e)
             {

@@ -34,15 +34,14 @@ public class GveUI_Arrow : GveUI_Indicator
 
     protected override void OnLateUpdate(bool hidden)
     {
-        // The head is shown only when ShowArrowHead is set and the indicator is not hidden;
-        // despite its name, newHide is true when the head should be visible.
-        bool newHide = ShowArrowHead && !hidden;
+        // The head is shown only when ShowArrowHead is set and the indicator is not hidden.
+        bool headVisible = ShowArrowHead && !hidden;
 
         // Rescales only when a value actually changed, so SetScale is not rerun every frame.
-        if (Width != currentWidth || Length != currentLength || newHide != ArrowHead.gameObject.activeSelf)
+        if (Width != currentWidth || Length != currentLength || headVisible != ArrowHead.gameObject.activeSelf)
         {
             bool showArrowHead = ShowArrowHead;
-            SetScale(newHide, Width, Length);
+            SetScale(headVisible, Width, Length);
             ShowArrowHead = showArrowHead;
         }
 

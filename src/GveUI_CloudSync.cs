@@ -41,7 +41,7 @@ public class GveUI_CloudSync {
         Filter = (filterMatchList != null) ? new List<string>(filterMatchList) : null;
         // Cached null slots record which files matched the previous filter, so changing the filter
         // drops the whole cache.
-        DestroyAllSprites();
+        ClearSpriteCache();
     }
 
     private bool IsFilterMatch(string filePath) {
@@ -64,7 +64,7 @@ public class GveUI_CloudSync {
         // position, so it would be out of step and is reset.
         if (!ReferenceEquals(ImageFilePaths, Content.CurrentFiles)) {
             ImageFilePaths = Content.CurrentFiles;
-            DestroyAllSprites();
+            ClearSpriteCache();
         }
 
         // At most one full pass over the files. An empty list, or one with no loadable matching
@@ -99,7 +99,7 @@ public class GveUI_CloudSync {
         return null;
     }
 
-    private void DestroyAllSprites() {
+    private void ClearSpriteCache() {
         Sprites.Clear();
         iSprite = 0;
     }

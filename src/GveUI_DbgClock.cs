@@ -122,10 +122,10 @@ public class GveUI_DbgClock : MonoBehaviour
                 TextServerPingMs.gameObject.SetActive(true);
             }
 
-            float ET = game.ExecuteTurnTime.Average;
+            float averageExecuteTurnMs = game.ExecuteTurnTime.Average;
             // A zero average is treated as no data, so the text stays hidden.
-            if (ET != 0f) {
-                TextExecuteTurnMs.text = Pad4Digits((int)Math.Round(ET)) + " " + Pad4Digits(game.ExecuteTurnTime.Max);
+            if (averageExecuteTurnMs != 0f) {
+                TextExecuteTurnMs.text = Pad4Digits((int)Math.Round(averageExecuteTurnMs)) + " " + Pad4Digits(game.ExecuteTurnTime.Max);
                 TextExecuteTurnMs.gameObject.SetActive(true);
             }
         }

@@ -414,12 +414,12 @@ public class GveUI_ImageButton : MonoBehaviour, IPointerDownHandler, IPointerUpH
     }
 
     /// <summary>Replace the button border art with provided one.</summary>
-    /// <param name="iconSprite">New border art</param>
+    /// <param name="borderSprite">New border art</param>
     /// <remarks>Sets the normal/ (can-use) border sprite. The Highlighted and Disabled sprites are unaffected
     ///  from the initial button fixture setup, so usually disable/gray will still work.</remarks>
-    public void SetBorderImage(Sprite iconSprite)
+    public void SetBorderImage(Sprite borderSprite)
     {
-        enabledSprite = iconSprite;
+        enabledSprite = borderSprite;
         RefreshBackground();
     }
 

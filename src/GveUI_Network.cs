@@ -40,15 +40,15 @@ public class GveUI_Network
     /// named children.
     /// </summary>
     public GveUI_Network(
-        GveGame game, MkGame mkGame, IMkRealTimeMessaging LockStep, GameObject panelNetworkStatus, GameObject panelNetworkDialog)
+        GveGame game, MkGame mkGame, IMkRealTimeMessaging realTimeMessaging, GameObject panelNetworkStatus, GameObject panelNetworkDialog)
     {
-        if (game == null || mkGame == null || LockStep == null)
+        if (game == null || mkGame == null || realTimeMessaging == null)
         {
             throw new ArgumentException("Init game or LockStep is null");
         }
         this.game = game;
         this.mkGame = mkGame;
-        this.RealTimeMessaging = LockStep;
+        this.RealTimeMessaging = realTimeMessaging;
 
         this.panelNetworkStatus = panelNetworkStatus;
         this.networkButton = GveUI_ImageButton.InitInstance(GveUtil.FindChild(panelNetworkStatus, "ButtonNetwork"), false, OnClickNetworkButton);
@@ -454,11 +454,11 @@ public class GveUI_Network
         if (showDialog)
         {
             long dtMsWaitConnect = TimeMs - tStateSet; // time spent since last event
-            var SWBQG = StateWaitBeforeQuitGame;
+
             // Rounded up to whole seconds: 14001 ms left shows 15, 1 ms shows 1, and it is clamped
             // at 0 once the wait has run out.
-            int sWaitLeft = (int)Math.Max(0, (SWBQG - dtMsWaitConnect + 999) / 1000); // second waiting left
-            var waitEventCanHappen = dtMsWaitConnect >= SWBQG;
+            int sWaitLeft = (int)Math.Max(0, (StateWaitBeforeQuitGame - dtMsWaitConnect + 999) / 1000); // second waiting left
+            var waitEventCanHappen = dtMsWaitConnect >= StateWaitBeforeQuitGame;
 
             switch (state)
             {

@@ -133,28 +133,28 @@ public class GveUI_PanelCard : MonoBehaviour, IPointerClickHandler
             case AnimState.Image0to1:
             case AnimState.Image1to0:
                 var is0To1 = currentAnimState == AnimState.Image0to1;
-                var sprFrom = is0To1 ? Image0 : Image1;
-                var sprTo = is0To1 ? Image1 : Image0;
+                var imageFrom = is0To1 ? Image0 : Image1;
+                var imageTo = is0To1 ? Image1 : Image0;
                 var pT = t / TransitionDuration;
                 if (pT >= 1)
                 {
-                    sprFrom.gameObject.SetActive(false);
-                    sprTo.gameObject.SetActive(true);
+                    imageFrom.gameObject.SetActive(false);
+                    imageTo.gameObject.SetActive(true);
                     SetState(is0To1 ? AnimState.Image1 : AnimState.Image0);
                 }
                 else
                 {
-                    sprFrom.gameObject.SetActive(true);
-                    sprTo.gameObject.SetActive(true);
+                    imageFrom.gameObject.SetActive(true);
+                    imageTo.gameObject.SetActive(true);
                     switch (Transition)
                     {
                         case AnimTransition.Dissolve:
                             // Putting the incoming image behind lets the outgoing one fade out
                             // over it; the reverse order would need the incoming one to fade in
                             // instead.
-                            sprTo.transform.SetAsFirstSibling(); // alpha only OK if behind. If in front of sprFrom, color alpha should be 1 for both and sprTo in foreground.
-                            sprTo.color = Color.white;
-                            sprFrom.color = new Color(1, 1, 1, 1.0f - pT);
+                            imageTo.transform.SetAsFirstSibling(); // alpha only OK if behind. If in front of imageFrom, color alpha should be 1 for both and imageTo in foreground.
+                            imageTo.color = Color.white;
+                            imageFrom.color = new Color(1, 1, 1, 1.0f - pT);
                             break;
                         case AnimTransition.Scroll:
                         default:

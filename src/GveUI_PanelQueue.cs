@@ -908,12 +908,12 @@ public class GveUI_PanelQueue : MonoBehaviour
 		// dynamic pages
 		string screen;
 		var state = MkServerQueue.QueueState;
-		var gameCode = MkServerQueue.QueueInfo.GameInfo;
+		var gameInfo = MkServerQueue.QueueInfo.GameInfo;
 		// Queue screens take priority over the UI mode while joining or queuing with game info.
 		// This is logged every frame.
-		if (gameCode != null && (state == MkQueueState.Queuing || state == MkQueueState.Joining))
+		if (gameInfo != null && (state == MkQueueState.Queuing || state == MkQueueState.Joining))
 		{
-			screen = gameCode.IsInvitedGame ? "Queue/Invite" : "Queue/AutoMatch";
+			screen = gameInfo.IsInvitedGame ? "Queue/Invite" : "Queue/AutoMatch";
 		}
 		else switch (playController.UIMode)
 		{

@@ -163,9 +163,9 @@ public class GveUI_QuestReward : GveUI_StartGame.MainPanel, IPointerClickHandler
 			case GveUI_QuestButton.AnimOpen2Gold:
 				if (nextAward != null)
 				{
-					long lt = ui3D.GetRequestedStatePlayTimeMs();
+					long tPlayMs = ui3D.GetRequestedStatePlayTimeMs();
 					// fade after 1675 + .125 blink in time (wait to show so comes out from behind chest)
-					float alpha = Mathf.Clamp01((lt - 1800) / 200f);
+					float alpha = Mathf.Clamp01((tPlayMs - 1800) / 200f);
 					Color color = new Color(1, 1, 1, alpha);
 					ImageBP.color = color;
 					ImageGold.color = color;

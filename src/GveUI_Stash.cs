@@ -69,10 +69,10 @@ public class GveUI_Stash : MonoBehaviour {
         // later, on the unit button.
         game.SendInventoryToSelectedUnit(1, selectedItem.GameObject, dstCharacter);
         GveGameController.SoundPlayGeneral("AssignDrop");
-        RectTransform ignoreFrom = (RectTransform)FindItemButton(selectedItem.GameObject).transform;
-        RectTransform ignoreTo = (RectTransform)game.FindUnitButton(dstCharacter).transform;
-        game.FlareEffects[0].Play(ignoreFrom, 0f);
-        game.FlareEffects[1].Play(ignoreTo, 0.25f);
+        RectTransform itemButtonRect = (RectTransform)FindItemButton(selectedItem.GameObject).transform;
+        RectTransform unitButtonRect = (RectTransform)game.FindUnitButton(dstCharacter).transform;
+        game.FlareEffects[0].Play(itemButtonRect, 0f);
+        game.FlareEffects[1].Play(unitButtonRect, 0.25f);
     }
 
 

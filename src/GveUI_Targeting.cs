@@ -192,7 +192,7 @@ public class GveUI_Targeting
 		textAbilityHint.gameObject.SetActive(true);
 	}
 
-	public void ShowAbiilityDetail(IMkUnitStats characterStats, MkAbilitySnapshot abilitySnapshot)
+	public void ShowAbilityDetail(IMkUnitStats characterStats, MkAbilitySnapshot abilitySnapshot)
 	{
 		abilityUIDetail = GveCharacter.GetAbilityUIDescription(characterStats, abilitySnapshot);
 	}

@@ -38,8 +38,8 @@ public class GveUI_UnitButton : GveUI_ImageButton
 		var button = buttonObject.AddComponent<GveUI_UnitButton>();
 		button.Handler = handler;
 		button.gameInfo = gameInfo;
-		var imageBackground = GveGame.GetIconImage("Characters/" + (showUnitSelectHint ? "UnselectedHint" : "UnselectedBlank"));
-		button.Init(imageBackground, true, handler, null);
+		var iconSprite = GveGame.GetIconImage("Characters/" + (showUnitSelectHint ? "UnselectedHint" : "UnselectedBlank"));
+		button.Init(iconSprite, true, handler, null);
 
 		return button;
 	}

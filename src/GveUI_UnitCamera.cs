@@ -159,10 +159,10 @@ public class GveUI_UnitCamera : MonoBehaviour
 		}
 
 		DisableCharacter();
-		var repository = characterLRU.Read(character);
-		if (repository != null)
+		var cachedUnit = characterLRU.Read(character);
+		if (cachedUnit != null)
 		{
-			currentRenderUnit = repository;
+			currentRenderUnit = cachedUnit;
 			currentRenderUnit.gameObject.SetActive(true);
 			if (VerboseCache) { log.Debug("LoadCharacter re-use cached"); }
 		}

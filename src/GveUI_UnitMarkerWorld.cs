@@ -150,8 +150,8 @@ public class GveUI_UnitMarkerWorld:MonoBehaviour {
 		// Copying the camera forward makes the canvas face the camera as a billboard.
 		transform.forward = camFwd;
 
-		Vector3 currentToCurrentOriginal = transform.position - camPos;
-		float projF2 = Vector3.Dot(camFwd, currentToCurrentOriginal);
+		Vector3 camToMarker = transform.position - camPos;
+		float projF2 = Vector3.Dot(camFwd, camToMarker);
 		if( projF2> near ) {
 			// Scaling by depth cancels perspective shrink, so markers keep a constant screen size.
 			float markerScale = MarkerScale*projF2;

@@ -168,9 +168,9 @@ public class GveUI_VictoryDefeat:MonoBehaviour {
 			// Changes the client's own game info in place, including the slot awards.
 			MkDbGame zeroAward = clientGame.GameInfo;
 			zeroAward.SelfMatchState = MkMatchState.AwardNoneComplete; //wasn't advanced but we don't care since we're not asking server for success.
-			MkPlayerSlot mixSlot = zeroAward.Slots[ clientGame.MyClientNumber ];
-			mixSlot.AwardBase = 0;
-			mixSlot.AwardFirstWin = 0;
+			MkPlayerSlot mySlot = zeroAward.Slots[ clientGame.MyClientNumber ];
+			mySlot.AwardBase = 0;
+			mySlot.AwardFirstWin = 0;
 			OnServerSetVictoryDefeat( MkServerStatus.OK, zeroAward );
 		}
 	}
@@ -256,7 +256,7 @@ public class GveUI_VictoryDefeat:MonoBehaviour {
 	}
 
 	private void UpdateScreen2Details() {
-		var unitStats = serverGame.Slots[clientGame.MyClientNumber];
+		var slot = serverGame.Slots[clientGame.MyClientNumber];
 
 		var sb = new StringBuilder();
 
@@ -276,31 +276,31 @@ public class GveUI_VictoryDefeat:MonoBehaviour {
 		}
 		sb.Append( gameType );
 
-		if( unitStats.AwardTotalEarned > 0 ) {
-			sb.Append("\n"+Mks.AwardDetailsBase.Format(unitStats.AwardBase));
+		if( slot.AwardTotalEarned > 0 ) {
+			sb.Append("\n"+Mks.AwardDetailsBase.Format(slot.AwardBase));
 		} else if( serverGame.IsMatched ) {
 			sb.Append("\n"+Mks.AwardDetailsTooShort.V);
 		} else {
 			sb.Append("\n"+Mks.AwardDetailsMaxed.V);
 		}
 
-		if( unitStats.AwardFirstWin > 0 ) {
-			sb.Append("\n"+Mks.AwardDetailsFirstWin.Format(unitStats.AwardFirstWin));
+		if( slot.AwardFirstWin > 0 ) {
+			sb.Append("\n"+Mks.AwardDetailsFirstWin.Format(slot.AwardFirstWin));
 		}
 
-		if( unitStats.AwardIsBoosted ) {
-			long tRemaining = unitStats.AwardTBoostExpires - MkLogin.GetServerTNow();
-			sb.Append("\n"+Mks.AwardDetailsBoost.Format(unitStats.AwardTotalBoost));
+		if( slot.AwardIsBoosted ) {
+			long tRemaining = slot.AwardTBoostExpires - MkLogin.GetServerTNow();
+			sb.Append("\n"+Mks.AwardDetailsBoost.Format(slot.AwardTotalBoost));
 			sb.Append("\n"+Mks.BoostActiveRemaining.Format( Mks.TimeSpanToDHMS(tRemaining, false) ));
 		} else {
 			sb.Append("\n"+Mks.BoostIsNotActive.V);
 		}
 
-		if( unitStats.AwardFirstWin == 0 ) {
+		if( slot.AwardFirstWin == 0 ) {
 			// Not firstwin this match.
-			long tFirstWin = unitStats.AwardTFirstWinReady - MkLogin.GetServerTNow();
+			long tFirstWin = slot.AwardTFirstWinReady - MkLogin.GetServerTNow();
 			// A ready time of 0 means first win is available now.
-			if( unitStats.AwardTFirstWinReady==0 || tFirstWin<=0 ) {
+			if( slot.AwardTFirstWinReady==0 || tFirstWin<=0 ) {
 				sb.Append("\n"+Mks.AwardDetailsFirstWinReady.V);
 			} else {
 				sb.Append("\n"+Mks.AwardDetailsFirstWinAvailable.Format( Mks.TimeSpanToDHMS(tFirstWin, true) ));

@@ -525,7 +525,7 @@ public class Mks {
 		MkUIString.Create("Unit." + unityName + ".Name", uiName);
 	}
 
-	private static void CreatUnitDescription(string unityName, string uiDescription) {
+	private static void CreateUnitDescription(string unityName, string uiDescription) {
 		MkUIString.Create("Unit." + unityName + ".Desc", uiDescription);
 	}
 
@@ -533,7 +533,7 @@ public class Mks {
 		MkUIString.Create("Attack." + unityName + ".Name", uiName);
 	}
 
-	private static void CreatAttackDescription(string unityName, string uiDescription) {
+	private static void CreateAttackDescription(string unityName, string uiDescription) {
 		MkUIString.Create("Attack." + unityName + ".Desc", uiDescription);
 	}
 
@@ -643,100 +643,100 @@ public class Mks {
 		CreateAttackName("PlagueBlast_Mutant", "Plague Blast");
 		CreateAttackName("ToxicWave_Mutant", "Toxic Wave");
 
-		CreatUnitDescription("Hexapod", "{0:s}'s insectoid heritage is tough and aggressive. He uses his long range tunnel attack to intercept enemies carrying Orbs, then relies on speed and his tough exoskeleton to escape.");
-		CreatAttackDescription("TerraStrike_Hexapod", "{0:s} tunnels quickly to any position, then bursts out causing stun and {4:s} damage to nearby enemies, forcing them to fumble carried Orbs.");
-		CreatAttackDescription("Haste_Hexapod", "{0:s}'s adrenal burst increases his movement speed for {2:s} seconds.");
-		CreatAttackDescription("ExoShield_Hexapod", "{0:s} stiffens his exoskeleton, protecting him from damage or stun for {2:s} seconds.");
+		CreateUnitDescription("Hexapod", "{0:s}'s insectoid heritage is tough and aggressive. He uses his long range tunnel attack to intercept enemies carrying Orbs, then relies on speed and his tough exoskeleton to escape.");
+		CreateAttackDescription("TerraStrike_Hexapod", "{0:s} tunnels quickly to any position, then bursts out causing stun and {4:s} damage to nearby enemies, forcing them to fumble carried Orbs.");
+		CreateAttackDescription("Haste_Hexapod", "{0:s}'s adrenal burst increases his movement speed for {2:s} seconds.");
+		CreateAttackDescription("ExoShield_Hexapod", "{0:s} stiffens his exoskeleton, protecting him from damage or stun for {2:s} seconds.");
 
-		CreatUnitDescription("Alien1", "Existence on {0:s}'s home planet relies on speed and evasion. In combat his teleport enables rapid movement to key objectives. When threatened {0:s} can engage powerful speed boost and defensive abilities.");
-		CreatAttackDescription("PhaseShift_Alien1", "{0:s} transforms to energy that moves him to any position on the map.");
-		CreatAttackDescription("HyperSpeed_Alien1", "{0:s} sprints, moving much faster for {2:s} seconds.");
-		CreatAttackDescription("ZythOrbs_Alien1", "For {2:s} seconds {0:s} leaves a trail of glowing orbs that slow enemy movement.");
+		CreateUnitDescription("Alien1", "Existence on {0:s}'s home planet relies on speed and evasion. In combat his teleport enables rapid movement to key objectives. When threatened {0:s} can engage powerful speed boost and defensive abilities.");
+		CreateAttackDescription("PhaseShift_Alien1", "{0:s} transforms to energy that moves him to any position on the map.");
+		CreateAttackDescription("HyperSpeed_Alien1", "{0:s} sprints, moving much faster for {2:s} seconds.");
+		CreateAttackDescription("ZythOrbs_Alien1", "For {2:s} seconds {0:s} leaves a trail of glowing orbs that slow enemy movement.");
 
-		CreatUnitDescription("Lizard1", "{0:s}'s race evolved speed and resilience to survive on their desert world. {0:s} can run quickly to reach Orbs, then his specialized defensive abilities slow attackers and help him escape with his prize.");
-		CreatAttackDescription("TerraFlash_Lizard1", "{0:s} quickly teleports up to range {3:s} without dropping any carried Orbs.");
-		CreatAttackDescription("Fixate_Lizard1", "{0:s} reptilian brain provides immunity to stun, slow or taunt for {2:s} seconds.");
-		CreatAttackDescription("SerpentGrasp_Lizard1", "{0:s} ensnares an enemy in range {3:s} preventing movement for {2:s} seconds.");
+		CreateUnitDescription("Lizard1", "{0:s}'s race evolved speed and resilience to survive on their desert world. {0:s} can run quickly to reach Orbs, then his specialized defensive abilities slow attackers and help him escape with his prize.");
+		CreateAttackDescription("TerraFlash_Lizard1", "{0:s} quickly teleports up to range {3:s} without dropping any carried Orbs.");
+		CreateAttackDescription("Fixate_Lizard1", "{0:s} reptilian brain provides immunity to stun, slow or taunt for {2:s} seconds.");
+		CreateAttackDescription("SerpentGrasp_Lizard1", "{0:s} ensnares an enemy in range {3:s} preventing movement for {2:s} seconds.");
 
-		CreatUnitDescription("Alien3", "{0:s} uses stolen tech for speed and stealth. He infiltrates key positions to claim Orbs or use his powerful team teleport to gather a strike force. He can escape close combat with stealth or personal long range teleport.");
-		CreatAttackDescription("Evade_Alien3", "{0:s} teleports to any position.");
-		CreatAttackDescription("CosmicFade_Alien3", "{0:s} becomes invisible for {2:s} seconds.");
-		CreatAttackDescription("GalacticScream_Alien3", "All teammates are teleported to {0:s}'s position.");
+		CreateUnitDescription("Alien3", "{0:s} uses stolen tech for speed and stealth. He infiltrates key positions to claim Orbs or use his powerful team teleport to gather a strike force. He can escape close combat with stealth or personal long range teleport.");
+		CreateAttackDescription("Evade_Alien3", "{0:s} teleports to any position.");
+		CreateAttackDescription("CosmicFade_Alien3", "{0:s} becomes invisible for {2:s} seconds.");
+		CreateAttackDescription("GalacticScream_Alien3", "All teammates are teleported to {0:s}'s position.");
 
-		CreatUnitDescription("DarkKnight", "{0:s} was a noble warrior who chose to run from the path of Light. He moves suddenly to engage enemies and deliver a ferocious attack that stuns and causes heavy damage. His armor provides enhanced protection for key battles.");
-		CreatAttackDescription("CelestialBolt_DarkKnight", "{0:s} transforms to black smoke then streaks to a selected enemy's position up to range {3:s}.");
-		CreatAttackDescription("DarkSmash_DarkKnight", "{0:s} leaps and slams down on his enemy, causing {4:s} damage and a {2:s} second stun.");
-		CreatAttackDescription("DarkProtection_DarkKnight", "Dark forces surround {0:s}, protecting him from damage or stun for {2:s} seconds.");
+		CreateUnitDescription("DarkKnight", "{0:s} was a noble warrior who chose to run from the path of Light. He moves suddenly to engage enemies and deliver a ferocious attack that stuns and causes heavy damage. His armor provides enhanced protection for key battles.");
+		CreateAttackDescription("CelestialBolt_DarkKnight", "{0:s} transforms to black smoke then streaks to a selected enemy's position up to range {3:s}.");
+		CreateAttackDescription("DarkSmash_DarkKnight", "{0:s} leaps and slams down on his enemy, causing {4:s} damage and a {2:s} second stun.");
+		CreateAttackDescription("DarkProtection_DarkKnight", "Dark forces surround {0:s}, protecting him from damage or stun for {2:s} seconds.");
 
-		CreatUnitDescription("Orc", "{0:s} was cast out from his tribe when he invoked forbidden fire spirits. His magic delivers massive damage at long range, and his comat skills allow him to directly attack enemy Orb carriers.");
-		CreatAttackDescription("ChaosSmash_Orc", "{0:s} morphs into a fiery fist and launches in the target direction, stunning enemies he touches and forcing them to fumble carried Orbs.");
-		CreatAttackDescription("FlameStrike_Orc", "{0:s} hurls a flaming axe inflicting {4:s} damage and a {2:s} second stun to the first enemy it hits.");
-		CreatAttackDescription("Cataclysm_Orc", "{1:s} builds at the target position for several seconds then explodes, causing {4:s} damage and a {2:s} second stun to nearby enemies.");
+		CreateUnitDescription("Orc", "{0:s} was cast out from his tribe when he invoked forbidden fire spirits. His magic delivers massive damage at long range, and his comat skills allow him to directly attack enemy Orb carriers.");
+		CreateAttackDescription("ChaosSmash_Orc", "{0:s} morphs into a fiery fist and launches in the target direction, stunning enemies he touches and forcing them to fumble carried Orbs.");
+		CreateAttackDescription("FlameStrike_Orc", "{0:s} hurls a flaming axe inflicting {4:s} damage and a {2:s} second stun to the first enemy it hits.");
+		CreateAttackDescription("Cataclysm_Orc", "{1:s} builds at the target position for several seconds then explodes, causing {4:s} damage and a {2:s} second stun to nearby enemies.");
 
-		CreatUnitDescription("Thief1", "{0:s}'s name is a vile insult in his tongue, perhaps explaining his disdain for heroics. He sneaks unseen near his enemy, then stabs for huge damage. When threatened he can summon a teammate to fight with him.");
-		CreatAttackDescription("PiercingGash_Thief1", "{0:s} leaps to strike a single devasting blow dealing {4:s} damage.");
-		CreatAttackDescription("Unseen_Thief1", "{0:s} vanishes from enemy view for {2:s} seconds.");
-		CreatAttackDescription("AllySnag_Thief1", "{0:s} chooses a teammate who vanishes in dust and reappears next to {0:s}'s position.");
+		CreateUnitDescription("Thief1", "{0:s}'s name is a vile insult in his tongue, perhaps explaining his disdain for heroics. He sneaks unseen near his enemy, then stabs for huge damage. When threatened he can summon a teammate to fight with him.");
+		CreateAttackDescription("PiercingGash_Thief1", "{0:s} leaps to strike a single devasting blow dealing {4:s} damage.");
+		CreateAttackDescription("Unseen_Thief1", "{0:s} vanishes from enemy view for {2:s} seconds.");
+		CreateAttackDescription("AllySnag_Thief1", "{0:s} chooses a teammate who vanishes in dust and reappears next to {0:s}'s position.");
 
-		CreatUnitDescription("Warlock", "{0:s} is highly trained in battle magic. He prefers to fight behind more heavily armored teammates so he can throw lethal spells at the enemy without the risk of personal combat.");
-		CreatAttackDescription("Inferno_Warlock", "The {1:s} has unlimited range and causes {4:s} damage and a {2:s} second stun to the first enemy hit.");
-		CreatAttackDescription("FireStrike_Warlock", "{0:s} hurls a fireball range {3:s} that detonates when it strikes an enemy causing {4:s} blast damage to nearby enemies.");
-		CreatAttackDescription("MeteorVortex_Warlock", "{0:s} throws a large flaming vortex with range {3:s} that does {5:s} damage per second to enemies within.");
+		CreateUnitDescription("Warlock", "{0:s} is highly trained in battle magic. He prefers to fight behind more heavily armored teammates so he can throw lethal spells at the enemy without the risk of personal combat.");
+		CreateAttackDescription("Inferno_Warlock", "The {1:s} has unlimited range and causes {4:s} damage and a {2:s} second stun to the first enemy hit.");
+		CreateAttackDescription("FireStrike_Warlock", "{0:s} hurls a fireball range {3:s} that detonates when it strikes an enemy causing {4:s} blast damage to nearby enemies.");
+		CreateAttackDescription("MeteorVortex_Warlock", "{0:s} throws a large flaming vortex with range {3:s} that does {5:s} damage per second to enemies within.");
 
-		CreatUnitDescription("SpaceMarine1", "{0:s} earned the highest commendation of his planet's special forces. His heavy armor and high HP allow him to survive intense battles, which he joins by rocketing to help teammates. In close quarters he can grab enemies to protect his team.");
-		CreatAttackDescription("RocketBoost_SpaceMarine1", "{0:s} engages his rockets to fly to any position.");
-		CreatAttackDescription("Transmit_SpaceMarine1", "{1:s} grabs a selected enemy in range {3:s} and transports them to appear beside {0:s} causing a {2:s} second stun.");
-		CreatAttackDescription("ProximityBlast_SpaceMarine1", "{0:s} triggers his external blast modules causing {4:s} damage and a {2:s} second stun to nearby enemies.");
+		CreateUnitDescription("SpaceMarine1", "{0:s} earned the highest commendation of his planet's special forces. His heavy armor and high HP allow him to survive intense battles, which he joins by rocketing to help teammates. In close quarters he can grab enemies to protect his team.");
+		CreateAttackDescription("RocketBoost_SpaceMarine1", "{0:s} engages his rockets to fly to any position.");
+		CreateAttackDescription("Transmit_SpaceMarine1", "{1:s} grabs a selected enemy in range {3:s} and transports them to appear beside {0:s} causing a {2:s} second stun.");
+		CreateAttackDescription("ProximityBlast_SpaceMarine1", "{0:s} triggers his external blast modules causing {4:s} damage and a {2:s} second stun to nearby enemies.");
 
-		CreatUnitDescription("DevilGirl1", "{0:s} is a renegade from her race, now atoning for unspoken past acts. She defends teammates with targeted boosts and by tangling pursuing enemies. In critical battles she gathers enemies to fight her while her teammates escape.");
-		CreatAttackDescription("MagmaWorms_DevilGirl1", "{0:s} creates a large pool of writhing worms at a position in range {3:s} that slows enemy movement.");
-		CreatAttackDescription("VileAbduction_DevilGirl1", "{0:s} grabs all enemies in range {3:s} and pulls them to her position, causing a {2:s} second stun.");
-		CreatAttackDescription("CorruptForce_DevilGirl1", "{0:s} boosts a selected teammate for {2:s} seconds increasing their speed and HP regeneration.");
+		CreateUnitDescription("DevilGirl1", "{0:s} is a renegade from her race, now atoning for unspoken past acts. She defends teammates with targeted boosts and by tangling pursuing enemies. In critical battles she gathers enemies to fight her while her teammates escape.");
+		CreateAttackDescription("MagmaWorms_DevilGirl1", "{0:s} creates a large pool of writhing worms at a position in range {3:s} that slows enemy movement.");
+		CreateAttackDescription("VileAbduction_DevilGirl1", "{0:s} grabs all enemies in range {3:s} and pulls them to her position, causing a {2:s} second stun.");
+		CreateAttackDescription("CorruptForce_DevilGirl1", "{0:s} boosts a selected teammate for {2:s} seconds increasing their speed and HP regeneration.");
 
-		CreatUnitDescription("Ratkin", "{0:s}'s race scavenges a difficult life on a swampy, hot world. He uses his magic to travel to Orbs, then flees using unique defensive skills that discourage and damage attackers.");
-		CreatAttackDescription("DarkCyclone_Ratkin", "{0:s} transforms to a whirling cyclone that carries him to any position.");
-		CreatAttackDescription("VoodooGrasp_Ratkin", "{0:s}'s defensive magic causes attackers to recoil with a {2:s} second stun.");
-		CreatAttackDescription("NoxiousBlast_Ratkin", "{0:s} expells a blast that causes {4:s} damage and a {2:s} second stun to nearby enemies.");
+		CreateUnitDescription("Ratkin", "{0:s}'s race scavenges a difficult life on a swampy, hot world. He uses his magic to travel to Orbs, then flees using unique defensive skills that discourage and damage attackers.");
+		CreateAttackDescription("DarkCyclone_Ratkin", "{0:s} transforms to a whirling cyclone that carries him to any position.");
+		CreateAttackDescription("VoodooGrasp_Ratkin", "{0:s}'s defensive magic causes attackers to recoil with a {2:s} second stun.");
+		CreateAttackDescription("NoxiousBlast_Ratkin", "{0:s} expells a blast that causes {4:s} damage and a {2:s} second stun to nearby enemies.");
 
-		CreatUnitDescription("Viking1", "{0:s}'s berserk anger drove him to lead his raider clan. Now he fights for Warlords, screaming while charging into battle where he stuns enemies and steals Orbs.");
-		CreatAttackDescription("FireBeast_Viking1", "{0:s} morphs then appears at a new position causing {4:s} damage and a {2:s} second stun to nearby enemies, and forcing them to fumble carried Orbs.");
-		CreatAttackDescription("MacePummel_Viking1", "{0:s} leaps and smashes an enemy with his mace causing {4:s} damage, a {2:s} second stun and forcing them to fumble carried Orbs.");
-		CreatAttackDescription("WarCry_Viking1", "{0:s}'s thunderous War Cry causes {4:s} damage and a {2:s} second stun to nearby enemies.");
+		CreateUnitDescription("Viking1", "{0:s}'s berserk anger drove him to lead his raider clan. Now he fights for Warlords, screaming while charging into battle where he stuns enemies and steals Orbs.");
+		CreateAttackDescription("FireBeast_Viking1", "{0:s} morphs then appears at a new position causing {4:s} damage and a {2:s} second stun to nearby enemies, and forcing them to fumble carried Orbs.");
+		CreateAttackDescription("MacePummel_Viking1", "{0:s} leaps and smashes an enemy with his mace causing {4:s} damage, a {2:s} second stun and forcing them to fumble carried Orbs.");
+		CreateAttackDescription("WarCry_Viking1", "{0:s}'s thunderous War Cry causes {4:s} damage and a {2:s} second stun to nearby enemies.");
 
-		CreatUnitDescription("Skeleton", "The reanimated remains of a famous mage, {0:s} uses his connection to the spiritual plane to reveal enemies, then joins battle to fight for Orbs and challenge enemies.");
-		CreatAttackDescription("ElectricBlitz_Skeleton", "{0:s} sends an electric strike to any position that causes {4:s} damage and a {2:s} second stun to nearby units, and forces them to fumble carried Orbs.");
-		CreatAttackDescription("VoltStrike_Skeleton", "{0:s} leaps to shock an enemy causing {4:s} damage and a {2:s} second stun.");
-		CreatAttackDescription("Track_Skeleton", "{0:s} casts magic visibility for {2:s} seconds at any position on the map, revealing enemies and removing enemy invisibility.");
+		CreateUnitDescription("Skeleton", "The reanimated remains of a famous mage, {0:s} uses his connection to the spiritual plane to reveal enemies, then joins battle to fight for Orbs and challenge enemies.");
+		CreateAttackDescription("ElectricBlitz_Skeleton", "{0:s} sends an electric strike to any position that causes {4:s} damage and a {2:s} second stun to nearby units, and forces them to fumble carried Orbs.");
+		CreateAttackDescription("VoltStrike_Skeleton", "{0:s} leaps to shock an enemy causing {4:s} damage and a {2:s} second stun.");
+		CreateAttackDescription("Track_Skeleton", "{0:s} casts magic visibility for {2:s} seconds at any position on the map, revealing enemies and removing enemy invisibility.");
 
-		CreatUnitDescription("MechGirl", "{0:s} is a hybrid organic mechanical who deserted her planet's paramilitary force. She scouts enemy terrain, hiding devices that blast unsuspecting forces while she attacks from a distance.");
-		CreatAttackDescription("ConcussionCharge_MechGirl", "{0:s} places a hidden bomb that lasts {6:s} seconds. If an enemy approaches it explodes causing {4:s} damage and a {2:s} second stun that removes invisibility.");
-		CreatAttackDescription("ShockBomb_MechGirl", "{1:s} gains charge at the target position for several seconds then explodes, causing {4:s} damage and a {2:s} second stun to nearby enemies.");
-		CreatAttackDescription("ElectronStrike_MechGirl", "{0:s} throws an electric charge causing {4:s} damage and a {2:s} second stun to the first enemy it hits.");
+		CreateUnitDescription("MechGirl", "{0:s} is a hybrid organic mechanical who deserted her planet's paramilitary force. She scouts enemy terrain, hiding devices that blast unsuspecting forces while she attacks from a distance.");
+		CreateAttackDescription("ConcussionCharge_MechGirl", "{0:s} places a hidden bomb that lasts {6:s} seconds. If an enemy approaches it explodes causing {4:s} damage and a {2:s} second stun that removes invisibility.");
+		CreateAttackDescription("ShockBomb_MechGirl", "{1:s} gains charge at the target position for several seconds then explodes, causing {4:s} damage and a {2:s} second stun to nearby enemies.");
+		CreateAttackDescription("ElectronStrike_MechGirl", "{0:s} throws an electric charge causing {4:s} damage and a {2:s} second stun to the first enemy it hits.");
 
-		CreatUnitDescription("GoblinRanger1", "{0:s} mastered skills for fast deployment strike teams. His powerful transport magic increases his team's mobility when he transports to a teammate and then pulls a teammate to him.");
-		CreatAttackDescription("DarkSalvation_GoblinRanger1", "{0:s} transports himself to appear beside a selected teammate.");
-		CreatAttackDescription("Rescue_GoblinRanger1", "{1:s} transports a selected teammate from any position to appear beside {0:s}.");
-		CreatAttackDescription("IceBomb_GoblinRanger1", "{0:s} throws ice for range {3:s} that freezes the first enemy hit for {2:s} seconds and causes {5:s} damage per second.");
+		CreateUnitDescription("GoblinRanger1", "{0:s} mastered skills for fast deployment strike teams. His powerful transport magic increases his team's mobility when he transports to a teammate and then pulls a teammate to him.");
+		CreateAttackDescription("DarkSalvation_GoblinRanger1", "{0:s} transports himself to appear beside a selected teammate.");
+		CreateAttackDescription("Rescue_GoblinRanger1", "{1:s} transports a selected teammate from any position to appear beside {0:s}.");
+		CreateAttackDescription("IceBomb_GoblinRanger1", "{0:s} throws ice for range {3:s} that freezes the first enemy hit for {2:s} seconds and causes {5:s} damage per second.");
 
-		CreatUnitDescription("ElvenWitch1", "{0:s}'s race developed lethal attack magic to support their combat troops. {0:s} uses her movement ability to find a vantage to cast her most powerful offensive spells.");
-		CreatAttackDescription("DivinePath_ElvenWitch1", "{0:s} creates a glowing path for {2:s} seconds that causes {5:s} damage per second to enemies. The path vanishes if {0:s} starts a new action or is stunned.");
-		CreatAttackDescription("SpiritGrasp_ElvenWitch1", "{1:s} causes {4:s} damage to enemies near the target position and prevents movement for {2:s} seconds.");
-		CreatAttackDescription("Ascension_ElvenWitch1", "{0:s} transforms to a spirit bird that flies to any position in range {3:s}.");
+		CreateUnitDescription("ElvenWitch1", "{0:s}'s race developed lethal attack magic to support their combat troops. {0:s} uses her movement ability to find a vantage to cast her most powerful offensive spells.");
+		CreateAttackDescription("DivinePath_ElvenWitch1", "{0:s} creates a glowing path for {2:s} seconds that causes {5:s} damage per second to enemies. The path vanishes if {0:s} starts a new action or is stunned.");
+		CreateAttackDescription("SpiritGrasp_ElvenWitch1", "{1:s} causes {4:s} damage to enemies near the target position and prevents movement for {2:s} seconds.");
+		CreateAttackDescription("Ascension_ElvenWitch1", "{0:s} transforms to a spirit bird that flies to any position in range {3:s}.");
 
-		CreatUnitDescription("SciFiTrooper", "From a technically advanced world, {0:s} uses chemical and electrical attacks to prevent enemies from reaching Orbs, then claims them and uses his suit defenses to escape.");
-		CreatAttackDescription("PoisonGrenade_SciFiTrooper", "{0:s} throws a poison grenade causing {4:s} damage and a {2:s} second stun to the first enemy it hits.");
-		CreatAttackDescription("ShockCharge_SciFiTrooper", "{0:s} triggers a large shock blast that causes {4:s} damage to enemies near the target position and prevents movement for {2:s} seconds.");
-		CreatAttackDescription("TechFocus_SciFiTrooper", "{0:s}'s suit defenses are enabled for {2:s} seconds providing immunity to stun, slow or taunt.");
+		CreateUnitDescription("SciFiTrooper", "From a technically advanced world, {0:s} uses chemical and electrical attacks to prevent enemies from reaching Orbs, then claims them and uses his suit defenses to escape.");
+		CreateAttackDescription("PoisonGrenade_SciFiTrooper", "{0:s} throws a poison grenade causing {4:s} damage and a {2:s} second stun to the first enemy it hits.");
+		CreateAttackDescription("ShockCharge_SciFiTrooper", "{0:s} triggers a large shock blast that causes {4:s} damage to enemies near the target position and prevents movement for {2:s} seconds.");
+		CreateAttackDescription("TechFocus_SciFiTrooper", "{0:s}'s suit defenses are enabled for {2:s} seconds providing immunity to stun, slow or taunt.");
 
-		CreatUnitDescription("Mutant", "{0:s} survives from a world ruined by centuries of toxic waste. {0:s} attacks and defends from distance, helping teammates by slowing enemy pursuit and inflicting damage to support battles.");
-		CreatAttackDescription("PoisonGlob_Mutant", "{0:s} drops poison on a selected enemy at any position causing a {2:s} second stun.");
-		CreatAttackDescription("PlagueBlast_Mutant", "{0:s} releases a large burst of biotoxins that cause {4:s} damage to enemies near the target position and prevents movement for {2:s} seconds.");
-		CreatAttackDescription("ToxicWave_Mutant", "{0:s} throws a wave of toxic sludge range {3:s} that causes {5:s} damage per second to enemies and slows movement.");
+		CreateUnitDescription("Mutant", "{0:s} survives from a world ruined by centuries of toxic waste. {0:s} attacks and defends from distance, helping teammates by slowing enemy pursuit and inflicting damage to support battles.");
+		CreateAttackDescription("PoisonGlob_Mutant", "{0:s} drops poison on a selected enemy at any position causing a {2:s} second stun.");
+		CreateAttackDescription("PlagueBlast_Mutant", "{0:s} releases a large burst of biotoxins that cause {4:s} damage to enemies near the target position and prevents movement for {2:s} seconds.");
+		CreateAttackDescription("ToxicWave_Mutant", "{0:s} throws a wave of toxic sludge range {3:s} that causes {5:s} damage per second to enemies and slows movement.");
 
-		CreatUnitDescription("Backpacker", "Trained as an elite scout, {0:s} can move quickly through enemy territory, planting devices that detect steathed enemy movement and deliver high damage.");
-		CreatAttackDescription("FireMine_Backpacker", "{0:s} places a hidden Fire Mine that lasts {6:s} seconds. If an enemy approaches it explodes causing {4:s} damage.");
-		CreatAttackDescription("TraumaCharge_Backpacker", "{0:s} places a hidden charge that lasts {6:s} seconds. If an enemy approaches it explodes causing {4:s} damage and a {2:s} second stun that removes invisibility.");
-		CreatAttackDescription("Tunnel_Backpacker", "{0:s} tunnels to travel to any position.");
+		CreateUnitDescription("Backpacker", "Trained as an elite scout, {0:s} can move quickly through enemy territory, planting devices that detect steathed enemy movement and deliver high damage.");
+		CreateAttackDescription("FireMine_Backpacker", "{0:s} places a hidden Fire Mine that lasts {6:s} seconds. If an enemy approaches it explodes causing {4:s} damage.");
+		CreateAttackDescription("TraumaCharge_Backpacker", "{0:s} places a hidden charge that lasts {6:s} seconds. If an enemy approaches it explodes causing {4:s} damage and a {2:s} second stun that removes invisibility.");
+		CreateAttackDescription("Tunnel_Backpacker", "{0:s} tunnels to travel to any position.");
 
 		CreateItemName("RingArmor1", "Armor");
 		CreateItemName("RingArmor2", "Major Armor");
