@@ -53,7 +53,7 @@ public partial class GveGame : IMkAIGameState
 
     public void SetGameCameraEnabled(bool enabled)
     {
-        // Avoid NRE crash bug 6540
+        // trackCamera is null until InitTrackCamera has run
         if (trackCamera != null)
         {
             trackCamera.UnityCamera.enabled = enabled;
@@ -964,7 +964,7 @@ public partial class GveGame : IMkAIGameState
         }
     }
 
-    // Bug 6512: too many allocations (100+) calling GetUIAsset here for all the fallback images
+    // Cached: calling GetUIAsset here for all the fallback images made too many allocations (100+)
     private static Sprite GetIconDefaultUnknown()
     {
         return GetUISpriteCached("Icons/DefaultUnknown");
