@@ -1,5 +1,5 @@
 namespace Mk.Common.Json {
-    /** Kind of game; the client only names it (GveGame.3.cs). */
+    /** Kind of game; the client only names it (GveGame_CombatUI.cs). */
     public static class MkGameType {
     }
 }
