@@ -153,7 +153,7 @@ public class GveDrop : MonoBehaviour {
         component.dropBall.transform.SetParent(dropObject.transform, false);
         component.dropBall.transform.position = position + new Vector3(0f, -1f, 0f);
         component.dropBeacon = GveEffect.CreateIndicatorInstance("DropBeacon");
-        component.dropBeacon.transform.SetParent(dropObject.transform, false);
+        component.dropBeacon.transform.SetParent(dropPositionsParent.transform, false);
         component.dropBeacon.transform.position = new Vector3(position.x, 0f, position.z);
         GveGame.SoundPlayCombatOrCharacterTracking("DropAppear", dropObject, 0f);
         

@@ -307,6 +307,7 @@ public partial class GveGame : Mk.Common.Gamecore.IMkAIGameState
     {
         RefreshAvailableUnits();
         RefreshTeamSelectUnitButtons();
+        RefreshTeamSelection();
         if (CurrentUnitListSelection != null) {
             IMkUnitStats previewUnit = availableUnits.FirstOrDefault
             (x => x.Character.UnityName.Equals(CurrentUnitListSelection.Character.UnityName));

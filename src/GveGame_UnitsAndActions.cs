@@ -556,6 +556,7 @@ public partial class GveGame : IMkAIGameState
     {
         log.Info("ExecuteVictory myVictory ", myVictory);
         gameController.Music.SetMode(GveMusic.ThemeMode.VictoryDefeat);
+        opponentProfiles = usersMonitor.Service.GetUserProfiles(humanOpponentUserIds);
         // The panel is shown before messaging stops, with the delay keeping combat visible for
         // showDelayMs.
         panelVictoryDefeat.Show(this, myVictory, networkDefault, opponentProfiles, showDelayMs);

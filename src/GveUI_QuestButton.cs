@@ -274,6 +274,7 @@ public class GveUI_QuestButton : MonoBehaviour, IPointerClickHandler
 		TextTime.gameObject.SetActive(false);
 		PanelRepeat.gameObject.SetActive(false);
 		TextRepeat.gameObject.SetActive(false);
+		ImageCheck.gameObject.SetActive(false);
 	}
 
 	private void Update()

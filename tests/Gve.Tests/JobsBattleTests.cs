@@ -58,11 +58,13 @@ public class JobsBattleTests : PlayerSession.Test {
     [Fact]
     public void PickTheTeam() {
         GveGame game = StartQuest();
-        Play("click " + Chooser + "Skeleton", "click " + Chooser + "Skeleton");
-        Assert.Null(GameObject.Find(Units + "Skeleton")); // locked: stays out
         foreach (string hero in new[] { "Orc", "DarkKnight", "Warlock" }) {
             Play("click " + Chooser + hero, "click " + Chooser + hero);
         }
+        Play("click " + Chooser + "Skeleton", "click " + Chooser + "Skeleton");
+        Assert.Null(GameObject.Find(Units + "Skeleton")); // locked: stays out
+        Play("click CanvasScreenCombat/PanelUnlock/TextButtonUnlock", "wait 0.5", "click CanvasScreenCombat/PanelDialogPurchase(Clone)/TextButtonClose");
+        Assert.False(GameObject.Find(Chooser + "Orc").GetComponent<GveUI_ImageButton>().IsInteractionEnabled); // placed: not to be picked again
         Play("click CanvasScreenCombat/TextButtonLockIn");
         WaitFor(() => game.thisTeamUnits.Count == 3);
         Assert.Equal(new[] { "Orc", "DarkKnight", "Warlock" }, game.thisTeamUnits.Select(x => x.Character.UnityName));
@@ -125,6 +127,7 @@ public class JobsBattleTests : PlayerSession.Test {
         WaitFor(() => Text(Screen + "PanelScreen1/TextVictoryDefeat") == "VICTORY");
         Play("wait 0.5", "click " + Screen + "PanelScreen1/TextButtonContinue");
         Assert.Equal("Total BP Earned +100   Boost +0", Text(Screen + "PanelScreen2/TextSummary")); // base: no first win against the AI
+        Assert.StartsWith("vs AI\n", Text(Screen + "PanelScreen2/TextDetails"));
         Play("click " + Screen + "PanelScreen2/TextButtonAddBoost");
         Assert.Equal("24 Hours", Text("CanvasScreenCombat/PanelDialogProducts(Clone)/PanelHLayout/PanelProduct1/TextDetail1"));
         Play("click CanvasScreenCombat/PanelDialogProducts(Clone)/TextButtonClose", "wait 0.5", "click " + Screen + "PanelScreen2/TextButtonContinue");
@@ -201,5 +204,11 @@ public class JobsBattleTests : PlayerSession.Test {
         PlayerLoop.Run(3f);
         Vector3 gap = Object.FindObjectOfType<GveDrop>().transform.position - darkKnight.transform.position;
         Assert.True(new Vector2(gap.x, gap.z).magnitude < 2f); // at the DarkKnight, not left where the Orc had it
+        Vector3 secured = darkKnight.transform.position + new Vector3(0, 0, 4);
+        GveDrop.UpdateDropState(0, new MkGameAction2Drops.ActionDropState(99, MkDropType.DropType1, false, 0, MkDropCarryState.Secured,
+            MkId.NotSet, MkVector2.zero), null, secured);
+        PlayerLoop.Run(5f);
+        GameObject beacon = (GameObject)typeof(GveDrop).GetField("dropBeacon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Object.FindObjectOfType<GveDrop>());
+        Assert.Equal(new Vector3(secured.x, 0, secured.z), beacon.transform.position); // stays where the orb was secured
     }
 }

@@ -61,6 +61,10 @@ public class JobsHomeTests : PlayerSession.Test {
         WaitFor(() => Text(Panels + "PanelQuestReward/PanelGoldBP/TextQuantity") == "200" && MkLogin.ReadClientMe().NSilver == bp + 200);
         PlayerSession.Play("wait 1", "click " + Panels + "PanelQuestReward");
         WaitFor(() => GameObject.Find(Panels + "PanelHome") != null);
+        WaitFor(() => GameObject.Find(Quests + "ButtonQuest4/ImageCheck") != null); // claimed
+        DoTheTutorialsElsewhere(); // the last tutorials claimed: the dailies move up, the button empties
+        WaitFor(() => Text(Quests + "ButtonQuest4/TextTitle") == null);
+        Assert.Null(GameObject.Find(Quests + "ButtonQuest4/ImageCheck"));
     }
 
     /** The tutorials done and claimed on the user's other device (their games won, a skill and the free hero unlocked), the first daily quest too; then synced, as a new start would */

@@ -176,7 +176,7 @@ public class JobsSocialTests : PlayerSession.Test {
     }
 
     [Fact]
-    public void AMatchAcceptedByBothLaunchesThePvPGameInItsPhotonRoom() {
+    public void AMatchAcceptedByBothLaunchesThePvPGameInItsPhotonRoomWhoseResultNamesTheOpponent() {
         IMkUser me = SignIn();
         Other bob = new Other();
         FindMatch(bob);
@@ -186,6 +186,12 @@ public class JobsSocialTests : PlayerSession.Test {
         WaitFor(() => Text(Match + "TextLabelMatchStatus") == "All players accepted");
         string room = (string)bob.Call("queue/heartbeat")["Game"]["RoomName"];
         WaitFor(() => PhotonNetwork.room?.name == room);
+        using var bobInRoom = new System.Net.WebSockets.ClientWebSocket(); // bob's device joins the room too: the battle loads
+        bobInRoom.ConnectAsync(new UriBuilder(Server.Url) { Scheme = "ws", Path = room }.Uri, default).Wait();
+        WaitFor(() => GveGame.GetGame() != null);
+        GveGame.GetGame().ExecuteVictoryDefeat(true, false, 0);
+        Play("wait 1", "click CanvasScreenCombat/PanelVictoryDefeat/PanelScreen1/TextButtonContinue");
+        Assert.StartsWith("Matched game vs " + bob.Name + "\n", Text("CanvasScreenCombat/PanelVictoryDefeat/PanelScreen2/TextDetails"));
         LeaveQueue(me, bob);
     }
 
